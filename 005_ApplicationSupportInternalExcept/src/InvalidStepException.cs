@@ -1,0 +1,16 @@
+using System;
+
+namespace Application.Support.InternalExceptions
+{
+    /// <summary>
+    /// Reports an invalid workflow step, using the three standard Exception constructor shapes.
+    /// </summary>
+    public class InvalidStepException : Exception
+    {
+        public InvalidStepException() : base() { }
+
+        public InvalidStepException(string message) : base(message) { }
+
+        public InvalidStepException(string message, Exception innerException) : base(message, innerException) { }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Cyriro.Mobile.Application.Support.Messenger.Messages
+{
+    /// <summary>
+    /// Per-task start and finish events come first, then AllSyncTasksFinished as the last event.
+    /// </summary>
+    public enum SyncUploadMessageType
+    {
+        JobInstanceSyncTaskStarted,
+        JobInstanceSyncTaskFinished,
+        ResourceUploadSyncTaskStarted,
+        ResourceUploadSyncTaskFinished,
+        AllSyncTasksFinished
+    }
+}

@@ -1,0 +1,14 @@
+namespace Cyriro.TextRenderer
+{
+    /// <summary>
+    /// Lifecycle state of a job.
+    /// </summary>
+    public enum JobStatus
+    {
+        NotStarted,
+        Active,
+        Paused,
+        Completed,
+        Abandoned,
+    }
+} 

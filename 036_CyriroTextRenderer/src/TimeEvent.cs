@@ -1,0 +1,11 @@
+namespace Cyriro.TextRenderer
+{
+    /// <summary>
+    /// Pause and resume markers stored against timestamps on a step.
+    /// </summary>
+    public enum TimeEvent
+    {
+        Paused,
+        Resumed
+    }
+} 

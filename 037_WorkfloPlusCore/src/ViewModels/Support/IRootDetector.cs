@@ -1,0 +1,10 @@
+namespace WorkfloPlus.Core.ViewModels.Support
+{
+	public interface IRootDetector
+	{
+		/// <summary>
+		/// Reports whether the device is rooted.
+		/// </summary>
+		bool IsDeviceRooted { get; }
+	}
+}

@@ -1,0 +1,16 @@
+namespace WorkfloPlus.Core.WebApi
+{
+	/// <summary>
+	/// Done is the success value. SyncAlreadyInProgress is reported when a sync is refused, not as
+	/// a network failure.
+	/// </summary>
+	public enum ApiResultStatus
+	{
+		Done,
+		NetworkError,
+		Timeout,
+		UnknownError,
+		SyncAlreadyInProgress,
+		Forbidden
+	}
+}

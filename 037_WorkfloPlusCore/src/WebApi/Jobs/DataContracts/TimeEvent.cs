@@ -1,0 +1,11 @@
+namespace WorkfloPlus.Core.WebApi.Jobs.DataContracts
+{
+	/// <summary>
+	/// Pause and resume markers recorded against steps.
+	/// </summary>
+	public enum TimeEvent
+	{
+		Paused,
+		Resumed
+	}
+}
