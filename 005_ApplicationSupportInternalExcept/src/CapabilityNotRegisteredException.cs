@@ -1,6 +1,6 @@
 using System;
 
-namespace Application.Support.InternalExceptions
+namespace Cyriro.Mobile.Application.Support.InternalExceptions
 {
     /// <summary>
     /// Reports a device capability that has no registration; it carries only a message.

@@ -3,7 +3,7 @@ using System.Net;
 using System.Net.Http;
 using Cyriro.Mobile.Models;
 
-namespace Application.Support.InternalExceptions
+namespace Cyriro.Mobile.Application.Support.InternalExceptions
 {
     public class InvalidStatusCodeException : Exception
     {

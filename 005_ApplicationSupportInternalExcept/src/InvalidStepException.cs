@@ -1,6 +1,6 @@
 using System;
 
-namespace Application.Support.InternalExceptions
+namespace Cyriro.Mobile.Application.Support.InternalExceptions
 {
     /// <summary>
     /// Reports an invalid workflow step, using the three standard Exception constructor shapes.

@@ -1,7 +1,7 @@
 using System;
 using Cyriro.Mobile.Models.Job;
 
-namespace Application.Support.InternalExceptions
+namespace Cyriro.Mobile.Application.Support.InternalExceptions
 {
     public class JobInstanceException : Exception
     {

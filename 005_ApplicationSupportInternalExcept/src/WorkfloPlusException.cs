@@ -1,6 +1,6 @@
 using System;
 
-namespace Application.Support.InternalExceptions
+namespace Cyriro.Mobile.Application.Support.InternalExceptions
 {
     /// <summary>
     /// General application error, with the same constructor set as Exception.

@@ -13,7 +13,8 @@ namespace Cyriro.Mobile.Application.Support.Logging
         Warn,
         Error,
         Fatal,
-        Off
+        Off,
+        ENABLED = All
     }
 
     public interface ILogger

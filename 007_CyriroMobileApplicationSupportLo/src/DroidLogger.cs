@@ -16,7 +16,7 @@ namespace Cyriro.Mobile.Application.Support.Logging.Droid
                 case LogLevel.Debug:
                     Log.WriteLine(LogPriority.Debug, AndroidLogMessageTag, message);
                     break;
-                case LogLevel.Warning:
+                case LogLevel.Warn:
                     Log.WriteLine(LogPriority.Warn, AndroidLogMessageTag, message);
                     break;
                 case LogLevel.Error:

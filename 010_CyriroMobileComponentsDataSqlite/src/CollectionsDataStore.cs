@@ -1,5 +1,4 @@
 using Cyriro.Mobile.Application.Support.Logging;
-using Cyriro.Mobile.Components.Data.Sqlite.Connection.Factory;
 using Cyriro.Mobile.Models.Dynamic;
 using Mono.Data.Sqlite;
 using SQLite;

@@ -1,5 +1,4 @@
 using Cyriro.Mobile.Application.Support.Logging;
-using Cyriro.Mobile.Components.Data.Sqlite.Connection.Factory;
 using SQLite;
 using System;
 using System.Collections.Generic;
@@ -330,7 +329,7 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Connection
         {
             try
             {
-                var result = _connection.Query<object>("SELECT * FROM sqlite_master WHERE type = 'table' AND name = ?", tableName);
+                var result = _connection.QueryScalars<string>("SELECT * FROM sqlite_master WHERE type = 'table' AND name = ?", tableName);
                 return result.Any();
             }
             catch (SQLiteException e)
@@ -358,7 +357,7 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Connection
             try
             {
                 var whereClause = whereArguments.Aggregate((current, next) => { return $"{current} AND {next}"; });
-                var result = _connection.Query<object>($"SELECT * FROM \"{tableName?.Replace("\"", "\"\"")}\" WHERE " + whereClause);
+                var result = _connection.QueryScalars<string>($"SELECT * FROM \"{tableName?.Replace("\"", "\"\"")}\" WHERE " + whereClause);
 
                 return result.Any();
             }

@@ -499,7 +499,7 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Connection
             {
                 // The name is bound as a parameter, so it is matched exactly and cannot change the
                 // query. Only tables are matched, not views or indexes.
-                var result = await this._connection.QueryAsync<object>("SELECT * FROM sqlite_master WHERE type = 'table' AND name = ?", tableName);
+                var result = await this._connection.QueryScalarsAsync<string>("SELECT * FROM sqlite_master WHERE type = 'table' AND name = ?", tableName);
                 return result.Any();
             }
             catch (SQLiteException sqliteEx)
@@ -546,7 +546,7 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Connection
                 // fragments go into the SQL unquoted; only the table name is escaped.
                 var criteria = whereArguments.Aggregate((current, next) => current + " AND " + next);
                 // Despite the name, this only checks whether any row matches.
-                var result = await this._connection.QueryAsync<object>("SELECT * FROM " + QuoteIdentifier(tableName) + " WHERE " + criteria);
+                var result = await this._connection.QueryScalarsAsync<string>("SELECT * FROM " + QuoteIdentifier(tableName) + " WHERE " + criteria);
                 return result.Any();
             }
             catch (SQLiteException sqliteEx)

@@ -9,8 +9,8 @@ namespace Cyriro.Mobile.Components.Downloader
         /// default.
         /// </summary>
         long QueueDownload(string url, string destinationPath = "");
-        bool RemoveDownloadsById(long[] downloadIds);
+        bool RemoveDownloadsById(params long[] downloadIds);
         void RemoveAllDownloadsFromQueue();
-        IEnumerable<DownloadResult> GetDownloadStateById(long[] downloadIds);
+        IEnumerable<DownloadResult> GetDownloadStateById(params long[] downloadIds);
     }
 }

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Application.Support.InternalExceptions;
+using Cyriro.Mobile.Application.Support.InternalExceptions;
 using Cyriro.Mobile.Application.Support.DataConversion;
 using Xamarin.Essentials;
 using Cyriro.Mobile.Application.Support.Error.Exception;

@@ -5,6 +5,7 @@ using System.IO.Compression;
 using System.Threading;
 using System.Threading.Tasks;
 using ICSharpCode.SharpZipLib.Zip;
+using MimeTypes;
 using Cyriro.Mobile.Application.Support.Logging;
 using Throw = Cyriro.Mobile.Application.Support.Error.Exception.Throw;
 
@@ -394,13 +395,13 @@ namespace Cyriro.Mobile.Components.StorageProvider
                 {
                     cancellationToken.ThrowIfCancellationRequested();
 
-                    // Entry names that end in "/" have the slash swapped for a backslash, so
-                    // Path.GetFileName returns an empty string where the backslash counts as a
-                    // separator. For example, "docs/" becomes "docs\" and gives "", which is
+                    // Entry names that end in "/" have the slash swapped for the platform's directory
+                    // separator, so Path.GetFileName returns an empty string. For example, "docs/"
+                    // gives "", which is
                     // rejected below. Only the last segment of each name is kept, so every entry
                     // is flattened into extractFolderPath. For example, "a/b.txt" is written to
                     // "b.txt".
-                    var directoryName = Path.GetFileName(zipEntry.Name.EndsWith("/") ? zipEntry.Name.Remove(zipEntry.Name.Length - 1, 1) + "\\" : zipEntry.Name) ?? string.Empty;
+                    var directoryName = Path.GetFileName(zipEntry.Name.EndsWith("/") ? zipEntry.Name.Remove(zipEntry.Name.Length - 1, 1) + Path.DirectorySeparatorChar : zipEntry.Name) ?? string.Empty;
 
                     if (string.IsNullOrEmpty(directoryName))
                     {

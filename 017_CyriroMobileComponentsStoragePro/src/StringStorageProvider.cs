@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Cyriro.Mobile.Application.Support.Logging;
+using MimeTypes;
 using Throw = Cyriro.Mobile.Application.Support.Error.Exception.Throw;
 
 namespace Cyriro.Mobile.Components.StorageProvider

@@ -188,9 +188,9 @@ namespace Cyriro.Mobile.Externals.ProcedureProProxy.Steps
         /// must not be null. Add would throw on a repeated timestamp, but the source is already
         /// keyed by DateTime, so keys stay unique.
         /// </summary>
-        private static Dictionary<DateTime, TimeEvent> ConvertTimeEventToProcedurePro(IDictionary<DateTime, Models.TimeEvent.TimeEventStatus> timeEvents)
+        private static Dictionary<System.DateTime, TimeEvent> ConvertTimeEventToProcedurePro(IDictionary<System.DateTime, Models.TimeEvent.TimeEventStatus> timeEvents)
         {
-            var dictionary = new Dictionary<DateTime, TimeEvent>();
+            var dictionary = new Dictionary<System.DateTime, TimeEvent>();
             foreach (var convertedTimeEvent in from timeEvent in timeEvents 
                 let tStatus = timeEvent.Value.Equals(Models.TimeEvent.TimeEventStatus.BeganStep) ? TimeEvent.TimerStarted : TimeEvent.TimerStopped 
                 select (timeEvent, tStatus))

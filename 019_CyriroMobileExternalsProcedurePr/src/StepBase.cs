@@ -8,6 +8,7 @@ namespace Cyriro.Mobile.Externals.ProcedureProProxy.Steps
     using Cyriro.TextRenderer;
     using Cyriro.TextRenderer.Data;
     using Cyriro.TextRenderer.Models;
+    using BaseStep = BrineRa.MaintenancePro.ProcedureEditor.Data.BaseStep;
 
     /// <summary>
     /// Common base for app steps. It takes the title, the rendered description, the note, the

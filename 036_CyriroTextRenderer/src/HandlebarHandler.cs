@@ -67,6 +67,7 @@ namespace Cyriro.TextRenderer
         {
             RegisterHandlebarHelper("getDateTime", (writer, context, arguments) =>
             {
+                var dateArgument = arguments.Any() ? arguments[0] : null; // Arguments is read-only in Handlebars.Net 2
                 if (!arguments.Any())
                 {
                     writer.Write("ERROR: Invalid Date Object");
@@ -76,7 +77,7 @@ namespace Cyriro.TextRenderer
                 {
                     try
                     {
-                        arguments[0] = DateTime.Parse((string)arguments[0]);
+                        dateArgument = DateTime.Parse((string)arguments[0]);
                     }
                     catch
                     {
@@ -85,7 +86,7 @@ namespace Cyriro.TextRenderer
                     }
                 }
 
-                var dateTime = (DateTime)arguments[0];
+                var dateTime = (DateTime)dateArgument;
 
                 if (arguments.Length == 2)
                 {
@@ -264,7 +265,7 @@ namespace Cyriro.TextRenderer
 
             RegisterHandlebarBlockHelper("getStepByStepTag", (writer, options, context, arguments) =>
             {
-                if (context == null || !(context is HandlebarJobModel))
+                if (context.Value == null || !(context.Value is HandlebarJobModel))
                 {
                     writer.Write("ERROR: Context must be of type HandlebarJobModel.");
                 }
@@ -282,7 +283,7 @@ namespace Cyriro.TextRenderer
                     }
                     else
                     {
-                        var ctx = (HandlebarJobModel)context;
+                        var ctx = (HandlebarJobModel)context.Value;
 
                         var step = ctx.CompletedSteps.SingleOrDefault(s => StepContainsTag(s.Value?.SingleStep, tag));
 
@@ -319,7 +320,7 @@ namespace Cyriro.TextRenderer
 
                     foreach (var step in (Dictionary<string, HandlebarStepModel>)arguments[0])
                     {
-                        var actualStep = step.Value.SingleStep == null ? step.Value.ReportStep : step.Value.SingleStep;
+                        var actualStep = step.Value.SingleStep == null ? (BaseStep)step.Value.ReportStep : step.Value.SingleStep;
 
                         if (!string.IsNullOrEmpty(actualStep.Note))
                         {

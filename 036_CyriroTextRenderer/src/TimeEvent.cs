@@ -6,6 +6,8 @@ namespace Cyriro.TextRenderer
     public enum TimeEvent
     {
         Paused,
-        Resumed
+        Resumed,
+        TimerStarted,
+        TimerStopped
     }
 } 

@@ -8,6 +8,10 @@ namespace Cyriro.Mobile.Application.Support.Messenger.Messages
         InProgress,
         Finished,
         Failed,
-        Cancelled
+        Cancelled,
+        Downloading,
+        Completed,
+        Error,
+        HasError
     }
 }

@@ -7,5 +7,7 @@ namespace Cyriro.Mobile.Application.Support.Messenger.Messages
     {
         UserDataStarted,
         UserDataFinished,
+        SyncStarted,
+        SyncComplete
     }
 }

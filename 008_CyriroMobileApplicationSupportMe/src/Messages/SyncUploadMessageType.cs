@@ -9,6 +9,13 @@ namespace Cyriro.Mobile.Application.Support.Messenger.Messages
         JobInstanceSyncTaskFinished,
         ResourceUploadSyncTaskStarted,
         ResourceUploadSyncTaskFinished,
-        AllSyncTasksFinished
+        AllSyncTasksFinished,
+        Start,
+        Started,
+        Stop,
+        Finish,
+        Finished,
+        Completed,
+        SyncSucceeded
     }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Application.Support.InternalExceptions;
+using Cyriro.Mobile.Application.Support.InternalExceptions;
 using Cyriro.Mobile.Application.Support.Analytics;
 using Cyriro.Mobile.Application.Support.Logging;
 using Cyriro.Mobile.Application.Support.Messenger;

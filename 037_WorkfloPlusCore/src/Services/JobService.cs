@@ -100,9 +100,8 @@ namespace WorkfloPlus.Core.Services
         /// <returns>The absolute file path of a job instance version folder name</returns>
         public string GetWorkflowFilePath(string folderName)
         {
-            // createPath is true, so asking for the path also creates the folder when it does not
-            // exist.
-            return _streamStorageProvider.GetPath(createPath: true, folderName);
+            // Workflow files are kept in external storage, where WorkflowFileStreamProcessing writes them.
+            return _streamStorageProvider.GetPath(externalStorage: true, folderName);
         }
 
         /// <summary>

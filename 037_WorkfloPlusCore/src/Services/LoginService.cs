@@ -6,7 +6,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
-using Application.Support.InternalExceptions;
+using Cyriro.Mobile.Application.Support.InternalExceptions;
 using Cyriro.Mobile.Application.Support.Configuration.AppConfig;
 using Cyriro.Mobile.Application.Support.Error;
 using Cyriro.Mobile.Application.Support.Logging;

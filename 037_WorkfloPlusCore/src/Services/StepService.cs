@@ -51,7 +51,7 @@ namespace WorkfloPlus.Core.Services
             var step = await GetStep(jobInstanceStepId);
             if (step == null)
             {
-                throw new Application.Support.InternalExceptions.InvalidStepException("JobInstanceStep not found in the database");
+                throw new Cyriro.Mobile.Application.Support.InternalExceptions.InvalidStepException("JobInstanceStep not found in the database");
             }
 
             var jobInstanceStepsForwardToUpdate = await _jobInstanceStepRepository.GetJobInstanceStepsToCancelAsync(step);
@@ -79,7 +79,7 @@ namespace WorkfloPlus.Core.Services
             var step = await GetStep(jobInstanceStepId);
             if (step == null)
             {
-                throw new Application.Support.InternalExceptions.InvalidStepException("JobInstanceStep not found in the database");
+                throw new Cyriro.Mobile.Application.Support.InternalExceptions.InvalidStepException("JobInstanceStep not found in the database");
             }
 
             var nowdate = _dateTimeProvider.GetCurrentDateTime();
@@ -148,7 +148,7 @@ namespace WorkfloPlus.Core.Services
                 var previousStep = await GetStep(prevjobInstanceStepId);
                 if (previousStep == null)
                 {
-                    throw new Application.Support.InternalExceptions.InvalidStepException("PreviousJobInstanceStep not found in the database");
+                    throw new Cyriro.Mobile.Application.Support.InternalExceptions.InvalidStepException("PreviousJobInstanceStep not found in the database");
                 }
             }
 
@@ -199,7 +199,7 @@ namespace WorkfloPlus.Core.Services
             var step = await GetStep(jobInstanceStepId);
             if (step == null)
             {
-                throw new Application.Support.InternalExceptions.InvalidStepException("JobInstanceStep not found in the database");
+                throw new Cyriro.Mobile.Application.Support.InternalExceptions.InvalidStepException("JobInstanceStep not found in the database");
             }
 
             _locationProvider.StartLocationUpdates();
@@ -220,7 +220,7 @@ namespace WorkfloPlus.Core.Services
             var step = await GetStep(jobInstanceStepId);
             if (step == null)
             {
-                throw new Application.Support.InternalExceptions.InvalidStepException("JobInstanceStep not found in the database");
+                throw new Cyriro.Mobile.Application.Support.InternalExceptions.InvalidStepException("JobInstanceStep not found in the database");
             }
 
             _locationProvider.StopLocationUpdates();
@@ -245,7 +245,7 @@ namespace WorkfloPlus.Core.Services
             var jobInstanceStepModel = await GetStep(jobInstanceStepId);
             if (jobInstanceStepModel == null)
             {
-                throw new Application.Support.InternalExceptions.InvalidStepException("JobInstanceStep not found in the database");
+                throw new Cyriro.Mobile.Application.Support.InternalExceptions.InvalidStepException("JobInstanceStep not found in the database");
             }
 
             DateTime now = _dateTimeProvider.GetCurrentDateTime();
@@ -280,7 +280,7 @@ namespace WorkfloPlus.Core.Services
             {
                 if (!step.PreviousJobInstanceStepId.HasValue)
                 {
-                    throw new Application.Support.InternalExceptions.InvalidStepException("PreviousJobInstanceStepId is null");
+                    throw new Cyriro.Mobile.Application.Support.InternalExceptions.InvalidStepException("PreviousJobInstanceStepId is null");
                 }
 
                 prevStep = await GetStep(step.PreviousJobInstanceStepId.Value);

@@ -379,7 +379,7 @@ namespace WorkfloPlus.Core.ViewModels
                         handleTeamNameEntryResponse = HandleTeamNameEntryResponse.Cancelled;
                     }
                 }
-                catch (Application.Support.InternalExceptions.WorkfloPlusException)
+                catch (Cyriro.Mobile.Application.Support.InternalExceptions.WorkfloPlusException)
                 {
                     if (Uri.IsWellFormedUriString(teamName, UriKind.Absolute))
                     {

@@ -3,7 +3,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using Application.Support.InternalExceptions;
+using Cyriro.Mobile.Application.Support.InternalExceptions;
 using Cyriro.Mobile.Application.Support.DateTimeProvider;
 using Cyriro.Mobile.Application.Support.Extensions.SecurityToken;
 using Cyriro.Mobile.Application.Support.Logging;

@@ -5,7 +5,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
-using Application.Support.InternalExceptions;
+using Cyriro.Mobile.Application.Support.InternalExceptions;
 using Cyriro.Mobile.Application.Support.Logging;
 using Cyriro.Mobile.Application.Support.Messenger;
 using Cyriro.Mobile.Application.Support.Messenger.Messages;

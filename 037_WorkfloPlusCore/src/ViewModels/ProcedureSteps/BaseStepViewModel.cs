@@ -6,7 +6,7 @@ using System.Dynamic;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
-using Application.Support.InternalExceptions;
+using Cyriro.Mobile.Application.Support.InternalExceptions;
 using Cyriro.Mobile.Externals.ProcedureProProxy.Steps;
 using Cyriro.Mobile.Models.Approval;
 using Cyriro.Mobile.Models.Steps;

@@ -1,4 +1,4 @@
-using Application.Support.InternalExceptions;
+using Cyriro.Mobile.Application.Support.InternalExceptions;
 using Cyriro.Mobile.Application.Support.Logging;
 using Cyriro.Mobile.Components.Http.Connection;
 using Cyriro.Mobile.Services.Support.Http.Model;

@@ -8,7 +8,7 @@ namespace WorkfloPlus.Core.WebApi.WorkflowFiles
     using Cyriro.Mobile.Application.Support.Error;
     using Cyriro.Mobile.Application.Support.Logging;
     using Cyriro.Mobile.Services.Support.Http.Parser;
-    using WorkfloPlus.Core.Application.Support.InternalExceptions;
+    using Cyriro.Mobile.Application.Support.InternalExceptions;
 
     /// <summary>
     /// Saves a workflow file download to the device and reports its outcome through download

@@ -1,7 +1,7 @@
 namespace WorkfloPlus.Core.WebApi.WorkflowFiles
 {
     using System;
-    using WorkfloPlus.Core.Application.Support.InternalExceptions;
+    using Cyriro.Mobile.Application.Support.InternalExceptions;
     using Cyriro.Mobile.Application.Support.Error;
     using Cyriro.Mobile.Application.Support.Messenger;
     using Cyriro.Mobile.Application.Support.Messenger.Messages;

@@ -1,4 +1,4 @@
-using Application.Support.InternalExceptions;
+using Cyriro.Mobile.Application.Support.InternalExceptions;
 using Cyriro.Mobile.Externals.ProcedureProProxy.Steps;
 using Cyriro.Mobile.Externals.ProcedureProProxy.Steps.TextInput;
 using Cyriro.TextRenderer.Data;

@@ -1,4 +1,4 @@
-using Application.Support.InternalExceptions;
+using Cyriro.Mobile.Application.Support.InternalExceptions;
 using Cyriro.Mobile.Models.Job;
 
 namespace WorkfloPlus.Core.WebApi.Jobs.DataContracts.Builders

@@ -1,0 +1,9 @@
+namespace Cyriro.Mobile.Externals.ProcedureProProxy.Steps.Video
+{
+    /// <summary>
+    /// Video capture step.
+    /// </summary>
+    public interface IVideoInputStep : IStepBase
+    {
+    }
+}

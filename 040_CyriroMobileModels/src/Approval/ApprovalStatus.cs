@@ -1,0 +1,10 @@
+namespace Cyriro.Mobile.Models.Approval
+{
+    public enum ApprovalStatus
+    {
+        Pending,
+        OnHold,
+        Rejected,
+        NotRequired
+    }
+}

@@ -1,0 +1,7 @@
+namespace Cyriro.Mobile.Models.Authentication
+{
+    public class GoogleOptions
+    {
+        public string HostedDomain { get; set; }
+    }
+}

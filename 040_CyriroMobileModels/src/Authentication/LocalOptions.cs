@@ -1,0 +1,6 @@
+namespace Cyriro.Mobile.Models.Authentication
+{
+    public class LocalOptions
+    {
+    }
+}

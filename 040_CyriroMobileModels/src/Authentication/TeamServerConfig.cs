@@ -1,0 +1,7 @@
+namespace Cyriro.Mobile.Models.Authentication
+{
+    public class TeamServerConfig
+    {
+        public string AuthenticationServerBaseUrl { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Cyriro.Mobile.Models.Download
+{
+    public enum DownloadTaskType
+    {
+        Job,
+        Collection
+    }
+}

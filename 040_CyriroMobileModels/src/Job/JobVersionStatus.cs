@@ -1,0 +1,7 @@
+namespace Cyriro.Mobile.Models.Job
+{
+    public enum JobVersionStatus
+    {
+        NotAvailable
+    }
+}

@@ -1,0 +1,10 @@
+namespace Cyriro.Mobile.Models.Resource
+{
+    public enum ResourceStatus
+    {
+        Captured,
+        DownloadRequired,
+        AvailableInDevice,
+        NotInDevice
+    }
+}

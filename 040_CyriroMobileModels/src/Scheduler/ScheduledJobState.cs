@@ -1,0 +1,13 @@
+namespace Cyriro.Mobile.Models.Scheduler
+{
+    public enum ScheduledJobState
+    {
+        New,
+        Pending,
+        Scheduled,
+        ViewedFirst,
+        Active,
+        ActiveCompletion,
+        Abandon
+    }
+}

@@ -1,0 +1,12 @@
+namespace Cyriro.Mobile.Models.Sync
+{
+    public enum SyncTaskType
+    {
+        JobInstanceSyncTask,
+        ResourceUploadSyncTask,
+        PutDataRequest,
+        DrPutDataRequest,
+        ScheduledJob,
+        ScheduledJobTask
+    }
+}

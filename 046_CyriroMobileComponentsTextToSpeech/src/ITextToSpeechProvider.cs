@@ -1,0 +1,9 @@
+namespace Cyriro.Mobile.Components.TextToSpeech
+{
+    public interface ITextToSpeechProvider
+    {
+        void Speak(string text, bool addToQueue);
+
+        void Stop();
+    }
+}
