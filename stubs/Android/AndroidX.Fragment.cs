@@ -1,0 +1,390 @@
+// Stand-in for AndroidX.Fragment.App (Xamarin.AndroidX.Fragment) and AndroidX.Lifecycle: fragments
+// follow their host's lifecycle (OnAttach, OnCreate, OnCreateView, OnViewCreated, OnStart, OnResume
+// and back down); transactions run on the main queue (CommitNow at once) and put the fragment's
+// view into its container; <fragment> elements of a layout are created while it is inflated.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.App;
+using Android.Content;
+using Android.Content.PM;
+using Android.Content.Res;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+
+namespace AndroidX.Fragment.App
+{
+    internal enum FragmentState { Initialized = 0, Created = 1, ViewCreated = 2, Started = 3, Resumed = 4 }
+
+    public class Fragment : Java.Lang.Object
+    {
+        internal FragmentState State;
+        internal FragmentManager Manager;
+        internal int ContainerId;
+        internal int FragmentId;
+        internal bool Hidden;
+        private FragmentManager _children;
+
+        public Fragment() { }
+
+        public FragmentActivity Activity => Manager?.Activity as FragmentActivity;
+        public Context Context => Manager?.Activity;
+        public Resources Resources => Resources.Instance;
+        public View View { get; private set; }
+        public Bundle Arguments { get; set; }
+        public string Tag { get; internal set; }
+        public int Id => FragmentId != 0 ? FragmentId : ContainerId;
+        public bool RetainInstance { get; set; }
+        public bool IsAdded => Manager != null && !IsRemoving;
+        public bool IsRemoving { get; internal set; }
+        public bool IsHidden => Hidden;
+        public bool IsVisible => IsAdded && !Hidden && View != null && View.Parent != null && View.IsShown;
+        public bool IsResumed => State == FragmentState.Resumed;
+        public Fragment ParentFragment => Manager?.Parent;
+        public FragmentManager ParentFragmentManager => Manager;
+        public FragmentManager FragmentManager => Manager;
+        public FragmentManager ChildFragmentManager => _children ??= new FragmentManager(Manager?.Activity, this);
+        internal FragmentManager ChildrenOrNull => _children;
+
+        public FragmentActivity RequireActivity() => Activity ?? throw new InvalidOperationException($"Fragment {GetType().Name} not attached to an activity.");
+        public Context RequireContext() => RequireActivity();
+
+        public virtual void OnAttach(Context context) { }
+        public virtual void OnCreate(Bundle savedInstanceState) { }
+        public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
+        public virtual void OnViewCreated(View view, Bundle savedInstanceState) { }
+        public virtual void OnActivityCreated(Bundle savedInstanceState) { }
+        public virtual void OnStart() { }
+        public virtual void OnResume() { }
+        public virtual void OnPause() { }
+        public virtual void OnStop() { }
+        public virtual void OnDestroyView() { }
+        public virtual void OnDestroy() { }
+        public virtual void OnDetach() { }
+        public virtual void OnHiddenChanged(bool hidden) { }
+        public virtual void OnActivityResult(int requestCode, int resultCode, Intent data) { }
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults) { }
+
+        public void StartActivity(Intent intent) => Device.StartActivity(Activity, intent, -1, this);
+        public void StartActivityForResult(Intent intent, int requestCode) => Device.StartActivity(Activity, intent, requestCode, this);
+        public void RequestPermissions(string[] permissions, int requestCode) => Device.GrantPermissions(Activity, this, permissions, requestCode);
+
+        /// <summary>Moves this fragment (then its children) up or down to the target state.</summary>
+        internal void MoveTo(FragmentState target, ViewGroup container)
+        {
+            while (State < target)
+            {
+                switch (State)
+                {
+                    case FragmentState.Initialized:
+                        OnAttach(Manager.Activity);
+                        OnCreate(null);
+                        State = FragmentState.Created;
+                        break;
+                    case FragmentState.Created:
+                        var inflater = new LayoutInflater(Manager.Activity) { FragmentManager = ChildFragmentManager };
+                        var view = OnCreateView(inflater, container, null);
+                        View = view;
+                        if (view != null)
+                        {
+                            Device.FragmentViews.Add(view, this);
+                            if (container != null && view.Parent == null) container.AddView(view);
+                            if (Hidden) view.Visibility = ViewStates.Gone;
+                            OnViewCreated(view, null);
+                        }
+                        OnActivityCreated(null);
+                        State = FragmentState.ViewCreated;
+                        break;
+                    case FragmentState.ViewCreated:
+                        OnStart();
+                        State = FragmentState.Started;
+                        break;
+                    case FragmentState.Started:
+                        OnResume();
+                        State = FragmentState.Resumed;
+                        break;
+                }
+                _children?.Sync();
+            }
+            while (State > target)
+            {
+                _children?.Sync(target);
+                switch (State)
+                {
+                    case FragmentState.Resumed:
+                        OnPause();
+                        State = FragmentState.Started;
+                        break;
+                    case FragmentState.Started:
+                        OnStop();
+                        State = FragmentState.ViewCreated;
+                        break;
+                    case FragmentState.ViewCreated:
+                        OnDestroyView();
+                        if (View != null)
+                        {
+                            View.Parent?.RemoveView(View);
+                            Device.FragmentViews.Remove(View);
+                        }
+                        View = null;
+                        State = FragmentState.Created;
+                        break;
+                    case FragmentState.Created:
+                        OnDestroy();
+                        OnDetach();
+                        State = FragmentState.Initialized;
+                        break;
+                }
+            }
+        }
+    }
+
+    public class DialogFragment : Fragment
+    {
+        public Dialog Dialog { get; private set; }
+        public bool Cancelable { get; set; } = true;
+
+        public virtual Dialog OnCreateDialog(Bundle savedInstanceState) => new Dialog(Activity);
+
+        public void Show(FragmentManager manager, string tag) => manager.BeginTransaction().Add(this, tag).Commit();
+
+        public void Dismiss()
+        {
+            Dialog?.Dismiss();
+            if (IsAdded) Manager.BeginTransaction().Remove(this).CommitAllowingStateLoss();
+        }
+
+        public override void OnStart()
+        {
+            base.OnStart();
+            if (Dialog == null)
+            {
+                Dialog = OnCreateDialog(null);
+                if (View != null) Dialog.SetContentView(View);
+                Dialog.SetCancelable(Cancelable);
+                Dialog.DismissEvent += (s, e) => { if (IsAdded && !IsRemoving) Manager.BeginTransaction().Remove(this).CommitAllowingStateLoss(); };
+            }
+            Dialog.Show();
+        }
+
+        public override void OnDestroyView()
+        {
+            base.OnDestroyView();
+            Dialog?.Dismiss();
+        }
+    }
+
+    public class FragmentActivity : Activity
+    {
+        public FragmentManager SupportFragmentManager => Fragments ??= new FragmentManager(this, null);
+
+        public override void OnBackPressed()
+        {
+            if (Fragments != null && Fragments.PopBackStackImmediate()) return;
+            base.OnBackPressed();
+        }
+
+        public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
+        {
+            base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
+        }
+    }
+
+    public class FragmentManager : Java.Lang.Object
+    {
+        internal readonly Activity Activity;
+        internal readonly Fragment Parent;
+        internal readonly List<Fragment> Added = new List<Fragment>();
+        private readonly Stack<List<Op>> _backStack = new Stack<List<Op>>();
+
+        internal FragmentManager(Activity activity, Fragment parent) { Activity = activity; Parent = parent; }
+
+        internal sealed class Op
+        {
+            public string Kind;
+            public Fragment Fragment;
+            public int Container;
+            public List<Fragment> Replaced = new List<Fragment>();
+        }
+
+        public IList<Fragment> Fragments => Added.ToList();
+        public int BackStackEntryCount => _backStack.Count;
+
+        public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
+        public Fragment FindFragmentById(int id) => Added.LastOrDefault(f => f.FragmentId == id) ?? Added.LastOrDefault(f => f.ContainerId == id);
+        public Fragment FindFragmentByTag(string tag) => Added.LastOrDefault(f => f.Tag == tag);
+        public bool ExecutePendingTransactions() { MainLoop.Drain(0); return true; }
+
+        public void PopBackStack() => MainLoop.Post(() => PopBackStackImmediate());
+
+        public bool PopBackStackImmediate()
+        {
+            if (_backStack.Count == 0) return false;
+            foreach (var op in Enumerable.Reverse(_backStack.Pop()))
+            {
+                if (op.Kind == "add") Remove(op.Fragment);
+                else if (op.Kind == "remove") Add(op.Fragment, op.Container, op.Fragment.Tag);
+                if (op.Kind == "add") foreach (var r in op.Replaced) Add(r, op.Container, r.Tag);
+            }
+            return true;
+        }
+
+        /// <summary>The state the host allows its fragments to reach.</summary>
+        internal FragmentState HostState
+        {
+            get
+            {
+                if (Parent != null) return Parent.IsRemoving ? FragmentState.Initialized : Parent.State;
+                switch (Activity?.State)
+                {
+                    case ActivityState.Created: return FragmentState.ViewCreated;
+                    case ActivityState.Started: return FragmentState.Started;
+                    case ActivityState.Resumed: return FragmentState.Resumed;
+                    default: return FragmentState.Initialized;
+                }
+            }
+        }
+
+        internal void Sync() => Sync(HostState);
+
+        internal void Sync(FragmentState target)
+        {
+            foreach (var f in Added.ToList())
+            {
+                f.MoveTo(target, Container(f.ContainerId));
+                if (f.View != null && f.View.Parent == null && Container(f.ContainerId) is ViewGroup late) late.AddView(f.View);
+            }
+        }
+
+        internal ViewGroup Container(int id)
+        {
+            if (id == 0) return null;
+            var root = Parent != null ? Parent.View : Activity?.Content;
+            return root?.FindViewById(id) as ViewGroup;
+        }
+
+        internal void Add(Fragment f, int containerId, string tag)
+        {
+            f.Manager = this;
+            f.ContainerId = containerId;
+            f.Tag = tag ?? f.Tag;
+            f.IsRemoving = false;
+            if (!Added.Contains(f)) Added.Add(f);
+            f.MoveTo(HostState, Container(containerId));
+            Device.RequestLayout();
+        }
+
+        /// <summary>A &lt;fragment&gt; element of a layout being inflated: created with its view at once.</summary>
+        internal View AddFromLayout(Fragment f, int id, string tag, ViewGroup parent)
+        {
+            f.Manager = this;
+            f.FragmentId = id;
+            f.Tag = tag;
+            Added.Add(f);
+            var target = HostState < FragmentState.ViewCreated ? FragmentState.ViewCreated : HostState;
+            f.MoveTo(target, null);
+            return f.View;
+        }
+
+        internal void Remove(Fragment f)
+        {
+            f.IsRemoving = true;
+            f.MoveTo(FragmentState.Initialized, null);
+            Added.Remove(f);
+            f.Manager = null;
+            Device.RequestLayout();
+        }
+
+        internal void Execute(List<Op> ops, bool addToBackStack)
+        {
+            foreach (var op in ops)
+            {
+                switch (op.Kind)
+                {
+                    case "replace":
+                        foreach (var old in Added.Where(x => x.ContainerId == op.Container && x != op.Fragment).ToList())
+                        {
+                            op.Replaced.Add(old);
+                            Remove(old);
+                        }
+                        op.Kind = "add";
+                        Add(op.Fragment, op.Container, op.Fragment.Tag);
+                        break;
+                    case "add":
+                        Add(op.Fragment, op.Container, op.Fragment.Tag);
+                        break;
+                    case "remove":
+                        op.Container = op.Fragment.ContainerId;
+                        if (Added.Contains(op.Fragment)) Remove(op.Fragment);
+                        break;
+                    case "hide":
+                    case "show":
+                        op.Fragment.Hidden = op.Kind == "hide";
+                        if (op.Fragment.View != null) op.Fragment.View.Visibility = op.Fragment.Hidden ? ViewStates.Gone : ViewStates.Visible;
+                        op.Fragment.OnHiddenChanged(op.Fragment.Hidden);
+                        break;
+                }
+            }
+            if (addToBackStack) _backStack.Push(ops);
+        }
+    }
+
+    public class FragmentTransaction : Java.Lang.Object
+    {
+        private readonly FragmentManager _manager;
+        private readonly List<FragmentManager.Op> _ops = new List<FragmentManager.Op>();
+        private bool _backStack;
+
+        internal FragmentTransaction(FragmentManager manager) { _manager = manager; }
+
+        private FragmentTransaction Op(string kind, Fragment f, int container = 0, string tag = null)
+        {
+            if (tag != null) f.Tag = tag;
+            _ops.Add(new FragmentManager.Op { Kind = kind, Fragment = f, Container = container });
+            return this;
+        }
+
+        public FragmentTransaction Add(int containerViewId, Fragment fragment) => Op("add", fragment, containerViewId);
+        public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) => Op("add", fragment, containerViewId, tag);
+        public FragmentTransaction Add(Fragment fragment, string tag) => Op("add", fragment, 0, tag);
+        public FragmentTransaction Replace(int containerViewId, Fragment fragment) => Op("replace", fragment, containerViewId);
+        public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag) => Op("replace", fragment, containerViewId, tag);
+        public FragmentTransaction Remove(Fragment fragment) => Op("remove", fragment);
+        public FragmentTransaction Hide(Fragment fragment) => Op("hide", fragment);
+        public FragmentTransaction Show(Fragment fragment) => Op("show", fragment);
+        public FragmentTransaction AddToBackStack(string name) { _backStack = true; return this; }
+        public FragmentTransaction SetCustomAnimations(int enter, int exit) => this;
+
+        public int Commit() { MainLoop.Post(() => _manager.Execute(_ops, _backStack)); return 0; }
+        public int CommitAllowingStateLoss() => Commit();
+        public void CommitNow() => MainLoop.Run(() => _manager.Execute(_ops, _backStack));
+        public void CommitNowAllowingStateLoss() => CommitNow();
+    }
+}
+
+namespace AndroidX.Lifecycle
+{
+    public class ViewModel : Java.Lang.Object
+    {
+        protected virtual void OnCleared() { }
+    }
+
+    /// <summary>One instance per owner and class, made with the class's parameterless constructor.</summary>
+    public class ViewModelProvider : Java.Lang.Object
+    {
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<object, Dictionary<Type, Java.Lang.Object>> Stores =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<object, Dictionary<Type, Java.Lang.Object>>();
+        private readonly Dictionary<Type, Java.Lang.Object> _store;
+
+        public ViewModelProvider(AndroidX.Fragment.App.FragmentActivity owner) { _store = Stores.GetOrCreateValue(owner); }
+        public ViewModelProvider(AndroidX.Fragment.App.Fragment owner) { _store = Stores.GetOrCreateValue(owner); }
+
+        public Java.Lang.Object Get(Java.Lang.Class modelClass)
+        {
+            if (!_store.TryGetValue(modelClass.Type, out var vm))
+                _store[modelClass.Type] = vm = (Java.Lang.Object)Activator.CreateInstance(modelClass.Type);
+            return vm;
+        }
+    }
+}

@@ -1,0 +1,136 @@
+// Stand-in for the Android-only third-party libraries: ZXing.Net.Mobile's MobileBarcodeScanner
+// (reads the next `scan TEXT` of the host), Supercharge and Facebook shimmer layouts (plain frames),
+// Plugin.BreachDetector (the device is not rooted), Auth0.OidcClient (the id token comes from the
+// server stand-in, Platform/SignIn.cs) and MSAL's Android-only AuthenticationContinuationHelper.
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.Runtime;
+using Android.Util;
+
+namespace ZXing.Mobile
+{
+    public class MobileBarcodeScanner
+    {
+        public MobileBarcodeScanner() { }
+
+        public static void Initialize(Android.App.Application app) { }
+
+        /// <summary>Opens the scanner screen; the host's `scan TEXT` reads a code, `back` cancels (null).</summary>
+        public Task<ZXing.Result> Scan()
+        {
+            var done = new TaskCompletionSource<ZXing.Result>(TaskCreationOptions.RunContinuationsAsynchronously);
+            Device.OpenScanner("barcode scanner (ZXing)", text =>
+                done.TrySetResult(text == null ? null : new ZXing.Result(text, null, null, ZXing.BarcodeFormat.QR_CODE)));
+            return done.Task;
+        }
+    }
+}
+
+namespace Supercharge
+{
+    public class ShimmerLayout : Android.Widget.FrameLayout
+    {
+        public ShimmerLayout(Context context) : base(context) { }
+        public ShimmerLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public void StartShimmerAnimation() { }
+        public void StopShimmerAnimation() { }
+    }
+}
+
+namespace Facebook.Shimmer
+{
+    public class ShimmerLayout : Android.Widget.FrameLayout
+    {
+        public ShimmerLayout(Context context) : base(context) { }
+        public ShimmerLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+}
+
+namespace Plugin.BreachDetector
+{
+    public interface IBreachDetector
+    {
+        bool? IsRooted();
+        bool? IsRunningOnVirtualDevice();
+        bool? IsInDebugMode();
+        bool? InstalledFromStore();
+    }
+
+    /// <summary>The stand-in device: not rooted, not virtual, not debugging, installed from the store.</summary>
+    public static class CrossBreachDetector
+    {
+        public static IBreachDetector Current { get; } = new Detector();
+
+        private sealed class Detector : IBreachDetector
+        {
+            public bool? IsRooted() => false;
+            public bool? IsRunningOnVirtualDevice() => false;
+            public bool? IsInDebugMode() => false;
+            public bool? InstalledFromStore() => true;
+        }
+    }
+}
+
+namespace Auth0.OidcClient
+{
+    using IdentityModel.OidcClient;
+
+    public class Auth0ClientOptions
+    {
+        public string Domain { get; set; }
+        public string ClientId { get; set; }
+        public string RedirectUri { get; set; }
+        public string PostLogoutRedirectUri { get; set; }
+        public string Scope { get; set; } = "openid profile email";
+        public bool EnableTelemetry { get; set; } = true;
+    }
+
+    public interface IAuth0Client
+    {
+        Task<LoginResult> LoginAsync(object extraParameters = null, CancellationToken cancellationToken = default);
+    }
+
+    /// <summary>No browser: LoginAsync gets an id token for the Auth0 provider from the server stand-in.</summary>
+    public class Auth0Client : IAuth0Client
+    {
+        private readonly Auth0ClientOptions _options;
+
+        public Auth0Client(Auth0ClientOptions options) { _options = options; }
+
+        public async Task<LoginResult> LoginAsync(object extraParameters = null, CancellationToken cancellationToken = default)
+        {
+            try
+            {
+                var extras = extraParameters as IDictionary<string, string> ?? new Dictionary<string, string>();
+                var (token, _) = await SignInStandIn.IdTokenAsync("auth0", _options.ClientId, extras, cancellationToken).ConfigureAwait(false);
+                var result = new LoginResult();
+                typeof(LoginResult).GetProperty(nameof(LoginResult.IdentityToken)).SetValue(result, token);
+                return result;
+            }
+            catch (Exception e)
+            {
+                return new LoginResult(e.Message);
+            }
+        }
+    }
+
+    public sealed class ActivityMediator
+    {
+        public static ActivityMediator Instance { get; } = new ActivityMediator();
+
+        /// <summary>The browser's redirect; nothing waits for it here.</summary>
+        public void Send(string response) { }
+    }
+}
+
+namespace Microsoft.Identity.Client
+{
+    /// <summary>MSAL's Android-only hook for the browser activity's result; nothing to continue here.</summary>
+    public static class AuthenticationContinuationHelper
+    {
+        public static void SetAuthenticationContinuationEventArgs(int requestCode, Android.App.Result resultCode, Intent data) { }
+    }
+}
