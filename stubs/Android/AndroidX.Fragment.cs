@@ -47,6 +47,8 @@ namespace AndroidX.Fragment.App
         public FragmentManager ChildFragmentManager => _children ??= new FragmentManager(Manager?.Activity, this);
         internal FragmentManager ChildrenOrNull => _children;
 
+        public LayoutInflater LayoutInflater => new LayoutInflater(Manager?.Activity) { FragmentManager = ChildFragmentManager };
+
         public FragmentActivity RequireActivity() => Activity ?? throw new InvalidOperationException($"Fragment {GetType().Name} not attached to an activity.");
         public Context RequireContext() => RequireActivity();
 
