@@ -214,7 +214,7 @@ namespace AndroidX.Fragment.App
         public int BackStackEntryCount => _backStack.Count;
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
-        public Fragment FindFragmentById(int id) => Added.LastOrDefault(f => f.FragmentId == id) ?? Added.LastOrDefault(f => f.ContainerId == id);
+        public Fragment FindFragmentById(int id) => Added.LastOrDefault(f => ResTable.SameId(f.FragmentId, id)) ?? Added.LastOrDefault(f => ResTable.SameId(f.ContainerId, id));
         public Fragment FindFragmentByTag(string tag) => Added.LastOrDefault(f => f.Tag == tag);
         public bool ExecutePendingTransactions() { MainLoop.Drain(0); return true; }
 

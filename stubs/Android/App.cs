@@ -217,6 +217,7 @@ namespace Android.App
             EnsureWindow();
             if (!_built) { _built = true; OnBuild(); }
             Owner = Device.OwnerActivity(Context);
+            if (!IsShowing) Device.Out("dialog: " + (TitleText ?? MessageText ?? GetType().Name));
             IsShowing = true;
             Owner?.Dialogs.Remove(this);
             Owner?.Dialogs.Add(this);

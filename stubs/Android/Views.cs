@@ -106,7 +106,7 @@ namespace Android.Views
                 $"View '{ResTable.IdName(id) ?? id.ToString(CultureInfo.InvariantCulture)}' is a {v.GetType().FullName}, not a {typeof(T).FullName} (check the layout XML)");
         }
 
-        internal virtual View FindViewTraversal(int id) => Id == id ? this : null;
+        internal virtual View FindViewTraversal(int id) => ResTable.SameId(Id, id) ? this : null;
 
         public ViewTreeObserver ViewTreeObserver =>
             (Context as Android.App.Activity)?.TreeObserver ?? (_observer ??= new ViewTreeObserver());
@@ -193,7 +193,7 @@ namespace Android.Views
 
         internal override View FindViewTraversal(int id)
         {
-            if (Id == id) return this;
+            if (ResTable.SameId(Id, id)) return this;
             foreach (var c in _children)
             {
                 var v = c.FindViewTraversal(id);
@@ -287,7 +287,7 @@ namespace Android.Views
         internal readonly List<MenuItem> Items = new List<MenuItem>();
         public int Size() => Items.Count;
         public IMenuItem GetItem(int index) => Items[index];
-        public IMenuItem FindItem(int id) => Items.FirstOrDefault(i => i.ItemId == id);
+        public IMenuItem FindItem(int id) => Items.FirstOrDefault(i => ResTable.SameId(i.ItemId, id));
         public IMenuItem Add(int groupId, int itemId, int order, string title)
         {
             var item = new MenuItem(itemId) { Title = title };

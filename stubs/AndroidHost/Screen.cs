@@ -31,6 +31,8 @@ namespace AndroidHost
             if (top is AppCompatActivity compat && !string.IsNullOrEmpty(compat.SupportActionBar.Title)) sb.Append(" title=").Append(Quote(compat.SupportActionBar.Title));
             if (top is AppCompatActivity c2 && c2.SupportActionBar.HomeAsUp) sb.Append(" [up]");
             sb.AppendLine();
+            if (Device.Describe(top).StartsWith("external:"))
+                sb.AppendLine("  (another app's screen: `back` returns" + (Device.Describe(top).Contains("barcode") ? ", `scan TEXT` reads a code)" : ")"));
             var lines = new List<string>();
             Walk(top.Content, 1, all, lines);
             foreach (var l in lines) sb.AppendLine(l);
@@ -124,7 +126,7 @@ namespace AndroidHost
             if (v is TabLayout tl) state.Add($"{tl.TabCount} tabs");
             if (!v.Enabled) state.Add("disabled");
             if (v.Visibility != ViewStates.Visible) state.Add(v.Visibility.ToString().ToLowerInvariant());
-            var named = id != null || !string.IsNullOrEmpty(text) || state.Any(x => x.StartsWith("hint=")) || v is RecyclerView || v is ListView;
+            var named = id != null || !string.IsNullOrEmpty(text) || state.Any(x => x.StartsWith("hint=")) || v is EditText || v is RecyclerView || v is ListView;
             if (!named && !(all && !(v is ViewGroup))) return null;
             var sb = new StringBuilder(id ?? "-").Append(' ').Append(v.GetType().Name);
             if (text != null) sb.Append(' ').Append(Quote(text));

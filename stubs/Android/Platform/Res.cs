@@ -28,14 +28,21 @@ namespace Android.Runtime
         // "color/name", "dimen/name", "string/name" (lower case) -> raw value from values/*.xml
         private static readonly Dictionary<string, string> Values = new Dictionary<string, string>();
         private static int _nextSynthetic = 0x7e000000;
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<(string, int), int> CanonicalCache =
+            new System.Collections.Concurrent.ConcurrentDictionary<(string, int), int>();
 
         static ResTable()
         {
             AppDomain.CurrentDomain.AssemblyLoad += (s, e) => { lock (Gate) Scan(e.LoadedAssembly); };
         }
 
+        private static bool _scannedAll;
+
+        /// <summary>Scans the assemblies loaded so far, once; later ones come through AssemblyLoad.</summary>
         private static void EnsureScanned()
         {
+            if (_scannedAll) return;
+            _scannedAll = true;
             foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
                 if (!Scanned.Contains(a)) Scan(a);
             var extra = System.Environment.GetEnvironmentVariable("ANDROID_RES_DIRS");
@@ -138,7 +145,10 @@ namespace Android.Runtime
                 if (byName.ContainsKey(name)) return;
                 value = ++_nextSynthetic;
             }
-            if (!byName.ContainsKey(name)) byName[name] = value.Value;
+            CanonicalCache.Clear();
+            if (!byName.TryGetValue(name, out var first)) byName[name] = value.Value;
+            else if (first != value.Value)
+                Console.Error.WriteLine($"Android stand-in: Resource.{kind}.{name} has two values ({first}, {value}); give a name one value in every Resource class");
             if (byValue.TryGetValue(value.Value, out var other) && !string.Equals(other, name, StringComparison.OrdinalIgnoreCase))
                 Console.Error.WriteLine($"Android stand-in: Resource.{kind} value {value} is used by both '{other}' and '{name}'; '{other}' wins");
             else
@@ -166,6 +176,12 @@ namespace Android.Runtime
                 return Ids[kind][name];
             }
         }
+
+        /// <summary>The first value registered for the value's name: ids of one name match across Resource classes.</summary>
+        public static int Canonical(string kind, int value) =>
+            CanonicalCache.GetOrAdd((kind, value), k => Name(k.Item1, k.Item2) is string n ? Id(k.Item1, n, false) : k.Item2);
+
+        public static bool SameId(int a, int b) => a == b || (a != -1 && b != -1 && a != 0 && b != 0 && Canonical("id", a) == Canonical("id", b));
 
         public static string IdName(int id) => id == 0 || id == -1 ? null : Name("id", id);
 
