@@ -105,7 +105,7 @@ namespace Auth0.OidcClient
             try
             {
                 var extras = extraParameters as IDictionary<string, string> ?? new Dictionary<string, string>();
-                var (token, _) = await SignInStandIn.IdTokenAsync("auth0", _options.ClientId, extras, cancellationToken).ConfigureAwait(false);
+                var (token, _) = await SignInStandIn.IdTokenAsync("Auth0", _options.ClientId, extras, cancellationToken).ConfigureAwait(false);
                 var result = new LoginResult();
                 typeof(LoginResult).GetProperty(nameof(LoginResult.IdentityToken)).SetValue(result, token);
                 return result;

@@ -312,7 +312,7 @@ namespace Android.Runtime
                         try
                         {
                             var extra = new Dictionary<string, string> { ["hosted_domain"] = intent.GetStringExtra("hosted_domain") };
-                            var (token, account) = await SignInStandIn.IdTokenAsync("google", intent.GetStringExtra("client_id"), extra, default);
+                            var (token, account) = await SignInStandIn.IdTokenAsync("Google", intent.GetStringExtra("client_id"), extra, default);
                             MainLoop.Post(() => { e.SetResult(Result.Ok, new Intent().PutExtra("id_token", token).PutExtra("email", account)); e.Finish(); });
                         }
                         catch (Exception ex)
