@@ -129,6 +129,12 @@ namespace Android.App
 
         public void Finish() => Device.Finish(this);
 
+        /// <summary>Finishes this activity and every one below it.</summary>
+        public void FinishAffinity()
+        {
+            foreach (var a in Device.Stack.ToArray()) a.Finish();
+        }
+
         public void SetResult(Result resultCode) => SetResult(resultCode, null);
 
         public void SetResult(Result resultCode, Intent data)

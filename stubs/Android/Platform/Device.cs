@@ -23,8 +23,8 @@ namespace Android.Runtime
     {
         private static Application _app;
         private static readonly object OutGate = new object();
-        private static bool _layoutPending;
-        private static int _layoutBurst;
+        private static bool _layoutPending, _dispatching;
+        private static int _chain;
         private static readonly Queue<string> PendingScans = new Queue<string>();
 
         /// <summary>Activities (and external screens), bottom first.</summary>
@@ -389,13 +389,14 @@ namespace Android.Runtime
         /// <summary>Queues one layout pass: lists bind their items, then global-layout listeners run.</summary>
         public static void RequestLayout()
         {
+            _chain = _dispatching ? _chain + 1 : 0;
             if (_layoutPending) return;
             _layoutPending = true;
             MainLoop.Post(LayoutPass);
         }
 
         /// <summary>A person's action: global-layout listeners may run again.</summary>
-        public static void UserInput() => _layoutBurst = 0;
+        public static void UserInput() => _chain = 0;
 
         public static void LayoutPass()
         {
@@ -406,7 +407,11 @@ namespace Android.Runtime
                 LayoutLists(a.Content);
                 foreach (var d in a.Dialogs.ToList()) LayoutLists(d.Window);
             }
-            if (++_layoutBurst <= 20) Top?.TreeObserver.DispatchGlobalLayout();
+            // Listeners that keep changing the layout they are told about stop after 10 rounds.
+            if (_chain > 10) return;
+            _dispatching = true;
+            try { Top?.TreeObserver.DispatchGlobalLayout(); }
+            finally { _dispatching = false; }
         }
 
         private static void LayoutLists(View v)
