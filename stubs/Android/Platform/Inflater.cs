@@ -194,8 +194,12 @@ namespace Android.Runtime
                 .Where(t => baseType.IsAssignableFrom(t) && !t.IsAbstract).ToList();
             foreach (var c in candidates)
                 if (all.FirstOrDefault(t => string.Equals(t.FullName?.Replace('+', '.'), c, StringComparison.OrdinalIgnoreCase)) is Type exact) return exact;
-            var bySimple = all.Where(t => t.Name == simple).ToList();
-            if (bySimple.Count == 1) return bySimple[0];
+            // Same class name: the one whose namespace shares most parts with the element's package.
+            var package = new HashSet<string>(name.ToLowerInvariant().Split('.'));
+            var bySimple = all.Where(t => t.Name == simple)
+                .GroupBy(t => (t.Namespace ?? "").ToLowerInvariant().Split('.').Count(package.Contains))
+                .OrderByDescending(g => g.Key).FirstOrDefault()?.ToList();
+            if (bySimple?.Count == 1) return bySimple[0];
             if (name.Contains('.') && Known.TryGetValue(simple, out var known) && baseType.IsAssignableFrom(known)) return known;
             return null;
         }
