@@ -195,12 +195,15 @@ namespace AndroidX.Fragment.App
 
     public class FragmentManager : Java.Lang.Object
     {
-        internal readonly Activity Activity;
+        private readonly Activity _activity;
         internal readonly Fragment Parent;
         internal readonly List<Fragment> Added = new List<Fragment>();
         private readonly Stack<List<Op>> _backStack = new Stack<List<Op>>();
 
-        internal FragmentManager(Activity activity, Fragment parent) { Activity = activity; Parent = parent; }
+        internal FragmentManager(Activity activity, Fragment parent) { _activity = activity; Parent = parent; }
+
+        /// <summary>The host activity (a child manager's is its parent fragment's, once attached).</summary>
+        internal Activity Activity => _activity ?? Parent?.Manager?.Activity;
 
         internal sealed class Op
         {
