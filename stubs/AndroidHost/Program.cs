@@ -6,6 +6,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Metadata;
+using System.Reflection.PortableExecutable;
 using System.Runtime.InteropServices;
 using System.Runtime.Loader;
 using System.Threading;
@@ -86,7 +88,39 @@ namespace AndroidHost
                 }
                 return path == null ? IntPtr.Zero : NativeLibrary.Load(path);
             };
-            return AssemblyLoadContext.Default.LoadFromAssemblyPath(appPath);
+            var app = AssemblyLoadContext.Default.LoadFromAssemblyPath(appPath);
+            LoadAndroidLibraries(dir, app);
+            return app;
+        }
+
+        /// <summary>
+        /// Loads the app folder's other assemblies built against the stand-in (controls libraries ...):
+        /// their Resource classes, layouts and view classes must be known before a layout names them,
+        /// and an app that uses only their Resource constants never loads them itself.
+        /// </summary>
+        private static void LoadAndroidLibraries(string dir, Assembly app)
+        {
+            foreach (var file in Directory.GetFiles(dir, "*.dll"))
+            {
+                try
+                {
+                    string name;
+                    bool usesAndroid;
+                    using (var pe = new PEReader(File.OpenRead(file)))
+                    {
+                        if (!pe.HasMetadata) continue;
+                        var md = pe.GetMetadataReader();
+                        if (!md.IsAssembly) continue;
+                        name = md.GetString(md.GetAssemblyDefinition().Name);
+                        usesAndroid = md.AssemblyReferences.Any(r => md.GetString(md.GetAssemblyReference(r).Name) == "Mono.Android");
+                    }
+                    if (usesAndroid && name != app.GetName().Name && !AppDomain.CurrentDomain.GetAssemblies().Any(a => a.GetName().Name == name))
+                        AssemblyLoadContext.Default.LoadFromAssemblyName(new AssemblyName(name));
+                }
+                catch (Exception e) when (e is BadImageFormatException || e is IOException)
+                {
+                }
+            }
         }
 
         private static void Start(Assembly app, string intentData)
