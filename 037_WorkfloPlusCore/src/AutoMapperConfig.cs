@@ -7,12 +7,9 @@ using Cyriro.Mobile.Models.Resource;
 using Cyriro.Mobile.Models.Scheduler;
 using Cyriro.Mobile.Models.Steps;
 using Cyriro.Mobile.Models.Sync;
-using Cyriro.Mobile.Models.User;
 using WorkfloPlus.Core.Repositories.TableModels;
 using WorkfloPlus.Core.WebApi.Collections.DataContracts;
-using WorkfloPlus.Core.WebApi.Jobs.DataContracts;
 using WorkfloPlus.Core.WebApi.Scheduler.DataContracts;
-using WorkfloPlus.Core.WebApi.Users.DataContracts;
 using WorkfloPlus.Core.WebApi.Workflows.DataContracts;
 
 namespace WorkfloPlus.Core

@@ -54,7 +54,7 @@ namespace WorkfloPlus.Core.Repositories
 
         public async Task<CollectionModel> GetCollectionModelAsync(string collectionId)
         {
-            var collectionTables = await _dataStoreAsync.ReadAsync<CollectionTableModel>(x => x.Id == collectionId);
+            var collectionTables = await _dataStoreAsync.ReadAsync<CollectionTableModel>(x => x.CollectionId == collectionId);
             // Id filter; an unknown id gives a null row, which is handed to the mapper as it is.
             var collection = collectionTables.FirstOrDefault();
             var collectionModel = _mapper.Map<CollectionModel>(collection);

@@ -4,7 +4,6 @@ using AutoMapper;
 using Cyriro.Mobile.Application.Support.Error.Exception;
 using Cyriro.Mobile.Components.Data;
 using Cyriro.Mobile.Models.Job;
-using WorkfloPlus.Core.Repositories.Interface;
 using WorkfloPlus.Core.Repositories.TableModels;
 
 namespace WorkfloPlus.Core.Repositories {

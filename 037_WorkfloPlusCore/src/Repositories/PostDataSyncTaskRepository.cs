@@ -1,6 +1,5 @@
 using Cyriro.Mobile.Components.Data;
 using Cyriro.Mobile.Models.Sync;
-using WorkfloPlus.Core.Repositories.Interface;
 using WorkfloPlus.Core.Repositories.TableModels;
 using System.Collections.Generic;
 using System.Threading.Tasks;

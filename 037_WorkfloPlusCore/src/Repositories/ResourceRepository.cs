@@ -4,7 +4,6 @@ using AutoMapper;
 using Cyriro.Mobile.Application.Support.Error.Exception;
 using Cyriro.Mobile.Components.Data;
 using Cyriro.Mobile.Models.Resource;
-using WorkfloPlus.Core.Repositories.Interface;
 using WorkfloPlus.Core.Repositories.TableModels;
 using System;
 

@@ -1,7 +1,6 @@
 using AutoMapper;
 using Cyriro.Mobile.Application.Support.Error;
 using Cyriro.Mobile.Components.Data;
-using Cyriro.Mobile.Components.Data.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,7 +43,7 @@ namespace WorkfloPlus.Core.Repositories
 
             // Jobs without a report link are always kept. The expiry text is only parsed when a
             // link is present.
-            var query = await _dataStoreAsync.ReadAsync<ScheduledJobTableModel>(m =>
+            var query = (await _dataStoreAsync.ReadAsync<ScheduledJobTableModel>()).Where(m =>
                 (!string.IsNullOrEmpty(m.ReportGenerationLink) && ReportGenerationLinkNotExpired(m)) ||
                  string.IsNullOrEmpty(m.ReportGenerationLink));
 
@@ -58,7 +57,7 @@ namespace WorkfloPlus.Core.Repositories
                 => DateTimeOffset.Parse(m.ReportGenerationLinkExpiresOn) >= DateTimeOffset.Now;
 
             // State is cast to int to match the values passed in states.
-            var query = await _dataStoreAsync.ReadAsync<ScheduledJobTableModel>(m => states.Contains((int)m.State) &&
+            var query = (await _dataStoreAsync.ReadAsync<ScheduledJobTableModel>()).Where(m => states.Contains((int)m.State) &&
                     (!string.IsNullOrEmpty(m.ReportGenerationLink) && ReportGenerationLinkNotExpired(m)) ||
                     string.IsNullOrEmpty(m.ReportGenerationLink));
 

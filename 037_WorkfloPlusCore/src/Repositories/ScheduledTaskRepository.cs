@@ -1,8 +1,7 @@
 using AutoMapper;
-using Cyriro.Mobile.Application.Support.Error;
+using Exception = Cyriro.Mobile.Application.Support.Error.Exception;
 using Cyriro.Mobile.Components.Data;
 using Cyriro.Mobile.Models.Scheduler;
-using Cyriro.Mobile.Repository.Scheduler;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

@@ -1,6 +1,5 @@
 using Cyriro.Mobile.Application.Support.Messenger;
 using Cyriro.Mobile.Components.KeyValueStorage;
-using Cyriro.Mobile.Repository.Settings;
 using WorkfloPlus.Core.MessageTypes;
 using WorkfloPlus.Core.WebApi.Settings.DataContracts;
 

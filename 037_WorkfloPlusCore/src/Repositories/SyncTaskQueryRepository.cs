@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Cyriro.Mobile.Components.Data;
 using Cyriro.Mobile.Models.Sync;
-using Cyriro.Mobile.Repository.Sync;
 using WorkfloPlus.Core.Repositories.TableModels;
 
 namespace WorkfloPlus.Core.Repositories

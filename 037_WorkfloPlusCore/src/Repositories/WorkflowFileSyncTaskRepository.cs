@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using AutoMapper;
-using Cyriro.Mobile.Application.Support.Error;
+using Exception = Cyriro.Mobile.Application.Support.Error.Exception;
 using Cyriro.Mobile.Components.Data;
-using Cyriro.Mobile.Repository.Sync;
 using WorkfloPlus.Core.Repositories.TableModels;
 using WorkflowFileSyncTask = Cyriro.Mobile.Models.Sync.WorkflowFileSyncTask;
 
