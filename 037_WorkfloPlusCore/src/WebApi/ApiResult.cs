@@ -10,5 +10,10 @@ namespace WorkfloPlus.Core.WebApi
         /// </summary>
         public bool WasSuccessful => Status == ApiResultStatus.Done;
         public Exception? Exception { get; set; } = null;
+
+        public static class WebCallStatus
+        {
+            public const ApiResultStatus Success = ApiResultStatus.Done;
+        }
     }
 }

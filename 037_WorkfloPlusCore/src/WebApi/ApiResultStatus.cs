@@ -11,6 +11,11 @@ namespace WorkfloPlus.Core.WebApi
 		Timeout,
 		UnknownError,
 		SyncAlreadyInProgress,
-		Forbidden
+		Forbidden,
+		InvalidStatusCode,
+		SyncFailure,
+		// Other names callers use for Done.
+		Success = Done,
+		Ok = Done
 	}
 }

@@ -6,7 +6,6 @@ using Cyriro.Mobile.Application.Support.Messenger;
 using Cyriro.Mobile.Services.Support.Http.Request;
 using Cyriro.Mobile.Services.Support.Http.Response;
 using WorkfloPlus.Core.WebApi.DynamicUrl.DataContracts;
-using WorkfloPlus.Core.WebApi.Request.Authenticated;
 using WorkfloPlus.Core.WebApi.WorkflowFiles;
 
 namespace WorkfloPlus.Core.WebApi.DynamicUrl
@@ -39,7 +38,7 @@ namespace WorkfloPlus.Core.WebApi.DynamicUrl
             CancellationToken cancellationToken)
         {
             // The address is used as given, and the request needs the user's token.
-            return ReadWebDataAsync<DynamicUrlResult>(cancellationToken, url: dynamicUrl, requiresJwt: true);
+            return ReadWebDataAsync<DynamicUrlResult>(cancellationToken, dynamicUrl, UseDynamicUrl: true);
         }
     }
 }

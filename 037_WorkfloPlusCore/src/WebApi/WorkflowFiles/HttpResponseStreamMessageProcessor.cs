@@ -9,6 +9,7 @@ namespace WorkfloPlus.Core.WebApi.WorkflowFiles
     using Cyriro.Mobile.Application.Support.Logging;
     using Cyriro.Mobile.Services.Support.Http.Parser;
     using Cyriro.Mobile.Application.Support.InternalExceptions;
+    using Exception = Cyriro.Mobile.Application.Support.Error.Exception;
 
     /// <summary>
     /// Saves a workflow file download to the device and reports its outcome through download
@@ -103,7 +104,7 @@ namespace WorkfloPlus.Core.WebApi.WorkflowFiles
 
                 throw;
             }
-            catch (Exception ex)
+            catch (System.Exception ex)
             {
                 _logger.Error(nameof(ProcessFileDownloadResponseAsync), ex);
                 _workflowFileMessaging.PublishDownloadException(jobId, versionId, ex);

@@ -8,7 +8,7 @@ namespace WorkfloPlus.Core.WebApi.WorkflowFiles
     /// <summary>
     /// Adds nothing to the base class, so every call goes through the shared web API logic.
     /// </summary>
-    public class StubWorkflowFilesApi : BaseWebApi, IWorkflowFilesApi
+    public class StubWorkflowFilesApi : WorkflowFilesApi, IWorkflowFilesApi
     {
         public StubWorkflowFilesApi(
             IHttpRequestBuilder httpRequestBuilder,

@@ -5,6 +5,7 @@ namespace WorkfloPlus.Core.WebApi.WorkflowFiles
     using Cyriro.Mobile.Application.Support.Error;
     using Cyriro.Mobile.Application.Support.Messenger;
     using Cyriro.Mobile.Application.Support.Messenger.Messages;
+    using Exception = Cyriro.Mobile.Application.Support.Error.Exception;
 
     /// <summary>
     /// Publishes download and file-processing updates on the event messenger. Every method rejects
@@ -66,7 +67,7 @@ namespace WorkfloPlus.Core.WebApi.WorkflowFiles
         }
 
         /// <inheritdoc/>
-        public void PublishDownloadException(Guid jobId, Guid versionId, Exception ex)
+        public void PublishDownloadException(Guid jobId, Guid versionId, System.Exception ex)
         {
             Exception.Throw.IfNullOrEmptyGuid(jobId, nameof(jobId));
             Exception.Throw.IfNullOrEmptyGuid(versionId, nameof(versionId));

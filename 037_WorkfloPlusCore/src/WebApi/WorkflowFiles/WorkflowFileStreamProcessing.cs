@@ -7,6 +7,7 @@ namespace WorkfloPlus.Core.WebApi.WorkflowFiles
     using Cyriro.Mobile.Application.Support.Error;
     using Cyriro.Mobile.Application.Support.Logging;
     using Cyriro.Mobile.Components.StorageProvider;
+    using Exception = Cyriro.Mobile.Application.Support.Error.Exception;
 
     /// <summary>
     /// Copies a downloaded stream into a file named after the version id and publishes progress
@@ -67,7 +68,7 @@ namespace WorkfloPlus.Core.WebApi.WorkflowFiles
                 {
                     totalSize = (int)responseStream.Length;
                 }
-                catch (Exception e)
+                catch (System.Exception e)
                 {
                     _logger.Error(StreamExceptionText, e);
                 }

@@ -8,6 +8,7 @@ namespace WorkfloPlus.Core.WebApi.WorkflowFiles
     using Cyriro.Mobile.Application.Support.Messenger;
     using Cyriro.Mobile.Services.Support.Http.Request;
     using Cyriro.Mobile.Services.Support.Http.Response;
+    using Exception = Cyriro.Mobile.Application.Support.Error.Exception;
 
     /// <inheritdoc/>
     public class WorkflowFilesApi : BaseWebApi, IWorkflowFilesApi

@@ -1,6 +1,8 @@
 namespace WorkfloPlus.Core.WebApi.Workflows
 {
+    using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
     using Cyriro.Mobile.Application.Support.DataConversion;
@@ -14,6 +16,8 @@ namespace WorkfloPlus.Core.WebApi.Workflows
     public class StubWorkflowsApi : IWorkflowsApi
     {
         private const string WorkflowFileName = "TestData/Workflow.json";
+
+        private const string UsersFileName = "TestData/Users.json";
 
         private readonly IStorageProvider<string> _storageProvider;
 
@@ -50,6 +54,50 @@ namespace WorkfloPlus.Core.WebApi.Workflows
             }
 
             return Task.FromResult(result);
+        }
+
+        /// <summary>
+        /// The matching entry of the workflow test file; none matching is reported as an invalid
+        /// status code, as the server's not-found would be.
+        /// </summary>
+        public Task<GetApiResult<MyWorkflow>> GetMyWorkflowsForVersionAsync(Guid jobId, Guid versionId, CancellationToken cancellationToken)
+        {
+            var workflows = ReadTestFile<MyWorkflow>(WorkflowFileName);
+            var result = new GetApiResult<MyWorkflow> { Status = workflows == null ? ApiResultStatus.NetworkError : ApiResultStatus.Done };
+            if (workflows != null)
+            {
+                result.Result = workflows.FirstOrDefault(x => x.TemplateId == jobId && x.WorkflowVersion?.VersionId == versionId);
+                if (result.Result == null)
+                {
+                    result.Status = ApiResultStatus.InvalidStatusCode;
+                }
+            }
+
+            return Task.FromResult(result);
+        }
+
+        /// <summary>
+        /// Every user in the users test file can take any workflow.
+        /// </summary>
+        public Task<GetApiResult<IList<User>>> GetUsersForWorkflow(Guid jobId, CancellationToken cancellationToken)
+        {
+            var users = ReadTestFile<User>(UsersFileName);
+            return Task.FromResult(new GetApiResult<IList<User>>
+            {
+                Status = users == null ? ApiResultStatus.NetworkError : ApiResultStatus.Done,
+                Result = users
+            });
+        }
+
+        /// <summary>
+        /// Null when the file is missing, which the callers report as NetworkError like above.
+        /// </summary>
+        private List<T> ReadTestFile<T>(string fileName)
+        {
+            var filePath = _pathProvider.GetPath(true, fileName);
+            return _storageProvider.CheckFileExists(filePath)
+                ? _dataConverter.Deserialize<List<T>>(_storageProvider.Retrieve(filePath))
+                : null;
         }
     }
 }
