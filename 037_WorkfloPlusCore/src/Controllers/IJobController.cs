@@ -28,10 +28,10 @@ namespace WorkfloPlus.Core.Controllers
 		Task<JobInstanceModel> GetJobInstanceByJobInstanceIdAsync(Guid jobInstanceId);
 
 		/// <summary>
-		/// The scheduled job and task ids link the new instance to scheduler entries; metadata is
-		/// optional and may be null.
+		/// The scheduled job and task ids link the new instance to scheduler entries (null for an
+		/// unscheduled job); metadata is optional and may be null.
 		/// </summary>
-		Task<JobInstanceModel> CreateJobInstanceAsync(JobModel jobModel, string jobInstanceName, string scheduledJobId, string scheduledTaskId, IDictionary<string, string> jobMetadata = null);
+		Task<JobInstanceModel> CreateJobInstanceAsync(JobModel jobModel, string jobInstanceName, string scheduledJobId = null, string scheduledTaskId = null, IDictionary<string, string> jobMetadata = null);
 
 		Task StartWorkflowFileDownloadingAsync(JobModel job);
 

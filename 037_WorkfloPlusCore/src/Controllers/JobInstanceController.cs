@@ -17,7 +17,6 @@ using Cyriro.Mobile.Models.Job;
 using Cyriro.Mobile.Models.Report;
 using Cyriro.Mobile.Models.Resource;
 using Cyriro.Mobile.Models.Steps;
-using Cyriro.Mobile.Models.Team;
 using WorkfloPlus.Core.Services;
 using WorkfloPlus.Core.ViewModels.ProcedureSteps;
 using Cyriro.Mobile.Application.Support.Analytics;

@@ -41,7 +41,7 @@ namespace WorkfloPlus.Core.Controllers
                 (bool parsed, DeepLinkModel deepLink) = _deepLinkParser.ParseDeepLink(qrCodeData);
                 if (parsed)
                 {
-                    JobModel job = await _jobService.GetJobByJobIdAsync(deepLink.WorkflowId);
+                    JobModel job = await _jobService.GetJobByJobIdAsync(deepLink.WorkflowId, null);
                     if (job != null)
                     {
                         // An empty title in the link falls back to the job's own name, so the
@@ -50,7 +50,7 @@ namespace WorkfloPlus.Core.Controllers
                         // The instance is always started on the job's active version, not on a
                         // version named by the link.
                         jobInstance = await _jobInstanceService.StartNewJobInstanceAsync(job.JobId, title,
-                            job.ActiveVersionId);
+                            job.ActiveVersionId, null, null);
                     }
                 }
                 else
@@ -64,9 +64,9 @@ namespace WorkfloPlus.Core.Controllers
 
         public async Task<int> GetCountOfScheduledWorkSummaryScheduledJobModels()
         {
-            // Argument 0 is passed through as is; the count is of whatever list the service
+            // State 0 (New) is the only state asked for; the count is of whatever list the service
             // returns for it.
-            var scheduledJobModels = await _scheduledJobService.GetAllScheduledJobsAsync(0);
+            var scheduledJobModels = await _scheduledJobService.GetAllScheduledJobsAsync(new[] { 0 });
             int scheduledJobsCount = scheduledJobModels.Count;
 
             return scheduledJobsCount;

@@ -2,6 +2,9 @@ namespace Cyriro.Mobile.Models.Job
 {
     public enum JobVersionStatus
     {
-        NotAvailable
+        NotAvailable,
+        NotDownloaded,
+        Downloading,
+        Available
     }
 }

@@ -24,6 +24,16 @@ namespace Cyriro.Mobile.Models.WorkSummary
 
         public event PropertyChangedEventHandler PropertyChanged;
 
+        // Identify the row: the job and version it shows, and the job instance (null for a row
+        // that stands for a job) and scheduled job it belongs to.
+        public Guid JobId { get; set; }
+
+        public Guid JobVersionId { get; set; }
+
+        public Guid? JobInstanceId { get; set; }
+
+        public string ScheduledJobId { get; set; }
+
         public string Title { get => _title; set => Set(ref _title, value); }
 
         public DateTime? Date { get => _date; set => Set(ref _date, value); }

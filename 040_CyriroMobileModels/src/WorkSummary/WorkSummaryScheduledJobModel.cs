@@ -5,6 +5,8 @@ namespace Cyriro.Mobile.Models.WorkSummary
 {
     public class WorkSummaryScheduledJobModel
     {
+        public string ScheduledJobId { get; set; }
+
         public string Title { get; set; }
 
         public ScheduledJobState Status { get; set; }
