@@ -15,7 +15,7 @@ namespace WorkfloPlus.Core.Services
         /// <summary>
         /// Returns only the jobs in the given states.
         /// </summary>
-        Task<IList<ScheduledJobModel>> GetAllScheduledJobsAsync(int[] states);
+        Task<IList<ScheduledJobModel>> GetAllScheduledJobsAsync(params int[] states);
 
         Task<ScheduledJobModel> GetScheduledJobByScheduledJobIdAsync(string id);
 

@@ -6,7 +6,6 @@ using Cyriro.Mobile.Application.Support.DateTimeProvider;
 using Cyriro.Mobile.Application.Support.Error;
 using Cyriro.Mobile.Models;
 using Cyriro.Mobile.Models.Job;
-using WorkfloPlus.Core.Extensions.WebCallResult;
 using WorkfloPlus.Core.Repositories;
 using WorkfloPlus.Core.Services.Support;
 using WorkfloPlus.Core.WebApi;
@@ -228,7 +227,7 @@ namespace WorkfloPlus.Core.Services
             // RequestFailed.
             WebCallSuccessStatus responseStatus = WebCallSuccessStatus.RequestFailed;
 
-            if (response.Status == ApiResult.WebCallStatus.Success)
+            if (response.Status == ApiResultStatus.Done)
             {
                 responseStatus = WebCallSuccessStatus.ProcessedOnServer;
                 // The local copy is removed only after the server accepts the assignment, so a

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using WorkfloPlus.Core.Extensions.WebCallResult;
 using WorkfloPlus.Core.Repositories;
 using WorkfloPlus.Core.WebApi;
 using WorkfloPlus.Core.WebApi.Workflows;
@@ -129,7 +128,7 @@ namespace WorkfloPlus.Core.Services
             cancellationToken.ThrowIfCancellationRequested();
 
             WebCallSuccessStatus success;
-            if (response.Status == ApiResult.WebCallStatus.Success)
+            if (response.Status == ApiResultStatus.Done)
             {
                 success = WebCallSuccessStatus.ProcessedOnServer;
             }

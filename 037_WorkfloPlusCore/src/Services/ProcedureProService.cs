@@ -1,10 +1,9 @@
 using System;
 using System.IO;
-using Cyriro.Mobile.Application.Support.Error;
+using Exception = Cyriro.Mobile.Application.Support.Error.Exception;
 using Cyriro.Mobile.Application.Support.Logging;
 using Cyriro.Mobile.Components.StorageProvider;
 using Cyriro.Mobile.Externals.ProcedureProProxy;
-using WorkfloPlus.Core.Constants;
 
 namespace WorkfloPlus.Core.Services
 {

@@ -8,7 +8,6 @@ using Cyriro.Mobile.Application.Support.Logging;
 using Cyriro.Mobile.Components.FileViewer;
 using Cyriro.Mobile.Components.StorageProvider;
 using Cyriro.Mobile.Models.Report;
-using WorkfloPlus.Core.Constants;
 using WorkfloPlus.Core.WebApi;
 using WorkfloPlus.Core.WebApi.Report;
 

@@ -4,7 +4,6 @@ using Cyriro.Mobile.Application.Support.Logging;
 using Cyriro.Mobile.Components.Data;
 using Cyriro.Mobile.Components.Data.Sqlite.Connection;
 using Cyriro.Mobile.Components.StorageProvider;
-using WorkfloPlus.Core.Constants;
 using WorkfloPlus.Core.Repositories.TableModels;
 
 namespace WorkfloPlus.Core.Services

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using Cyriro.Mobile.Application.Support.Error;
+using Exception = Cyriro.Mobile.Application.Support.Error.Exception;
 using Cyriro.Mobile.Application.Support.Messenger;
 using Cyriro.Mobile.Application.Support.Messenger.Messages;
 using Cyriro.Mobile.Components.StorageProvider;
@@ -139,7 +139,7 @@ namespace WorkfloPlus.Core.Services
                 // releases the lock.
                 if (syncUploadMessage.MessageType != SyncUploadMessageType.SyncSucceeded) return;
 
-                IList<JobInstanceModel> finishedJobInstances = await _jobInstanceRepository.GetFinishedJobInstancesAsync();
+                IEnumerable<JobInstanceModel> finishedJobInstances = await _jobInstanceRepository.GetFinishedJobInstancesAsync();
 
                 foreach (var jobInstance in finishedJobInstances)
                 {

@@ -3,7 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Threading.Tasks;
 using Cyriro.Mobile.Application.Support.DateTimeProvider;
-using Cyriro.Mobile.Application.Support.Error;
+using Exception = Cyriro.Mobile.Application.Support.Error.Exception;
 using Cyriro.Mobile.Models.Scheduler;
 using WorkfloPlus.Core.Repositories;
 using WorkfloPlus.Core.WebApi.Scheduler.DataContracts;
@@ -33,7 +33,7 @@ namespace WorkfloPlus.Core.Services
             return (await _scheduledJobRepository.GetAllScheduledJobsAsync()).ToList();
         }
 
-        public async Task<IList<ScheduledJobModel>> GetAllScheduledJobsAsync(int[] states)
+        public async Task<IList<ScheduledJobModel>> GetAllScheduledJobsAsync(params int[] states)
         {
             return (await _scheduledJobRepository.GetAllScheduledJobsAsync(states)).ToList();
         }

@@ -12,8 +12,6 @@ using Cyriro.Mobile.Services.Support.Sync;
 using Microsoft.IdentityModel.Tokens;
 using WorkfloPlus.Core.Repositories;
 using WorkfloPlus.Core.WebApi;
-using WorkfloPlus.Core.WebApi.Auth;
-using WorkfloPlus.Core.WebApi.CollectionData;
 using WorkfloPlus.Core.WebApi.Collections;
 
 namespace WorkfloPlus.Core.Services

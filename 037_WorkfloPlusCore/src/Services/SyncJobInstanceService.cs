@@ -202,12 +202,12 @@ namespace WorkfloPlus.Core.Services
             // row, but they share the service that is already queued or running.
             if (_platformSyncQueue.IsJobInstanceUploadSyncQueueServicePendingOrActive())
             {
-                _logger.Info($"{nameof(JobInstanceUploadSyncQueueService)} is already pending or active");
+                _logger.Info($"JobInstanceUploadSyncQueueService is already pending or active");
             }
             else
             {
                 var platformJobId = await _platformSyncQueue.QueueJobInstanceUploadSyncQueueServiceAsync();
-                _logger.Info($"Queued {nameof(JobInstanceUploadSyncQueueService)} PlatformJobId=[{platformJobId}]");
+                _logger.Info($"Queued JobInstanceUploadSyncQueueService PlatformJobId=[{platformJobId}]");
             }
         }
 
@@ -242,7 +242,7 @@ namespace WorkfloPlus.Core.Services
                 if (await _jobInstanceSyncTaskRepository.HasPendingSyncTasksAsync())
                 {
                     var platformJobId = await _platformSyncQueue.QueueJobInstanceUploadSyncQueueServiceAsync();
-                    _logger.Info($"Re-queued {nameof(JobInstanceUploadSyncQueueService)} PlatformJobId=[{platformJobId}]");
+                    _logger.Info($"Re-queued JobInstanceUploadSyncQueueService PlatformJobId=[{platformJobId}]");
                 }
             }
         }
