@@ -9,7 +9,8 @@ namespace WorkfloPlus.Core.ViewUtilities
 		Image,
 		Video,
 		Audio,
-		Url
+		Url,
+		Docs
 	}
 
 	public interface IAssetFileType

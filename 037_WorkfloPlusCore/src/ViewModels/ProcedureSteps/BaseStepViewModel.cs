@@ -10,8 +10,6 @@ using Cyriro.Mobile.Application.Support.InternalExceptions;
 using Cyriro.Mobile.Externals.ProcedureProProxy.Steps;
 using Cyriro.Mobile.Models.Approval;
 using Cyriro.Mobile.Models.Steps;
-using WorkfloPlus.Core.Services.ProcedureStep;
-using WorkfloPlus.Core.Validation;
 using WorkfloPlus.Core.ViewModels.Support;
 using Xamarin.Essentials;
 using DeviceInfo = Xamarin.Essentials.DeviceInfo;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Cyriro.Mobile.Application.Support.Extensions.GuidExtensions;
+using static Cyriro.Mobile.Application.Support.Extensions.GuidExtensions;
 using Cyriro.Mobile.Externals.ProcedureProProxy.Steps.FormStep;
 using Cyriro.Mobile.Models.Steps;
 using WorkfloPlus.Core.ViewModels.Support;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Cyriro.Application.Support.Configuration.ApplicationSettings;
 using Cyriro.Mobile.Application.Support.InternalExceptions;
 using Cyriro.Mobile.Application.Support.Logging;
 using Cyriro.Mobile.Externals.ProcedureProProxy.Steps.Photo;
