@@ -32,7 +32,6 @@ using WorkfloPlus.Core.ViewUtilities;
 using WorkfloPlus.Core.WebApi;
 using WorkfloPlus.Core.WebApi.AccessToken;
 using WorkfloPlus.Core.WebApi.Approval;
-using WorkfloPlus.Core.WebApi.Approval.DataContracts;
 using WorkfloPlus.Core.WebApi.Collections;
 using WorkfloPlus.Core.WebApi.DynamicUrl;
 using WorkfloPlus.Core.WebApi.Jobs;

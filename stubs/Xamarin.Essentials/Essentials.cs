@@ -1,5 +1,5 @@
 // Stand-in for Xamarin.Essentials (Preferences, SecureStorage, DeviceInfo, Connectivity,
-// ExperimentalFeatures): the served package throws off-device. Preferences and secure values are kept
+// ExperimentalFeatures, Share): the served package throws off-device. Preferences and secure values are kept
 // as JSON files under the app data folder, which the host names in the ANDROID_APP_DATA variable
 // (a temporary folder when it is unset).
 using System;
@@ -124,6 +124,33 @@ namespace Xamarin.Essentials
     {
         public static void Enable(params string[] featureNames)
         {
+        }
+    }
+
+    public class ShareFile
+    {
+        public ShareFile(string fullPath)
+        {
+            FullPath = fullPath;
+        }
+
+        public string FullPath { get; }
+    }
+
+    public class ShareFileRequest
+    {
+        public string Title { get; set; }
+
+        public ShareFile File { get; set; }
+    }
+
+    public static class Share
+    {
+        // The device's share sheet: the stand-in names the shared file on standard error.
+        public static Task RequestAsync(ShareFileRequest request)
+        {
+            Console.Error.WriteLine($"[share] {request.Title}: {request.File?.FullPath}");
+            return Task.CompletedTask;
         }
     }
 }

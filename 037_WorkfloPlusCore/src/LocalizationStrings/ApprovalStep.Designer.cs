@@ -34,10 +34,16 @@ namespace WorkfloPlus.Core.LocalizationStrings.ApprovalStep
             set { resourceCulture = value; }
         }
 
+        public static string CancelRequest => ResourceManager.GetString("CancelRequest", resourceCulture);
         public static string ErrorCancellingRequest => ResourceManager.GetString("ErrorCancellingRequest", resourceCulture);
         public static string ErrorCheckingStatus => ResourceManager.GetString("ErrorCheckingStatus", resourceCulture);
         public static string ErrorRequestingApproval => ResourceManager.GetString("ErrorRequestingApproval", resourceCulture);
+        public static string OverrideApproval => ResourceManager.GetString("OverrideApproval", resourceCulture);
         public static string ProvideOverrideReason => ResourceManager.GetString("ProvideOverrideReason", resourceCulture);
         public static string RequestApproval => ResourceManager.GetString("RequestApproval", resourceCulture);
+        public static string StatusApproved => ResourceManager.GetString("StatusApproved", resourceCulture);
+        public static string StatusPending => ResourceManager.GetString("StatusPending", resourceCulture);
+        public static string StatusRejected => ResourceManager.GetString("StatusRejected", resourceCulture);
+        public static string StatusRequired => ResourceManager.GetString("StatusRequired", resourceCulture);
     }
 }

@@ -54,6 +54,8 @@ namespace WorkfloPlus.Core.LocalizationStrings.InJob
         public static string Loading => ResourceManager.GetString("Loading", resourceCulture);
         public static string NoConnection => ResourceManager.GetString("NoConnection", resourceCulture);
         public static string NoneConnection => ResourceManager.GetString("NoneConnection", resourceCulture);
+        public static string Notes => ResourceManager.GetString("Notes", resourceCulture);
+        public static string NotesHint => ResourceManager.GetString("NotesHint", resourceCulture);
         public static string OtherConnection => ResourceManager.GetString("OtherConnection", resourceCulture);
         public static string Photo => ResourceManager.GetString("Photo", resourceCulture);
         public static string Photos => ResourceManager.GetString("Photos", resourceCulture);

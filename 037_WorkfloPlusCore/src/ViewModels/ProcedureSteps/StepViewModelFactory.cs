@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Autofac;
 using Cyriro.Mobile.Externals.ProcedureProProxy.Steps;
+using Cyriro.Mobile.Externals.ProcedureProProxy.Steps.Approval;
 using Cyriro.Mobile.Externals.ProcedureProProxy.Steps.Barcode;
 using Cyriro.Mobile.Externals.ProcedureProProxy.Steps.Checklist;
 using Cyriro.Mobile.Externals.ProcedureProProxy.Steps.DateTime;
@@ -111,6 +112,11 @@ namespace WorkfloPlus.Core.ViewModels.ProcedureSteps
                         new NamedParameter(nameof(checklistStep), checklistStep),
                         new NamedParameter(nameof(nextStepListener), nextStepListener),
                         new NamedParameter(nameof(jobInstanceStepModel), jobInstanceStepModel));
+                case IApprovalStep approvalStep:
+                    return App.Container.Resolve<ApprovalStepViewModel>(
+                        new NamedParameter(nameof(approvalStep), approvalStep),
+                        new NamedParameter(nameof(jobInstanceStepModel), jobInstanceStepModel),
+                        new NamedParameter(nameof(jobInstanceModel), jobInstanceModel));
                 default:
                     // Built directly, not resolved, so unknown steps never depend on container
                     // registration.
