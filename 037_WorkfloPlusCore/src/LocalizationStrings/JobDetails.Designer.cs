@@ -45,14 +45,17 @@ namespace WorkfloPlus.Core.LocalizationStrings.JobDetails
         public static string CommentsLabel => ResourceManager.GetString("CommentsLabel", resourceCulture);
         public static string CommentsTitle => ResourceManager.GetString("CommentsTitle", resourceCulture);
         public static string DescriptionLabel => ResourceManager.GetString("DescriptionLabel", resourceCulture);
+        public static string DetailsTitle => ResourceManager.GetString("DetailsTitle", resourceCulture);
         public static string DownloadJob => ResourceManager.GetString("DownloadJob", resourceCulture);
         public static string DownloadJobFailedAlertMessage => ResourceManager.GetString("DownloadJobFailedAlertMessage", resourceCulture);
         public static string FullCommentsButtonLabel => ResourceManager.GetString("FullCommentsButtonLabel", resourceCulture);
+        public static string JobDetailsTitle => ResourceManager.GetString("JobDetailsTitle", resourceCulture);
         public static string JobVersionNotAvailableMessage => ResourceManager.GetString("JobVersionNotAvailableMessage", resourceCulture);
         public static string LargeWorkflowAlertMessage => ResourceManager.GetString("LargeWorkflowAlertMessage", resourceCulture);
         public static string LargeWorkflowAlertTitle => ResourceManager.GetString("LargeWorkflowAlertTitle", resourceCulture);
         public static string NewJobName => ResourceManager.GetString("NewJobName", resourceCulture);
         public static string OverdueText => ResourceManager.GetString("OverdueText", resourceCulture);
+        public static string RestartJobButtonText => ResourceManager.GetString("RestartJobButtonText", resourceCulture);
         public static string ResumeJobButtonText => ResourceManager.GetString("ResumeJobButtonText", resourceCulture);
         public static string ScheduledJobDescriptionTitle => ResourceManager.GetString("ScheduledJobDescriptionTitle", resourceCulture);
         public static string ScheduledLabel => ResourceManager.GetString("ScheduledLabel", resourceCulture);
