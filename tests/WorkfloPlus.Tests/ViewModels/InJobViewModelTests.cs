@@ -30,6 +30,7 @@ using Xunit;
 
 namespace WorkfloPlus.Tests.ViewModels
 {
+    [Collection("App.Container")]
     public class InJobViewModelTests : IDisposable
     {
         private readonly TempFolder _folder = new TempFolder();
