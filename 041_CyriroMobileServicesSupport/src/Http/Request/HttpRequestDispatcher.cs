@@ -8,7 +8,8 @@ namespace Cyriro.Mobile.Services.Support.Http.Request
     /// <summary>
     /// Sends requests without authentication through the shared HttpConnection (one HttpClient,
     /// registered as a single instance). Connection failures surface as HttpConnectionException or
-    /// WebException; non-success status codes are returned, not thrown.
+    /// WebException; non-success status codes are returned, not thrown. The connection sends (and
+    /// disposes) a copy, so the caller's message can be sent again, e.g. retried after a 401.
     /// </summary>
     public class HttpRequestDispatcher : IHttpRequestDispatcher
     {
@@ -19,11 +20,32 @@ namespace Cyriro.Mobile.Services.Support.Http.Request
             _httpConnection = httpConnection;
         }
 
-        public Task<HttpResponseMessage> ExecuteRequestAsync(HttpRequestMessage httpRequestMessage,
+        public async Task<HttpResponseMessage> ExecuteRequestAsync(HttpRequestMessage httpRequestMessage,
             CancellationToken cancellationToken,
             HttpCompletionOption httpCompletionOption = HttpCompletionOption.ResponseContentRead)
         {
-            return _httpConnection.ExecuteRequestAsync(httpRequestMessage, cancellationToken, httpCompletionOption);
+            return await _httpConnection.ExecuteRequestAsync(await CopyAsync(httpRequestMessage), cancellationToken, httpCompletionOption);
+        }
+
+        private static async Task<HttpRequestMessage> CopyAsync(HttpRequestMessage request)
+        {
+            var copy = new HttpRequestMessage(request.Method, request.RequestUri) { Version = request.Version };
+            foreach (var header in request.Headers)
+            {
+                copy.Headers.TryAddWithoutValidation(header.Key, header.Value);
+            }
+
+            if (request.Content != null)
+            {
+                // Buffered, so the caller's content can be read again for the next copy.
+                copy.Content = new ByteArrayContent(await request.Content.ReadAsByteArrayAsync());
+                foreach (var header in request.Content.Headers)
+                {
+                    copy.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                }
+            }
+
+            return copy;
         }
     }
 }
