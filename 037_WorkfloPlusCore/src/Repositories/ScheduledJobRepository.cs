@@ -58,8 +58,8 @@ namespace WorkfloPlus.Core.Repositories
 
             // State is cast to int to match the values passed in states.
             var query = (await _dataStoreAsync.ReadAsync<ScheduledJobTableModel>()).Where(m => states.Contains((int)m.State) &&
-                    (!string.IsNullOrEmpty(m.ReportGenerationLink) && ReportGenerationLinkNotExpired(m)) ||
-                    string.IsNullOrEmpty(m.ReportGenerationLink));
+                    ((!string.IsNullOrEmpty(m.ReportGenerationLink) && ReportGenerationLinkNotExpired(m)) ||
+                    string.IsNullOrEmpty(m.ReportGenerationLink)));
 
             return query
                 .Select(m => _mapper.Map<ScheduledJobModel>(m));

@@ -16,6 +16,7 @@ using Cyriro.Mobile.Components.Bluetooth;
 using Cyriro.Mobile.Components.Data;
 using Cyriro.Mobile.Components.Data.Sqlite.Connection;
 using Cyriro.Mobile.Components.Downloader;
+using Cyriro.Mobile.Components.FileViewer;
 using Cyriro.Mobile.Components.Hashing;
 using Cyriro.Mobile.Components.Http.Connection;
 using Cyriro.Mobile.Components.KeyValueStorage;
@@ -51,6 +52,7 @@ using WorkfloPlus.Core.WebApi.Scheduler;
 using WorkfloPlus.Core.WebApi.Settings;
 using WorkfloPlus.Core.WebApi.WorkflowFiles;
 using WorkfloPlus.Core.WebApi.Workflows;
+using WorkfloPlus.Core.WebApi.Workflows.DataContracts;
 using Xunit;
 
 namespace WorkfloPlus.Tests.Doubles
@@ -105,6 +107,7 @@ namespace WorkfloPlus.Tests.Doubles
             b.RegisterType<TestStreamStorageProvider>().As<IStorageProvider<System.IO.Stream>>();
             b.RegisterType<TestStringStorageProvider>().As<IStorageProvider<string>>();
             b.RegisterType<TestBluetooth>().As<IBluetoothComponent>();
+            b.RegisterType<RecordingFileViewer>().As<IFileViewerComponent>().SingleInstance();
             b.RegisterType<RecordingSpeech>().As<ITextToSpeechProvider>().SingleInstance();
             b.RegisterType<TestLogoutController>().AsSelf().As<ILogoutController>().SingleInstance();
             configure?.Invoke(b);
@@ -121,6 +124,18 @@ namespace WorkfloPlus.Tests.Doubles
             var response = await login.LoginWithUsernamePasswordAsync(context, "alice", "alice-pw", CancellationToken.None);
             Assert.Equal(LoginResponse.Successful, response);
             Assert.True(await login.HandleSuccessfullLogin(false, CancellationToken.None));
+        }
+
+        /// <summary>Offers a workflow with this procedure file, syncs the workflows, downloads and unpacks its zip.</summary>
+        public async Task<MyWorkflow> InstallWorkflowAsync(string name, string procedureFile)
+        {
+            var workflow = Server.AddWorkflow(name, FakeServer.Procedure(procedureFile));
+            var jobId = workflow.TemplateId;
+            var versionId = workflow.WorkflowVersion.VersionId;
+            Assert.True((await Resolve<ISyncJobService>().Sync(CancellationToken.None)).WasSuccessful);
+            Assert.True((await Resolve<IWorkflowFilesApi>().DownloadFileAsync(jobId, versionId, CancellationToken.None)).Result);
+            Assert.True(Resolve<ISyncWorkflowFileService>().ProcessDownloadedFile(jobId, versionId, CancellationToken.None));
+            return workflow;
         }
 
         public void Dispose()

@@ -9,6 +9,7 @@ using Cyriro.Mobile.Application.Support.Logging;
 using Cyriro.Mobile.Application.Support.PathProvider;
 using Cyriro.Mobile.Components.Bluetooth;
 using Cyriro.Mobile.Components.Downloader;
+using Cyriro.Mobile.Components.FileViewer;
 using Cyriro.Mobile.Components.Http.Connection;
 using Cyriro.Mobile.Components.LocationProvider;
 using Cyriro.Mobile.Components.StorageProvider;
@@ -165,6 +166,15 @@ namespace WorkfloPlus.Tests.Doubles
     {
         public bool IsEnabled { get; set; }
         public IList<BluetoothDevice> GetBluetoothDevices() => new List<BluetoothDevice>();
+    }
+
+    /// <summary>The device's file viewer: records what was opened.</summary>
+    public class RecordingFileViewer : IFileViewerComponent
+    {
+        public List<string> Opened { get; } = new List<string>();
+        public bool CanOpen(string filePath) => File.Exists(filePath);
+        public void Open(string filePath) => Opened.Add(filePath);
+        public void OpenUrl(string url) => Opened.Add(url);
     }
 
     /// <summary>The device's speech: records what was said.</summary>
