@@ -77,7 +77,7 @@ namespace WorkfloPlus.Tests.Core
             Assert.Equal(new[] { TimeEventStatus.Stop, TimeEventStatus.Start }, paused.TimeEvents.OrderBy(e => e.Key).Select(e => e.Value));
             Assert.Equal(JobInstanceStatus.Completed,
                 (await core.Resolve<IJobInstanceService>().GetJobInstanceByJobInstanceIdAsync(instance.JobInstanceId)).Status);
-            Assert.Equal("JobInstanceUpload", core.SyncQueue.Queued.Last());
+            Assert.Single(core.SyncQueue.Queued, "JobInstanceUpload");
             Assert.False(await core.Resolve<ISyncJobInstanceService>().HasJobInstanceSynchronizedAsync(instance.JobInstanceId));
         }
     }

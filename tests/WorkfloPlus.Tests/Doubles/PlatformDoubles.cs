@@ -4,6 +4,7 @@ using System.IO;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Timers;
 using Cyriro.Mobile.Application.Support.DateTimeProvider;
 using Cyriro.Mobile.Application.Support.Logging;
 using Cyriro.Mobile.Application.Support.PathProvider;
@@ -130,6 +131,19 @@ namespace WorkfloPlus.Tests.Doubles
         public void Advance(TimeSpan by) => _offset += by;
         public DateTime GetCurrentDateTime() => DateTime.UtcNow + _offset;
         public DateTime GetCurrentLocalDateTime() => DateTime.Now + _offset;
+    }
+
+    /// <summary>A timer that fires only when the test ticks it.</summary>
+    public class ManualTimer : WorkfloPlus.Core.Controllers.Support.ITimer
+    {
+        public event ElapsedEventHandler Elapsed;
+        public double Interval { get; set; }
+        public bool AutoReset { get; set; }
+        public bool Enabled { get; set; }
+        public void Start() => Enabled = true;
+        public void Stop() => Enabled = false;
+        public void Tick() => Elapsed?.Invoke(this, null);
+        public void Dispose() => Enabled = false;
     }
 
     /// <summary>The device's location: no fix unless a test gives one.</summary>
