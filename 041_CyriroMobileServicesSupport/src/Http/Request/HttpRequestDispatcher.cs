@@ -24,7 +24,8 @@ namespace Cyriro.Mobile.Services.Support.Http.Request
             CancellationToken cancellationToken,
             HttpCompletionOption httpCompletionOption = HttpCompletionOption.ResponseContentRead)
         {
-            return await _httpConnection.ExecuteRequestAsync(await CopyAsync(httpRequestMessage), cancellationToken, httpCompletionOption);
+            var copy = httpRequestMessage == null ? null : await CopyAsync(httpRequestMessage);
+            return await _httpConnection.ExecuteRequestAsync(copy, cancellationToken, httpCompletionOption);
         }
 
         private static async Task<HttpRequestMessage> CopyAsync(HttpRequestMessage request)
