@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
+using Xunit;
+
+// The app data folder and App.Container are process-wide, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace WorkfloPlus.Tests.Doubles
 {
