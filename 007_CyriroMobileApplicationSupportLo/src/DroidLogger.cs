@@ -5,6 +5,8 @@ namespace Cyriro.Mobile.Application.Support.Logging.Droid
 {
     public class DroidLogger: BaseLogger
     {
+        public const string AndroidLogMessageTag = "WorkfloPlus";
+
         /// <summary>
         /// Maps each LogLevel to an Android priority; Error and Fatal share Error priority, and any
         /// level without its own case, including Info, is written at Info priority.

@@ -8,6 +8,8 @@ using Android.Net;
 
 namespace Cyriro.Mobile.Components.Downloader.Droid
 {
+    using Application = Android.App.Application;
+
     public class DownloaderComponent : IDroidDownloaderComponent, IDownloaderComponent
     {
         private readonly DownloadManager _downloadManager;

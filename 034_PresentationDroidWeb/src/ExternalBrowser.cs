@@ -1,6 +1,6 @@
 using Android.Content;
 using Android.Net;
-using Cyriro.Mobile.Application.Support.Error;
+using Exception = Cyriro.Mobile.Application.Support.Error.Exception;
 
 namespace Presentation.Droid.Web
 {

@@ -16,6 +16,7 @@ using WorkfloPlus.Core.Repositories;
 using WorkfloPlus.Core.Services;
 using WorkfloPlus.Core.Services.Support;
 using WorkfloPlus.Core.WebApi.WorkflowFiles;
+using ITimer = WorkfloPlus.Core.Controllers.Support.ITimer;
 
 namespace Services.Support.Download.Droid
 {

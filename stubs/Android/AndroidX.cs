@@ -147,6 +147,22 @@ namespace AndroidX.Core.Content.Resources
     }
 }
 
+namespace AndroidX.Core.Graphics.Drawable
+{
+    /// <summary>A bitmap drawn with rounded corners (CornerRadius in pixels) or as a circle.</summary>
+    public class RoundedBitmapDrawable : Android.Graphics.Drawables.BitmapDrawable
+    {
+        internal RoundedBitmapDrawable(Resources res, Android.Graphics.Bitmap bitmap) : base(res, bitmap) { }
+        public float CornerRadius { get; set; }
+        public bool Circular { get; set; }
+    }
+
+    public static class RoundedBitmapDrawableFactory
+    {
+        public static RoundedBitmapDrawable Create(Resources res, Android.Graphics.Bitmap src) => new RoundedBitmapDrawable(res, src);
+    }
+}
+
 namespace AndroidX.Core.View
 {
     public static class ViewCompat

@@ -18,6 +18,7 @@ namespace Android.Content
         public const string NotificationService = "notification";
         public const string InputMethodService = "input_method";
         public const string JobSchedulerService = "jobscheduler";
+        public const string LocationService = "location";
 
         public virtual Resources Resources => Resources.Instance;
         public virtual Context ApplicationContext => Android.App.Application.Context;
@@ -26,6 +27,7 @@ namespace Android.Content
         public virtual ApplicationInfo ApplicationInfo => ApplicationInfo.Instance;
         public virtual ContentResolver ContentResolver => ContentResolver.Instance;
         public virtual Java.IO.File FilesDir => new Java.IO.File(Device.Folder("files"));
+        public virtual Java.IO.File GetDatabasePath(string name) => new Java.IO.File(System.IO.Path.Combine(Device.Folder("databases"), name));
 
         public virtual Java.IO.File[] GetExternalFilesDirs(string type) =>
             new[] { new Java.IO.File(Device.Folder(Path.Combine("external", "Android", "data", Device.PackageName, "files", type ?? ""))) };
@@ -191,9 +193,14 @@ namespace Android.Content.PM
 
 namespace Android.Content.Res
 {
+    [Flags]
+    public enum ScreenLayout { SizeMask = 0x0f, SizeSmall = 1, SizeNormal = 2, SizeLarge = 3, SizeXlarge = 4, LongNo = 0x10, LongYes = 0x20 }
+
+    /// <summary>A phone: normal screen size, long, portrait.</summary>
     public class Configuration : Java.Lang.Object
     {
         public float FontScale => 1f;
+        public ScreenLayout ScreenLayout => ScreenLayout.SizeNormal | ScreenLayout.LongYes;
     }
 
     public class ColorStateList : Java.Lang.Object

@@ -128,6 +128,12 @@ namespace Android.Graphics.Drawables
         public virtual Drawable Mutate() => this;
         public override string ToString() => Name ?? "drawable";
     }
+
+    public class BitmapDrawable : Drawable
+    {
+        public BitmapDrawable(Android.Content.Res.Resources res, Android.Graphics.Bitmap bitmap) { Bitmap = bitmap; Name = $"bitmap {bitmap?.Width}x{bitmap?.Height}"; }
+        public Android.Graphics.Bitmap Bitmap { get; }
+    }
 }
 
 namespace Android.Graphics
@@ -159,6 +165,10 @@ namespace Android.Media
     {
         public static Android.Graphics.Bitmap CreateVideoThumbnail(string filePath, Android.Provider.ThumbnailKind kind) =>
             File.Exists(filePath) ? new Android.Graphics.Bitmap(512, 384) : null;
+
+        /// <summary>The centre of the source, scaled to exactly width x height.</summary>
+        public static Android.Graphics.Bitmap ExtractThumbnail(Android.Graphics.Bitmap source, int width, int height) =>
+            source == null ? null : new Android.Graphics.Bitmap(width, height);
     }
 }
 

@@ -211,6 +211,8 @@ namespace Android.Widget
     [Flags]
     public enum ShowDividers { None = 0, Beginning = 1, Middle = 2, End = 4 }
 
+    public enum Orientation { Horizontal = 0, Vertical = 1 }
+
     public class LinearLayout : ViewGroup
     {
         public LinearLayout(Context context) : base(context) { }
@@ -218,6 +220,7 @@ namespace Android.Widget
         public LinearLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
         public ShowDividers ShowDividers { get; set; }
+        public Orientation Orientation { get; set; }
         public void SetDividerDrawable(Drawable divider) { }
 
         public new class LayoutParams : MarginLayoutParams

@@ -148,7 +148,7 @@ namespace AndroidHost
                     foreach (var c in g.Children) Walk(c, inList || v is RecyclerView || v is ListView);
             }
             foreach (var r in Roots(top)) Walk(r, false);
-            var byId = found.Where(x => string.Equals(ResTable.IdName(x.View.Id), key, StringComparison.OrdinalIgnoreCase)).OrderBy(x => x.InList).ToList();
+            var byId = found.Where(x => string.Equals(ResTable.IdName(x.View.Id), key, StringComparison.OrdinalIgnoreCase)).OrderBy(x => ResTable.IdName(x.View.Id) != key).ThenBy(x => x.InList).ToList();
             var hit = byId.FirstOrDefault().View
                       ?? found.Where(x => x.View is TextView t && string.Equals(t.Text?.Trim(), key, StringComparison.OrdinalIgnoreCase)).OrderBy(x => x.InList).FirstOrDefault().View;
             if (hit == null && mustExist) Device.Out($"error: no view '{key}' on the screen (see `show`)");

@@ -80,6 +80,7 @@ namespace Android.Runtime
                 case Context.JobSchedulerService: return Android.App.Job.JobScheduler.Instance;
                 case Context.NotificationService: return new NotificationManager();
                 case Context.InputMethodService: return new Android.Views.InputMethods.InputMethodManager();
+                case Context.LocationService: return Android.Locations.LocationManager.Instance;
                 default: return null;
             }
         }

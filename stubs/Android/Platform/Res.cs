@@ -25,7 +25,7 @@ namespace Android.Runtime
         private static readonly Dictionary<string, Dictionary<int, string>> Names = new Dictionary<string, Dictionary<int, string>>();
         // "layout/name" (lower case) -> loader of the XML text
         private static readonly Dictionary<string, Func<string>> Files = new Dictionary<string, Func<string>>();
-        // "color/name", "dimen/name", "string/name" (lower case) -> raw value from values/*.xml
+        // "color/name", "dimen/name", "string/name" (names case-sensitive, as on Android) -> raw value from values/*.xml
         private static readonly Dictionary<string, string> Values = new Dictionary<string, string>();
         private static int _nextSynthetic = 0x7e000000;
         private static readonly System.Collections.Concurrent.ConcurrentDictionary<(string, int), int> CanonicalCache =
@@ -120,7 +120,7 @@ namespace Android.Runtime
                 var kind = e.Name.LocalName == "item" ? (string)e.Attribute("type") ?? "" : e.Name.LocalName;
                 if (kind == "dimen") kind = "dimension";
                 if (kind == "id") { Register("id", name, null); continue; }
-                Values[(kind + "/" + name).ToLowerInvariant()] = e.Value.Trim();
+                Values[kind + "/" + name] = e.Value.Trim();
             }
         }
 
@@ -138,7 +138,7 @@ namespace Android.Runtime
 
         private static void Register(string kind, string name, int? value)
         {
-            if (!Ids.TryGetValue(kind, out var byName)) Ids[kind] = byName = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
+            if (!Ids.TryGetValue(kind, out var byName)) Ids[kind] = byName = new Dictionary<string, int>(StringComparer.Ordinal);
             if (!Names.TryGetValue(kind, out var byValue)) Names[kind] = byValue = new Dictionary<int, string>();
             if (value == null)
             {
@@ -149,7 +149,7 @@ namespace Android.Runtime
             if (!byName.TryGetValue(name, out var first)) byName[name] = value.Value;
             else if (first != value.Value)
                 Console.Error.WriteLine($"Android stand-in: Resource.{kind}.{name} has two values ({first}, {value}); give a name one value in every Resource class");
-            if (byValue.TryGetValue(value.Value, out var other) && !string.Equals(other, name, StringComparison.OrdinalIgnoreCase))
+            if (byValue.TryGetValue(value.Value, out var other) && !string.Equals(other, name, StringComparison.Ordinal))
                 Console.Error.WriteLine($"Android stand-in: Resource.{kind} value {value} is used by both '{other}' and '{name}'; '{other}' wins");
             else
                 byValue[value.Value] = name;
@@ -214,7 +214,7 @@ namespace Android.Runtime
             lock (Gate)
             {
                 EnsureScanned();
-                return Values.TryGetValue((kind + "/" + name).ToLowerInvariant(), out var v) ? v : null;
+                return Values.TryGetValue(kind + "/" + name, out var v) ? v : null;
             }
         }
 

@@ -1,0 +1,100 @@
+// Stand-in for Android.Bluetooth and Android.Locations (Mono.Android): a Bluetooth radio that
+// switches on and off, paired with the devices named in ANDROID_BLUETOOTH_DEVICES
+// ("Name=AA:BB:CC:DD:EE:FF;..."), and a location manager whose fix comes from ANDROID_LOCATION
+// ("latitude,longitude"; no fix without it), delivered to listeners on the main queue.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Android.OS;
+using Android.Runtime;
+
+namespace Android.Bluetooth
+{
+    public sealed class BluetoothDevice : Java.Lang.Object
+    {
+        internal BluetoothDevice(string name, string address) { Name = name; Address = address; }
+        public string Name { get; }
+        public string Address { get; }
+    }
+
+    public sealed class BluetoothAdapter : Java.Lang.Object
+    {
+        private BluetoothAdapter() { }
+
+        public static BluetoothAdapter DefaultAdapter { get; } = new BluetoothAdapter();
+        public bool IsEnabled { get; private set; } = true;
+
+        public bool Enable() { IsEnabled = true; return true; }
+        public bool Disable() { IsEnabled = false; return true; }
+
+        /// <summary>The paired devices; none while the radio is off, as on Android.</summary>
+        public ICollection<BluetoothDevice> BondedDevices =>
+            !IsEnabled ? new List<BluetoothDevice>() :
+            (System.Environment.GetEnvironmentVariable("ANDROID_BLUETOOTH_DEVICES") ?? "")
+                .Split(';', StringSplitOptions.RemoveEmptyEntries).Select(d => d.Split('=', 2))
+                .Select(p => new BluetoothDevice(p[0].Trim(), p.Length > 1 ? p[1].Trim() : "")).ToList();
+    }
+}
+
+namespace Android.Locations
+{
+    public enum Availability { OutOfService = 0, TemporarilyUnavailable = 1, Available = 2 }
+
+    public interface ILocationListener
+    {
+        void OnLocationChanged(Location location);
+        void OnProviderDisabled(string provider);
+        void OnProviderEnabled(string provider);
+        void OnStatusChanged(string provider, [GeneratedEnum] Availability status, Bundle extras);
+    }
+
+    public class Location : Java.Lang.Object
+    {
+        public Location(string provider) { Provider = provider; }
+        public string Provider { get; }
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
+        /// <summary>UTC time of the fix in milliseconds since 1970.</summary>
+        public long Time { get; set; }
+    }
+
+    public sealed class LocationManager : Java.Lang.Object
+    {
+        public const string GpsProvider = "gps";
+        public const string NetworkProvider = "network";
+        internal static readonly LocationManager Instance = new LocationManager();
+        private readonly List<ILocationListener> _listeners = new List<ILocationListener>();
+
+        private LocationManager() { }
+
+        public IList<string> GetProviders(bool enabledOnly) => new List<string> { GpsProvider, NetworkProvider };
+        public bool IsProviderEnabled(string provider) => true;
+        public Location GetLastKnownLocation(string provider) => Fix(provider);
+
+        public void RequestLocationUpdates(string provider, long minTimeMs, float minDistanceM, ILocationListener listener) =>
+            RequestLocationUpdates(provider, minTimeMs, minDistanceM, listener, Looper.MainLooper);
+
+        /// <summary>The listener gets the current fix (if any) on the main queue.</summary>
+        public void RequestLocationUpdates(string provider, long minTimeMs, float minDistanceM, ILocationListener listener, Looper looper)
+        {
+            lock (_listeners) if (!_listeners.Contains(listener)) _listeners.Add(listener);
+            var fix = Fix(provider);
+            if (fix != null)
+                MainLoop.Post(() => { bool live; lock (_listeners) live = _listeners.Contains(listener); if (live) listener.OnLocationChanged(fix); });
+        }
+
+        public void RemoveUpdates(ILocationListener listener)
+        {
+            lock (_listeners) _listeners.Remove(listener);
+        }
+
+        private static Location Fix(string provider)
+        {
+            var parts = (System.Environment.GetEnvironmentVariable("ANDROID_LOCATION") ?? "").Split(',');
+            if (parts.Length != 2 || !double.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var lat) ||
+                !double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var lon)) return null;
+            return new Location(provider) { Latitude = lat, Longitude = lon, Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() };
+        }
+    }
+}
