@@ -28,6 +28,7 @@ using Timer = WorkfloPlus.Core.Controllers.Support.Timer;
 
 namespace WorkfloPlus.Tests.Droid
 {
+    [Collection("SQLite")]
     public sealed class DroidDownloadServiceTests : IDisposable
     {
         private const string Csv = "Code,Site\nP1,North\n";

@@ -9,6 +9,7 @@ using Xunit;
 
 namespace WorkfloPlus.Tests.Support
 {
+    [Collection("SQLite")]
     public class DataStoreTests
     {
         public class Row
