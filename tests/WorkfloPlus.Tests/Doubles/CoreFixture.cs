@@ -70,7 +70,8 @@ namespace WorkfloPlus.Tests.Doubles
     /// The app's object graph as App.Initialize registers it (without the screen view models), over
     /// a temp folder: real SQLite, real storage, a fresh device app-data folder, and doubles only
     /// for the platform (HTTP transport = FakeServer, sync queue, paths, clock, location, downloads,
-    /// speech, the logout screen move). Configure can replace registrations.
+    /// speech, the logout screen move). Configure can replace registrations. Given a server URL, the
+    /// app's own HttpConnection talks to that server instead of FakeServer.
     /// </summary>
     public sealed class CoreFixture : IDisposable
     {
@@ -89,14 +90,22 @@ namespace WorkfloPlus.Tests.Doubles
         };
         public IContainer Container { get; }
 
-        public CoreFixture(Action<ContainerBuilder> configure = null)
+        public CoreFixture(Action<ContainerBuilder> configure = null, string serverUrl = null)
         {
             Environment.SetEnvironmentVariable("ANDROID_APP_DATA", Folder.File("app-data"));
             var b = new ContainerBuilder();
             RegisterCore(b);
             var paths = new TestPathProvider(Folder.Path);
             b.RegisterInstance(AppConfig).As<IAppConfig>();
-            b.RegisterInstance(new FakeHttpConnection(Server.Handle)).As<IHttpConnection>();
+            if (serverUrl == null)
+            {
+                b.RegisterInstance(new FakeHttpConnection(Server.Handle)).As<IHttpConnection>();
+            }
+            else
+            {
+                AppConfig.DefaultAuthenticationApiBaseUrl = serverUrl;
+            }
+
             b.RegisterInstance(SyncQueue).As<IPlatformSyncQueue>();
             b.RegisterInstance(Downloads).As<IDownloaderComponent>().As<IDownloadService>();
             b.RegisterInstance(Clock).As<IDateTimeProvider>();

@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+using WorkfloPlus.Tests.Doubles;
+
+namespace WorkfloPlus.Tests.Server
+{
+    /// <summary>
+    /// The built server stand-in (stubs/Server, built before the tests by the project reference)
+    /// started on a free loopback port over a fresh state folder, and stopped at the end.
+    /// </summary>
+    public sealed class StandInServer : IDisposable
+    {
+        private readonly Process _process;
+        private readonly List<string> _output = new List<string>();
+
+        public TempFolder State { get; } = new TempFolder();
+        public int Port { get; }
+        public string BaseUrl => $"http://127.0.0.1:{Port}/";
+
+        public StandInServer()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
+            foreach (var arg in new[] { ServerDll(), "--port", Port.ToString(), "--state", State.Path, "--reset" })
+            {
+                start.ArgumentList.Add(arg);
+            }
+
+            _process = Process.Start(start);
+            DataReceivedEventHandler keep = (s, e) => { lock (_output) if (e.Data != null) _output.Add(e.Data); };
+            _process.OutputDataReceived += keep;
+            _process.ErrorDataReceived += keep;
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+
+            using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(2) };
+            for (var deadline = DateTime.UtcNow.AddSeconds(30); ; Thread.Sleep(100))
+            {
+                try
+                {
+                    if (client.GetAsync(BaseUrl + ".well-known/openid-configuration").Result.IsSuccessStatusCode)
+                    {
+                        return;
+                    }
+                }
+                catch (AggregateException)
+                {
+                }
+
+                if (_process.HasExited || DateTime.UtcNow > deadline)
+                {
+                    Dispose();
+                    lock (_output) throw new InvalidOperationException("The server stand-in did not answer:\n" + string.Join("\n", _output));
+                }
+            }
+        }
+
+        /// <summary>stubs/Server/bin/&lt;Configuration&gt;/&lt;framework&gt;/Server.dll, from the test assembly's bin/&lt;Configuration&gt;/&lt;framework&gt;.</summary>
+        private static string ServerDll()
+        {
+            var bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            var root = bin;
+            while (root != null && !File.Exists(Path.Combine(root.FullName, "WorkfloPlus.sln")))
+            {
+                root = root.Parent;
+            }
+
+            var dll = root == null ? null : Path.Combine(root.FullName, "stubs", "Server", "bin", bin.Parent.Name, bin.Name, "Server.dll");
+            return File.Exists(dll) ? dll : throw new FileNotFoundException("Build stubs/Server first (dotnet build WorkfloPlus.sln)", dll);
+        }
+
+        public void Dispose()
+        {
+            if (!_process.HasExited)
+            {
+                _process.Kill(true);
+                _process.WaitForExit(10000);
+            }
+
+            _process.Dispose();
+            State.Dispose();
+        }
+    }
+}
