@@ -47,7 +47,7 @@ namespace WorkfloPlus.Core.Services
         /// A missing auto-download section means Optional.
         /// </summary>
         public RequirementLevel WorkflowUpdateMode => Settings().AutoDownload?.WorkflowUpdateMode ?? RequirementLevel.Optional;
-        public int WorkflowUpdateLapsedTime => Settings().AutoDownload.WorkflowUpdateLapsedTime;
+        public int WorkflowUpdateLapsedTime => Settings().AutoDownload?.WorkflowUpdateLapsedTime ?? 0;
         public bool StoreDBOnExternalStorage => Settings().StoreDBOnExternalStorage;
         public bool PermanentDataEdit => Settings().PermanentDataEdit;
         public string DefaultReport => Settings().Reports?.DefaultReport ?? string.Empty;

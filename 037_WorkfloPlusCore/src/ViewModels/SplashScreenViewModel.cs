@@ -50,8 +50,10 @@ namespace WorkfloPlus.Core.ViewModels
                 return;
             }
 
-            // Without local data or team settings the session cannot be used: sign in again.
-            if (!await _appStartController.InitializeRepositoriesAsync() || !_appStartController.HasTeamSettings())
+            // Without local data or team settings the session cannot be used: sign in again. The
+            // initializer's result is true only when every table was new, so the tables are checked.
+            await _appStartController.InitializeRepositoriesAsync();
+            if (!_appStartController.CheckRepositoriesInitialized() || !_appStartController.HasTeamSettings())
             {
                 InvokeNavigate<LoginViewModel>();
                 return;

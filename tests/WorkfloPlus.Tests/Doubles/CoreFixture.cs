@@ -36,6 +36,8 @@ using WorkfloPlus.Core.Controllers;
 using WorkfloPlus.Core.Repositories;
 using WorkfloPlus.Core.Services;
 using WorkfloPlus.Core.Services.Support;
+using WorkfloPlus.Core.ViewModels;
+using WorkfloPlus.Core.ViewModels.ProcedureSteps;
 using WorkfloPlus.Core.ViewModels.Support;
 using WorkfloPlus.Core.ViewUtilities;
 using WorkfloPlus.Core.WebApi;
@@ -67,7 +69,7 @@ namespace WorkfloPlus.Tests.Doubles
     }
 
     /// <summary>
-    /// The app's object graph as App.Initialize registers it (without the screen view models), over
+    /// The app's object graph as App.Initialize registers it, view models included, over
     /// a temp folder: real SQLite, real storage, a fresh device app-data folder, and doubles only
     /// for the platform (HTTP transport = FakeServer, sync queue, paths, clock, location, downloads,
     /// speech, the logout screen move). Configure can replace registrations.
@@ -221,6 +223,7 @@ namespace WorkfloPlus.Tests.Doubles
             b.RegisterType<FileWrapper>().As<IFile>();
             b.RegisterType<ProcedureProService>().As<IProcedureProService>();
             b.RegisterType<ProcedureFactory>().As<IProcedureFactory>();
+            b.RegisterType<StepViewModelFactory>().As<IStepViewModelFactory>();
             b.RegisterType<AppCenterAnalytics>().As<IAnalytics>();
             b.RegisterType<LoginController>().As<ILoginController>();
             b.RegisterType<AppStartController>().As<IAppStartController>();
@@ -238,8 +241,30 @@ namespace WorkfloPlus.Tests.Doubles
             b.RegisterType<JobInstanceStartController>().As<IJobInstanceStartController>();
             b.RegisterType<TextToSpeechController>().As<ITextToSpeechController>();
             b.RegisterType<WorkfloPlus.Core.Controllers.Support.Timer>().As<WorkfloPlus.Core.Controllers.Support.ITimer>();
+            foreach (var viewModel in new[]
+            {
+                typeof(SplashScreenViewModel), typeof(LoginViewModel), typeof(LandingViewModel), typeof(ScheduleViewModel), typeof(SettingsViewModel),
+                typeof(NewJobViewModel), typeof(JobDetailsViewModel), typeof(InJobViewModel), typeof(JobCompleteViewModel), typeof(TransferJobViewModel),
+                typeof(AssetListViewModel), typeof(TextDetailViewModel), typeof(SelectionListViewModel), typeof(JobHistoryViewModel),
+                typeof(StepNotesViewModel), typeof(AnnotationViewModel), typeof(MediaListViewModel)
+            })
+            {
+                b.RegisterType(viewModel);
+            }
+
             b.RegisterType<WorkSummarySyncStatusUpdater>().As<IWorkSummarySyncStatusUpdater>();
             b.RegisterType<RootDetector>().As<IRootDetector>();
+            foreach (var stepViewModel in new[]
+            {
+                typeof(InstructionStepViewModel), typeof(TextInputStepViewModel), typeof(DateTimeInputStepViewModel), typeof(NumericStepViewModel),
+                typeof(NumericQuantityStepViewModel), typeof(DecisionStepViewModel), typeof(BarcodeStepViewModel), typeof(MediaStepViewModel),
+                typeof(FormStepViewModel), typeof(ApprovalStepViewModel), typeof(SelectionStepViewModel), typeof(SignatureStepViewModel),
+                typeof(ChecklistStepViewModel), typeof(DynamicSelectionStepViewModel)
+            })
+            {
+                b.RegisterType(stepViewModel);
+            }
+
             b.RegisterType<DateTimeProvider>().As<IDateTimeProvider>();
             b.RegisterType<DateTimeFormatter>().As<IDateTimeFormatter>();
             b.RegisterType<DateTimeRangeFormatter>().As<IDateTimeRangeFormatter>();

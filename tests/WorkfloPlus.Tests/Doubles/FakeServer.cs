@@ -21,8 +21,9 @@ namespace WorkfloPlus.Tests.Doubles
     /// <summary>
     /// The server function behind FakeHttpConnection: identity provider (team acme, user alice /
     /// alice-pw, password and refresh_token grants), team settings, workflows and their zips, job
-    /// uploads. Calls needing a bearer get 401 unless it is a token the server still accepts. Tests
-    /// change the data, reject the issued tokens, or put their own routes first with On.
+    /// uploads and assignment, empty lists of jobs, suggestions, collections and scheduled jobs.
+    /// Calls needing a bearer get 401 unless it is a token the server still accepts. Tests change
+    /// the data, reject the issued tokens, or put their own routes first with On.
     /// </summary>
     public class FakeServer
     {
@@ -57,6 +58,10 @@ namespace WorkfloPlus.Tests.Doubles
                     ? new HttpResponseMessage(HttpStatusCode.OK) { Content = new ByteArrayContent(zip) }
                     : Error(HttpStatusCode.NotFound, "not_found")));
             On("POST", "/jobs/v1/basicSync", (r, b) => Authorized(r, () => new HttpResponseMessage(HttpStatusCode.OK)));
+            On("POST", "/jobs/v1/[^/]+/assign/[^/]+", (r, b) => Authorized(r, () => new HttpResponseMessage(HttpStatusCode.OK)));
+            foreach (var list in new[] { "/jobs/v1/my", "/suggestions/v1/nextworkflowsuggestions", "/scheduledjobs/v1/my" })
+                On("GET", list, (r, b) => Authorized(r, () => Json(new object[0])));
+            On("GET", "/collections/v1/", (r, b) => Authorized(r, () => Json(new { Collections = new object[0] })));
         }
 
         /// <summary>Puts a route before the others; path is a regular expression over the path.</summary>
