@@ -17,7 +17,7 @@ namespace WorkfloPlus.Tests.Core
         public async Task Inactivity_brings_a_warning_then_a_sign_out_and_an_interaction_restarts_the_countdown()
         {
             var timer = new ManualTimer();
-            using var core = new CoreFixture(b => b.RegisterInstance(timer).As<WorkfloPlus.Core.Controllers.Support.ITimer>());
+            using var core = new CoreFixture(b => b.RegisterDecorator<WorkfloPlus.Core.Controllers.Support.ITimer>((c, p, appTimer) => timer));
             core.Server.Settings.AutoDeviceSignOut = 5;
             await core.SignInAsync();
             var warnings = 0;

@@ -11,14 +11,13 @@ using WorkfloPlus.Core.Services;
 using WorkfloPlus.Core.ViewModels.ProcedureSteps;
 using WorkfloPlus.Tests.Doubles;
 using Xunit;
+using static WorkfloPlus.Tests.Doubles.AllSteps;
 
 namespace WorkfloPlus.Tests.Core
 {
     [Collection("Core")]
     public class JobInstanceTests
     {
-        private static Guid Id(int n) => Guid.Parse($"00000000-0000-0000-0000-{n:D12}");
-
         private static readonly Dictionary<Guid, string[]> Answers = new Dictionary<Guid, string[]>
         {
             [Id(3)] = new[] { "Ann Lee" }, [Id(4)] = new[] { "25" }, [Id(5)] = new[] { "Yes" }, [Id(7)] = new[] { "Good" }
@@ -43,10 +42,7 @@ namespace WorkfloPlus.Tests.Core
         public async Task A_job_instance_starts_records_step_values_and_time_events_and_completes_with_its_upload_queued()
         {
             using var core = new CoreFixture();
-            await core.SignInAsync();
-            var workflow = await core.InstallWorkflowAsync("All steps", "all-steps.kpc");
-            var instance = await core.Resolve<IJobInstanceService>().StartNewJobInstanceAsync(workflow.TemplateId, "Pump 7",
-                workflow.WorkflowVersion.VersionId, null, null);
+            var instance = await core.StartAllStepsJobAsync("Pump 7");
 
             var controller = core.Resolve<IJobInstanceController>();
             Assert.True(await controller.Initialize(instance.JobInstanceId));

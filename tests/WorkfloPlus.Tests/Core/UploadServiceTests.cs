@@ -19,10 +19,7 @@ namespace WorkfloPlus.Tests.Core
         public async Task What_is_still_waiting_to_upload_is_counted_per_job_by_kind_and_failure_until_done()
         {
             using var core = new CoreFixture();
-            await core.SignInAsync();
-            var workflow = await core.InstallWorkflowAsync("All steps", "all-steps.kpc");
-            var instance = await core.Resolve<IJobInstanceService>().StartNewJobInstanceAsync(workflow.TemplateId, "Pump 7",
-                workflow.WorkflowVersion.VersionId, null, null);
+            var instance = await core.StartAllStepsJobAsync("Pump 7");
             var controller = core.Resolve<IJobInstanceController>();
             await controller.Initialize(instance.JobInstanceId);
             await controller.StartOrResumeJobInstance();

@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
 using Cyriro.Mobile.Application.Support.DateTimeProvider;
 using Cyriro.Mobile.Application.Support.Logging;
+using Cyriro.Mobile.Application.Support.Messenger;
 using Cyriro.Mobile.Application.Support.PathProvider;
 using Cyriro.Mobile.Components.Bluetooth;
 using Cyriro.Mobile.Components.Downloader;
@@ -214,5 +216,38 @@ namespace WorkfloPlus.Tests.Doubles
             Logouts++;
             return base.LogoutAsync();
         }
+    }
+
+    /// <summary>The app's sign-in-again controller without the move to the sign-in screen.</summary>
+    public class TestReauthenticationController : BaseReauthenticationController
+    {
+        public TestReauthenticationController(IReauthenticationService reauthenticationService, IEventMessenger eventMessenger,
+            ILogger logger, ILoginService loginService, IRepositoryInitializerService repositoryInitializerService)
+            : base(reauthenticationService, eventMessenger, logger, loginService, repositoryInitializerService)
+        {
+        }
+
+        public override void Reauthenticate()
+        {
+        }
+    }
+
+    /// <summary>A platform part the test does not use: every call does nothing and returns a default (a finished task for async calls).</summary>
+    public class Inert : DispatchProxy
+    {
+        public static T Of<T>() => Create<T, Inert>();
+
+        protected override object Invoke(MethodInfo method, object[] args)
+        {
+            var type = method.ReturnType;
+            if (type == typeof(Task))
+                return Task.CompletedTask;
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Task<>))
+                return typeof(Task).GetMethod(nameof(Task.FromResult)).MakeGenericMethod(type.GetGenericArguments()[0])
+                    .Invoke(null, new[] { Default(type.GetGenericArguments()[0]) });
+            return Default(type);
+        }
+
+        private static object Default(Type type) => type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
     }
 }

@@ -1,27 +1,14 @@
-using System;
-using System.Globalization;
-using System.IO;
 using System.Linq;
-using Cyriro.Mobile.Externals.ProcedureProProxy;
-using Cyriro.Mobile.Externals.ProcedureProProxy.Steps;
 using Cyriro.Mobile.Externals.ProcedureProProxy.Steps.FormStep;
 using Cyriro.TextRenderer.Models;
 using Xunit;
+using static WorkfloPlus.Tests.Doubles.AllSteps;
 
 namespace WorkfloPlus.Tests.Procedure
 {
     public class ProcedureTests
     {
         private static readonly HandlebarJobModel Job = new HandlebarJobModel { JobId = "J-42", Team = "acme" };
-
-        private static Guid Id(int n) => Guid.Parse($"00000000-0000-0000-0000-{n:D12}");
-
-        private static IProcedure Load()
-        {
-            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
-            using var stream = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Data", "Procedures", "all-steps.kpc"));
-            return new ProcedureFactory().CreateProcedure(stream);
-        }
 
         [Fact]
         public void The_first_step_skips_the_start_and_renders_its_template_from_the_job()

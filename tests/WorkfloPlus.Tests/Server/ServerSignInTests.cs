@@ -19,7 +19,6 @@ using WorkfloPlus.Core.WebApi;
 using WorkfloPlus.Core.WebApi.Jobs;
 using WorkfloPlus.Core.WebApi.Jobs.DataContracts.Builders;
 using WorkfloPlus.Core.WebApi.Settings.DataContracts;
-using WorkfloPlus.Core.WebApi.WorkflowFiles;
 using WorkfloPlus.Tests.Doubles;
 using Xunit;
 
@@ -42,12 +41,6 @@ namespace WorkfloPlus.Tests.Server
         }
 
         private CoreFixture Device() => new CoreFixture(serverUrl: _server.BaseUrl);
-
-        private static async Task DownloadAndUnpack(CoreFixture core, Guid jobId, Guid versionId)
-        {
-            Assert.True((await core.Resolve<IWorkflowFilesApi>().DownloadFileAsync(jobId, versionId, None)).Result);
-            Assert.True(core.Resolve<ISyncWorkflowFileService>().ProcessDownloadedFile(jobId, versionId, None));
-        }
 
         [Fact]
         public async Task Sign_in_with_a_password_stores_the_token_and_reads_the_team_settings()
@@ -124,7 +117,7 @@ namespace WorkfloPlus.Tests.Server
             Assert.Equal(QuickCheckLatest, jobs[2].ActiveVersionId);
 
             var parts = jobs[1];
-            await DownloadAndUnpack(core, parts.JobId, parts.ActiveVersionId);
+            await core.DownloadWorkflowAsync(parts.JobId, parts.ActiveVersionId);
             var procedure = core.Resolve<ISyncWorkflowFileService>().GetWorkflowXmlFilePath(parts.JobId, parts.ActiveVersionId);
             Assert.Equal("parts-request.kpc", Path.GetFileName(procedure));
             Assert.Contains($"dynamicUrl=\"{_server.BaseUrl}lists/v1/parts\"", File.ReadAllText(procedure));
@@ -138,7 +131,7 @@ namespace WorkfloPlus.Tests.Server
             {
                 await core.SignInAsync();
                 Assert.True((await core.Resolve<ISyncJobService>().Sync(None)).WasSuccessful);
-                await DownloadAndUnpack(core, QuickCheck, QuickCheckLatest);
+                await core.DownloadWorkflowAsync(QuickCheck, QuickCheckLatest);
                 id = (await core.Resolve<IJobInstanceService>().StartNewJobInstanceAsync(QuickCheck, "Gauge 3", QuickCheckLatest, null, null)).JobInstanceId;
                 var controller = core.Resolve<IJobInstanceController>();
                 Assert.True(await controller.Initialize(id));

@@ -11,7 +11,6 @@ using Cyriro.Mobile.Application.Support.InternalExceptions;
 using Cyriro.Mobile.Components.Hashing;
 using Cyriro.Mobile.Components.KeyValueStorage;
 using Cyriro.Mobile.Components.SecureStorage;
-using Cyriro.Mobile.Components.StorageProvider;
 using ICSharpCode.SharpZipLib.Zip;
 using WorkfloPlus.Tests.Doubles;
 using Xunit;
@@ -69,14 +68,6 @@ namespace WorkfloPlus.Tests.Support
             Assert.Null(await storage.ReadObject<Sample>("secure-sample"));
         }
 
-        private class FolderStorageProvider : StreamStorageProvider
-        {
-            private readonly string _root;
-            public FolderStorageProvider(string root) : base(new TestLogger()) { _root = root; }
-            public override string GetPath(bool externalStorage, string filename = null) => filename == null ? _root : Path.Combine(_root, filename);
-            protected override bool IsExternalStoragePermissionGranted() => true;
-        }
-
         private static void WriteZip(string path, params string[] entryNames)
         {
             using var zip = new ZipOutputStream(File.Create(path));
@@ -96,7 +87,7 @@ namespace WorkfloPlus.Tests.Support
         public void StreamStorageProvider_flattens_zip_entries_and_a_folder_entry_aborts()
         {
             using var folder = new TempFolder();
-            var provider = new FolderStorageProvider(folder.Path);
+            var provider = new TestStreamStorageProvider(new TestPathProvider(folder.Path), new TestLogger());
             WriteZip(folder.File("files.zip"), "procedure.kpc", "media/photo.txt");
             WriteZip(folder.File("folders.zip"), "media/", "media/photo.txt");
 

@@ -29,9 +29,9 @@ namespace WorkfloPlus.Tests.ViewModels
         public async Task Splash_sends_a_signed_out_user_to_sign_in()
         {
             using var core = new CoreFixture();
-            var host = new Host();
+            var host = new ScreenHost();
 
-            await Screen<SplashScreenViewModel>(core, host).SelectInitialScreen(null);
+            await core.Screen<SplashScreenViewModel>(host).SelectInitialScreen(null);
 
             Assert.Equal(typeof(LoginViewModel), Assert.Single(host.Navigations).Screen);
         }
@@ -41,11 +41,11 @@ namespace WorkfloPlus.Tests.ViewModels
         {
             using var core = new CoreFixture();
             await core.SignInAsync();
-            var host = new Host();
+            var host = new ScreenHost();
             var jobId = Guid.NewGuid();
 
             foreach (var link in new[] { null, $"workfloplus://workflow/{jobId}?title=Pump%207", "workfloplus://workflow/pump-7" })
-                await Screen<SplashScreenViewModel>(core, host).SelectInitialScreen(link);
+                await core.Screen<SplashScreenViewModel>(host).SelectInitialScreen(link);
 
             Assert.Equal(new[] { typeof(LandingViewModel), typeof(JobDetailsViewModel) }, host.Navigations.Select(n => n.Screen));
             var details = (JobDetailsNavigation)host.Navigations[1].Argument;
@@ -61,8 +61,8 @@ namespace WorkfloPlus.Tests.ViewModels
         public async Task Login_takes_a_team_name_then_credentials_and_opens_landing()
         {
             using var core = new CoreFixture();
-            var host = new Host();
-            var login = Screen<LoginViewModel>(core, host);
+            var host = new ScreenHost();
+            var login = core.Screen<LoginViewModel>(host);
 
             Assert.Equal(HandleTeamNameEntryResponse.Failure, await login.HandleTeamNameEntry("nobody"));
             Assert.Equal(HandleTeamNameEntryResponse.Success, await login.HandleTeamNameEntry("acme"));
@@ -98,8 +98,8 @@ namespace WorkfloPlus.Tests.ViewModels
             {
                 Scheduled("site-1", ScheduledJobState.New), Scheduled("site-0", ScheduledJobState.ActiveCompletion)
             }));
-            var host = new Host();
-            var schedule = Screen<ScheduleViewModel>(core, host);
+            var host = new ScreenHost();
+            var schedule = core.Screen<ScheduleViewModel>(host);
 
             schedule.Initialize();
             await schedule.RefreshJobInstances(true);
@@ -122,8 +122,8 @@ namespace WorkfloPlus.Tests.ViewModels
             using var core = new CoreFixture();
             await core.SignInAsync();
             var workflow = await core.InstallWorkflowAsync("Pump check", "all-steps.kpc");
-            var host = new Host();
-            var details = Screen<JobDetailsViewModel>(core, host);
+            var host = new ScreenHost();
+            var details = core.Screen<JobDetailsViewModel>(host);
 
             await details.Initialize(new JobDetailsNavigation { JobId = workflow.TemplateId, Metadata = new Dictionary<string, string>() }, false);
             Assert.True(details.ShowStartJobButton);
@@ -147,8 +147,8 @@ namespace WorkfloPlus.Tests.ViewModels
             await core.SignInAsync();
             var job = await StartAsync(core, "Pump 7", Guid.NewGuid());
             var bob = new User { UserId = "bob-id", Username = "bob" };
-            var host = new Host();
-            var transfer = Screen<TransferJobViewModel>(core, host);
+            var host = new ScreenHost();
+            var transfer = core.Screen<TransferJobViewModel>(host);
 
             transfer.Initialize(job.JobInstanceId, new List<User> { bob });
             transfer.TransferJob(bob);
@@ -177,8 +177,8 @@ namespace WorkfloPlus.Tests.ViewModels
             await jobs.CompleteJobInstanceAsync(completed.JobInstanceId);
             core.Clock.Advance(TimeSpan.FromMinutes(1));
             await jobs.AbandonJobInstanceAsync(abandoned.JobInstanceId, "Rain");
-            var host = new Host();
-            var history = Screen<JobHistoryViewModel>(core, host);
+            var host = new ScreenHost();
+            var history = core.Screen<JobHistoryViewModel>(host);
 
             await history.Initialize();
             await history.RefreshJobInstances(true);
@@ -198,8 +198,8 @@ namespace WorkfloPlus.Tests.ViewModels
             await core.SignInAsync();
             var job = await StartAsync(core, "Pump 7", Guid.NewGuid());
             await core.Resolve<ISyncJobInstanceService>().JobInstanceCreated(job.JobInstanceId);
-            var host = new Host();
-            var settings = Screen<SettingsViewModel>(core, host);
+            var host = new ScreenHost();
+            var settings = core.Screen<SettingsViewModel>(host);
 
             await settings.Logout(true);
             Assert.Equal(new[] { SettingsViewModel.AlertLogout }, host.Alerts);
@@ -213,24 +213,7 @@ namespace WorkfloPlus.Tests.ViewModels
 
         #endregion
 
-        private static T Screen<T>(CoreFixture core, Host host) where T : BaseViewModel
-        {
-            var viewModel = core.Resolve<T>();
-            viewModel.RegisterHostCapability(host);
-            return viewModel;
-        }
-
         private static Task<JobInstanceModel> StartAsync(CoreFixture core, string name, Guid jobId)
             => core.Resolve<IJobInstanceService>().StartNewJobInstanceAsync(jobId, name, Guid.NewGuid(), null, null);
-
-        private class Host : IAlert, INavigator
-        {
-            public List<int> Alerts { get; } = new List<int>();
-            public List<(Type Screen, object Argument)> Navigations { get; } = new List<(Type, object)>();
-
-            public void ShowAlert(int id) => Alerts.Add(id);
-
-            public void Navigate<T>(object navigationObject = null) where T : BaseViewModel => Navigations.Add((typeof(T), navigationObject));
-        }
     }
 }
