@@ -188,6 +188,8 @@ namespace Android.Content.PM
     {
         internal static readonly PackageManager Instance = new PackageManager();
         public PackageInfo GetPackageInfo(string packageName, int flags) => new PackageInfo();
+        /// <summary>Every package is installed: its launcher opens as an external screen.</summary>
+        public Intent GetLaunchIntentForPackage(string packageName) => new Intent(Intent.ActionMain, Android.Net.Uri.Parse("package:" + packageName));
     }
 }
 

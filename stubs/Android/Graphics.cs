@@ -74,11 +74,49 @@ namespace Android.Graphics
 
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter) => new Bitmap(dstWidth, dstHeight);
 
+        public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap(width, height);
+
+        public System.Threading.Tasks.Task<bool> CompressAsync(CompressFormat format, int quality, Stream stream) =>
+            System.Threading.Tasks.Task.FromResult(Compress(format, quality, stream));
+
+        public sealed class Config : Java.Lang.Object
+        {
+            private Config() { }
+            public static Config Argb8888 { get; } = new Config();
+        }
+
         public sealed class CompressFormat : Java.Lang.Object
         {
             private CompressFormat() { }
             public static CompressFormat Jpeg { get; } = new CompressFormat();
             public static CompressFormat Png { get; } = new CompressFormat();
+        }
+    }
+
+    /// <summary>Drawing on a canvas changes nothing: bitmaps are blank placeholders.</summary>
+    public class Canvas : Java.Lang.Object
+    {
+        public Canvas(Bitmap bitmap) { }
+        public void DrawColor(Color color) { }
+        public void DrawBitmap(Bitmap bitmap, Rect src, Rect dst, Paint paint) { }
+        public void DrawLine(float startX, float startY, float stopX, float stopY, Paint paint) { }
+        public void DrawPoint(float x, float y, Paint paint) { }
+        public void DrawRect(float left, float top, float right, float bottom, Paint paint) { }
+    }
+
+    public class Paint : Java.Lang.Object
+    {
+        public Color Color { get; set; }
+        public float StrokeWidth { get; set; }
+        public bool AntiAlias { get; set; }
+        public void SetStyle(Style style) => CurrentStyle = style;
+        public Style CurrentStyle { get; private set; }
+
+        public sealed class Style : Java.Lang.Object
+        {
+            private Style() { }
+            public static Style Fill { get; } = new Style();
+            public static Style Stroke { get; } = new Style();
         }
     }
 

@@ -79,6 +79,19 @@ namespace Android.OS
         }
     }
 
+    /// <summary>Killing the app's own process ends the host (the device shows no app any more).</summary>
+    public static class Process
+    {
+        public static int MyPid() => System.Environment.ProcessId;
+
+        public static void KillProcess(int pid)
+        {
+            if (pid != MyPid()) return;
+            Device.Out("process: killed");
+            System.Environment.Exit(0);
+        }
+    }
+
     public sealed class Looper : Java.Lang.Object
     {
         public static Looper MainLooper { get; } = new Looper();

@@ -30,6 +30,9 @@ namespace Android.Views
     {
         public MotionEvent(MotionEventActions action) { Action = action; }
         public MotionEventActions Action { get; }
+        /// <summary>A tap lands in the middle of the view.</summary>
+        public float GetX() => 540f;
+        public float GetY() => 24f;
     }
 
     public class View : Java.Lang.Object
@@ -127,6 +130,9 @@ namespace Android.Views
 
         public virtual bool OnTouchEvent(MotionEvent e) => Enabled && Click != null;
 
+        /// <summary>A tap on a view without a click handler, as a touch down and up (drawing views).</summary>
+        internal bool Touch() => OnTouchEvent(new MotionEvent(MotionEventActions.Down)) | OnTouchEvent(new MotionEvent(MotionEventActions.Up));
+
         public void ScrollTo(int x, int y)
         {
             var oldX = ScrollX; var oldY = ScrollY;
@@ -142,6 +148,7 @@ namespace Android.Views
         public bool PostDelayed(Action action, long delayMillis) { MainLoop.Post(action, delayMillis); return true; }
 
         public void Invalidate() { }
+        protected virtual void OnDraw(Android.Graphics.Canvas canvas) { }
         public void RequestLayout() => Device.RequestLayout();
 
         public class ScrollChangeEventArgs : EventArgs

@@ -88,7 +88,7 @@ namespace AndroidHost
             if (verb == "scan")
             {
                 Interact(top);
-                var waiting = top is Activity a && Describe(a).Contains("barcode");
+                var waiting = top is Activity a && Describe(a).Contains("barcode") || Android.Bluetooth.BluetoothSocket.AnyConnected;
                 Device.Scan(rest);
                 if (!waiting) Device.Out("(no scanner is open: the code is kept for the next scan)");
                 return;
@@ -171,7 +171,7 @@ namespace AndroidHost
                 case CompoundButton c: c.Toggle(); break;
             }
             v.RequestFocus();
-            if (!v.PerformClick() && !(v is CompoundButton)) Device.Out($"(nothing happened: '{key}' has no click handler)");
+            if (!v.PerformClick() && !(v is CompoundButton) && !v.Touch()) Device.Out($"(nothing happened: '{key}' has no click handler)");
         }
 
         private static void Type(Activity top, string rest)

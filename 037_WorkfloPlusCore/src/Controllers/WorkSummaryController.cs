@@ -49,7 +49,7 @@ namespace WorkfloPlus.Core.Controllers
                 .Where(s => jobIds.Contains(s.WorkflowId))
                 .OrderByDescending(s => s.Probability)
                 .GroupBy(s => s.WorkflowId)
-                .Select(g => new WorkflowSuggestionModel { WorkflowId = g.Key, Title = g.First().WorkflowTitle })
+                .Select(g => new WorkflowSuggestionModel { WorkflowId = g.Key, Title = g.First().WorkflowTitle, Reason = g.First().Reason })
                 .ToList();
         }
 

@@ -34,6 +34,9 @@ namespace WorkfloPlus.Core.LocalizationStrings.JobComplete
             set { resourceCulture = value; }
         }
 
+        public static string CompletedMessage => ResourceManager.GetString("CompletedMessage", resourceCulture);
         public static string MenuDashboard => ResourceManager.GetString("MenuDashboard", resourceCulture);
+        public static string StartNewJob => ResourceManager.GetString("StartNewJob", resourceCulture);
+        public static string Title => ResourceManager.GetString("Title", resourceCulture);
     }
 }

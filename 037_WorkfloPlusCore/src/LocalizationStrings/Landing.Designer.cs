@@ -36,8 +36,10 @@ namespace WorkfloPlus.Core.LocalizationStrings.Landing
 
         public static string History => ResourceManager.GetString("History", resourceCulture);
         public static string HistoryRealwear => ResourceManager.GetString("HistoryRealwear", resourceCulture);
+        public static string Jobs => ResourceManager.GetString("Jobs", resourceCulture);
         public static string NewJob => ResourceManager.GetString("NewJob", resourceCulture);
         public static string ScanCode => ResourceManager.GetString("ScanCode", resourceCulture);
+        public static string Settings => ResourceManager.GetString("Settings", resourceCulture);
         public static string ShowJobs => ResourceManager.GetString("ShowJobs", resourceCulture);
         public static string ShowSchedule => ResourceManager.GetString("ShowSchedule", resourceCulture);
         public static string ShowSettings => ResourceManager.GetString("ShowSettings", resourceCulture);

@@ -28,7 +28,7 @@ namespace WorkfloPlus.AndroidSyncQueue
     /// BIND_JOB_SERVICE permission.
     /// </summary>
     [Service(Exported = true, Permission = "android.permission.BIND_JOB_SERVICE")]
-    public class WorkflowFileDownloadSyncQueueService : JobService
+    public class WorkflowFileDownloadSyncQueueService : Android.App.Job.JobService
     {
         /// <summary>
         /// Static so every instance of the service shares one lock over initialization, the token

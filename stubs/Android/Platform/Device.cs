@@ -343,11 +343,11 @@ namespace Android.Runtime
             });
         }
 
-        /// <summary>A scanned code: to the open scanner screen, else kept for the next one.</summary>
+        /// <summary>A scanned code: to the open scanner screen, else a connected Bluetooth scanner, else kept for the next one.</summary>
         public static void Scan(string text)
         {
             if (Top is ExternalActivity e && e.Scanner != null && !e.IsFinishing) e.Scanner(text);
-            else PendingScans.Enqueue(text);
+            else if (!Android.Bluetooth.BluetoothSocket.Receive(text)) PendingScans.Enqueue(text);
         }
 
         internal sealed class ExternalActivity : Activity

@@ -15,7 +15,7 @@ namespace WorkfloPlus.Core.ViewModels.Support
 
         public string Title { get; set; }
 
-        public Dictionary<string, string> Metadata { get; set; }
+        public Dictionary<string, string> Metadata { get; set; } = new Dictionary<string, string>();
 
         public string ScheduledJobId { get; set; }
     }

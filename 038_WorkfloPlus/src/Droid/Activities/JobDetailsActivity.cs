@@ -180,7 +180,7 @@ namespace WorkfloPlus.Droid.Activities
 
             // The toolbar title is read from the view model before the navigation data is
             // extracted below.
-            SetupToolbar(_toolbar, withNavIcon: true, withOption: true, ViewModel.JobDetailsTitleText);
+            SetupToolbar(_toolbar, true, true, ViewModel.JobDetailsTitleText);
             
             ViewModel.RegisterHostCapability(this);
 

@@ -235,7 +235,7 @@ namespace WorkfloPlus.Droid.Activities
                 if (grantResults.All(x => x == Android.Content.PM.Permission.Granted))
                     await SignIn();
                 else
-                    Presentation.Droid.Alerts.PermissionsRequiredAlert.ShowPermissionRequiredAlert(
+                    global::Presentation.Droid.Alerts.PermissionsRequiredAlert.ShowPermissionRequiredAlert(
                         this, 
                         GenericStrings.PermissionRequiredAlertTitle,
                         Core.LocalizationStrings.Login.Login.StoragePermissionDeniedAlertText, 

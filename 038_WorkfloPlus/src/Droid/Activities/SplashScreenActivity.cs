@@ -14,8 +14,6 @@ using WorkfloPlus.Core.LocalizationStrings.Landing;
 using WorkfloPlus.Core.ViewModels;
 using WorkfloPlus.Core.ViewModels.Support;
 using WorkfloPlus.Droid.Activities.Navigation;
-using WorkfloPlus.Droid.Extensions;
-using WorkfloPlus.Droid.JailbreakDetection;
 
 namespace WorkfloPlus.Droid.Activities
 {

@@ -41,7 +41,7 @@ namespace WorkfloPlus.Droid.Activities.TransferJob
 			}
 
 			var toolbar = FindViewById<Toolbar>(Resource.Id.toolbar);
-			SetupToolbar(toolbar, setHomeAsUpEnabled: true, setTitle: true, title: TransferJobStrings.Title);
+			SetupToolbar(toolbar, true, true, title: TransferJobStrings.Title);
 
 			var recyclerView = FindViewById<RecyclerView>(Resource.Id.users_recyclerview);
 			recyclerView.HasFixedSize = true;

@@ -9,7 +9,7 @@ namespace WorkfloPlus.Droid.Fragments.Schedule
         Loader,
         Suggestion,
         ScheduledJob,
-        WorkItem,
+        Workflow,
         NoJobs,
         SyncStatus
     }

@@ -11,7 +11,6 @@ using WorkfloPlus.Core;
 using WorkfloPlus.Core.LocalizationStrings.Schedule;
 using WorkfloPlus.Core.ViewModels;
 using WorkfloPlus.Core.ViewUtilities;
-using WorkfloPlus.Droid.ViewHolders;
 
 namespace WorkfloPlus.Droid.Fragments.Schedule
 {

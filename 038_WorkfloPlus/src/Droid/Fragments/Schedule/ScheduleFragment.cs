@@ -9,7 +9,6 @@ using AndroidX.RecyclerView.Widget;
 using AndroidX.SwipeRefreshLayout.Widget;
 using Autofac;
 using Cyriro.Mobile.Application.Support.Logging;
-using MoreLinq.Extensions;
 using WorkfloPlus.Core;
 using WorkfloPlus.Core.LocalizationStrings.Generic;
 using WorkfloPlus.Core.LocalizationStrings.Schedule;
@@ -120,19 +119,19 @@ namespace WorkfloPlus.Droid.Fragments.Schedule
                 switch (id)
                 {
                     case (int)Alerts.GeneralError:
-                        Presentation.Droid.Alerts.AlertFactory.GetAlert(Context, GenericStrings.Error, GenericStrings.UnknownErrorRefreshingList, GenericStrings.Ok).Show();
+                        global::Presentation.Droid.Alerts.AlertFactory.GetAlert(Context, GenericStrings.Error, GenericStrings.UnknownErrorRefreshingList, GenericStrings.Ok).Show();
                         break;
                     case (int)Alerts.NetworkError:
-                        Presentation.Droid.Alerts.AlertFactory.GetAlert(Context, GenericStrings.Error, GenericStrings.NetworkError, GenericStrings.Ok).Show();
+                        global::Presentation.Droid.Alerts.AlertFactory.GetAlert(Context, GenericStrings.Error, GenericStrings.NetworkError, GenericStrings.Ok).Show();
                         break;
                     case (int)Alerts.NetworkTimeout:
-                        Presentation.Droid.Alerts.AlertFactory.GetAlert(Context, GenericStrings.Error, GenericStrings.NetworkTimeout, GenericStrings.Ok).Show();
+                        global::Presentation.Droid.Alerts.AlertFactory.GetAlert(Context, GenericStrings.Error, GenericStrings.NetworkTimeout, GenericStrings.Ok).Show();
                         break;
                     case (int)Alerts.Syncing:
-                        Presentation.Droid.Alerts.AlertFactory.GetAlert(Context, GenericStrings.Error, GenericStrings.DataSyncInProgress, GenericStrings.Ok).Show();
+                        global::Presentation.Droid.Alerts.AlertFactory.GetAlert(Context, GenericStrings.Error, GenericStrings.DataSyncInProgress, GenericStrings.Ok).Show();
                         break;
                     case (int)Alerts.NoTasksForScheduledJob:
-                        Presentation.Droid.Alerts.AlertFactory.GetAlert(Context, GenericStrings.Error, ScheduleStrings.ScheduledJobNoTasks, GenericStrings.Ok).Show();
+                        global::Presentation.Droid.Alerts.AlertFactory.GetAlert(Context, GenericStrings.Error, ScheduleStrings.ScheduledJobNoTasks, GenericStrings.Ok).Show();
                         break;
                 }
             });

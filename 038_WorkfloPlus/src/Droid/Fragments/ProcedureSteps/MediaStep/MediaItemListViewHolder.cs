@@ -16,7 +16,7 @@ using WorkfloPlus.Core;
 using AndroidX.Core.Graphics.Drawable;
 using WorkfloPlus.Core.ViewModels.Support;
 using AndroidApplication = Android.App.Application;
-using Cyriro.Mobile.Application.Support.Extensions.Base;
+using LocalizationStrings = WorkfloPlus.Core.LocalizationStrings;
 using WorkfloPlus.Core.ViewUtilities;
 
 // ReSharper disable once CheckNamespace

@@ -25,8 +25,6 @@ using WorkfloPlus.Core.ViewModels.ProcedureSteps;
 using WorkfloPlus.Core.ViewModels.Support;
 using WorkfloPlus.Core.ViewUtilities;
 using WorkfloPlus.Droid.Activities.Navigation;
-using WorkfloPlus.Droid.Adapters.MediaStep;
-using WorkfloPlus.Droid.Adapters.MediaStep.ItemTemplateSelector;
 using Path = System.IO.Path;
 
 namespace WorkfloPlus.Droid.Fragments.ProcedureSteps.MediaStep
@@ -327,7 +325,7 @@ namespace WorkfloPlus.Droid.Fragments.ProcedureSteps.MediaStep
                     return;
                 }
 
-                Presentation.Droid.Alerts.PermissionsRequiredAlert.ShowPermissionRequiredAlert(
+                global::Presentation.Droid.Alerts.PermissionsRequiredAlert.ShowPermissionRequiredAlert(
                     InJobActivity,
                     GenericStrings.PermissionRequiredAlertTitle,
                     GenericStrings.CameraAndExternalStoragePermissionsDeniedAlertText,
@@ -354,7 +352,7 @@ namespace WorkfloPlus.Droid.Fragments.ProcedureSteps.MediaStep
             {
                 case 1:
                     {
-                        var alert = Presentation.Droid.Alerts.AlertFactory.GetAlert(Activity as global::Android.Content.Context,
+                        var alert = global::Presentation.Droid.Alerts.AlertFactory.GetAlert(Activity as global::Android.Content.Context,
                             Core.LocalizationStrings.InJob.InJob.UnableToSaveItemTitle,
                             Core.LocalizationStrings.InJob.InJob.UnableToSaveItemMessage,
                             Core.LocalizationStrings.Generic.GenericStrings.Ok);
@@ -364,7 +362,7 @@ namespace WorkfloPlus.Droid.Fragments.ProcedureSteps.MediaStep
                     break;
                 case 3:
                     {
-                        var alert = Presentation.Droid.Alerts.AlertFactory.GetAlert(Activity as global::Android.Content.Context,
+                        var alert = global::Presentation.Droid.Alerts.AlertFactory.GetAlert(Activity as global::Android.Content.Context,
                             Core.LocalizationStrings.Generic.GenericStrings.Error,
                             Core.LocalizationStrings.Generic.GenericStrings.UnableToOpenFile,
                             Core.LocalizationStrings.Generic.GenericStrings.Ok);
@@ -423,7 +421,7 @@ namespace WorkfloPlus.Droid.Fragments.ProcedureSteps.MediaStep
             {
                 case PhotoAnalyticsStepName:
                     {
-                        var alert = Presentation.Droid.Alerts.AlertFactory.GetAlert(Context,
+                        var alert = global::Presentation.Droid.Alerts.AlertFactory.GetAlert(Context,
                             Core.LocalizationStrings.InJob.InJob.DeletePhoto,
                             Core.LocalizationStrings.InJob.InJob.AreYouSureDeletePhoto,
                             Core.LocalizationStrings.Generic.GenericStrings.Ok,
@@ -438,7 +436,7 @@ namespace WorkfloPlus.Droid.Fragments.ProcedureSteps.MediaStep
 
                 case VideoAnalyticsStepName:
                     {
-                        var alert = Presentation.Droid.Alerts.AlertFactory.GetAlert(Context,
+                        var alert = global::Presentation.Droid.Alerts.AlertFactory.GetAlert(Context,
                             Core.LocalizationStrings.InJob.InJob.DeleteVideo,
                             Core.LocalizationStrings.InJob.InJob.AreYouSureDeleteVideo,
                             Core.LocalizationStrings.Generic.GenericStrings.Ok,
@@ -455,7 +453,7 @@ namespace WorkfloPlus.Droid.Fragments.ProcedureSteps.MediaStep
 
         public void CancelProcessing(Guid resourceId)
         {
-            var alert = Presentation.Droid.Alerts.AlertFactory.GetAlert(Context,
+            var alert = global::Presentation.Droid.Alerts.AlertFactory.GetAlert(Context,
                             Core.LocalizationStrings.InJob.InJob.StopProcessing,
                             Core.LocalizationStrings.InJob.InJob.AreYouSureStopProcessing,
                             Core.LocalizationStrings.Generic.GenericStrings.Ok,
