@@ -50,8 +50,10 @@ namespace WorkfloPlus.Core.ViewModels
                 return;
             }
 
-            // Without local data or team settings the session cannot be used: sign in again.
-            if (!await _appStartController.InitializeRepositoriesAsync() || !_appStartController.HasTeamSettings())
+            // The tables are opened (false only means they existed already); without team settings
+            // the session cannot be used: sign in again.
+            await _appStartController.InitializeRepositoriesAsync();
+            if (!_appStartController.HasTeamSettings())
             {
                 InvokeNavigate<LoginViewModel>();
                 return;

@@ -105,7 +105,7 @@ namespace WorkfloPlus.Tests.Core
         /// What MainApplication.Initialize registers before App.Initialize, with doubles for the
         /// Android side (the Droid-only ones no Core class asks for are left out).
         /// </summary>
-        private static void RegisterPlatform(ContainerBuilder builder, string folder)
+        internal static void RegisterPlatform(ContainerBuilder builder, string folder)
         {
             builder.Register(c => new TestConnectionFactoryProvider(folder)).As<IConnectionFactoryProvider>();
             builder.Register(c => new ContainerStreamStorageProvider(c.Resolve<ILogger>(), folder)).As<IStorageProvider<Stream>>();
@@ -130,13 +130,13 @@ namespace WorkfloPlus.Tests.Core
             builder.Register(c => DispatchProxy.Create<T, ContainerDouble>()).As<T>();
         }
 
-        private static IProcedure LoadProcedure()
+        internal static IProcedure LoadProcedure()
         {
             using var stream = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "Data", "Procedures", "all-steps.kpc"));
             return new ProcedureFactory().CreateProcedure(stream);
         }
 
-        private static string RepositoryRoot()
+        internal static string RepositoryRoot()
         {
             var folder = new DirectoryInfo(AppContext.BaseDirectory);
             while (!File.Exists(Path.Combine(folder.FullName, "WorkfloPlus.sln")))

@@ -803,8 +803,8 @@ namespace WorkfloPlus.Droid.Activities
         }
 
         /// <summary>
-        /// Returns true only when an earlier call already stored the LocationPermissionRequested
-        /// flag, so the caller may act at once. On the first call it returns false, and the job
+        /// Returns true when an earlier call already stored the LocationPermissionRequested flag or
+        /// both permissions are granted, so the caller may act at once. Otherwise it returns false, and the job
         /// action continues from OnRequestPermissionsResult if a request was sent. The flag is
         /// stored on every path, so the system prompt is asked for at most once while the flag
         /// stays in storage.
@@ -821,7 +821,7 @@ namespace WorkfloPlus.Droid.Activities
                 ? CoarseLocationPermissionStartJobRequestCode
                 : CoarseLocationPermissionResumeJobRequestCode;
 
-            if (locationPermissionRequested)
+            if (locationPermissionRequested || ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.AccessFineLocation) == Permission.Granted && ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.AccessCoarseLocation) == Permission.Granted)
             {
                 result = true;
             }
