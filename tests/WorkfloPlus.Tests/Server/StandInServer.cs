@@ -65,19 +65,7 @@ namespace WorkfloPlus.Tests.Server
             }
         }
 
-        /// <summary>stubs/Server/bin/&lt;Configuration&gt;/&lt;framework&gt;/Server.dll, from the test assembly's bin/&lt;Configuration&gt;/&lt;framework&gt;.</summary>
-        private static string ServerDll()
-        {
-            var bin = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-            var root = bin;
-            while (root != null && !File.Exists(Path.Combine(root.FullName, "WorkfloPlus.sln")))
-            {
-                root = root.Parent;
-            }
-
-            var dll = root == null ? null : Path.Combine(root.FullName, "stubs", "Server", "bin", bin.Parent.Name, bin.Name, "Server.dll");
-            return File.Exists(dll) ? dll : throw new FileNotFoundException("Build stubs/Server first (dotnet build WorkfloPlus.sln)", dll);
-        }
+        private static string ServerDll() => Repo.Built(Path.Combine("stubs", "Server"), "Server.dll");
 
         public void Dispose()
         {
