@@ -15,26 +15,7 @@ namespace WorkfloPlus.Tests.Phone
         {
             using var data = new TempFolder();
 
-            var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
-            {
-                RedirectStandardInput = true,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            foreach (var arg in new[]
-                     {
-                         Repo.Built(Path.Combine("stubs", "AndroidHost"), "AndroidHost.dll"),
-                         "--app", Repo.Built("WorkfloPlus.Droid", "WorkfloPlus.Droid.dll"), "--data", data.Path
-                     })
-                start.ArgumentList.Add(arg);
-
-            using var host = Process.Start(start);
-            host.ErrorDataReceived += (s, e) => { };
-            host.BeginErrorReadLine();
-            host.StandardInput.Write("tap Button_SignIn\nshow\nquit\n");
-            host.StandardInput.Close();
-            var screen = host.StandardOutput.ReadToEnd();
-            Assert.True(host.WaitForExit(60000), screen);
+            var screen = DeviceHost.Run(DeviceHost.Phone, data.Path, "tap Button_SignIn\nshow");
 
             Assert.Contains("screen: LoginActivity", screen);
             Assert.Contains("Input_TeamName EditText \"\" hint=\"Team name\"", screen);
