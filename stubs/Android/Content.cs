@@ -188,6 +188,10 @@ namespace Android.Content.PM
     {
         internal static readonly PackageManager Instance = new PackageManager();
         public PackageInfo GetPackageInfo(string packageName, int flags) => new PackageInfo();
+        /// <summary>Every app counts as installed; its launch intent opens an external screen.</summary>
+        public Intent GetLaunchIntentForPackage(string packageName) => new Intent(Intent.ActionMain, Android.Net.Uri.Parse("package:" + packageName));
+
+        public class NameNotFoundException : Exception { }
     }
 }
 

@@ -39,6 +39,7 @@ namespace WorkfloPlus.Core.LocalizationStrings.InJob
         public static string AreYouSureDeletePhoto => ResourceManager.GetString("AreYouSureDeletePhoto", resourceCulture);
         public static string AreYouSureDeleteVideo => ResourceManager.GetString("AreYouSureDeleteVideo", resourceCulture);
         public static string AreYouSureStopProcessing => ResourceManager.GetString("AreYouSureStopProcessing", resourceCulture);
+        public static string Assets => ResourceManager.GetString("Assets", resourceCulture);
         public static string Audio => ResourceManager.GetString("Audio", resourceCulture);
         public static string CaptureAudio => ResourceManager.GetString("CaptureAudio", resourceCulture);
         public static string CapturePhoto => ResourceManager.GetString("CapturePhoto", resourceCulture);
@@ -52,6 +53,7 @@ namespace WorkfloPlus.Core.LocalizationStrings.InJob
         public static string ErrorFindingItemMessage => ResourceManager.GetString("ErrorFindingItemMessage", resourceCulture);
         public static string ErrorFindingItemTitle => ResourceManager.GetString("ErrorFindingItemTitle", resourceCulture);
         public static string Loading => ResourceManager.GetString("Loading", resourceCulture);
+        public static string NextStep => ResourceManager.GetString("NextStep", resourceCulture);
         public static string NoConnection => ResourceManager.GetString("NoConnection", resourceCulture);
         public static string NoneConnection => ResourceManager.GetString("NoneConnection", resourceCulture);
         public static string Notes => ResourceManager.GetString("Notes", resourceCulture);
@@ -60,7 +62,9 @@ namespace WorkfloPlus.Core.LocalizationStrings.InJob
         public static string Photo => ResourceManager.GetString("Photo", resourceCulture);
         public static string Photos => ResourceManager.GetString("Photos", resourceCulture);
         public static string PlayAudio => ResourceManager.GetString("PlayAudio", resourceCulture);
+        public static string PreviousStep => ResourceManager.GetString("PreviousStep", resourceCulture);
         public static string ProcessingVideo => ResourceManager.GetString("ProcessingVideo", resourceCulture);
+        public static string Repeat => ResourceManager.GetString("Repeat", resourceCulture);
         public static string RepeatChecklistMessage => ResourceManager.GetString("RepeatChecklistMessage", resourceCulture);
         public static string RepeatChecklistTitle => ResourceManager.GetString("RepeatChecklistTitle", resourceCulture);
         public static string ResourceUnavailable => ResourceManager.GetString("ResourceUnavailable", resourceCulture);
@@ -73,6 +77,7 @@ namespace WorkfloPlus.Core.LocalizationStrings.InJob
         public static string TakePhoto => ResourceManager.GetString("TakePhoto", resourceCulture);
         public static string TapToCaptureVideo => ResourceManager.GetString("TapToCaptureVideo", resourceCulture);
         public static string TapToTakePhoto => ResourceManager.GetString("TapToTakePhoto", resourceCulture);
+        public static string UnableToCompleteJobMessage => ResourceManager.GetString("UnableToCompleteJobMessage", resourceCulture);
         public static string UnableToSaveItemMessage => ResourceManager.GetString("UnableToSaveItemMessage", resourceCulture);
         public static string UnableToSaveItemTitle => ResourceManager.GetString("UnableToSaveItemTitle", resourceCulture);
         public static string Video => ResourceManager.GetString("Video", resourceCulture);

@@ -37,5 +37,6 @@ namespace WorkfloPlus.Core.LocalizationStrings.SelectionList
         public static string SelectOther => ResourceManager.GetString("SelectOther", resourceCulture);
         public static string SelectOtherHint => ResourceManager.GetString("SelectOtherHint", resourceCulture);
         public static string SelectOtherMessage => ResourceManager.GetString("SelectOtherMessage", resourceCulture);
+        public static string Title => ResourceManager.GetString("Title", resourceCulture);
     }
 }

@@ -48,6 +48,7 @@ namespace WorkfloPlus.Core.LocalizationStrings.Settings
         public static string OptimiseMediaUploadValue => ResourceManager.GetString("OptimiseMediaUploadValue", resourceCulture);
         public static string SelectBluetoothDevice => ResourceManager.GetString("SelectBluetoothDevice", resourceCulture);
         public static string TeamName => ResourceManager.GetString("TeamName", resourceCulture);
+        public static string Title => ResourceManager.GetString("Title", resourceCulture);
         public static string Username => ResourceManager.GetString("Username", resourceCulture);
     }
 }

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
 using Android.App.Job;
+using Autofac;
 using Cyriro.Mobile.Application.Support.Analytics;
 using Cyriro.Mobile.Application.Support.Logging;
 using Cyriro.Mobile.Application.Support.Messenger;

@@ -12,7 +12,7 @@ using WorkfloPlus.Core.WebApi;
 namespace WorkfloPlus.AndroidSyncQueue
 {
     [Service(Exported = true, Permission = "android.permission.BIND_JOB_SERVICE")]
-    public class RefreshUserDataSyncQueueService : JobService
+    public class RefreshUserDataSyncQueueService : Android.App.Job.JobService
     {
         private ILogger _logger;
         private IAppState _appState;

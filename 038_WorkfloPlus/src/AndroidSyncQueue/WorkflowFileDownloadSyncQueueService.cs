@@ -15,7 +15,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using WorkfloPlus.AndroidNotifications;
 using WorkfloPlus.Core;
 using WorkfloPlus.Core.Repositories;
 using WorkfloPlus.Core.Services;
@@ -28,7 +27,7 @@ namespace WorkfloPlus.AndroidSyncQueue
     /// BIND_JOB_SERVICE permission.
     /// </summary>
     [Service(Exported = true, Permission = "android.permission.BIND_JOB_SERVICE")]
-    public class WorkflowFileDownloadSyncQueueService : JobService
+    public class WorkflowFileDownloadSyncQueueService : Android.App.Job.JobService
     {
         /// <summary>
         /// Static so every instance of the service shares one lock over initialization, the token

@@ -14,7 +14,6 @@ using AndroidX.AppCompat.Widget;
 using AndroidX.Core.Content;
 using AndroidX.RecyclerView.Widget;
 using Autofac;
-using Cyriro.Mobile.Application.Support.Async;
 using Cyriro.Mobile.Application.Support.Logging;
 using Cyriro.Mobile.Application.Support.Messenger;
 using Cyriro.Mobile.Application.Support.Messenger.Messages;

@@ -24,7 +24,6 @@ using Google.Android.Material.Tabs;
 using Autofac;
 using JetBrains.Annotations;
 using Presentation.Droid.Alerts;
-using WorkfloPlus.AndroidComponents.Activities;
 using WorkfloPlus.Core;
 using WorkfloPlus.Core.LocalizationStrings.Generic;
 using WorkfloPlus.Core.LocalizationStrings.JobDetails;

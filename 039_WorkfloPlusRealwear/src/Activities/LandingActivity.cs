@@ -18,7 +18,6 @@ using WorkfloPlus.Core.LocalizationStrings.Generic;
 using WorkfloPlus.Core.LocalizationStrings.Landing;
 using WorkfloPlus.Core.ViewModels;
 using WorkfloPlus.Core.ViewModels.Support;
-using WorkfloPlus.Realwear.Activities.InJob.Dialogs;
 using Math = System.Math;
 using Timer = System.Timers.Timer;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;

@@ -14,7 +14,6 @@ using Cyriro.Mobile.Application.Support.Extensions.Droid;
 using WorkfloPlus.AndroidViewModels;
 using WorkfloPlus.Core.LocalizationStrings.Generic;
 using WorkfloPlus.Core.ViewModels.ProcedureSteps;
-using WorkfloPlus.Realwear.Models.Intent;
 using WorkfloPlus.Realwear.Activities.Navigation;
 using WorkfloPlus.Realwear.Extensions;
 

@@ -8,7 +8,6 @@ using Android.Widget;
 using AndroidX.Fragment.App;
 using AndroidX.Lifecycle;
 
-using Cyriro.Mobile.Models.Procedure;
 
 using WorkfloPlus.AndroidViewModels;
 using WorkfloPlus.Core.LocalizationStrings.Generic;

@@ -3,7 +3,6 @@ using Android.OS;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using Cyriro.Mobile.Application.Presentation.Controls.Extensions;
 using WorkfloPlus.Core.LocalizationStrings.Generic;
 using WorkfloPlus.Core.ViewModels.ProcedureSteps;
 using WorkfloPlus.Realwear.Activities.Navigation;

@@ -29,7 +29,7 @@ using Presentation.Droid.Alerts;
 
 namespace WorkfloPlus.Realwear.Fragments.ProcedureSteps
 {
-    public class MediaStepFragment : BaseStepFragment<MediaStepViewModel>, ViewTreeObserver.IOnGlobalLayoutListener
+    public class MediaStepFragment : BaseStepFragment<MediaStepViewModel>, ViewTreeObserver.IOnGlobalLayoutListener, IAlert
     {
         /// <summary>
         /// This value is passed as both the width and the height of the rounded thumbnails.

@@ -5,7 +5,6 @@ using Android.Text;
 using Android.Text.Method;
 using Android.Views;
 using Android.Widget;
-using Cyriro.Mobile.Application.Presentation.Controls.Extensions;
 using WorkfloPlus.Core.LocalizationStrings.Generic;
 using WorkfloPlus.Core.LocalizationStrings.InJob;
 using WorkfloPlus.Core.ViewModels.ProcedureSteps;

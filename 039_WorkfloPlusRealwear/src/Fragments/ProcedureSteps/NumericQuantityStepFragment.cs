@@ -3,7 +3,6 @@ using Android.Runtime;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
-using Cyriro.Mobile.Application.Presentation.Controls.Extensions;
 using Cyriro.Mobile.Application.Support.Extensions.Droid;
 using WorkfloPlus.Core.LocalizationStrings.Generic;
 using WorkfloPlus.Core.ViewModels.ProcedureSteps;

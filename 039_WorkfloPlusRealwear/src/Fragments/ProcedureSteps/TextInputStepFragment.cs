@@ -6,7 +6,6 @@ using Android.Text;
 using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
-using Cyriro.Mobile.Application.Presentation.Controls.Extensions;
 using Cyriro.Mobile.Application.Support.Extensions.Droid;
 using System.Threading.Tasks;
 using WorkfloPlus.Core.LocalizationStrings.Generic;
