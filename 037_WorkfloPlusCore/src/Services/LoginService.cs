@@ -376,7 +376,7 @@ namespace WorkfloPlus.Core.Services
                     // UriFormatException; an empty or null value still fails the whole device code
                     // result.
                     Uri signInDisplayUrl = new Uri(authContext.OpenIdConfiguration.HMTRealwearDeviceCodeEntryUrl);
-                    var deviceCodeEntryUrl = $"{signInDisplayUrl.Host}{signInDisplayUrl.PathAndQuery}{signInDisplayUrl.Fragment}";
+                    var deviceCodeEntryUrl = $"{signInDisplayUrl.Authority}{signInDisplayUrl.PathAndQuery}{signInDisplayUrl.Fragment}";
                     result.SignInDisplayUrl = deviceCodeEntryUrl;
 
                     // ExpiresIn arrives as text; if it does not parse, ExpiryInMinutes keeps its

@@ -7,6 +7,7 @@ using Cyriro.Mobile.Application.Support.Logging;
 using Cyriro.Mobile.Application.Support.Messenger;
 using Cyriro.Mobile.Application.Support.Messenger.Messages;
 using WorkfloPlus.Core.Controllers;
+using WorkfloPlus.Core.MessageTypes;
 using WorkfloPlus.Core.ViewModels.Support;
 using WorkfloPlus.Core.ViewUtilities;
 
@@ -33,6 +34,7 @@ namespace WorkfloPlus.Core.ViewModels
         private readonly IDateTimeProvider _dateTimeProvider;
         private readonly ILogger _logger;
         private ISubscription<SyncUploadMessage> _syncUploadSubscription;
+        private ISubscription<ScheduledJobNotificationMessage> _scheduledJobsSubscription;
         private bool _isSyncing;
         private bool _hasFilesAwaitingSync;
         private long _fileSizeRemaining;
@@ -68,14 +70,16 @@ namespace WorkfloPlus.Core.ViewModels
         }
 
         /// <summary>
-        /// Undoes the Dispose of the last pause, follows uploads, and counts the new scheduled jobs
-        /// (the host redraws its texts when IsBusy drops).
+        /// Undoes the Dispose of the last pause, follows uploads, and counts the new scheduled jobs,
+        /// again whenever a sync brings new ones (the host redraws its texts when IsBusy drops).
         /// </summary>
         public async void Initialise()
         {
             _disposed = false;
             if (_syncUploadSubscription == null)
                 _syncUploadSubscription = _eventMessenger.Subscribe<SyncUploadMessage>(OnSyncUploadMessage);
+            if (_scheduledJobsSubscription == null)
+                _scheduledJobsSubscription = _eventMessenger.Subscribe<ScheduledJobNotificationMessage>(m => Initialise());
 
             IsBusy = true;
             try
@@ -151,6 +155,12 @@ namespace WorkfloPlus.Core.ViewModels
             {
                 _eventMessenger.Unsubscribe(_syncUploadSubscription);
                 _syncUploadSubscription = null;
+            }
+
+            if (_scheduledJobsSubscription != null)
+            {
+                _eventMessenger.Unsubscribe(_scheduledJobsSubscription);
+                _scheduledJobsSubscription = null;
             }
 
             base.Dispose(disposing);
