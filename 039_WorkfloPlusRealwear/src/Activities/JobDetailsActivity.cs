@@ -573,10 +573,10 @@ namespace WorkfloPlus.Realwear.Activities
         }
 
         /// <summary>
-        /// Returns true only when LocationPermissionRequested was already stored by an earlier
-        /// call; the permission status is not checked in that case. On the call that stores it,
-        /// this returns false, and the start or resume continues only from
-        /// OnRequestPermissionsResult, once a permission request has been made.
+        /// Returns true when LocationPermissionRequested was already stored by an earlier call (the
+        /// permission status is not checked then) or when both permissions are already granted.
+        /// Otherwise a permission request is made, and the start or resume continues from
+        /// OnRequestPermissionsResult.
         /// </summary>
         private bool RequestLocationPermissionsIfNotGranted(bool isStartJob)
         {
@@ -599,6 +599,10 @@ namespace WorkfloPlus.Realwear.Activities
             else if (ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessCoarseLocation) != Permission.Granted)
             {
                 ActivityCompat.RequestPermissions(this, new[] { Manifest.Permission.AccessCoarseLocation }, coarseRequestCode);
+            }
+            else
+            {
+                granted = true;
             }
 
             // Saved on every call, so every later call takes the isFirstCheck branch.

@@ -29,7 +29,9 @@ namespace WorkfloPlus.Realwear.Activities.InJob
     /// <summary>
     /// Works through a job's steps hands-free: the current step's fragment (which takes its view
     /// model from this activity's AndroidX InJobViewModel), the step's assets, and Previous Step /
-    /// Next Step. Back goes to the previous step, and from the first one pauses the job and leaves.
+    /// Next Step (an approval step goes on by itself once approved). A step the headset cannot show
+    /// is passed with Skip Step (no validation). Back goes to the previous step, and from the first
+    /// one pauses the job and leaves.
     /// </summary>
     [Activity(Theme = "@style/AppTheme")]
     public class InJobActivity : BaseActivity<Core.ViewModels.InJobViewModel>, INavigator, IHostCapability, IAlert, IStepWarningAlert
@@ -46,6 +48,7 @@ namespace WorkfloPlus.Realwear.Activities.InJob
         private Button _buttonWarning;
         private Button _buttonRepeat;
         private BaseStepViewModel _shownStep;
+        private bool _isUnsupportedStep;
 
         protected override async void OnCreate(Bundle savedInstanceState)
         {
@@ -66,7 +69,6 @@ namespace WorkfloPlus.Realwear.Activities.InJob
             _buttonWarning = FindViewById<Button>(Resource.Id.button_warning);
             _buttonRepeat = FindViewById<Button>(Resource.Id.button_repeat);
             _buttonPreviousStep.Text = InJobStrings.PreviousStep;
-            _buttonNextStep.Text = InJobStrings.NextStep;
             _buttonOk.Text = GenericStrings.Ok;
             _buttonWarning.Text = GenericStrings.Warning;
             _buttonRepeat.Text = InJobStrings.Repeat;
@@ -101,9 +103,10 @@ namespace WorkfloPlus.Realwear.Activities.InJob
         public BaseStepViewModel GetCurrentViewModel() => ViewModel.CurrentStepViewModel;
 
         /// <summary>
-        /// Validates and saves the current step and moves on (the job completes after the last).
+        /// Validates (unless the headset cannot show the step) and saves the current step and moves
+        /// on (the job completes after the last).
         /// </summary>
-        public Task GoToNextStep() => ViewModel.GoToNextStepAsync();
+        public Task GoToNextStep() => ViewModel.GoToNextStepAsync(_isUnsupportedStep);
 
         /// <summary>
         /// The current step's voice commands, after the screen's own: showFullDescription (Read
@@ -126,8 +129,7 @@ namespace WorkfloPlus.Realwear.Activities.InJob
                 commands.Add(_buttonPreviousStep.Text);
             }
 
-            commands.Add(_buttonNextStep.Text);
-            commands.AddRange(new[] { _buttonOk, _buttonWarning, _buttonRepeat }.Where(b => b.Visibility == ViewStates.Visible).Select(b => b.Text));
+            commands.AddRange(new[] { _buttonNextStep, _buttonOk, _buttonWarning, _buttonRepeat }.Where(b => b.Visibility == ViewStates.Visible).Select(b => b.Text));
             if (showFullDescription)
             {
                 commands.Add(GenericStrings.FullDescriptionButtonLabel);
@@ -249,7 +251,12 @@ namespace WorkfloPlus.Realwear.Activities.InJob
 
             _shownStep = step;
             _buttonPreviousStep.Visibility = ViewModel.CanGoBack ? ViewStates.Visible : ViewStates.Invisible;
-            SupportFragmentManager.BeginTransaction().Replace(Resource.Id.frame_step, CreateStepFragment(step)).Commit();
+            var fragment = CreateStepFragment(step);
+            _isUnsupportedStep = fragment is NotImplementedStepFragment;
+            _buttonNextStep.Text = _isUnsupportedStep ? InJobStrings.SkipStep : InJobStrings.NextStep;
+            // An approval step moves on by itself once approved (or overridden), not before.
+            _buttonNextStep.Visibility = step is ApprovalStepViewModel { IsNextStepEnabled: false } ? ViewStates.Gone : ViewStates.Visible;
+            SupportFragmentManager.BeginTransaction().Replace(Resource.Id.frame_step, fragment).Commit();
         }
 
         private static Fragment CreateStepFragment(BaseStepViewModel step)
