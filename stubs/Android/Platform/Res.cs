@@ -37,15 +37,23 @@ namespace Android.Runtime
         }
 
         private static bool _scannedAll;
+        private static string _extraDirs;
 
-        /// <summary>Scans the assemblies loaded so far, once; later ones come through AssemblyLoad.</summary>
+        /// <summary>
+        /// Scans the assemblies loaded so far, once (later ones come through AssemblyLoad), and the
+        /// ANDROID_RES_DIRS folders, again when the variable changes.
+        /// </summary>
         private static void EnsureScanned()
         {
-            if (_scannedAll) return;
-            _scannedAll = true;
-            foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
-                if (!Scanned.Contains(a)) Scan(a);
+            if (!_scannedAll)
+            {
+                _scannedAll = true;
+                foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
+                    if (!Scanned.Contains(a)) Scan(a);
+            }
             var extra = System.Environment.GetEnvironmentVariable("ANDROID_RES_DIRS");
+            if (extra == _extraDirs) return;
+            _extraDirs = extra;
             if (!string.IsNullOrEmpty(extra))
                 foreach (var d in extra.Split(Path.PathSeparator, StringSplitOptions.RemoveEmptyEntries))
                     AddDirectory(d);
