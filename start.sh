@@ -2,7 +2,7 @@
 # Starts an app in the device host (stubs/AndroidHost), with the server stand-in in the background
 # on 127.0.0.1:5080 (the address in the apps' embedded config). A person's actions are read from
 # standard input (`show`, `tap ID`, ..., `quit`); see stubs/AndroidHost/README.md.
-#   ./start.sh phone [AndroidHost options, e.g. --intent-data workfloplus://...]
+#   ./start.sh phone|realwear [AndroidHost options, e.g. --intent-data workfloplus://...]
 # App data and the server's state are kept under $TMPDIR between runs (WORKFLOPLUS_DATA and
 # WORKFLOPLUS_STATE override them); the server's log is beside the app data. A server stand-in
 # already on the port is used as it is.
@@ -12,8 +12,8 @@ cd "$(dirname "$0")"
 app="${1:-}"
 case "$app" in
     phone) project=WorkfloPlus.Droid ;;
-    # realwear) project=... ;;  (the headset app)
-    *) echo "usage: ./start.sh phone [AndroidHost options]" >&2; exit 2 ;;
+    realwear) project=WorkfloPlus.Realwear ;;
+    *) echo "usage: ./start.sh phone|realwear [AndroidHost options]" >&2; exit 2 ;;
 esac
 shift
 

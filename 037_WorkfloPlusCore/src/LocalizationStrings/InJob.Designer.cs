@@ -42,6 +42,7 @@ namespace WorkfloPlus.Core.LocalizationStrings.InJob
         public static string AreYouSureDeleteVideo => ResourceManager.GetString("AreYouSureDeleteVideo", resourceCulture);
         public static string AreYouSureStopProcessing => ResourceManager.GetString("AreYouSureStopProcessing", resourceCulture);
         public static string Attachments => ResourceManager.GetString("Attachments", resourceCulture);
+        public static string Assets => ResourceManager.GetString("Assets", resourceCulture);
         public static string Audio => ResourceManager.GetString("Audio", resourceCulture);
         public static string BluetoothScannerConnected => ResourceManager.GetString("BluetoothScannerConnected", resourceCulture);
         public static string BluetoothScannerFailed => ResourceManager.GetString("BluetoothScannerFailed", resourceCulture);
@@ -61,6 +62,7 @@ namespace WorkfloPlus.Core.LocalizationStrings.InJob
         public static string InvalidUrl => ResourceManager.GetString("InvalidUrl", resourceCulture);
         public static string Loading => ResourceManager.GetString("Loading", resourceCulture);
         public static string Next => ResourceManager.GetString("Next", resourceCulture);
+        public static string NextStep => ResourceManager.GetString("NextStep", resourceCulture);
         public static string NoConnection => ResourceManager.GetString("NoConnection", resourceCulture);
         public static string NoneConnection => ResourceManager.GetString("NoneConnection", resourceCulture);
         public static string Notes => ResourceManager.GetString("Notes", resourceCulture);
@@ -70,7 +72,9 @@ namespace WorkfloPlus.Core.LocalizationStrings.InJob
         public static string Photos => ResourceManager.GetString("Photos", resourceCulture);
         public static string PlayAudio => ResourceManager.GetString("PlayAudio", resourceCulture);
         public static string Previous => ResourceManager.GetString("Previous", resourceCulture);
+        public static string PreviousStep => ResourceManager.GetString("PreviousStep", resourceCulture);
         public static string ProcessingVideo => ResourceManager.GetString("ProcessingVideo", resourceCulture);
+        public static string Repeat => ResourceManager.GetString("Repeat", resourceCulture);
         public static string RepeatChecklistMessage => ResourceManager.GetString("RepeatChecklistMessage", resourceCulture);
         public static string RepeatChecklistTitle => ResourceManager.GetString("RepeatChecklistTitle", resourceCulture);
         public static string ResourceUnavailable => ResourceManager.GetString("ResourceUnavailable", resourceCulture);

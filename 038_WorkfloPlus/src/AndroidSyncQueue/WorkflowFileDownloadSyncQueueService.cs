@@ -15,7 +15,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using WorkfloPlus.AndroidNotifications;
 using WorkfloPlus.Core;
 using WorkfloPlus.Core.Repositories;
 using WorkfloPlus.Core.Services;

@@ -38,19 +38,44 @@ namespace Android.Runtime
 
         private static bool _scannedAll;
         private static string _extraDirs;
+        private static Assembly _hidden;
+
+        /// <summary>
+        /// A device holds one app. Tests that load both apps into one process hide the other one's
+        /// resources (their names and numbers overlap); the table is then read again.
+        /// </summary>
+        internal static void HideApp(Assembly app)
+        {
+            lock (Gate)
+            {
+                if (_hidden == app) return;
+                _hidden = app;
+                Scanned.Clear();
+                ScannedDirs.Clear();
+                Ids.Clear();
+                Names.Clear();
+                Files.Clear();
+                Values.Clear();
+                CanonicalCache.Clear();
+                _scannedAll = false;
+                _extraDirs = null;
+            }
+        }
 
         /// <summary>
         /// Scans the assemblies loaded so far, once (later ones come through AssemblyLoad), and the
-        /// folders of ANDROID_RES_DIRS whenever it changes.
+        /// ANDROID_RES_DIRS folders, again when the variable changes.
         /// </summary>
         private static void EnsureScanned()
         {
-            var extra = System.Environment.GetEnvironmentVariable("ANDROID_RES_DIRS");
-            if (_scannedAll && extra == _extraDirs) return;
             if (!_scannedAll)
+            {
+                _scannedAll = true;
                 foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
                     if (!Scanned.Contains(a)) Scan(a);
-            _scannedAll = true;
+            }
+            var extra = System.Environment.GetEnvironmentVariable("ANDROID_RES_DIRS");
+            if (extra == _extraDirs) return;
             _extraDirs = extra;
             if (!string.IsNullOrEmpty(extra))
                 foreach (var d in extra.Split(Path.PathSeparator, StringSplitOptions.RemoveEmptyEntries))
@@ -59,7 +84,7 @@ namespace Android.Runtime
 
         private static void Scan(Assembly a)
         {
-            if (!Scanned.Add(a) || a.IsDynamic) return;
+            if (a == _hidden || !Scanned.Add(a) || a.IsDynamic) return;
             var name = a.GetName().Name ?? "";
             if (name.StartsWith("System", StringComparison.Ordinal) || name.StartsWith("Microsoft", StringComparison.Ordinal) || name == "mscorlib" || name == "netstandard") return;
             Type[] types;

@@ -1,5 +1,6 @@
 // The phone app's (038) own screen rules, through its real classes on the Android stand-in: the
 // dashboard list's rows, the transfer list's letter headers and the fragment made for each step.
+extern alias realwear;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -34,6 +35,11 @@ namespace WorkfloPlus.Tests.Phone
     [Collection("App.Container")]
     public class PhoneScreenTests : IDisposable
     {
+        public PhoneScreenTests()
+        {
+            ResTable.HideApp(typeof(realwear::WorkfloPlus.Realwear.Resource).Assembly);
+        }
+
 
         [Fact]
         public void Dashboard_list_shows_the_sync_row_then_suggestions_scheduled_and_existing_jobs_each_under_its_header()
