@@ -2,7 +2,7 @@
 // (Mono.Android). Scheduled jobs run their JobService on the main queue at once (periodic ones again
 // every period) and stay pending until JobFinished; downloads are fetched with HttpClient into their
 // destination file, then "android.intent.action.DOWNLOAD_COMPLETE" is broadcast with
-// "extra_download_id".
+// "extra_download_id". ANDROID_DOWNLOAD_BPS (bytes a second) slows downloads down, as on a slow network.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -181,6 +181,7 @@ namespace Android.App
 
         internal static readonly DownloadManager Instance = new DownloadManager();
         private static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromMinutes(30) };
+        private static readonly int Rate = int.TryParse(System.Environment.GetEnvironmentVariable("ANDROID_DOWNLOAD_BPS"), out var bps) ? bps : 0;
         private readonly object _gate = new object();
         private readonly List<Download> _downloads = new List<Download>();
         private long _nextId;
@@ -227,12 +228,13 @@ namespace Android.App
                             using (var src = await resp.Content.ReadAsStreamAsync())
                             using (var dst = File.Create(d.File))
                             {
-                                var buf = new byte[81920];
+                                var buf = new byte[Rate > 0 ? Math.Max(1, Rate / 10) : 81920];
                                 int n;
                                 while ((n = await src.ReadAsync(buf, 0, buf.Length, d.Cancel.Token)) > 0)
                                 {
                                     await dst.WriteAsync(buf, 0, n, d.Cancel.Token);
                                     d.SoFar += n;
+                                    if (Rate > 0) await Task.Delay(100, d.Cancel.Token);
                                 }
                             }
                             if (d.Total < 0) d.Total = d.SoFar;

@@ -36,6 +36,7 @@ namespace WorkfloPlus.Core.ViewModels
         private readonly List<IDisposable> _subscriptions = new List<IDisposable>();
 
         private bool _isRefreshing;
+        private bool _refreshAgain;
         private bool _hasFilesAwaitingSync;
         private bool _isSyncing;
         private long _fileSizeRemaining;
@@ -123,6 +124,13 @@ namespace WorkfloPlus.Core.ViewModels
             finally
             {
                 IsRefreshing = false;
+            }
+
+            // A sync that finished during this load may have stored what it had already read.
+            if (_refreshAgain)
+            {
+                _refreshAgain = false;
+                await RefreshJobInstances(false);
             }
         }
 
@@ -279,7 +287,9 @@ namespace WorkfloPlus.Core.ViewModels
             }));
             _subscriptions.Add(_eventMessenger.Subscribe<SyncMessage>(m =>
             {
-                if (m.MessageType == SyncMessageType.SyncComplete && !IsRefreshing)
+                if (m.MessageType == SyncMessageType.SyncComplete && IsRefreshing)
+                    _refreshAgain = true;
+                else if (m.MessageType == SyncMessageType.SyncComplete)
                     _ = RefreshJobInstances(false);
             }));
         }

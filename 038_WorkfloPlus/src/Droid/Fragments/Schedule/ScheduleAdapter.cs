@@ -292,14 +292,14 @@ namespace WorkfloPlus.Droid.Fragments.Schedule
             }
             else if (holder is HeaderItemViewHolder hi)
             {
-                // The first header is at position 0 or 1, depending on the sync row; it is
-                // labelled as suggested jobs and does not check whether suggestions exist.
-                if (position == syncRowOffset || position == syncRowOffset + 1)
+                // The first header comes right after the sync row; it names the first section
+                // that has items.
+                if (position == syncRowOffset && _workSuggestions.Any())
                 {
                     hi.Setup(ScheduleStrings.SuggestedJobs);
                 }
                 else if (_workScheduledJobs.Any() &&
-                         position == syncRowOffset + _workSuggestions.Count + _singleHeaderCount)
+                         position == syncRowOffset + _workSuggestions.Count + (_workSuggestions.Any() ? _singleHeaderCount : 0))
                 {
                     hi.Setup(ScheduleStrings.ScheduledJobs);
                 }
