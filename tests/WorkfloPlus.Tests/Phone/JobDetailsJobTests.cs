@@ -1,0 +1,185 @@
+// The phone app's job details screen (jobs 8-11 and 24-27 of issue 10), run as a person runs it: the
+// app in the device host against the server stand-in, by the host's typed actions.
+using System;
+using System.IO;
+using System.Linq;
+using WorkfloPlus.Tests.Doubles;
+using WorkfloPlus.Tests.Server;
+using Xunit;
+
+namespace WorkfloPlus.Tests.Phone
+{
+    public class JobDetailsJobTests
+    {
+        private const string AllSteps = "20000000-0000-4000-8000-000000000001";
+        private const string AllStepsLatest = "21000000-0000-4000-8000-000000000001";
+        private const string Bob = "10000000-0000-4000-8000-000000000002";
+
+        [Fact]
+        public void Details_show_a_suggested_a_scheduled_and_an_in_progress_job()
+        {
+            using var server = new StandInServer();
+            using var data = new TempFolder();
+            PhoneRun.PostJob(server, "alice", "Pump 3 check", PhoneRun.Active);
+
+            var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice") +
+                "item rvSchedule 1\nwait 1\nshow\nmenu home\nitem rvSchedule 3\nwait 1\nshow\nmenu home\nitem rvSchedule 5\nwait 1\nshow", server.BaseUrl));
+
+            Assert.All(new[] { "labelTitle TextView \"Quick check\"", "labelAuthorValue TextView \"Bob Baker\"",
+                "labelDescriptionValue TextView \"Instruction, decision, text, finish\"", "buttonStartJob Button \"Start Job\"" }, s => Assert.Contains(s, screens[0]));
+            Assert.All(new[] { "labelTitle TextView \"Weekly pump inspection\"", "labelStatus TextView \"Scheduled 01/01/2030 17:00\"",
+                "labelScheduledJobDescriptionValue TextView \"Pump house 2, north site\"", "buttonStartJob Button \"Start Job\"" }, s => Assert.Contains(s, screens[1]));
+            Assert.All(new[] { "labelTitle TextView \"Pump 3 check\"", "labelStatus TextView \"Active ", "labelTemplateValue TextView \"Quick check\"",
+                "buttonResumeJob Button \"Resume Job\"", "menu: menuItemAbandonJob \"Abandon Job\", menuItemTransferJob \"Transfer Job\"" }, s => Assert.Contains(s, screens[2]));
+        }
+
+        [Fact]
+        public void A_workflow_downloads_when_asked_and_a_download_can_be_cancelled()
+        {
+            using var manual = new TempFolder();
+            var shipped = Path.Combine(Repo.Root(), "stubs", "Server", "Data");
+            foreach (var file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+            {
+                var copy = Path.Combine(manual.Path, Path.GetRelativePath(shipped, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+
+            var team = Path.Combine(manual.Path, "team.json");
+            File.WriteAllText(team, File.ReadAllText(team).Replace("\"WorkflowUpdateMode\": \"Optional\"", "\"WorkflowUpdateMode\": \"None\""));
+
+            using var server = new StandInServer(manual.Path);
+            using var data = new TempFolder();
+            Environment.SetEnvironmentVariable("ANDROID_DOWNLOAD_BPS", "200");
+            string output;
+            try
+            {
+                output = DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("bob") + "tap button_no_jobs\nitem listNewJobs 2\nwait 1\nshow\n" +
+                    "tap buttonStartDownload\nwait 1\nshow\ntap buttonCancelDownload\nwait 1\nshow\ntap buttonStartDownload\nwait 6\nshow", server.BaseUrl);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ANDROID_DOWNLOAD_BPS", null);
+            }
+
+            var screens = PhoneRun.Screens(output);
+            Assert.Contains("buttonStartDownload Button \"Download Job\"", screens[0]);
+            Assert.Matches("labelStatus TextView \"Downloading( [0-9]+%)?\"", screens[1]);
+            Assert.Contains("buttonCancelDownload Button \"Cancel Download\"", screens[1]);
+            Assert.Contains("buttonStartDownload Button \"Download Job\"", screens[2]);
+            Assert.Contains("buttonStartJob Button \"Start Job\"", screens[3]);
+            Assert.DoesNotContain("Download", screens[3]);
+        }
+
+        [Fact]
+        public void Starting_a_job_asks_for_its_name_and_the_server_gets_the_named_job()
+        {
+            using var server = new StandInServer();
+            using var data = new TempFolder();
+
+            var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice") +
+                "item rvSchedule 1\nwait 1\ntap buttonStartJob\nshow\ntype editTextJobName Pump 7\ntap button1\nwait 2\nshow", server.BaseUrl));
+
+            Assert.Contains("dialog: AlertDialog title=\"New Job Name\"", screens[0]);
+            Assert.Contains("editTextJobName EditText \"\" hint=\"Quick check\"", screens[0]);
+            Assert.Contains("screen: InJobActivity title=\"Pump 7\"", screens[1]);
+            Assert.Contains("LabelStepTitle TextView \"Check the gauge\"", screens[1]);
+            var job = PhoneRun.ServerJob(server, "Pump 7");
+            Assert.Equal(PhoneRun.QuickCheck, (string)job["Job"]["Metadata"]["WorkflowId"]);
+            Assert.Equal("Check the gauge", (string)job["Job"]["Metadata"]["CurrentStep"]["SingleStep"]["StepTitle"]);
+        }
+
+        [Fact]
+        public void A_paused_job_resumes_at_the_step_it_was_left_on()
+        {
+            using var server = new StandInServer();
+            using var data = new TempFolder();
+
+            var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("bob") +
+                "tap button_no_jobs\nitem listNewJobs 2\nwait 1\ntap buttonStartJob\ntap button1\nwait 1\ntap buttonInJobNext\nwait 1\nback\nwait 2\n" +
+                "item rvSchedule 1\nwait 1\nshow\ntap buttonResumeJob\nwait 2\nshow", server.BaseUrl));
+
+            Assert.Contains("labelStatus TextView \"Paused ", screens[0]);
+            Assert.Contains("buttonResumeJob Button \"Resume Job\"", screens[0]);
+            Assert.Contains("screen: InJobActivity title=\"Quick check\"", screens[1]);
+            Assert.Contains("LabelStepTitle TextView \"Is the gauge in the green?\"", screens[1]);
+            var job = PhoneRun.ServerJob(server, "Quick check")["Job"]["Metadata"];
+            Assert.Equal(PhoneRun.Active, (int)job["Status"]);
+            Assert.Equal("Is the gauge in the green?", (string)job["CurrentStep"]["SingleStep"]["StepTitle"]);
+        }
+
+        [Fact]
+        public void Abandoning_takes_a_reason_and_the_server_gets_it()
+        {
+            using var server = new StandInServer();
+            using var data = new TempFolder();
+            PhoneRun.PostJob(server, "alice", "Pump 4 check", PhoneRun.Active);
+
+            var output = DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice") + "item rvSchedule 5\nwait 1\nmenu menuItemAbandonJob\n" +
+                "tap button1\ntype editText Sei\ntap button1\ntype editText Seized\ntap button1\nwait 2\nshow", server.BaseUrl);
+
+            Assert.Contains("dialog: Abandon Job", output);
+            Assert.Equal(2, output.Split("error: 'button1' is disabled").Length - 1);
+            var screen = PhoneRun.Screens(output)[0];
+            Assert.Contains("screen: LandingActivity", screen);
+            Assert.DoesNotContain("Pump 4 check", screen);
+            var job = PhoneRun.ServerJob(server, "Pump 4 check")["Job"]["Metadata"];
+            Assert.Equal(2, (int)job["Status"]);
+            Assert.Equal("Seized", (string)job["AbandonReason"]);
+        }
+
+        [Fact]
+        public void Restarting_a_finished_job_opens_its_workflow_for_a_new_job()
+        {
+            using var server = new StandInServer();
+            using var data = new TempFolder();
+            PhoneRun.PostJob(server, "alice", "Pump 3 check", PhoneRun.Completed, AllSteps, AllStepsLatest);
+
+            var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice") +
+                "item tabLayoutLanding 1\nwait 1\nitem RecyclerView 0\nwait 1\nshow\nmenu menuItemRestartJob\nwait 1\nshow", server.BaseUrl));
+
+            Assert.Contains("menu: menuItemRestartJob \"Restart Job\"", screens[0]);
+            Assert.Contains("screen: JobDetailsActivity", screens[1]);
+            Assert.Contains("labelTitle TextView \"All steps\"", screens[1]);
+            Assert.Contains("labelStatus TextView \"\"", screens[1]);
+            Assert.Contains("buttonStartJob Button \"Start Job\"", screens[1]);
+        }
+
+        [Fact]
+        public void Transferring_a_job_hands_it_to_the_chosen_user_on_the_server()
+        {
+            using var server = new StandInServer();
+            using var data = new TempFolder();
+            PhoneRun.PostJob(server, "alice", "Pump 4 check", PhoneRun.Active);
+
+            var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice") +
+                "item rvSchedule 5\nwait 1\nmenu menuItemTransferJob\nwait 1\nshow\nitem users_recyclerview 1\nshow\ntap button1\nwait 2\nshow", server.BaseUrl));
+
+            Assert.Equal(new[] { "b", "bob", "d", "demo", "e", "erin" }, screens[0].Split('\n').Where(l => l.Contains("label_")).Select(l => l.Split('"')[1]));
+            Assert.Contains("message=\"Are you sure you want to assign this job to bob?\"", screens[1]);
+            Assert.Contains("screen: LandingActivity", screens[2]);
+            Assert.DoesNotContain("Pump 4 check", screens[2]);
+            var job = PhoneRun.ServerJob(server, "Pump 4 check");
+            Assert.Equal(Bob, (string)job["OwnerId"]);
+            Assert.Equal(Bob, (string)job["Job"]["Metadata"]["UserId"]);
+        }
+
+        [Fact]
+        public void History_lists_the_finished_jobs_the_server_holds_and_opens_one()
+        {
+            using var server = new StandInServer();
+            using var data = new TempFolder();
+            PhoneRun.PostJob(server, "alice", "Pump 3 check", PhoneRun.Completed, AllSteps, AllStepsLatest);
+            PhoneRun.PostJob(server, "alice", "Pump 4 check", PhoneRun.Active);
+
+            var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice") +
+                "item tabLayoutLanding 1\nwait 1\nshow\nitem RecyclerView 0\nwait 1\nshow", server.BaseUrl));
+
+            Assert.Equal(new[] { "Pump 3 check" }, PhoneRun.Names(screens[0], "RecyclerView", "LabelJobName"));
+            Assert.Contains("image=check | LabelJobName TextView \"Pump 3 check\" | LabelJobStatus TextView \"Completed ", screens[0]);
+            Assert.Contains("labelTitle TextView \"Pump 3 check\"", screens[1]);
+            Assert.Contains("labelTemplateValue TextView \"All steps\"", screens[1]);
+            Assert.Contains("buttonStartDownloadReport Button \"View Report\"", screens[1]);
+        }
+    }
+}
