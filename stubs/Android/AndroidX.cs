@@ -85,7 +85,7 @@ namespace AndroidX.Core.App
 {
     public static class ActivityCompat
     {
-        /// <summary>Every permission is granted; OnRequestPermissionsResult follows on the main queue.</summary>
+        /// <summary>Granted unless listed in ANDROID_DENIED_PERMISSIONS; OnRequestPermissionsResult follows on the main queue.</summary>
         public static void RequestPermissions(Activity activity, string[] permissions, int requestCode) =>
             Device.GrantPermissions(activity, null, permissions, requestCode);
 
@@ -128,7 +128,7 @@ namespace AndroidX.Core.Content
         public static ColorStateList GetColorStateList(Context context, int id) => context.GetColorStateList(id);
         public static int GetColor(Context context, int id) => ResTable.ColorArgb(id);
         public static Drawable GetDrawable(Context context, int id) => Drawable.Of(id);
-        public static Permission CheckSelfPermission(Context context, string permission) => Permission.Granted;
+        public static Permission CheckSelfPermission(Context context, string permission) => Device.PermissionOf(permission);
     }
 
     public class FileProvider : Java.Lang.Object

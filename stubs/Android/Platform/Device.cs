@@ -267,9 +267,13 @@ namespace Android.Runtime
 
         public static string Describe(Activity a) => a is ExternalActivity e ? "external: " + e.Description : a.GetType().Name;
 
+        /// <summary>Denied when named in ANDROID_DENIED_PERMISSIONS (comma-separated), else granted.</summary>
+        public static Permission PermissionOf(string permission) =>
+            (System.Environment.GetEnvironmentVariable("ANDROID_DENIED_PERMISSIONS") ?? "").Split(',').Contains(permission) ? Permission.Denied : Permission.Granted;
+
         public static void GrantPermissions(Activity activity, Fragment fragment, string[] permissions, int requestCode)
         {
-            var results = permissions.Select(p => Permission.Granted).ToArray();
+            var results = permissions.Select(PermissionOf).ToArray();
             MainLoop.Post(() =>
             {
                 if (fragment != null) fragment.OnRequestPermissionsResult(requestCode, permissions, results);

@@ -17,7 +17,9 @@ namespace WorkfloPlus.Tests.Doubles
 
         /// <param name="serverUrl">The server stand-in the app talks to: kept as the app's own server URL
         /// override (what a person sets by tapping the logo five times), so a test's server on any port works.</param>
-        public static string Run(string app, string data, string script, string serverUrl = null, string intentData = null, int timeoutSeconds = 120)
+        /// <param name="environment">More device settings (the stand-ins' environment variables, e.g. ANDROID_DENIED_PERMISSIONS).</param>
+        public static string Run(string app, string data, string script, string serverUrl = null, string intentData = null, int timeoutSeconds = 120,
+            IDictionary<string, string> environment = null)
         {
             if (serverUrl != null)
             {
@@ -40,6 +42,11 @@ namespace WorkfloPlus.Tests.Doubles
             if (serverUrl != null)
             {
                 start.Environment["WORKFLOPLUS_SERVER"] = serverUrl;
+            }
+
+            foreach (var setting in environment ?? new Dictionary<string, string>())
+            {
+                start.Environment[setting.Key] = setting.Value;
             }
 
             using var host = Process.Start(start);

@@ -23,7 +23,14 @@ namespace WorkfloPlus.Tests.Server
         public int Port { get; }
         public string BaseUrl => $"http://127.0.0.1:{Port}/";
 
-        public StandInServer()
+        public StandInServer() : this(null)
+        {
+        }
+
+        /// <summary>A server over a data folder of its own (a changed copy of the shipped Data, say).</summary>
+        public static StandInServer WithData(string dataFolder) => new StandInServer(dataFolder);
+
+        private StandInServer(string dataFolder)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -34,6 +41,12 @@ namespace WorkfloPlus.Tests.Server
             foreach (var arg in new[] { ServerDll(), "--port", Port.ToString(), "--state", State.Path, "--reset" })
             {
                 start.ArgumentList.Add(arg);
+            }
+
+            if (dataFolder != null)
+            {
+                start.ArgumentList.Add("--data");
+                start.ArgumentList.Add(dataFolder);
             }
 
             _process = Process.Start(start);
