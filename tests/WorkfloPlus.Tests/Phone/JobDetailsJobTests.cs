@@ -48,7 +48,7 @@ namespace WorkfloPlus.Tests.Phone
             var team = Path.Combine(manual.Path, "team.json");
             File.WriteAllText(team, File.ReadAllText(team).Replace("\"WorkflowUpdateMode\": \"Optional\"", "\"WorkflowUpdateMode\": \"None\""));
 
-            using var server = new StandInServer(manual.Path);
+            using var server = StandInServer.WithData(manual.Path);
             using var data = new TempFolder();
             Environment.SetEnvironmentVariable("ANDROID_DOWNLOAD_BPS", "200");
             string output;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -28,8 +27,10 @@ namespace WorkfloPlus.Tests.Server
         {
         }
 
-        /// <param name="data">A data folder in place of the shipped one (the server's --data).</param>
-        internal StandInServer(string data)
+        /// <summary>A server over a data folder of its own (a changed copy of the shipped Data, say).</summary>
+        public static StandInServer WithData(string dataFolder) => new StandInServer(dataFolder);
+
+        private StandInServer(string dataFolder)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -37,9 +38,15 @@ namespace WorkfloPlus.Tests.Server
             listener.Stop();
 
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
-            foreach (var arg in new[] { ServerDll(), "--port", Port.ToString(), "--state", State.Path, "--reset" }.Concat(data == null ? new string[0] : new[] { "--data", data }))
+            foreach (var arg in new[] { ServerDll(), "--port", Port.ToString(), "--state", State.Path, "--reset" })
             {
                 start.ArgumentList.Add(arg);
+            }
+
+            if (dataFolder != null)
+            {
+                start.ArgumentList.Add("--data");
+                start.ArgumentList.Add(dataFolder);
             }
 
             _process = Process.Start(start);
