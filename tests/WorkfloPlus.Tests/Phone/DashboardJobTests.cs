@@ -27,9 +27,9 @@ namespace WorkfloPlus.Tests.Phone
             var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path, "show\ntap srlSchedule\nwait 2\nshow", server.BaseUrl));
 
             Assert.Contains("screen: LandingActivity", signedIn);
-            Assert.Equal(new[] { "Suggested Jobs", "Quick check", "All steps", "Scheduled Jobs", "Weekly pump inspection" }, PhoneRun.Names(signedIn, "rvSchedule"));
+            Assert.Equal(new[] { "Suggested Jobs", "Quick check", "All steps", "Scheduled Jobs", "Weekly pump inspection", "Monthly valve check" }, PhoneRun.Names(signedIn, "rvSchedule"));
             Assert.DoesNotContain("Pump 3 check", screens[0]);
-            Assert.Equal(new[] { "Suggested Jobs", "Quick check", "Scheduled Jobs", "Weekly pump inspection", "Existing Jobs", "Pump 3 check" },
+            Assert.Equal(new[] { "Suggested Jobs", "Quick check", "Scheduled Jobs", "Weekly pump inspection", "Monthly valve check", "Existing Jobs", "Pump 3 check" },
                 PhoneRun.Names(screens[1], "rvSchedule"));
             Assert.Contains("label_name TextView \"Pump 3 check\" | label_status TextView \"Active ", screens[1]);
         }

@@ -23,7 +23,7 @@ namespace WorkfloPlus.Tests.Phone
             PhoneRun.PostJob(server, "alice", "Pump 3 check", PhoneRun.Active);
 
             var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice") +
-                "item rvSchedule 1\nwait 1\nshow\nmenu home\nitem rvSchedule 3\nwait 1\nshow\nmenu home\nitem rvSchedule 5\nwait 1\nshow", server.BaseUrl));
+                "item rvSchedule 1\nwait 1\nshow\nmenu home\nitem rvSchedule 3\nwait 1\nshow\nmenu home\nitem rvSchedule 6\nwait 1\nshow", server.BaseUrl));
 
             Assert.All(new[] { "labelTitle TextView \"Quick check\"", "labelAuthorValue TextView \"Bob Baker\"",
                 "labelDescriptionValue TextView \"Instruction, decision, text, finish\"", "buttonStartJob Button \"Start Job\"" }, s => Assert.Contains(s, screens[0]));
@@ -115,7 +115,7 @@ namespace WorkfloPlus.Tests.Phone
             using var data = new TempFolder();
             PhoneRun.PostJob(server, "alice", "Pump 4 check", PhoneRun.Active);
 
-            var output = DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice") + "item rvSchedule 5\nwait 1\nmenu menuItemAbandonJob\n" +
+            var output = DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice") + "item rvSchedule 6\nwait 1\nmenu menuItemAbandonJob\n" +
                 "tap button1\ntype editText Sei\ntap button1\ntype editText Seized\ntap button1\nwait 2\nshow", server.BaseUrl);
 
             Assert.Contains("dialog: Abandon Job", output);
@@ -153,7 +153,7 @@ namespace WorkfloPlus.Tests.Phone
             PhoneRun.PostJob(server, "alice", "Pump 4 check", PhoneRun.Active);
 
             var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice") +
-                "item rvSchedule 5\nwait 1\nmenu menuItemTransferJob\nwait 1\nshow\nitem users_recyclerview 1\nshow\ntap button1\nwait 2\nshow", server.BaseUrl));
+                "item rvSchedule 6\nwait 1\nmenu menuItemTransferJob\nwait 1\nshow\nitem users_recyclerview 1\nshow\ntap button1\nwait 2\nshow", server.BaseUrl));
 
             Assert.Equal(new[] { "b", "bob", "d", "demo", "e", "erin" }, screens[0].Split('\n').Where(l => l.Contains("label_")).Select(l => l.Split('"')[1]));
             Assert.Contains("message=\"Are you sure you want to assign this job to bob?\"", screens[1]);
