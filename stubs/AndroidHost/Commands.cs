@@ -46,7 +46,15 @@ namespace AndroidHost
                 if (verb == "wait")
                 {
                     if (!double.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds)) { Device.Out("error: wait SECONDS"); continue; }
-                    Thread.Sleep(TimeSpan.FromSeconds(seconds));
+                    // Time passes; while the app is idle the device's clock skips ahead to the next
+                    // delayed item due within the wait (a periodic job, say) instead of sleeping.
+                    var end = MainLoop.Now + (long)(seconds * 1000);
+                    while (!_quit && MainLoop.Now < end)
+                    {
+                        var next = MainLoop.NextDue;
+                        if (next > MainLoop.Now && next <= end && MainLoop.IsIdle(_settleMs)) MainLoop.SkipTo(next.Value);
+                        else Thread.Sleep((int)Math.Clamp(end - MainLoop.Now, 1, 20));
+                    }
                     Settle();
                     continue;
                 }

@@ -146,10 +146,14 @@ namespace Xamarin.Essentials
 
     public static class Share
     {
-        // The device's share sheet: the stand-in names the shared file on standard error.
+        // The device's share sheet: opened by the Android stand-in (the "Xamarin.Essentials.Share" it puts
+        // in the AppDomain's data); elsewhere the shared file is named on standard error.
         public static Task RequestAsync(ShareFileRequest request)
         {
-            Console.Error.WriteLine($"[share] {request.Title}: {request.File?.FullPath}");
+            if (AppDomain.CurrentDomain.GetData("Xamarin.Essentials.Share") is Action<string, string> open)
+                open(request.Title, request.File?.FullPath);
+            else
+                Console.Error.WriteLine($"[share] {request.Title}: {request.File?.FullPath}");
             return Task.CompletedTask;
         }
     }

@@ -16,6 +16,7 @@ namespace Cyriro.Mobile.Application.Support.Messenger.Messages
         Finish,
         Finished,
         Completed,
-        SyncSucceeded
+        // What ResourceService waits for: the job upload queue's Finished (nothing remains to upload).
+        SyncSucceeded = Finished
     }
 }

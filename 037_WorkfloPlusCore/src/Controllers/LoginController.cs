@@ -266,7 +266,7 @@ namespace WorkfloPlus.Core.Controllers
 
             cancellationToken.ThrowIfCancellationRequested();
 
-            // The user data refresh and both upload retry services are queued whether or not the
+            // The user data refresh and the upload retry services are queued whether or not the
             // settings sync succeeded.
             _logger.Info("Queuing user data sync task");
             _platformSyncQueue.QueueRefreshUserDataSyncTask();
@@ -274,6 +274,8 @@ namespace WorkfloPlus.Core.Controllers
             _platformSyncQueue.QueueJobInstanceUploadSyncQueueRetryService();
 
             _platformSyncQueue.QueueResourceUploadSyncQueueRetryService();
+
+            _platformSyncQueue.QueueDataUploadSyncQueueRetryService();
             
             if (!syncSettingsApiResult.WasSuccessful)
             {

@@ -249,12 +249,12 @@ namespace WorkfloPlus.Core.Services
         }
 
         /// <summary>
-        /// Recovery step for post-data tasks. It only runs when no job-instance upload service is
-        /// pending or active, so tasks marked active have no running worker.
+        /// Recovery step for post-data tasks. It only runs when no data upload service is pending or
+        /// active, so tasks marked active have no running worker.
         /// </summary>
         public async Task RequeueUploadSyncSyncQueueServiceIfHasOutstandingSyncTasksAsync()
         {
-            if (!_platformSyncQueue.IsJobInstanceUploadSyncQueueServicePendingOrActive())
+            if (!_platformSyncQueue.IsDataUploadSyncQueueServicePendingOrActive())
             {
                 // remove all job tasks from the queue
                 _platformSyncQueue.DequeueAllJobTasks();
@@ -281,9 +281,9 @@ namespace WorkfloPlus.Core.Services
 
                 if (hasPendingSyncTasks)
                 {
-                    var platformJobId = await _platformSyncQueue.QueueJobInstanceUploadSyncQueueServiceAsync();
+                    var platformJobId = await _platformSyncQueue.QueueDataUploadSyncQueueServiceAsync();
 
-                    _logger.Info($"Re-queued JobInstanceUploadSyncQueueService PlatformJobId=[{platformJobId}]");
+                    _logger.Info($"Re-queued DataUploadSyncQueueService PlatformJobId=[{platformJobId}]");
                 }
             }
         }

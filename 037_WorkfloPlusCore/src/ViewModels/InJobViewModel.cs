@@ -6,6 +6,7 @@ using Cyriro.Mobile.Application.Support.Analytics;
 using Cyriro.Mobile.Application.Support.Logging;
 using Cyriro.Mobile.Models.Steps;
 using WorkfloPlus.Core.Controllers;
+using WorkfloPlus.Core.Services;
 using WorkfloPlus.Core.ViewModels.ProcedureSteps;
 using WorkfloPlus.Core.ViewModels.Support;
 
@@ -28,6 +29,8 @@ namespace WorkfloPlus.Core.ViewModels
         private readonly IStepViewModelFactory _stepViewModelFactory;
         private readonly IAppSettingsController _appSettingsController;
         private readonly ISyncController _syncController;
+        private readonly IScheduledJobController _scheduledJobController;
+        private readonly ISyncScheduledJobsService _syncScheduledJobsService;
         private readonly ILogger _logger;
         private BaseStepViewModel _currentStepViewModel;
         private string _workflowFolderPath;
@@ -61,13 +64,16 @@ namespace WorkfloPlus.Core.ViewModels
         public InJobViewModel(IAnalytics analytics, IAutoSignoutController autoSignoutController,
             IJobInstanceController jobInstanceController, IJobController jobController,
             IStepViewModelFactory stepViewModelFactory, IAppSettingsController appSettingsController,
-            ISyncController syncController, ILogger logger) : base(analytics, autoSignoutController)
+            ISyncController syncController, IScheduledJobController scheduledJobController,
+            ISyncScheduledJobsService syncScheduledJobsService, ILogger logger) : base(analytics, autoSignoutController)
         {
             _jobInstanceController = jobInstanceController;
             _jobController = jobController;
             _stepViewModelFactory = stepViewModelFactory;
             _appSettingsController = appSettingsController;
             _syncController = syncController;
+            _scheduledJobController = scheduledJobController;
+            _syncScheduledJobsService = syncScheduledJobsService;
             _logger = logger;
         }
 
@@ -120,6 +126,7 @@ namespace WorkfloPlus.Core.ViewModels
                 }
                 else if (await _jobInstanceController.CompleteJobInstanceAsync())
                 {
+                    await CompleteScheduledTaskAsync();
                     InvokeNavigate<JobCompleteViewModel>(_jobInstanceController.JobInstanceModel.JobInstanceId);
                 }
                 else
@@ -240,6 +247,27 @@ namespace WorkfloPlus.Core.ViewModels
             finally
             {
                 IsBusy = false;
+            }
+        }
+
+        /// <summary>
+        /// A job run for a scheduled task completes that task, and its new state is posted to the
+        /// server; a failure is logged (the job itself is complete).
+        /// </summary>
+        private async Task CompleteScheduledTaskAsync()
+        {
+            var jobInstance = _jobInstanceController.JobInstanceModel;
+            if (string.IsNullOrEmpty(jobInstance.ScheduledJobId) || string.IsNullOrEmpty(jobInstance.ScheduledTaskId))
+                return;
+
+            try
+            {
+                await _scheduledJobController.CompleteScheduledTaskModelByClientIdAsync(jobInstance.JobInstanceId.ToString());
+                await _syncScheduledJobsService.ScheduledTaskUpdated(jobInstance.JobInstanceId);
+            }
+            catch (Exception ex)
+            {
+                _logger.Error($"Unable to complete the scheduled task of JobInstanceId=[{jobInstance.JobInstanceId}]", ex);
             }
         }
 

@@ -36,6 +36,7 @@ namespace WorkfloPlus.Core.ViewModels
         private readonly List<IDisposable> _subscriptions = new List<IDisposable>();
 
         private bool _isRefreshing;
+        private bool _reloadAfterRefresh;
         private bool _hasFilesAwaitingSync;
         private bool _isSyncing;
         private long _fileSizeRemaining;
@@ -123,6 +124,11 @@ namespace WorkfloPlus.Core.ViewModels
             finally
             {
                 IsRefreshing = false;
+                if (_reloadAfterRefresh)
+                {
+                    _reloadAfterRefresh = false;
+                    _ = RefreshJobInstances(false);
+                }
             }
         }
 
@@ -279,7 +285,10 @@ namespace WorkfloPlus.Core.ViewModels
             }));
             _subscriptions.Add(_eventMessenger.Subscribe<SyncMessage>(m =>
             {
-                if (m.MessageType == SyncMessageType.SyncComplete && !IsRefreshing)
+                // A sync that ends during a refresh may have missed it: the lists are read again after.
+                if (m.MessageType == SyncMessageType.SyncComplete && IsRefreshing)
+                    _reloadAfterRefresh = true;
+                else if (m.MessageType == SyncMessageType.SyncComplete)
                     _ = RefreshJobInstances(false);
             }));
         }

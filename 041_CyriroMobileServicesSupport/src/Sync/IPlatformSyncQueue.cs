@@ -24,6 +24,8 @@ namespace Cyriro.Mobile.Services.Support.Sync
 
         Task<string> QueueDataUploadSyncQueueServiceAsync();
 
+        void QueueDataUploadSyncQueueRetryService();
+
         bool IsDataUploadSyncQueueServicePendingOrActive();
 
         void DequeueAllTasks();

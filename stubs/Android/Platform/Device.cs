@@ -37,6 +37,11 @@ namespace Android.Runtime
         public static View Focused { get; set; }
         public static TextWriter Output { get; set; } = Console.Out;
 
+        // Xamarin.Essentials' share sheet (its stand-in calls this through the AppDomain's data) is
+        // another app's screen, showing the shared file.
+        static Device() => AppDomain.CurrentDomain.SetData("Xamarin.Essentials.Share", (Action<string, string>)((title, file) =>
+            StartActivity(App, new Intent("android.intent.action.SEND", Android.Net.Uri.FromFile(new Java.IO.File(file))), -1, null)));
+
         public static Application App
         {
             get => _app ??= new Application();

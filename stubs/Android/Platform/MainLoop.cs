@@ -14,6 +14,7 @@ namespace Android.Runtime
         private static readonly Stopwatch Clock = Stopwatch.StartNew();
         private static long _seq;
         private static long _lastBusy;
+        private static long _skipped;
         private static int _running;
 
         public static Thread Thread { get; private set; }
@@ -27,7 +28,25 @@ namespace Android.Runtime
             SynchronizationContext.SetSynchronizationContext(new MainSyncContext());
         }
 
-        public static long Now => Clock.ElapsedMilliseconds;
+        /// <summary>The device's clock in ms: real time plus the time skipped by SkipTo.</summary>
+        public static long Now => Clock.ElapsedMilliseconds + Interlocked.Read(ref _skipped);
+
+        /// <summary>When the next queued item falls due (null when the queue is empty).</summary>
+        public static long? NextDue
+        {
+            get { lock (Gate) return Queue.Count > 0 ? Queue[0].Due : (long?)null; }
+        }
+
+        /// <summary>Moves the device's clock on to the given time (never back), so delayed items fall due.</summary>
+        public static void SkipTo(long time)
+        {
+            lock (Gate)
+            {
+                var ahead = time - Now;
+                if (ahead > 0) Interlocked.Add(ref _skipped, ahead);
+                Monitor.PulseAll(Gate);
+            }
+        }
 
         public static void Post(Action work, long delayMs = 0)
         {

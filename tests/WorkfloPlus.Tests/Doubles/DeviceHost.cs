@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 using Newtonsoft.Json;
 
 namespace WorkfloPlus.Tests.Doubles
@@ -18,6 +19,51 @@ namespace WorkfloPlus.Tests.Doubles
         /// <param name="serverUrl">The server stand-in the app talks to: kept as the app's own server URL
         /// override (what a person sets by tapping the logo five times), so a test's server on any port works.</param>
         public static string Run(string app, string data, string script, string serverUrl = null, string intentData = null, int timeoutSeconds = 120)
+        {
+            using var host = Start(app, data, serverUrl, intentData, null);
+            host.StandardInput.Write(script.Trim() + "\nquit\n");
+            host.StandardInput.Close();
+            var screen = host.StandardOutput.ReadToEndAsync();
+            if (!host.WaitForExit(timeoutSeconds * 1000))
+            {
+                host.Kill(true);
+                throw new TimeoutException("The host did not finish:\n" + screen.Result);
+            }
+
+            return screen.Result;
+        }
+
+        /// <summary>
+        /// As Run, in parts: each part's actions run to their end, then its Then is done (the server
+        /// stopped or started, say) before the next part's actions; the result is all that was printed.
+        /// environment: variables for the host (e.g. ANDROID_BLUETOOTH_DEVICES), or null.
+        /// </summary>
+        public static string RunInParts(string app, string data, string serverUrl, IDictionary<string, string> environment, params (string Script, Action Then)[] parts)
+        {
+            using var host = Start(app, data, serverUrl, null, environment);
+            using var deadline = new System.Threading.Timer(_ => host.Kill(true), null, 300000, System.Threading.Timeout.Infinite);
+            var screen = new StringBuilder();
+            foreach (var (script, then) in parts)
+            {
+                // The echo of the closing "wait 0" tells that the part's actions are done.
+                host.StandardInput.Write(script.Trim() + "\nwait 0\n");
+                host.StandardInput.Flush();
+                for (var line = ""; line != "> wait 0"; screen.AppendLine(line))
+                {
+                    line = host.StandardOutput.ReadLine() ?? throw new TimeoutException("The host ended early:\n" + screen);
+                }
+
+                then?.Invoke();
+            }
+
+            host.StandardInput.Write("quit\n");
+            host.StandardInput.Close();
+            screen.Append(host.StandardOutput.ReadToEnd());
+            host.WaitForExit();
+            return screen.ToString();
+        }
+
+        private static Process Start(string app, string data, string serverUrl, string intentData, IDictionary<string, string> environment)
         {
             if (serverUrl != null)
             {
@@ -42,19 +88,15 @@ namespace WorkfloPlus.Tests.Doubles
                 start.Environment["WORKFLOPLUS_SERVER"] = serverUrl;
             }
 
-            using var host = Process.Start(start);
-            host.ErrorDataReceived += (s, e) => { };
-            host.BeginErrorReadLine();
-            host.StandardInput.Write(script.Trim() + "\nquit\n");
-            host.StandardInput.Close();
-            var screen = host.StandardOutput.ReadToEndAsync();
-            if (!host.WaitForExit(timeoutSeconds * 1000))
+            foreach (var variable in environment ?? new Dictionary<string, string>())
             {
-                host.Kill(true);
-                throw new TimeoutException("The host did not finish:\n" + screen.Result);
+                start.Environment[variable.Key] = variable.Value;
             }
 
-            return screen.Result;
+            var host = Process.Start(start);
+            host.ErrorDataReceived += (s, e) => { };
+            host.BeginErrorReadLine();
+            return host;
         }
 
         /// <summary>A value in the device's preferences (the Xamarin.Essentials stand-in's file in the app data folder).</summary>

@@ -90,6 +90,7 @@ namespace WorkfloPlus.Tests.Doubles
         public void QueueResourceUploadSyncQueueRetryService() => Queue("ResourceUploadRetry");
         public bool IsResourceUploadSyncQueueServicePendingOrActive() => Pending("ResourceUpload");
         public Task<string> QueueDataUploadSyncQueueServiceAsync() => Task.FromResult(Queue("DataUpload"));
+        public void QueueDataUploadSyncQueueRetryService() => Queue("DataUploadRetry");
         public bool IsDataUploadSyncQueueServicePendingOrActive() => Pending("DataUpload");
         public void DequeueAllTasks() { lock (Queued) { _pending.Clear(); Queued.Add("DequeueAll"); } }
         public void DequeueAllJobTasks() { lock (Queued) _pending.Remove("JobInstanceUpload"); }
