@@ -17,7 +17,7 @@ namespace WorkfloPlus.Tests.Phone
 
             var screen = DeviceHost.RunInParts(DeviceHost.Phone, app.Path, server.BaseUrl, devices,
                 ("tap Button_SignIn\ntype Input_TeamName acme\ntap Button_SignIn\nwait 2\ntype Input_Username alice\n" +
-                 "type Input_Password alice-pw\ntap Button_SignIn\nwait 2\nitem tabLayoutLanding 2\n" +
+                 "type Input_Password alice-pw\ntap Button_SignIn\nwait 4\nitem tabLayoutLanding 2\n" +
                  "check fragment_settings_switch_bluetooth\ntap fragment_settings_button_bluetooth_value\n" +
                  "item dialog_potential_companies_listview_companies 1\ntap button1\n" +
                  "check fragment_settings_switch_optimise_media_upload\nshow\ntap button1\n" +

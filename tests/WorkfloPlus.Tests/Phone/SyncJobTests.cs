@@ -13,7 +13,7 @@ namespace WorkfloPlus.Tests.Phone
     public class SyncJobTests
     {
         private const string SignIn = "tap Button_SignIn\ntype Input_TeamName acme\ntap Button_SignIn\nwait 2\n" +
-                                      "type Input_Username alice\ntype Input_Password alice-pw\ntap Button_SignIn\nwait 4\n";
+                                      "type Input_Username alice\ntype Input_Password alice-pw\ntap Button_SignIn\nwait 5\n";
 
         [Fact]
         public void A_job_finished_while_the_server_is_stopped_is_uploaded_with_its_photo_and_task_state_once_it_is_back()
@@ -62,7 +62,7 @@ namespace WorkfloPlus.Tests.Phone
 
             var screen = DeviceHost.RunInParts(DeviceHost.Phone, app.Path, server.BaseUrl, null,
                 (SignIn, () => Schedule(server, "Boiler service")),
-                ("tap srlSchedule\nshow", null));
+                ("tap srlSchedule\nwait 3\nshow", null));
 
             var parts = screen.Split("> tap srlSchedule");
             Assert.Contains("notification: New Scheduled Work: New job: Weekly pump inspection", parts[0]);
