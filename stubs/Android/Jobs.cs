@@ -209,6 +209,9 @@ namespace Android.App
         {
             try
             {
+                // ANDROID_DOWNLOAD_SECONDS: a slow network; the download stays pending this long first.
+                if (int.TryParse(System.Environment.GetEnvironmentVariable("ANDROID_DOWNLOAD_SECONDS"), out var wait) && wait > 0)
+                    await Task.Delay(TimeSpan.FromSeconds(wait), d.Cancel.Token);
                 d.Status = DownloadStatus.Running;
                 using (var msg = new HttpRequestMessage(HttpMethod.Get, d.Url))
                 {

@@ -109,6 +109,8 @@ namespace WorkfloPlus.Core.ViewModels
         /// </summary>
         public async Task HandleBarcodeScannedAsync(string barcode)
         {
+            // The scanner's result reaches the host before it resumes (Initialise): it is there again.
+            _disposed = false;
             IsBusy = true;
             try
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -23,7 +24,14 @@ namespace WorkfloPlus.Tests.Server
         public int Port { get; }
         public string BaseUrl => $"http://127.0.0.1:{Port}/";
 
-        public StandInServer()
+        public StandInServer() : this(null)
+        {
+        }
+
+        /// <summary>Over a data folder of its own (e.g. a copy of the shipped Data with other team settings).</summary>
+        public static StandInServer WithData(string data) => new StandInServer(data);
+
+        private StandInServer(string data)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -31,7 +39,7 @@ namespace WorkfloPlus.Tests.Server
             listener.Stop();
 
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
-            foreach (var arg in new[] { ServerDll(), "--port", Port.ToString(), "--state", State.Path, "--reset" })
+            foreach (var arg in new[] { ServerDll(), "--port", Port.ToString(), "--state", State.Path, "--reset" }.Concat(data == null ? new string[0] : new[] { "--data", data }))
             {
                 start.ArgumentList.Add(arg);
             }
