@@ -12,7 +12,7 @@ cd "$(dirname "$0")"
 app="${1:-}"
 case "$app" in
     phone) project=WorkfloPlus.Droid ;;
-    realwear) project=WorkfloPlus.Realwear ;;
+    realwear) project=WorkfloPlus.Realwear; export ANDROID_MANUFACTURER="${ANDROID_MANUFACTURER:-RealWear}" ;;
     *) echo "usage: ./start.sh phone|realwear [AndroidHost options]" >&2; exit 2 ;;
 esac
 shift

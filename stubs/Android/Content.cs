@@ -187,9 +187,14 @@ namespace Android.Content.PM
     public class PackageManager : Java.Lang.Object
     {
         internal static readonly PackageManager Instance = new PackageManager();
-        public PackageInfo GetPackageInfo(string packageName, int flags) => new PackageInfo();
-        /// <summary>Every app counts as installed; its launch intent opens an external screen.</summary>
-        public Intent GetLaunchIntentForPackage(string packageName) => new Intent(Intent.ActionMain, Android.Net.Uri.Parse("package:" + packageName));
+        public PackageInfo GetPackageInfo(string packageName, int flags) => IsInstalled(packageName) ? new PackageInfo() : throw new NameNotFoundException();
+        /// <summary>An installed app's launch intent opens an external screen; other packages have none (null).</summary>
+        public Intent GetLaunchIntentForPackage(string packageName) =>
+            IsInstalled(packageName) ? new Intent(Intent.ActionMain, Android.Net.Uri.Parse("package:" + packageName)) : null;
+
+        /// <summary>Installed: the app itself and the packages named in ANDROID_INSTALLED_PACKAGES (comma-separated).</summary>
+        private static bool IsInstalled(string packageName) => packageName == Device.PackageName
+            || (System.Environment.GetEnvironmentVariable("ANDROID_INSTALLED_PACKAGES") ?? "").Split(',').Contains(packageName);
 
         public class NameNotFoundException : Exception { }
     }

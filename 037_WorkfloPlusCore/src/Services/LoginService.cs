@@ -673,6 +673,8 @@ namespace WorkfloPlus.Core.Services
                         if (!await CheckTokenHasExecutePermissionAsync(authContext, cancellationToken))
                         {
                             loginResult = LoginResponse.PermissionsLoadFailed;
+                            // The refused session is not kept, or the next user would be refused as a different user
+                            _appState.ClearAppState();
                         }
                     }
                     else if (!sameSessionLoggedInUserId)

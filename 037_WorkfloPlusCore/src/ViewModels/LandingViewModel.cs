@@ -35,6 +35,7 @@ namespace WorkfloPlus.Core.ViewModels
         private readonly ILogger _logger;
         private ISubscription<SyncUploadMessage> _syncUploadSubscription;
         private ISubscription<ScheduledJobNotificationMessage> _scheduledJobsSubscription;
+        private ISubscription<SyncMessage> _syncSubscription;
         private bool _isSyncing;
         private bool _hasFilesAwaitingSync;
         private long _fileSizeRemaining;
@@ -71,7 +72,8 @@ namespace WorkfloPlus.Core.ViewModels
 
         /// <summary>
         /// Undoes the Dispose of the last pause, follows uploads, and counts the new scheduled jobs,
-        /// again whenever a sync brings new ones (the host redraws its texts when IsBusy drops).
+        /// again whenever a sync brings new ones or ends (it may have removed some; the host redraws
+        /// its texts when IsBusy drops).
         /// </summary>
         public async void Initialise()
         {
@@ -80,6 +82,8 @@ namespace WorkfloPlus.Core.ViewModels
                 _syncUploadSubscription = _eventMessenger.Subscribe<SyncUploadMessage>(OnSyncUploadMessage);
             if (_scheduledJobsSubscription == null)
                 _scheduledJobsSubscription = _eventMessenger.Subscribe<ScheduledJobNotificationMessage>(m => Initialise());
+            if (_syncSubscription == null)
+                _syncSubscription = _eventMessenger.Subscribe<SyncMessage>(m => { if (m.MessageType == SyncMessageType.SyncComplete) Initialise(); });
 
             IsBusy = true;
             try
@@ -161,6 +165,12 @@ namespace WorkfloPlus.Core.ViewModels
             {
                 _eventMessenger.Unsubscribe(_scheduledJobsSubscription);
                 _scheduledJobsSubscription = null;
+            }
+
+            if (_syncSubscription != null)
+            {
+                _eventMessenger.Unsubscribe(_syncSubscription);
+                _syncSubscription = null;
             }
 
             base.Dispose(disposing);

@@ -33,9 +33,9 @@ namespace WorkfloPlus.Realwear.Controllers
                 Application.Context,
                 typeof(LoginActivity));
 
-            // Starting from the application context needs NewTask; ClearTop removes activities
-            // that sit above an existing login activity.
-            loginIntent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearTop);
+            // Starting from the application context needs NewTask; ClearTask closes the signed-in
+            // screens under it (an auto sign-out leaves no screen to close them).
+            loginIntent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
             Application.Context.StartActivity(loginIntent);
 
             return result;

@@ -46,9 +46,9 @@ namespace WorkfloPlus.Realwear.Controllers
                 Application.Context,
                 typeof(LoginActivity));
 
-            // Starting from the application context needs NewTask, and ClearTop drops screens
-            // stacked above an existing login activity.
-            loginIntent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearTop);
+            // Starting from the application context needs NewTask, and ClearTask drops the
+            // signed-in screens under it.
+            loginIntent.SetFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask);
             Application.Context.StartActivity(loginIntent);
 
             return result;

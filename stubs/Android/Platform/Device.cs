@@ -126,6 +126,12 @@ namespace Android.Runtime
             }
             else
             {
+                if (intent.Flags.HasFlag(ActivityFlags.NewTask) && intent.Flags.HasFlag(ActivityFlags.ClearTask))
+                {
+                    // The task's activities close before the new one starts it afresh.
+                    foreach (var old in Stack.AsEnumerable().Reverse().ToList()) Destroy(old, true);
+                    caller = null;
+                }
                 var attr = type.GetCustomAttribute<ActivityAttribute>();
                 var singleTop = attr?.LaunchMode == LaunchMode.SingleTop || intent.Flags.HasFlag(ActivityFlags.SingleTop);
                 if (intent.Flags.HasFlag(ActivityFlags.ClearTop) && Stack.LastOrDefault(x => x.GetType() == type && !x.IsFinishing) is Activity existing)

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -12,26 +13,44 @@ namespace WorkfloPlus.Tests.Server
 {
     /// <summary>
     /// The built server stand-in (stubs/Server, built before the tests by the project reference)
-    /// started on a free loopback port over a fresh state folder, and stopped at the end.
+    /// started on a free loopback port over a fresh state folder, and stopped at the end. Stop and
+    /// Start stop it and start it again on the same port and state (its data is read at start).
     /// </summary>
     public sealed class StandInServer : IDisposable
     {
-        private readonly Process _process;
+        private readonly string _data;
+        private Process _process;
         private readonly List<string> _output = new List<string>();
 
         public TempFolder State { get; } = new TempFolder();
         public int Port { get; }
         public string BaseUrl => $"http://127.0.0.1:{Port}/";
 
-        public StandInServer()
+        public StandInServer() : this(null)
         {
+        }
+
+        private StandInServer(string data)
+        {
+            _data = data;
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
+            Start(true);
+        }
 
+        /// <summary>A server over the given data folder (--data) instead of the shipped data.</summary>
+        public static StandInServer WithData(string data) => new StandInServer(data);
+
+        public void Start() => Start(false);
+
+        private void Start(bool reset)
+        {
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
-            foreach (var arg in new[] { ServerDll(), "--port", Port.ToString(), "--state", State.Path, "--reset" })
+            var args = new[] { ServerDll(), "--port", Port.ToString(), "--state", State.Path }
+                .Concat(reset ? new[] { "--reset" } : new string[0]).Concat(_data == null ? new string[0] : new[] { "--data", _data });
+            foreach (var arg in args)
             {
                 start.ArgumentList.Add(arg);
             }
@@ -67,8 +86,11 @@ namespace WorkfloPlus.Tests.Server
 
         private static string ServerDll() => Repo.Built(Path.Combine("stubs", "Server"), "Server.dll");
 
-        public void Dispose()
+        public void Stop()
         {
+            if (_process == null)
+                return;
+
             if (!_process.HasExited)
             {
                 _process.Kill(true);
@@ -76,6 +98,12 @@ namespace WorkfloPlus.Tests.Server
             }
 
             _process.Dispose();
+            _process = null;
+        }
+
+        public void Dispose()
+        {
+            Stop();
             State.Dispose();
         }
     }
