@@ -1,7 +1,8 @@
 // Stand-in for the Android-only third-party libraries: ZXing.Net.Mobile's MobileBarcodeScanner
 // (reads the next `scan TEXT` of the host), Supercharge and Facebook shimmer layouts (plain frames),
 // Plugin.BreachDetector (the device is not rooted), Auth0.OidcClient (the id token comes from the
-// server stand-in, Platform/SignIn.cs) and MSAL's Android-only AuthenticationContinuationHelper.
+// server stand-in, Platform/SignIn.cs) and MSAL (Microsoft.Identity.Client: the members the app calls;
+// the served package's desktop build cannot sign in here, and no Microsoft server can be reached).
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -132,5 +133,64 @@ namespace Microsoft.Identity.Client
     public static class AuthenticationContinuationHelper
     {
         public static void SetAuthenticationContinuationEventArgs(int requestCode, Android.App.Result resultCode, Intent data) { }
+    }
+
+    public sealed class PublicClientApplicationBuilder
+    {
+        private readonly PublicClientApplication _application = new PublicClientApplication();
+
+        public static PublicClientApplicationBuilder Create(string clientId)
+        {
+            var builder = new PublicClientApplicationBuilder();
+            builder._application.ClientId = clientId;
+            return builder;
+        }
+
+        public PublicClientApplicationBuilder WithRedirectUri(string redirectUri) => this;
+
+        public PublicClientApplicationBuilder WithTenantId(string tenantId)
+        {
+            _application.TenantId = tenantId;
+            return this;
+        }
+
+        public IPublicClientApplication Build() => _application;
+    }
+
+    public interface IPublicClientApplication
+    {
+        AcquireTokenInteractiveParameterBuilder AcquireTokenInteractive(IEnumerable<string> scopes);
+    }
+
+    /// <summary>No browser: the interactive sign-in gets an id token for the Microsoft provider from the server stand-in.</summary>
+    internal sealed class PublicClientApplication : IPublicClientApplication
+    {
+        public string ClientId { get; set; }
+        public string TenantId { get; set; }
+
+        public AcquireTokenInteractiveParameterBuilder AcquireTokenInteractive(IEnumerable<string> scopes) => new AcquireTokenInteractiveParameterBuilder(this);
+    }
+
+    public sealed class AcquireTokenInteractiveParameterBuilder
+    {
+        private readonly PublicClientApplication _application;
+
+        internal AcquireTokenInteractiveParameterBuilder(PublicClientApplication application) { _application = application; }
+
+        public AcquireTokenInteractiveParameterBuilder WithParentActivityOrWindow(Android.App.Activity activity) => this;
+
+        public async Task<AuthenticationResult> ExecuteAsync(CancellationToken cancellationToken = default)
+        {
+            var extras = new Dictionary<string, string> { ["tenant"] = _application.TenantId };
+            var (token, _) = await SignInStandIn.IdTokenAsync("Microsoft", _application.ClientId, extras, cancellationToken).ConfigureAwait(false);
+            return new AuthenticationResult(token);
+        }
+    }
+
+    public class AuthenticationResult
+    {
+        public AuthenticationResult(string idToken) { IdToken = idToken; }
+
+        public string IdToken { get; }
     }
 }

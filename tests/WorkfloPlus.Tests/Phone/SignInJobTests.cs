@@ -87,6 +87,7 @@ show");
 
         [Theory]
         [InlineData("Button_SignInGoogle")]
+        [InlineData("Button_SignInMicrosoft")]
         [InlineData("Button_SignInAuth0")]
         public void Sign_in_with_an_external_account_opens_the_dashboard_as_that_account(string button)
         {
