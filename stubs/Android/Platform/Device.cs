@@ -131,7 +131,7 @@ namespace Android.Runtime
                 if (intent.Flags.HasFlag(ActivityFlags.ClearTop) && Stack.LastOrDefault(x => x.GetType() == type && !x.IsFinishing) is Activity existing)
                 {
                     foreach (var above in Stack.Skip(Stack.IndexOf(existing) + 1).Reverse().ToList()) Destroy(above, true);
-                    if (singleTop) { NewIntent(existing, intent); return; }
+                    if (singleTop) { NewIntent(existing, intent); Out("screen: " + Describe(existing)); return; }
                     Destroy(existing, true);
                     caller = null;
                 }
