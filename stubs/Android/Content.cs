@@ -141,9 +141,15 @@ namespace Android.Content
         /// <summary>Opens the file behind a file: or content: URI.</summary>
         public Stream OpenInputStream(Android.Net.Uri uri) => File.OpenRead(uri.Path);
 
-        /// <summary>No media store: every query finds nothing.</summary>
-        public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder) =>
-            new Android.Database.ListCursor(projection ?? new string[0], new List<object[]>());
+        /// <summary>The media store knows a file: URI's file (its path as the data column); anything else finds nothing.</summary>
+        public Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection, string selection, string[] selectionArgs, string sortOrder)
+        {
+            projection = projection ?? new string[0];
+            var rows = new List<object[]>();
+            if (uri?.Scheme == "file" && File.Exists(uri.Path))
+                rows.Add(projection.Select(c => c == Android.Provider.MediaStore.MediaColumns.Data ? (object)uri.Path : null).ToArray());
+            return new Android.Database.ListCursor(projection, rows);
+        }
     }
 
     public enum DialogButtonType { Positive = -1, Negative = -2, Neutral = -3 }

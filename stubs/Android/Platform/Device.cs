@@ -298,6 +298,10 @@ namespace Android.Runtime
                         e.Finish();
                     };
                     break;
+                case Intent.ActionPick:
+                    e.Description = "gallery " + intent.Type;
+                    e.OnOpen = () => e.SetContentView(Gallery(e, intent.Type));
+                    break;
                 case "com.realwear.barcodereader.intent.action.SCAN_BARCODE":
                     e.Description = "barcode reader";
                     e.Scanner = text =>
@@ -325,6 +329,24 @@ namespace Android.Runtime
                     break;
             }
             return e;
+        }
+
+        /// <summary>The device's pictures and videos (FOLDER/external/DCIM) of the picked type, a button each: a tap picks it.</summary>
+        private static View Gallery(ExternalActivity e, string type)
+        {
+            var list = new Android.Widget.LinearLayout(e);
+            var folder = Path.Combine(Folder("external"), "DCIM");
+            var kind = type?.Split('/')[0];
+            foreach (var file in Directory.Exists(folder) ? Directory.GetFiles(folder).OrderBy(f => f, StringComparer.Ordinal) : Enumerable.Empty<string>())
+            {
+                var ext = Path.GetExtension(file).ToLowerInvariant();
+                var fileKind = ext == ".mp4" || ext == ".mov" || ext == ".3gp" ? "video" : ext == ".jpg" || ext == ".jpeg" || ext == ".png" ? "image" : null;
+                if (fileKind == null || (kind != null && kind != "*" && kind != fileKind)) continue;
+                var button = new Android.Widget.Button(e) { Text = Path.GetFileName(file) };
+                button.Click += (s, a) => { e.SetResult(Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(file)))); e.Finish(); };
+                list.AddView(button);
+            }
+            return list;
         }
 
         /// <summary>The camera/scanner screen of a barcode library: `scan TEXT` answers, `back` cancels (null).</summary>
