@@ -22,7 +22,7 @@ namespace AndroidHost
     internal sealed class Commands
     {
         private const string Help =
-            "commands: show [all] | tap ID | type ID TEXT | check ID | enter ID | item LISTID N [ID] | menu ID | back | scan TEXT | open URI | wait SECONDS | quit";
+            "commands: show [all] | tap ID | type ID TEXT | check ID | enter ID | item LISTID N [ID] | menu ID | back | scan TEXT | open URI | wait SECONDS [TEXT] | quit";
         private readonly int _settleMs;
         private volatile bool _quit;
 
@@ -45,8 +45,11 @@ namespace AndroidHost
                 if (verb == "quit" || verb == "exit") break;
                 if (verb == "wait")
                 {
-                    if (!double.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds)) { Device.Out("error: wait SECONDS"); continue; }
-                    Thread.Sleep(TimeSpan.FromSeconds(seconds));
+                    var text = rest.Contains(' ') ? rest.Substring(rest.IndexOf(' ') + 1).Trim() : "";
+                    if (!double.TryParse(rest.Split(' ')[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds)) { Device.Out("error: wait SECONDS [TEXT]"); continue; }
+                    var end = DateTime.UtcNow.AddSeconds(seconds);
+                    while (!_quit && DateTime.UtcNow < end && !(text.Length > 0 && OnScreen(text))) Thread.Sleep(100);
+                    if (text.Length > 0 && !OnScreen(text)) Device.Out($"(not on the screen after {seconds} s: {text})");
                     Settle();
                     continue;
                 }
@@ -63,6 +66,22 @@ namespace AndroidHost
                 Settle();
             }
             _quit = true;
+        }
+
+        /// <summary>Whether what `show` prints holds the text (read on the main thread).</summary>
+        private static bool OnScreen(string text)
+        {
+            var found = false;
+            using (var done = new ManualResetEventSlim())
+            {
+                MainLoop.Post(() =>
+                {
+                    try { Device.LayoutPass(); found = Screen.Text(false).Contains(text); }
+                    finally { done.Set(); }
+                });
+                done.Wait();
+            }
+            return found;
         }
 
         /// <summary>Waits until the main queue has been quiet for the settle time (at most 15 s).</summary>

@@ -18,14 +18,16 @@ namespace AndroidHost
 {
     internal static class Screen
     {
-        public static void Print(bool all)
+        public static void Print(bool all) => Device.Out(Text(all));
+
+        /// <summary>What `show` prints.</summary>
+        public static string Text(bool all)
         {
             var top = Device.Top;
             var sb = new StringBuilder();
             if (top == null)
             {
-                Device.Out("screen: none (the app has no activity)");
-                return;
+                return "screen: none (the app has no activity)";
             }
             sb.Append("screen: ").Append(Device.Describe(top));
             if (top is AppCompatActivity compat && !string.IsNullOrEmpty(compat.SupportActionBar.Title)) sb.Append(" title=").Append(Quote(compat.SupportActionBar.Title));
@@ -50,7 +52,7 @@ namespace AndroidHost
                 Walk(d.Window, 2, all, lines);
                 foreach (var l in lines) sb.AppendLine(l);
             }
-            Device.Out(sb.ToString().TrimEnd());
+            return sb.ToString().TrimEnd();
         }
 
         private static void Walk(View v, int depth, bool all, List<string> lines)

@@ -15,9 +15,11 @@ namespace WorkfloPlus.Tests.Doubles
         public const string Phone = "WorkfloPlus.Droid";
         public const string Headset = "WorkfloPlus.Realwear";
 
+        /// <param name="environment">The device's settings the host reads from its environment (ANDROID_BLUETOOTH_DEVICES ...).</param>
         /// <param name="serverUrl">The server stand-in the app talks to: kept as the app's own server URL
         /// override (what a person sets by tapping the logo five times), so a test's server on any port works.</param>
-        public static string Run(string app, string data, string script, string serverUrl = null, string intentData = null, int timeoutSeconds = 120)
+        public static string Run(string app, string data, string script, string serverUrl = null, string intentData = null, int timeoutSeconds = 120,
+            IDictionary<string, string> environment = null)
         {
             if (serverUrl != null)
             {
@@ -40,6 +42,11 @@ namespace WorkfloPlus.Tests.Doubles
             if (serverUrl != null)
             {
                 start.Environment["WORKFLOPLUS_SERVER"] = serverUrl;
+            }
+
+            foreach (var variable in environment ?? new Dictionary<string, string>())
+            {
+                start.Environment[variable.Key] = variable.Value;
             }
 
             using var host = Process.Start(start);
