@@ -22,7 +22,7 @@ namespace AndroidHost
     internal sealed class Commands
     {
         private const string Help =
-            "commands: show [all] | tap ID | type ID TEXT | check ID | enter ID | item LISTID N [ID] | menu ID | back | scan TEXT | open URI | wait SECONDS | quit";
+            "commands: show [all] | tap ID | type ID TEXT | check ID | enter ID | item LISTID N [ID] | menu ID | back | scan TEXT | open URI | wait SECONDS [TEXT] | quit";
         private readonly int _settleMs;
         private volatile bool _quit;
 
@@ -45,16 +45,18 @@ namespace AndroidHost
                 if (verb == "quit" || verb == "exit") break;
                 if (verb == "wait")
                 {
-                    if (!double.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds)) { Device.Out("error: wait SECONDS"); continue; }
+                    var text = rest.Contains(' ') ? rest.Substring(rest.IndexOf(' ') + 1).Trim() : "";
+                    if (!double.TryParse(rest.Split(' ')[0], NumberStyles.Float, CultureInfo.InvariantCulture, out var seconds)) { Device.Out("error: wait SECONDS [TEXT]"); continue; }
                     // Time passes; while the app is idle the device's clock skips ahead to the next
                     // delayed item due within the wait (a periodic job, say) instead of sleeping.
                     var end = MainLoop.Now + (long)(seconds * 1000);
-                    while (!_quit && MainLoop.Now < end)
+                    while (!_quit && MainLoop.Now < end && !(text.Length > 0 && OnScreen(text)))
                     {
                         var next = MainLoop.NextDue;
                         if (next > MainLoop.Now && next <= end && MainLoop.IsIdle(_settleMs)) MainLoop.SkipTo(next.Value);
                         else Thread.Sleep((int)Math.Clamp(end - MainLoop.Now, 1, 20));
                     }
+                    if (text.Length > 0 && !OnScreen(text)) Device.Out($"(not on the screen after {seconds} s: {text})");
                     Settle();
                     continue;
                 }
@@ -71,6 +73,22 @@ namespace AndroidHost
                 Settle();
             }
             _quit = true;
+        }
+
+        /// <summary>Whether what `show` prints holds the text (read on the main thread).</summary>
+        private static bool OnScreen(string text)
+        {
+            var found = false;
+            using (var done = new ManualResetEventSlim())
+            {
+                MainLoop.Post(() =>
+                {
+                    try { Device.LayoutPass(); found = Screen.Text(false).Contains(text); }
+                    finally { done.Set(); }
+                });
+                done.Wait();
+            }
+            return found;
         }
 
         /// <summary>Waits until the main queue has been quiet for the settle time (at most 15 s).</summary>
