@@ -136,7 +136,8 @@ namespace AndroidHost
             return new View[] { top.Content };
         }
 
-        /// <summary>Shown views whose id name (or else text) is the given one; views outside lists first.</summary>
+        /// <summary>Shown views whose id name (or else text, or RealWear voice command "hf_use_description|TEXT": tappable ones
+        /// first) is the given one; views outside lists first.</summary>
         private static View Find(Activity top, string key, bool mustExist = true)
         {
             var found = new List<(View View, bool InList)>();
@@ -150,14 +151,19 @@ namespace AndroidHost
             foreach (var r in Roots(top)) Walk(r, false);
             var byId = found.Where(x => string.Equals(ResTable.IdName(x.View.Id), key, StringComparison.OrdinalIgnoreCase)).OrderBy(x => ResTable.IdName(x.View.Id) != key).ThenBy(x => x.InList).ToList();
             var hit = byId.FirstOrDefault().View
-                      ?? found.Where(x => x.View is TextView t && string.Equals(t.Text?.Trim(), key, StringComparison.OrdinalIgnoreCase)).OrderBy(x => x.InList).FirstOrDefault().View;
+                      ?? found.Where(x => x.View is TextView t && string.Equals(t.Text?.Trim(), key, StringComparison.OrdinalIgnoreCase)
+                                          || string.Equals(x.View.ContentDescription, "hf_use_description|" + key, StringComparison.OrdinalIgnoreCase))
+                          .OrderBy(x => !x.View.HasClickHandlers && !(x.View is CompoundButton)).ThenBy(x => x.InList).FirstOrDefault().View;
             if (hit == null && mustExist) Device.Out($"error: no view '{key}' on the screen (see `show`)");
             return hit;
         }
 
         private static void Tap(Activity top, string key)
         {
-            var v = Find(top, key);
+            // "Show Help" is also RealWear's own voice command: it lists the commands the screen broadcast.
+            var help = key.Equals("Show Help", StringComparison.OrdinalIgnoreCase) && Device.Help.Screen == top;
+            var v = Find(top, key, !help);
+            if (help && (v == null || !v.HasClickHandlers)) { Device.Out("help: " + string.Join(" | ", Device.Help.Commands ?? new string[0])); return; }
             if (v == null) return;
             if (!v.Enabled) { Device.Out($"error: '{key}' is disabled"); return; }
             Click(v, key);

@@ -371,9 +371,14 @@ namespace Android.Runtime
 
         // ---- broadcasts and notifications ----
 
+        /// <summary>RealWear's WearHF: the voice help ("Show Help") a screen last broadcast, and that screen.</summary>
+        public static (Activity Screen, IList<string> Commands) Help;
+
         public static void SendBroadcast(Intent intent)
         {
             Debug("broadcast " + intent.Action);
+            if (intent.Action == "com.realwear.wearhf.intent.action.UPDATE_HELP_COMMANDS")
+                Help = (Top, intent.ExtrasBundle.Get("com.realwear.wearhf.intent.extra.HELP_COMMANDS") as IList<string>);
             if (AppAssembly == null) return;
             foreach (var t in AppAssembly.GetTypes().Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t) && !t.IsAbstract))
                 if (t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(intent.Action)))
