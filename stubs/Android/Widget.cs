@@ -68,9 +68,7 @@ namespace Android.Widget
         public int MaxLines => _maxLines;
         public int LineHeight => 20;
         public Layout Layout => new Layout(_text, _maxLines);
-        public override int MeasuredHeight => FillLines > 0 ? FillLines * LineHeight : Layout.LineCount * LineHeight;
-        /// <summary>Lines of a view that fills its parent's height (0dp with a weight, or match_parent): 10.</summary>
-        internal int FillLines { get; set; }
+        public override int MeasuredHeight => Layout.LineCount * LineHeight;
         internal IInputFilter[] Filters { get; private set; } = new IInputFilter[0];
         internal ColorStateList TextColors { get; private set; }
 

@@ -135,7 +135,6 @@ namespace Android.Runtime
                 if (Attr("hint") is string hint) tv.Hint = Text(hint);
                 if (int.TryParse(Attr("maxLines") ?? Attr("lines"), out var lines)) tv.SetMaxLines(lines);
                 if (Attr("singleLine") == "true") tv.SetSingleLine();
-                if (Attr("layout_height") is "match_parent" or "fill_parent" || Attr("layout_height") == "0dp" && Attr("layout_weight") != null) tv.FillLines = 10;
                 switch (Attr("imeOptions"))
                 {
                     case "actionGo": tv.ImeOptions = ImeAction.Go; break;

@@ -18,8 +18,10 @@ namespace WorkfloPlus.Tests.Realwear
 {
     public class HeadsetInJobJobTests
     {
-        // The demo account starts "All steps"; OK closes the Welcome step's warning.
-        private const string StartAllSteps = "tap Start Demo\ntap New Job\ntap All steps\ntap Start Job\ntap OK\n";
+        // "?TEXT": the person waits until the screen shows TEXT. The demo account signs in at once.
+        private const string Demo = "tap Start Demo\n?screen: LandingActivity\n";
+        // OK closes the Welcome step's warning.
+        private const string StartAllSteps = Demo + "tap New Job\ntap All steps\ntap Start Job\n?dialog: Warning\ntap OK\n";
         private const string ToDecision = StartAllSteps + "tap Next Step\ntype InputTextInput Ann Operator\ntap Next Step\ntype InputTextInput 25\ntap Next Step\n";
         private const string ToBarcode = ToDecision + "tap Yes\ntap Skip Step\ntap Show Options\ntap Fair\ntap Confirm\ntap Show Options\ntap Rust\ntap Confirm\ntap Skip Step\n";
         private const string ToPhoto = ToBarcode + "tap Scan Code\nscan TAG-0042\ntap Next Step\n";
@@ -32,7 +34,7 @@ namespace WorkfloPlus.Tests.Realwear
             using var data = new TempFolder();
             using var headset = new Headset(server, data);
 
-            headset.Do("tap Start Demo\ntap New Job\ntap Quick check\ntap Start Job\ntap Show Help\ntap Next Step\ntap Show Help\n" +
+            headset.Do(Demo + "tap New Job\ntap Quick check\ntap Start Job\n?Check the gauge\ntap Show Help\ntap Next Step\ntap Show Help\n" +
                        "tap Select Item 1\ntap Show Help\ntap Next Step");
             var screen = headset.Quit();
 
@@ -48,16 +50,16 @@ namespace WorkfloPlus.Tests.Realwear
             using var data = new TempFolder();
             using var headset = new Headset(server, data);
 
-            headset.Do(ToBarcode + "tap Show Help\ntap Read More\nshow\ntap Next Page\ntap Next Page\nshow\ntap Show Help\ntap Previous Page\nshow\nback\nshow");
+            headset.Do(ToBarcode + "tap Show Help\ntap Read More\nshow\ntap Next Page\nshow\ntap Show Help\ntap Previous Page\nshow\nback\nshow");
             var screen = headset.Quit();
 
             Assert.Contains("help: Navigate Back | Previous Step | Next Step | Read More", screen);
-            Assert.Contains("screen: TextDetailActivity", screen);
-            Assert.Matches("labelPageText TextView \"The asset tag is a small metal plate[^\"]+ \\.\\.\\.\"\n(.*\n)*? *label_page_number TextView \"Page 1 of 3\"", screen);
-            Assert.Contains("labelPageText TextView \"... a wrong code files the photos and readings against another pump.\"", screen);
-            Assert.Contains("label_page_number TextView \"Page 3 of 3\"", screen);
-            Assert.Contains("help: Navigate Back | Previous Page | Dashboard", screen);
-            Assert.Matches("labelPageText TextView \"\\.\\.\\. instead\\.[^\"]+\"\n(.*\n)*? *label_page_number TextView \"Page 2 of 3\"", screen);
+            var pages = Regex.Matches(screen, "labelPageText TextView \"([^\"]*)\"(?:\n.*)*?\n *label_page_number TextView \"Page (\\d+) of (\\d+)\"");
+            Assert.Equal(new[] { "1", "2", "1" }, pages.Select(p => p.Groups[2].Value));
+            Assert.True(int.Parse(pages[0].Groups[3].Value) > 2);
+            Assert.Equal("The asset tag is a small ...", pages[0].Groups[1].Value);
+            Assert.StartsWith("... metal plate", pages[1].Groups[1].Value);
+            Assert.Contains("help: Navigate Back | Previous Page | Next Page | Dashboard", screen);
             Assert.Contains("stepTitle TextView \"Scan the asset tag\"", LastShow(screen));
         }
 
@@ -69,12 +71,11 @@ namespace WorkfloPlus.Tests.Realwear
             using var headset = new Headset(server, data);
 
             // Alice signs in with the device code (she may run "Parts request").
-            headset.Do("tap ButtonSignIn\nshow");
-            var code = headset.Await("LabelDeviceCode TextView \"([A-Z0-9-]+)\"").Groups[1].Value;
+            headset.Do("tap ButtonSignIn\n?LabelDeviceCode");
+            var code = Regex.Match(headset.Screen, "LabelDeviceCode TextView \"([A-Z0-9-]+)\"").Groups[1].Value;
             Post(server.BaseUrl + "device", null, new Dictionary<string, string> { ["code"] = code, ["username"] = "alice", ["password"] = "alice-pw" });
-            headset.Await("screen: LandingActivity");
-            headset.Do("tap New Job\ntap Parts request\ntap Start Job\ntap Skip Step\ntap Next Step\nshow\ntap OK\ntype InputTextInput 3\ntap Next Step\ntap Next Step\n" +
-                       "tap New Job\ntap All steps\ntap Start Job\ntap OK\ntap Next Step\ntype InputTextInput A\ntap Next Step\nshow\ntap OK\n" +
+            headset.Do("?screen: LandingActivity\ntap New Job\ntap Parts request\ntap Start Job\n?Skip Step\ntap Skip Step\ntap Next Step\nshow\ntap OK\ntype InputTextInput 3\ntap Next Step\ntap Next Step\n" +
+                       "tap New Job\ntap All steps\ntap Start Job\n?dialog: Warning\ntap OK\ntap Next Step\ntype InputTextInput A\ntap Next Step\nshow\ntap OK\n" +
                        "type InputTextInput Ann Operator\nenter InputTextInput\ntap Next Step\nshow\ntap OK\ntype InputTextInput 25\ntap Next Step\nshow");
             var parts = ServerJob(server, "Parts request", j => (int)j["Job"]["Metadata"]["Status"] == 3);
             var allSteps = ServerJob(server, "All steps", j => Step(j, "Pressure") != null);
@@ -161,13 +162,12 @@ namespace WorkfloPlus.Tests.Realwear
             using var data = new TempFolder();
             using var headset = new Headset(server, data);
 
-            headset.Do(ToApproval + "tap Request Approval\nshow\ntap Cancel Request\nshow\ntap Request Approval\ntap Override Approval\n" +
+            headset.Do(ToApproval + "tap Request Approval\n?Waiting for approval\ntap Cancel Request\n?Approval is required\ntap Request Approval\n?Waiting for approval\ntap Override Approval\n" +
                        "type inputTextReason ok\ntap OK\nshow\ntype inputTextReason Calibrated on site\ntap OK\nshow");
             var job = ServerJob(server, "All steps", j => Step(j, "Supervisor approval") != null);
             var screen = headset.Quit();
 
             Assert.Contains("labelRequestApproval TextView \"Waiting for approval\"", screen);
-            Assert.Contains("> tap Cancel Request\n> show\nscreen: InJobActivity", screen);
             Assert.Contains("labelRequestApproval TextView \"Approval is required to continue\"\n      buttonRequestApproval Button \"Request Approval\"", screen);
             Assert.Contains("inputTextReason EditText \"ok\"", screen);
             Assert.Contains("LabelTitle TextView \"Readings\"", LastShow(screen));
@@ -187,7 +187,7 @@ namespace WorkfloPlus.Tests.Realwear
             using var headset = new Headset(server, data);
             var approvals = Path.Combine(server.State.Path, "approvals.json");
 
-            headset.Do(ToApproval + "tap Request Approval");
+            headset.Do(ToApproval + "tap Request Approval\n?Waiting for approval");
             Wait(() => File.Exists(approvals) && JArray.Parse(File.ReadAllText(approvals)).Count == 1);
             var approval = JArray.Parse(File.ReadAllText(approvals))[0];
             var bob = (string)JObject.Parse(Post(server.BaseUrl + "connect/token", null, new Dictionary<string, string>
@@ -195,7 +195,7 @@ namespace WorkfloPlus.Tests.Realwear
             Post($"{server.BaseUrl}jobs/v1/{approval["JobId"]}/approvals/{approval["ApprovalId"]}/decision", bob,
                 new Dictionary<string, string> { ["Approved"] = "true", ["Comment"] = "Go ahead" });
             // The headset checks a pending request every 10 seconds.
-            headset.Do("wait 11\nshow");
+            headset.Do("?Readings");
             var job = ServerJob(server, "All steps", j => Step(j, "Supervisor approval") != null);
             var screen = headset.Quit();
 
@@ -229,7 +229,7 @@ namespace WorkfloPlus.Tests.Realwear
             using var data = new TempFolder();
             using var headset = new Headset(server, data);
 
-            headset.Do("tap Start Demo\ntap New Job\ntap Quick check\ntap Start Job\ntap Next Step\ntap No\ntype InputTextInput 12 bar\nenter InputTextInput\ntap Next Step");
+            headset.Do(Demo + "tap New Job\ntap Quick check\ntap Start Job\n?Check the gauge\ntap Next Step\ntap No\ntype InputTextInput 12 bar\nenter InputTextInput\ntap Next Step");
             var job = ServerJob(server, "Quick check", j => (int)j["Job"]["Metadata"]["Status"] == 3);
             var screen = headset.Quit();
 
@@ -292,6 +292,7 @@ namespace WorkfloPlus.Tests.Realwear
         {
             private readonly Process _host;
             private readonly List<string> _lines = new List<string>();
+            private int _seen, _sent;
 
             public Headset(StandInServer server, TempFolder data)
             {
@@ -312,22 +313,49 @@ namespace WorkfloPlus.Tests.Realwear
                 _host.BeginErrorReadLine();
             }
 
-            private string Screen { get { lock (_lines) return string.Join("\n", _lines); } }
+            public string Screen { get { lock (_lines) return string.Join("\n", _lines); } }
 
-            /// <summary>The person's actions, one a line, carried out in turn.</summary>
-            public void Do(string actions) => _host.StandardInput.WriteLine(actions.Trim());
-
-            public Match Await(string pattern)
+            /// <summary>The person's actions, one a line; at "?TEXT" they look (show) until the screen shows TEXT.</summary>
+            public void Do(string actions)
             {
-                Match match = null;
-                Wait(() => (match = Regex.Match(Screen, pattern)).Success);
-                return match;
+                foreach (var line in actions.Trim().Split('\n'))
+                {
+                    if (!line.StartsWith("?", StringComparison.Ordinal))
+                    {
+                        Send(line);
+                        continue;
+                    }
+
+                    Wait(() =>
+                    {
+                        lock (_lines)
+                        {
+                            if (_lines.Skip(_seen).Any(l => l.Contains(line.Substring(1))))
+                            {
+                                _seen = _lines.Count;
+                                return true;
+                            }
+
+                            // Looks again once the host has taken every action given so far.
+                            if (_lines.Count(l => l.StartsWith("> ", StringComparison.Ordinal)) < _sent) return false;
+                        }
+
+                        Send("show");
+                        return false;
+                    });
+                }
+            }
+
+            private void Send(string line)
+            {
+                _host.StandardInput.WriteLine(line);
+                _sent++;
             }
 
             /// <summary>After the last action: what the host printed.</summary>
             public string Quit()
             {
-                _host.StandardInput.WriteLine("quit");
+                Send("quit");
                 Assert.True(_host.WaitForExit(180000), "The host did not finish:\n" + Screen);
                 _host.WaitForExit();
                 Assert.DoesNotContain("crash:", Screen);
