@@ -2,8 +2,8 @@
 // control that carries it): the app in the device host against the server stand-in, on the server's
 // "All steps", "Quick check" and "Parts request" workflows.
 using System;
-using System.Diagnostics;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
