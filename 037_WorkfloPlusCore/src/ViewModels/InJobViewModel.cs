@@ -315,6 +315,13 @@ namespace WorkfloPlus.Core.ViewModels
                 errors.AddRange(result.Errors ?? new string[0]);
             }
 
+            // A decision goes on along the connection of its first value, so it needs one.
+            if (stepViewModel is DecisionStepViewModel && !(stepViewModel.Values?.Length > 0))
+            {
+                stepViewModel.ValidationFailed = failed = true;
+                errors.Add("A value is required.");
+            }
+
             var takesFailPath = !isForm && stepViewModel.Values?.Any(x => !string.IsNullOrWhiteSpace(x)) == true
                 && stepViewModel.Step.ConnectionTypeList?.Contains(FailPathConnectionType) == true;
             if (!failed || takesFailPath)

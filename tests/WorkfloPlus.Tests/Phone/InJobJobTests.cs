@@ -86,7 +86,7 @@ namespace WorkfloPlus.Tests.Phone
             using var server = new StandInServer();
             var screen = Run(server, StartAllSteps + "tap button1\ntap buttonInJobNext\ntype inputStepText A\ntap buttonInJobNext\nshow\n"
                 + "tap button1\ntype inputStepText Alice Archer\ntap buttonInJobNext\ntap buttonInJobNext\nshow\ntap button1\ntype inputStepNumber 99\ntap buttonInJobNext\nshow\n"
-                + "tap buttonInJobPrevious\ntype inputStepNumber 20\ntap buttonInJobNext\nitem decisionList 0\n"
+                + "tap buttonInJobPrevious\ntype inputStepNumber 20\ntap buttonInJobNext\ntap buttonInJobNext\nshow\ntap button1\nitem decisionList 0\n"
                 + "tap buttonStepDate\ntype datePicker 2019-05-01\ntap button1\ntap buttonInJobNext\nshow\ntap button1\ntap buttonStepDate\ntype datePicker 2024-05-01\ntap button1\ntap buttonInJobNext\n"
                 + "tap buttonInJobNext\nshow\ntap button1\nitem selectionList 1\ntap buttonInJobNext\n"
                 + "item selectionList 0\nitem selectionList 1\nitem selectionList 2\ntap buttonInJobNext\nshow\ntap button1\nitem selectionList 2\ntap buttonInJobNext\nshow\nwait 3");
@@ -95,10 +95,12 @@ namespace WorkfloPlus.Tests.Phone
             Assert.Contains("message=\"Enter at least 2 characters.\"", shows[0]);
             Assert.Contains("message=\"A value is required.\"", shows[1]);
             Assert.Contains("LabelStepTitle TextView \"Pressure out of range\"", shows[2]);
-            Assert.Contains("message=\"The date must not be before 01/01/2020.\"", shows[3]);
-            Assert.Contains("message=\"A value is required.\"", shows[4]);
-            Assert.Contains("message=\"Select at most 2 options.\"", shows[5]);
-            Assert.Contains("LabelStepTitle TextView \"Pre-checks\"", shows[6]);
+            Assert.Contains("message=\"A value is required.\"", shows[3]);
+            Assert.Contains("\"Is the area safe?\"", shows[3]);
+            Assert.Contains("message=\"The date must not be before 01/01/2020.\"", shows[4]);
+            Assert.Contains("message=\"A value is required.\"", shows[5]);
+            Assert.Contains("message=\"Select at most 2 options.\"", shows[6]);
+            Assert.Contains("LabelStepTitle TextView \"Pre-checks\"", shows[7]);
             Assert.Equal(new[] { "Alice Archer" }, Values(Step(server, "Operator name")));
             Assert.Equal(new[] { "20" }, Values(Step(server, "Pressure")));
             Assert.Equal(new[] { "Yes" }, Values(Step(server, "Is the area safe?")));
