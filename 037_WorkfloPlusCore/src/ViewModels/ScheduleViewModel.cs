@@ -77,6 +77,9 @@ namespace WorkfloPlus.Core.ViewModels
 
         public bool IsSyncing { get => _isSyncing; private set => SetProperty(ref _isSyncing, value); }
 
+        /// <summary>
+        /// The last size above zero; it tells what is to upload while HasFilesAwaitingSync.
+        /// </summary>
         public long FileSizeRemaining { get => _fileSizeRemaining; private set => SetProperty(ref _fileSizeRemaining, value); }
 
         public bool HasResults { get => _hasResults; private set => SetProperty(ref _hasResults, value); }
@@ -140,7 +143,10 @@ namespace WorkfloPlus.Core.ViewModels
             {
                 var size = await _uploadController.GetOutstandingSyncTasksFileSizeAsync();
                 var summaries = await _uploadController.GetSyncTaskSummariesForAllOutstandingJobInstances();
-                FileSizeRemaining = size;
+                // This also runs off the main thread while the dashboard reads the flag and then the
+                // size, so a size is stored only above zero and before the flag: a set flag has its size.
+                if (size > 0)
+                    FileSizeRemaining = size;
                 HasFilesAwaitingSync = size > 0;
                 IsSyncing = summaries?.Values.Any(s => s.ActiveJobInstanceSyncTasks + s.ActiveResourceUploadSyncTasks > 0) == true;
 

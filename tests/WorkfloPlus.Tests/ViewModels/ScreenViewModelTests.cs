@@ -6,6 +6,7 @@ using Cyriro.Mobile.Models.Authentication;
 using Cyriro.Mobile.Models.Job;
 using Cyriro.Mobile.Models.Scheduler;
 using WorkfloPlus.Core.Controllers;
+using WorkfloPlus.Core.Repositories;
 using WorkfloPlus.Core.Services;
 using WorkfloPlus.Core.ViewModels;
 using WorkfloPlus.Core.ViewModels.Support;
@@ -110,6 +111,31 @@ namespace WorkfloPlus.Tests.ViewModels
             var details = (JobDetailsNavigation)Assert.Single(host.Navigations).Argument;
             Assert.Equal((workflow.TemplateId, "site-1"), (details.JobId, details.ScheduledJobId));
             Assert.Empty(host.Alerts);
+        }
+
+        [Fact]
+        public async Task Schedule_sync_row_never_reads_data_awaiting_upload_with_a_size_of_nothing()
+        {
+            // The dashboard reads the flag and then the size from the main thread while the sync
+            // status is updated from another, so no moment may hold the flag without a size.
+            using var core = new CoreFixture();
+            var instance = await core.StartAllStepsJobAsync("Pump 7");
+            var controller = core.Resolve<IJobInstanceController>();
+            await controller.Initialize(instance.JobInstanceId);
+            await controller.StartOrResumeJobInstance();
+            var schedule = core.Screen<ScheduleViewModel>(new ScreenHost());
+            var seen = new List<(bool Awaiting, long Size)>();
+            schedule.PropertyChanged += (s, e) => seen.Add((schedule.HasFilesAwaitingSync, schedule.FileSizeRemaining));
+
+            await schedule.UpdateSyncStatusAsync();
+            var tasks = core.Resolve<IJobInstanceSyncTaskRepository>();
+            foreach (var task in await tasks.GetAllJobInstanceSyncTasksAsync())
+                await tasks.Delete(task.SyncTaskId);
+            await schedule.UpdateSyncStatusAsync();
+
+            Assert.Contains(seen, x => x.Awaiting);
+            Assert.False(schedule.HasFilesAwaitingSync);
+            Assert.DoesNotContain(seen, x => x.Awaiting && x.Size <= 0);
         }
 
         #endregion
