@@ -78,12 +78,15 @@ namespace WorkfloPlus.Tests.Phone
             using var data = new TempFolder();
 
             var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice") +
-                "item rvSchedule 1\nwait 1\ntap buttonStartJob\nshow\ntype editTextJobName Pump 7\ntap button1\nwait 2\nshow", server.BaseUrl));
+                "item rvSchedule 4\nwait 10 buttonStartJob\ntap buttonStartJob\nshow\nback\nmenu home\n" +
+                "item rvSchedule 1\nwait 10 buttonStartJob\ntap buttonStartJob\nshow\ntype editTextJobName Pump 7\ntap button1\nwait 10 \"Check the gauge\"\nshow", server.BaseUrl));
 
             Assert.Contains("dialog: AlertDialog title=\"New Job Name\"", screens[0]);
-            Assert.Contains("editTextJobName EditText \"\" hint=\"Quick check\"", screens[0]);
-            Assert.Contains("screen: InJobActivity title=\"Pump 7\"", screens[1]);
-            Assert.Contains("LabelStepTitle TextView \"Check the gauge\"", screens[1]);
+            Assert.Contains("editTextJobName EditText \"Weekly pump inspection\"", screens[0]);
+            Assert.Contains("dialog: AlertDialog title=\"New Job Name\"", screens[1]);
+            Assert.Contains("editTextJobName EditText \"\" hint=\"Quick check\"", screens[1]);
+            Assert.Contains("screen: InJobActivity title=\"Pump 7\"", screens[2]);
+            Assert.Contains("LabelStepTitle TextView \"Check the gauge\"", screens[2]);
             var job = PhoneRun.ServerJob(server, "Pump 7");
             Assert.Equal(PhoneRun.QuickCheck, (string)job["Job"]["Metadata"]["WorkflowId"]);
             Assert.Equal("Check the gauge", (string)job["Job"]["Metadata"]["CurrentStep"]["SingleStep"]["StepTitle"]);

@@ -35,7 +35,7 @@ namespace WorkfloPlus.Tests.Phone
             using var app = new TempFolder();
 
             var screen = DeviceHost.RunInParts(DeviceHost.Phone, app.Path, server.BaseUrl, null,
-                (SignIn + "item rvSchedule 4\ntap buttonStartJob\ntap layout_tap_to_add_photo\ntap button_capture_photo_video", server.Stop),
+                (SignIn + "item rvSchedule 4\ntap buttonStartJob\ntap button1\ntap layout_tap_to_add_photo\ntap button_capture_photo_video", server.Stop),
                 ("tap buttonInJobNext\ntap buttonInJobNext\ntap buttonJobCompleteDashboard\nwait 5\nshow", server.Start),
                 ("wait 900\nshow", null));
 

@@ -80,13 +80,16 @@ namespace WorkfloPlus.Tests.Realwear
                 show
                 tap Weekly pump inspection
                 see Start Job
-                show");
+                show
+                tap Start Job
+                see Check the gauge");
 
             Assert.Contains("screen: ScheduleActivity", shows[0]);
             Assert.Matches("\\[0\\] .*button_item Button \"Weekly pump inspection\" \\| label_item_detail TextView \"\\S+\"", shows[0]);
             Assert.Matches("\\[1\\] .*button_item Button \"Monthly valve check\" \\| label_item_detail TextView \"\\S+\"", shows[0]);
             Assert.Contains("label_job_title TextView \"Weekly pump inspection\"", shows[1]);
             Assert.Contains("label_job_scheduled TextView \"Scheduled: ", shows[1]);
+            Assert.Equal("Weekly pump inspection", (string)Assert.Single(headset.ServerJobs(jobs => jobs.Count > 0))["Job"]["Metadata"]["JobTitle"]);
         }
 
         [Fact]
