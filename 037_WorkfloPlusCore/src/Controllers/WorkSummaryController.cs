@@ -87,9 +87,12 @@ namespace WorkfloPlus.Core.Controllers
         {
             foreach (var workSummary in workSummaries)
             {
-                workSummary.IsWorkflowFileAvailable = _syncWorkflowFileService.WorkflowFileExists(workSummary.JobId, workSummary.JobVersionId);
-                workSummary.IsDownloading = !workSummary.IsWorkflowFileAvailable
+                var unpacked = _syncWorkflowFileService.WorkflowFileExists(workSummary.JobId, workSummary.JobVersionId);
+                workSummary.IsDownloading = !unpacked
                     && await _syncWorkflowFileService.IsDownloadingAsync(workSummary.JobId, workSummary.JobVersionId);
+                // A zip not unpacked yet is fully downloaded once no download of it runs, as a
+                // finished download counts below.
+                workSummary.IsWorkflowFileAvailable = unpacked || !workSummary.IsDownloading && _syncWorkflowFileService.WorkflowZipExists(workSummary.JobVersionId);
             }
         }
 

@@ -62,12 +62,16 @@ namespace WorkfloPlus.Tests.Phone
             using var server = new StandInServer();
             using var data = new TempFolder();
 
-            var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path,
-                PhoneRun.SignIn("bob") + "show\ntap button_no_jobs\nshow\nitem listNewJobs 2\nwait 1\nshow", server.BaseUrl));
+            // The sign-in's sync downloads the three workflow zips (named after their version ids).
+            var files = Path.Combine(data.Path, "external", "Android", "data", "workfloplus.droid", "files");
+            var screens = PhoneRun.Screens(DeviceHost.RunInParts(DeviceHost.Phone, data.Path, server.BaseUrl, null,
+                (PhoneRun.SignIn("bob") + "show", () => PhoneRun.Until(() => Directory.GetFiles(files, "21000000-*").Length == 3, "the workflow zips")),
+                ("tap button_no_jobs\nshow\nitem listNewJobs 2\nwait 10 buttonStartJob\nshow", null)));
 
             Assert.Contains("label_no_jobs TextView \"You have no jobs yet.", screens[0]);
             Assert.Contains("screen: NewJobActivity title=\"New Job\"", screens[1]);
             Assert.Equal(new[] { "All steps", "Parts request", "Quick check" }, PhoneRun.Names(screens[1], "listNewJobs", "jobNameLabel"));
+            Assert.DoesNotContain("image=notdownloaded", screens[1]);
             Assert.Contains("screen: JobDetailsActivity", screens[2]);
             Assert.Contains("labelTitle TextView \"Quick check\"", screens[2]);
             Assert.Contains("labelVersionValue TextView \"1.1\"", screens[2]);
@@ -112,6 +116,15 @@ namespace WorkfloPlus.Tests.Phone
         public static JObject ServerJob(StandInServer server, string title) =>
             JArray.Parse(File.ReadAllText(Path.Combine(server.State.Path, "jobs.json"))).OfType<JObject>()
                 .Single(j => (string)j["Job"]["Metadata"]["JobTitle"] == title);
+
+        /// <summary>Waits (at most a minute) until the condition holds, as a person would look again.</summary>
+        public static void Until(Func<bool> condition, string what)
+        {
+            for (var watch = System.Diagnostics.Stopwatch.StartNew(); !condition(); System.Threading.Thread.Sleep(200))
+            {
+                Assert.True(watch.Elapsed < TimeSpan.FromMinutes(1), "Waited in vain for " + what);
+            }
+        }
 
         /// <summary>What each `show` printed, in order.</summary>
         public static string[] Screens(string output) => output.Split("> show\n").Skip(1).ToArray();
