@@ -37,11 +37,6 @@ namespace Cyriro.Mobile.Presentation.Droid.Controls
         {
         }
 
-        /// <summary>
-        /// True while nothing is drawn and no existing image is shown.
-        /// </summary>
-        public bool IsBlank => _strokes.Count == 0 && _existingSignature == null;
-
         public void SetBorderColor(Color color)
         {
             _borderColor = color;

@@ -227,7 +227,7 @@ namespace WorkfloPlus.Core.Services
             // RequestFailed.
             WebCallSuccessStatus responseStatus = WebCallSuccessStatus.RequestFailed;
 
-            if (response.Status == ApiResultStatus.Done)
+            if (response.Status == ApiResult.WebCallStatus.Success)
             {
                 responseStatus = WebCallSuccessStatus.ProcessedOnServer;
                 // The local copy is removed only after the server accepts the assignment, so a

@@ -128,7 +128,7 @@ namespace WorkfloPlus.Core.Services
             cancellationToken.ThrowIfCancellationRequested();
 
             WebCallSuccessStatus success;
-            if (response.Status == ApiResultStatus.Done)
+            if (response.Status == ApiResult.WebCallStatus.Success)
             {
                 success = WebCallSuccessStatus.ProcessedOnServer;
             }
