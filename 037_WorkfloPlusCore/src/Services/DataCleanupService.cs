@@ -2,15 +2,18 @@ using System;
 using System.IO;
 using System.Linq;
 using Cyriro.Mobile.Application.Support.Logging;
+using Cyriro.Mobile.Components.Data;
 using Cyriro.Mobile.Components.StorageProvider;
+using WorkfloPlus.Core.Repositories.TableModels;
 using WorkfloPlus.Core.Services.Support;
 
 namespace WorkfloPlus.Core.Services
 {
     /// <summary>
-    /// Deletes the job files a previous session left in external storage: captured resources,
+    /// Deletes what a previous session left: its job instances with their steps, resources and
+    /// sync tasks from the database, and the job files in external storage: captured resources,
     /// downloaded reports, unpacked workflows ("{jobId}/{versionId}" folders) and downloaded
-    /// workflow zips (files named after a version id). Databases, logs and config files stay.
+    /// workflow zips (files named after a version id). Other records, logs and config files stay.
     /// </summary>
     public class DataCleanupService : IDataCleanupService
     {
@@ -22,14 +25,16 @@ namespace WorkfloPlus.Core.Services
         private readonly IStorageProvider<Stream> _storageProvider;
         private readonly IResourceLocator _resourceLocator;
         private readonly IJobService _jobService;
+        private readonly IDataStore _dataStore;
         private readonly ILogger _logger;
 
         public DataCleanupService(IStorageProvider<Stream> storageProvider, IResourceLocator resourceLocator,
-            IJobService jobService, ILogger logger)
+            IJobService jobService, IDataStore dataStore, ILogger logger)
         {
             _storageProvider = storageProvider;
             _resourceLocator = resourceLocator;
             _jobService = jobService;
+            _dataStore = dataStore;
             _logger = logger;
         }
 
@@ -38,9 +43,35 @@ namespace WorkfloPlus.Core.Services
         /// </summary>
         public void ClearStorage()
         {
+            Run("job instances", ClearJobInstances);
             Run("resources", () => _storageProvider.DeleteFolder(_resourceLocator.GetResourcesFolderPath()));
             Run("reports", () => DeleteFolderIfExists(_storageProvider.GetPath(true, ReportsFolderName)));
             Run("workflows", ClearWorkflows);
+        }
+
+        /// <summary>
+        /// A sign-out closes the connections, so one is opened where the repositories keep the
+        /// database (the external storage root); on a new device there are no tables yet.
+        /// </summary>
+        private void ClearJobInstances()
+        {
+            _dataStore.SetStoragePath(_storageProvider.GetPath(true, null));
+            _dataStore.CreateConnection();
+            Clear<JobInstanceTableModel>();
+            Clear<JobInstanceStepTableModel>();
+            Clear<ChildStepTableModel>();
+            Clear<ResourceTableModel>();
+            Clear<JobInstanceSyncTaskTableModel>();
+            Clear<ResourceUploadSyncTaskTableModel>();
+            Clear<PostDataSyncTaskTableModel>();
+        }
+
+        private void Clear<T>() where T : class, new()
+        {
+            if (_dataStore.CheckTableExists(typeof(T).Name))
+            {
+                _dataStore.Delete(_dataStore.Read<T>());
+            }
         }
 
         private void ClearWorkflows()

@@ -143,17 +143,21 @@ namespace WorkfloPlus.Tests.Realwear
         public void Settings_keep_the_media_upload_choice_and_log_out_leaves_the_next_user_nothing_of_alices()
         {
             using var data = new TempFolder();
-            string settings, loggedOut, restart;
+            string settings, loggedOut, restart, jobs;
             using (var headset = new Headset(data, _server))
             {
                 headset.SignIn(_server, "alice", "alice-pw");
+                headset.Do("tap New Job\ntap Quick check\ntap Start Job");
+                headset.WaitFor("Check the gauge");
+                headset.Do("back\ntap Dashboard");
                 settings = headset.Do("tap Show Settings\ntap Optimise Media Upload\nshow\ntap button1\nback\ntap Show Settings\nshow");
                 loggedOut = headset.Do("tap Log Out\nshow\nback");
             }
 
             using (var headset = new Headset(data, _server))
             {
-                restart = headset.Do("show\ntap Start Demo\nwait 2\nshow all");
+                restart = headset.Do("show\ntap Start Demo") + headset.WaitFor("text_view_username TextView \"Demo User\"") + headset.Do("show all");
+                jobs = headset.Do("tap Show Jobs") + headset.WaitFor("screen: JobListActivity");
             }
 
             Assert.Contains("label_username TextView \"Username: alice@acme.example\"", settings);
@@ -163,6 +167,7 @@ namespace WorkfloPlus.Tests.Realwear
             Assert.Contains("screen: none", After(loggedOut, "> back"));
             Assert.Contains("ButtonSignIn Button \"Sign In\"", After(restart, "screen: LoginActivity"));
             Assert.Contains("text_view_unseen_scheduled_jobs TextView \"0\" invisible", After(restart, "text_view_username TextView \"Demo User\""));
+            Assert.Contains("label_list_empty TextView \"You have no jobs yet.", jobs);
         }
 
         [Fact]
