@@ -23,7 +23,6 @@ namespace AndroidX.Fragment.App
         internal FragmentManager Manager;
         internal int ContainerId;
         internal int FragmentId;
-        internal bool Hidden;
         private FragmentManager _children;
 
         public Fragment() { }
@@ -32,25 +31,14 @@ namespace AndroidX.Fragment.App
         public Context Context => Manager?.Activity;
         public Resources Resources => Resources.Instance;
         public View View { get; private set; }
-        public Bundle Arguments { get; set; }
         public string Tag { get; internal set; }
-        public int Id => FragmentId != 0 ? FragmentId : ContainerId;
         public bool RetainInstance { get; set; }
         public bool IsAdded => Manager != null && !IsRemoving;
         public bool IsRemoving { get; internal set; }
-        public bool IsHidden => Hidden;
-        public bool IsVisible => IsAdded && !Hidden && View != null && View.Parent != null && View.IsShown;
-        public bool IsResumed => State == FragmentState.Resumed;
-        public Fragment ParentFragment => Manager?.Parent;
-        public FragmentManager ParentFragmentManager => Manager;
-        public FragmentManager FragmentManager => Manager;
+        public bool IsVisible => IsAdded && View != null && View.Parent != null && View.IsShown;
         public FragmentManager ChildFragmentManager => _children ??= new FragmentManager(Manager?.Activity, this);
-        internal FragmentManager ChildrenOrNull => _children;
 
         public LayoutInflater LayoutInflater => new LayoutInflater(Manager?.Activity) { FragmentManager = ChildFragmentManager };
-
-        public FragmentActivity RequireActivity() => Activity ?? throw new InvalidOperationException($"Fragment {GetType().Name} not attached to an activity.");
-        public Context RequireContext() => RequireActivity();
 
         public virtual void OnAttach(Context context) { }
         public virtual void OnCreate(Bundle savedInstanceState) { }
@@ -64,7 +52,6 @@ namespace AndroidX.Fragment.App
         public virtual void OnDestroyView() { }
         public virtual void OnDestroy() { }
         public virtual void OnDetach() { }
-        public virtual void OnHiddenChanged(bool hidden) { }
         public virtual void OnActivityResult(int requestCode, int resultCode, Intent data) { }
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults) { }
 
@@ -92,7 +79,6 @@ namespace AndroidX.Fragment.App
                         {
                             Device.FragmentViews.Add(view, this);
                             if (container != null && view.Parent == null) container.AddView(view);
-                            if (Hidden) view.Visibility = ViewStates.Gone;
                             OnViewCreated(view, null);
                         }
                         OnActivityCreated(null);
@@ -151,12 +137,6 @@ namespace AndroidX.Fragment.App
 
         public void Show(FragmentManager manager, string tag) => manager.BeginTransaction().Add(this, tag).Commit();
 
-        public void Dismiss()
-        {
-            Dialog?.Dismiss();
-            if (IsAdded) Manager.BeginTransaction().Remove(this).CommitAllowingStateLoss();
-        }
-
         public override void OnStart()
         {
             base.OnStart();
@@ -181,12 +161,6 @@ namespace AndroidX.Fragment.App
     {
         public FragmentManager SupportFragmentManager => Fragments ??= new FragmentManager(this, null);
 
-        public override void OnBackPressed()
-        {
-            if (Fragments != null && Fragments.PopBackStackImmediate()) return;
-            base.OnBackPressed();
-        }
-
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
         {
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
@@ -198,7 +172,6 @@ namespace AndroidX.Fragment.App
         private readonly Activity _activity;
         internal readonly Fragment Parent;
         internal readonly List<Fragment> Added = new List<Fragment>();
-        private readonly Stack<List<Op>> _backStack = new Stack<List<Op>>();
 
         internal FragmentManager(Activity activity, Fragment parent) { _activity = activity; Parent = parent; }
 
@@ -210,30 +183,12 @@ namespace AndroidX.Fragment.App
             public string Kind;
             public Fragment Fragment;
             public int Container;
-            public List<Fragment> Replaced = new List<Fragment>();
         }
 
         public IList<Fragment> Fragments => Added.ToList();
-        public int BackStackEntryCount => _backStack.Count;
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
         public Fragment FindFragmentById(int id) => Added.LastOrDefault(f => ResTable.SameId(f.FragmentId, id)) ?? Added.LastOrDefault(f => ResTable.SameId(f.ContainerId, id));
-        public Fragment FindFragmentByTag(string tag) => Added.LastOrDefault(f => f.Tag == tag);
-        public bool ExecutePendingTransactions() { MainLoop.Drain(0); return true; }
-
-        public void PopBackStack() => MainLoop.Post(() => PopBackStackImmediate());
-
-        public bool PopBackStackImmediate()
-        {
-            if (_backStack.Count == 0) return false;
-            foreach (var op in Enumerable.Reverse(_backStack.Pop()))
-            {
-                if (op.Kind == "add") Remove(op.Fragment);
-                else if (op.Kind == "remove") Add(op.Fragment, op.Container, op.Fragment.Tag);
-                if (op.Kind == "add") foreach (var r in op.Replaced) Add(r, op.Container, r.Tag);
-            }
-            return true;
-        }
 
         /// <summary>The state the host allows its fragments to reach.</summary>
         internal FragmentState HostState
@@ -301,7 +256,7 @@ namespace AndroidX.Fragment.App
             Device.RequestLayout();
         }
 
-        internal void Execute(List<Op> ops, bool addToBackStack)
+        internal void Execute(List<Op> ops)
         {
             foreach (var op in ops)
             {
@@ -309,29 +264,17 @@ namespace AndroidX.Fragment.App
                 {
                     case "replace":
                         foreach (var old in Added.Where(x => x.ContainerId == op.Container && x != op.Fragment).ToList())
-                        {
-                            op.Replaced.Add(old);
                             Remove(old);
-                        }
-                        op.Kind = "add";
                         Add(op.Fragment, op.Container, op.Fragment.Tag);
                         break;
                     case "add":
                         Add(op.Fragment, op.Container, op.Fragment.Tag);
                         break;
                     case "remove":
-                        op.Container = op.Fragment.ContainerId;
                         if (Added.Contains(op.Fragment)) Remove(op.Fragment);
-                        break;
-                    case "hide":
-                    case "show":
-                        op.Fragment.Hidden = op.Kind == "hide";
-                        if (op.Fragment.View != null) op.Fragment.View.Visibility = op.Fragment.Hidden ? ViewStates.Gone : ViewStates.Visible;
-                        op.Fragment.OnHiddenChanged(op.Fragment.Hidden);
                         break;
                 }
             }
-            if (addToBackStack) _backStack.Push(ops);
         }
     }
 
@@ -339,7 +282,6 @@ namespace AndroidX.Fragment.App
     {
         private readonly FragmentManager _manager;
         private readonly List<FragmentManager.Op> _ops = new List<FragmentManager.Op>();
-        private bool _backStack;
 
         internal FragmentTransaction(FragmentManager manager) { _manager = manager; }
 
@@ -351,20 +293,13 @@ namespace AndroidX.Fragment.App
         }
 
         public FragmentTransaction Add(int containerViewId, Fragment fragment) => Op("add", fragment, containerViewId);
-        public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag) => Op("add", fragment, containerViewId, tag);
         public FragmentTransaction Add(Fragment fragment, string tag) => Op("add", fragment, 0, tag);
         public FragmentTransaction Replace(int containerViewId, Fragment fragment) => Op("replace", fragment, containerViewId);
-        public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag) => Op("replace", fragment, containerViewId, tag);
         public FragmentTransaction Remove(Fragment fragment) => Op("remove", fragment);
-        public FragmentTransaction Hide(Fragment fragment) => Op("hide", fragment);
-        public FragmentTransaction Show(Fragment fragment) => Op("show", fragment);
-        public FragmentTransaction AddToBackStack(string name) { _backStack = true; return this; }
-        public FragmentTransaction SetCustomAnimations(int enter, int exit) => this;
 
-        public int Commit() { MainLoop.Post(() => _manager.Execute(_ops, _backStack)); return 0; }
+        public int Commit() { MainLoop.Post(() => _manager.Execute(_ops)); return 0; }
         public int CommitAllowingStateLoss() => Commit();
-        public void CommitNow() => MainLoop.Run(() => _manager.Execute(_ops, _backStack));
-        public void CommitNowAllowingStateLoss() => CommitNow();
+        public void CommitNow() => MainLoop.Run(() => _manager.Execute(_ops));
     }
 }
 
@@ -383,7 +318,6 @@ namespace AndroidX.Lifecycle
         private readonly Dictionary<Type, Java.Lang.Object> _store;
 
         public ViewModelProvider(AndroidX.Fragment.App.FragmentActivity owner) { _store = Stores.GetOrCreateValue(owner); }
-        public ViewModelProvider(AndroidX.Fragment.App.Fragment owner) { _store = Stores.GetOrCreateValue(owner); }
 
         public Java.Lang.Object Get(Java.Lang.Class modelClass)
         {

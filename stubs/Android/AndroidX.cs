@@ -1,7 +1,7 @@
 // Stand-in for AndroidX AppCompat, Core, RecyclerView and SwipeRefreshLayout (Xamarin.AndroidX.*):
-// AppCompatActivity with its action bar, the AppCompat AlertDialog, permission checks (always
-// granted), notification builders, resource helpers, and a RecyclerView that creates and binds
-// one view holder per item on each layout pass.
+// AppCompatActivity with its action bar, the AppCompat AlertDialog, permission checks (granted
+// unless named in ANDROID_DENIED_PERMISSIONS), notification builders, resource helpers, and a
+// RecyclerView that creates and binds one view holder per item on each layout pass.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,8 +24,6 @@ namespace AndroidX.AppCompat.App
         public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => HomeAsUp = showHomeAsUp;
         public void SetHomeButtonEnabled(bool enabled) { }
         public void SetHomeAsUpIndicator(int resId) { }
-        public void Hide() { }
-        public void Show() { }
     }
 
     public class AppCompatActivity : AndroidX.Fragment.App.FragmentActivity
@@ -51,18 +49,10 @@ namespace AndroidX.AppCompat.App
             public Builder SetTitle(string title) { _spec.Title = title; return this; }
             public Builder SetMessage(string message) { _spec.Message = message; return this; }
             public Builder SetCancelable(bool cancelable) { _spec.Cancelable = cancelable; return this; }
-            public Builder SetView(View view) { _spec.View = view; return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { _spec.SetButton(DialogButtonType.Positive, text, handler); return this; }
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { _spec.SetButton(DialogButtonType.Negative, text, handler); return this; }
             public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { _spec.SetButton(DialogButtonType.Neutral, text, handler); return this; }
             public AlertDialog Create() => new AlertDialog(_spec);
-
-            public AlertDialog Show()
-            {
-                var d = Create();
-                d.Show();
-                return d;
-            }
         }
     }
 }
@@ -71,13 +61,9 @@ namespace AndroidX.AppCompat.Widget
 {
     public class Toolbar : Android.Views.ViewGroup
     {
-        public Toolbar(Context context) : base(context) { }
         public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public Toolbar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
-        public string Title { get; set; }
         public void SetTitleTextColor(int color) { }
-        public void SetTitleTextColor(Android.Graphics.Color color) { }
     }
 }
 
@@ -88,8 +74,6 @@ namespace AndroidX.Core.App
         /// <summary>Granted unless listed in ANDROID_DENIED_PERMISSIONS; OnRequestPermissionsResult follows on the main queue.</summary>
         public static void RequestPermissions(Activity activity, string[] permissions, int requestCode) =>
             Device.GrantPermissions(activity, null, permissions, requestCode);
-
-        public static bool ShouldShowRequestPermissionRationale(Activity activity, string permission) => false;
     }
 
     public static class NotificationCompat
@@ -117,7 +101,6 @@ namespace AndroidX.Core.App
 
         /// <summary>Prints "notification: TITLE: TEXT".</summary>
         public void Notify(int id, Notification notification) => Device.Notify(id, notification);
-        public void Cancel(int id) { }
     }
 }
 
@@ -154,7 +137,6 @@ namespace AndroidX.Core.Graphics.Drawable
     {
         internal RoundedBitmapDrawable(Resources res, Android.Graphics.Bitmap bitmap) : base(res, bitmap) { }
         public float CornerRadius { get; set; }
-        public bool Circular { get; set; }
     }
 
     public static class RoundedBitmapDrawableFactory
@@ -182,7 +164,6 @@ namespace AndroidX.RecyclerView.Widget
 
         public RecyclerView(Context context) : base(context) { }
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public RecyclerView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
         public bool HasFixedSize { get; set; }
         private LayoutManager _layoutManager;
@@ -198,11 +179,8 @@ namespace AndroidX.RecyclerView.Widget
             MarkDirty();
         }
 
-        public Adapter GetAdapter() => _adapter;
         public void SetLayoutManager(LayoutManager layout) { _layoutManager = layout; MarkDirty(); }
         public LayoutManager GetLayoutManager() => _layoutManager;
-        public void ScrollToPosition(int position) { }
-        public void SmoothScrollToPosition(int position) { }
 
         internal IReadOnlyList<ViewHolder> Holders => _holders;
 
@@ -251,15 +229,8 @@ namespace AndroidX.RecyclerView.Widget
             public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
             public abstract void OnBindViewHolder(ViewHolder holder, int position);
             public virtual int GetItemViewType(int position) => 0;
-            public virtual long GetItemId(int position) => -1;
 
             public void NotifyDataSetChanged() => Changed?.Invoke();
-            public void NotifyItemChanged(int position) => Changed?.Invoke();
-            public void NotifyItemInserted(int position) => Changed?.Invoke();
-            public void NotifyItemRemoved(int position) => Changed?.Invoke();
-            public void NotifyItemRangeChanged(int positionStart, int itemCount) => Changed?.Invoke();
-            public void NotifyItemRangeInserted(int positionStart, int itemCount) => Changed?.Invoke();
-            public void NotifyItemRangeRemoved(int positionStart, int itemCount) => Changed?.Invoke();
         }
 
         public abstract class ViewHolder : Java.Lang.Object
@@ -269,10 +240,6 @@ namespace AndroidX.RecyclerView.Widget
             public View ItemView { get; }
             public int ItemViewType { get; internal set; }
             internal int Position { get; set; } = -1;
-            public int AdapterPosition => Position;
-            public int LayoutPosition => Position;
-            public int BindingAdapterPosition => Position;
-            public int AbsoluteAdapterPosition => Position;
         }
 
         public abstract class LayoutManager : Java.Lang.Object { }
@@ -280,7 +247,6 @@ namespace AndroidX.RecyclerView.Widget
 
     public class LinearLayoutManager : RecyclerView.LayoutManager
     {
-        public const int Horizontal = 0;
         public const int Vertical = 1;
 
         public LinearLayoutManager(Context context) { }
@@ -305,7 +271,6 @@ namespace AndroidX.SwipeRefreshLayout.Widget
     {
         private IOnRefreshListener _listener;
 
-        public SwipeRefreshLayout(Context context) : base(context) { }
         public SwipeRefreshLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public interface IOnRefreshListener
