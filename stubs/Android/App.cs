@@ -14,14 +14,12 @@ using Android.Widget;
 
 namespace Android.App
 {
-    public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+    public enum Result { Canceled = 0, Ok = -1 }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ApplicationAttribute : Attribute
     {
         public string Label { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -35,7 +33,6 @@ namespace Android.App
         public LaunchMode LaunchMode { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
         public SoftInput WindowSoftInputMode { get; set; }
-        public ScreenOrientation ScreenOrientation { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -45,8 +42,6 @@ namespace Android.App
         public string[] Actions { get; }
         public string[] Categories { get; set; }
         public string DataScheme { get; set; }
-        public string DataHost { get; set; }
-        public string DataPathPrefix { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -60,7 +55,6 @@ namespace Android.App
     public sealed class BroadcastReceiverAttribute : Attribute
     {
         public bool Enabled { get; set; }
-        public bool Exported { get; set; }
     }
 
     public class Application : ContextWrapper
@@ -100,13 +94,10 @@ namespace Android.App
 
         public Intent Intent { get; set; }
         public bool IsFinishing { get; internal set; }
-        public bool IsDestroyed => State == ActivityState.Destroyed;
-        public Application Application => Device.App;
         public LayoutInflater LayoutInflater => new LayoutInflater(this) { FragmentManager = Fragments ?? (this as AndroidX.Fragment.App.FragmentActivity)?.SupportFragmentManager };
         public MenuInflater MenuInflater => new MenuInflater();
         public ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
         public View CurrentFocus => Device.Focused;
-        public string Title { get; set; }
 
         public void SetContentView(int layoutResID)
         {
@@ -145,12 +136,6 @@ namespace Android.App
 
         public override void StartActivity(Intent intent) => Device.StartActivity(this, intent, -1, null);
         public void StartActivityForResult(Intent intent, int requestCode) => Device.StartActivity(this, intent, requestCode, null);
-        public void StartActivityForResult(Type activityType, int requestCode) => StartActivityForResult(new Intent(this, activityType), requestCode);
-
-        /// <summary>Every permission is granted; the answer arrives on the main queue.</summary>
-        public void RequestPermissions(string[] permissions, int requestCode) => Device.GrantPermissions(this, null, permissions, requestCode);
-
-        public void InvalidateOptionsMenu() => MainLoop.Post(() => Device.CreateOptionsMenu(this));
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnPostCreate(Bundle savedInstanceState) { }
@@ -183,7 +168,6 @@ namespace Android.App
 
     public class Dialog : Java.Lang.Object, IDialogInterface
     {
-        private readonly List<View> _views = new List<View>();
         private bool _built;
 
         public Dialog(Context context) { Context = context; }
@@ -201,7 +185,6 @@ namespace Android.App
         public event EventHandler DismissEvent;
         public event EventHandler CancelEvent;
 
-        public void SetTitle(string title) => TitleText = title;
         public void SetCancelable(bool flag) => Cancelable = flag;
         public void SetCanceledOnTouchOutside(bool cancel) { }
 
@@ -279,7 +262,6 @@ namespace Android.App
             SetCancelable(spec.Cancelable);
         }
 
-        public void SetMessage(string message) => MessageText = message;
         public void SetView(View view) => _spec.View = view;
 
         public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler) =>
@@ -325,13 +307,6 @@ namespace Android.App
             public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { Spec.SetButton(DialogButtonType.Neutral, text, handler); return this; }
             public Builder SetOnItemSelectedListener(AdapterView.IOnItemSelectedListener listener) => this;
             public virtual AlertDialog Create() => new AlertDialog(Spec);
-
-            public AlertDialog Show()
-            {
-                var d = Create();
-                d.Show();
-                return d;
-            }
         }
     }
 
@@ -379,7 +354,7 @@ namespace Android.App
         }
     }
 
-    public enum NotificationImportance { None = 0, Min = 1, Low = 2, Default = 3, High = 4 }
+    public enum NotificationImportance { Default = 3 }
 
     public class NotificationChannel : Java.Lang.Object
     {
@@ -400,10 +375,6 @@ namespace Android.App
     {
         internal NotificationManager() { }
         public void CreateNotificationChannel(NotificationChannel channel) { }
-
-        /// <summary>Prints "notification: TITLE: TEXT".</summary>
-        public void Notify(int id, Notification notification) => Device.Notify(id, notification);
-        public void Cancel(int id) { }
     }
 
     public class PendingIntent : Java.Lang.Object

@@ -1,6 +1,7 @@
 // Stand-in for Android.Content, Android.Content.PM and Android.Content.Res (Mono.Android): contexts,
 // intents, broadcast receivers, package info and resources. Activities are started through the
-// stand-in's back stack (Platform/Device.cs); every permission is granted.
+// stand-in's back stack (Platform/Device.cs); permissions are granted unless named in
+// ANDROID_DENIED_PERMISSIONS.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,15 +39,12 @@ namespace Android.Content
 
         public virtual void StartActivity(Intent intent) => Device.StartActivity(this, intent, -1, null);
 
-        public void StartActivity(Type type) => StartActivity(new Intent(this, type));
-
         public virtual void SendBroadcast(Intent intent) => Device.SendBroadcast(intent);
     }
 
     public class ContextWrapper : Context
     {
         public ContextWrapper() { }
-        public ContextWrapper(IntPtr handle, JniHandleOwnership transfer) { }
     }
 
     public class ComponentName : Java.Lang.Object
@@ -77,7 +75,6 @@ namespace Android.Content
         public const string ActionMain = "android.intent.action.MAIN";
         public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
-        public const string CategoryLauncher = "android.intent.category.LAUNCHER";
 
         internal Type TargetType;
         internal Bundle ExtrasBundle = new Bundle();
@@ -120,7 +117,6 @@ namespace Android.Content
         public bool GetBooleanExtra(string name, bool defaultValue) => ExtrasBundle.Get(name) is bool b ? b : defaultValue;
         public int GetIntExtra(string name, int defaultValue) => ExtrasBundle.Get(name) is int i ? i : defaultValue;
         public long GetLongExtra(string name, long defaultValue) => ExtrasBundle.Get(name) switch { long l => l, int i => i, _ => defaultValue };
-        public bool HasExtra(string name) => ExtrasBundle.ContainsKey(name);
 
         /// <summary>Every intent resolves: the stand-in device has an app for everything.</summary>
         public ComponentName ResolveActivity(PackageManager pm) => new ComponentName(TargetType?.FullName ?? Action ?? "external");
@@ -170,12 +166,12 @@ namespace Android.Content.PM
 {
     public enum Permission { Denied = -1, Granted = 0 }
 
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
+    public enum ScreenOrientation { Unspecified = -1, Portrait = 1 }
 
-    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
+    public enum LaunchMode { Multiple = 0, SingleTop = 1 }
 
     [Flags]
-    public enum ConfigChanges { Orientation = 0x80, ScreenSize = 0x400, KeyboardHidden = 0x20 }
+    public enum ConfigChanges { Orientation = 0x80, ScreenSize = 0x400 }
 
     public class ApplicationInfo : Java.Lang.Object
     {
@@ -187,7 +183,6 @@ namespace Android.Content.PM
     public class PackageInfo : Java.Lang.Object
     {
         public string VersionName => Device.VersionName;
-        public long LongVersionCode => 1;
     }
 
     public class PackageManager : Java.Lang.Object
@@ -209,7 +204,7 @@ namespace Android.Content.PM
 namespace Android.Content.Res
 {
     [Flags]
-    public enum ScreenLayout { SizeMask = 0x0f, SizeSmall = 1, SizeNormal = 2, SizeLarge = 3, SizeXlarge = 4, LongNo = 0x10, LongYes = 0x20 }
+    public enum ScreenLayout { SizeMask = 0x0f, SizeNormal = 2, SizeLarge = 3, LongYes = 0x20 }
 
     /// <summary>A phone: normal screen size, long, portrait.</summary>
     public class Configuration : Java.Lang.Object
@@ -222,7 +217,6 @@ namespace Android.Content.Res
     {
         public ColorStateList(int argb) { DefaultColor = argb; }
         public int DefaultColor { get; }
-        public static ColorStateList ValueOf(Android.Graphics.Color color) => new ColorStateList(color.ToArgb());
     }
 
     public class Resources : Java.Lang.Object
@@ -246,9 +240,7 @@ namespace Android.Content.Res
         }
 
         public Android.Graphics.Color GetColor(int id) => new Android.Graphics.Color(ResTable.ColorArgb(id));
-        public Android.Graphics.Color GetColor(int id, Resources.Theme theme) => GetColor(id);
         public float GetDimension(int id) => ResTable.Dimension(id);
-        public int GetDimensionPixelSize(int id) => (int)Math.Round(ResTable.Dimension(id));
         public Android.Graphics.Drawables.Drawable GetDrawable(int id, Resources.Theme theme) => Android.Graphics.Drawables.Drawable.Of(id);
 
         public class Theme : Java.Lang.Object { }
