@@ -17,7 +17,6 @@ namespace Google.Android.Material.Tabs
         private readonly List<IOnTabSelectedListener> _listeners = new List<IOnTabSelectedListener>();
         private Tab _selected;
 
-        public TabLayout(Context context) : base(context) { }
         public TabLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public interface IOnTabSelectedListener
@@ -28,8 +27,6 @@ namespace Google.Android.Material.Tabs
         }
 
         public int TabCount => _tabs.Count;
-        public int SelectedTabPosition => _selected?.Position ?? -1;
-        internal IReadOnlyList<Tab> Tabs => _tabs;
 
         public Tab NewTab() => new Tab(this);
         public Tab GetTabAt(int index) => index >= 0 && index < _tabs.Count ? _tabs[index] : null;
@@ -48,7 +45,6 @@ namespace Google.Android.Material.Tabs
             if (_selected == tab) { _selected = null; if (_tabs.Count > 0) Select(_tabs[Math.Max(0, position - 1)]); }
         }
 
-        public void RemoveAllTabs() { _tabs.Clear(); _selected = null; }
         public void SetTabTextColors(int normalColor, int selectedColor) { }
         public void AddOnTabSelectedListener(IOnTabSelectedListener listener) => _listeners.Add(listener);
         public void RemoveOnTabSelectedListener(IOnTabSelectedListener listener) => _listeners.Remove(listener);
@@ -91,7 +87,6 @@ namespace Android.Gms.Common
 {
     public class ConnectionResult : Java.Lang.Object
     {
-        public int ErrorCode { get; internal set; }
     }
 }
 

@@ -15,12 +15,7 @@ namespace Android.Graphics
         private readonly int _argb;
 
         public Color(int argb) { _argb = argb; }
-        public Color(byte r, byte g, byte b, byte a = 255) { _argb = (a << 24) | (r << 16) | (g << 8) | b; }
 
-        public byte A => (byte)((_argb >> 24) & 0xFF);
-        public byte R => (byte)((_argb >> 16) & 0xFF);
-        public byte G => (byte)((_argb >> 8) & 0xFF);
-        public byte B => (byte)(_argb & 0xFF);
         public int ToArgb() => _argb;
 
         public static Color Transparent => new Color(0);
@@ -33,7 +28,6 @@ namespace Android.Graphics
             return new Color(unchecked((int)uint.Parse(norm.Substring(1), NumberStyles.HexNumber)));
         }
 
-        public static implicit operator int(Color c) => c._argb;
         public override string ToString() => "#" + ((uint)_argb).ToString("X8");
     }
 
@@ -41,8 +35,6 @@ namespace Android.Graphics
     {
         public Rect() { }
         public int Left, Top, Right = 1080, Bottom = 1920;
-        public int Width() => Right - Left;
-        public int Height() => Bottom - Top;
     }
 
     public class Matrix : Java.Lang.Object
@@ -115,7 +107,6 @@ namespace Android.Graphics
         public sealed class Style : Java.Lang.Object
         {
             private Style() { }
-            public static Style Fill { get; } = new Style();
             public static Style Stroke { get; } = new Style();
         }
     }
@@ -182,15 +173,13 @@ namespace Android.Graphics
         {
             private Mode() { }
             public static Mode SrcIn { get; } = new Mode();
-            public static Mode SrcAtop { get; } = new Mode();
-            public static Mode Multiply { get; } = new Mode();
         }
     }
 }
 
 namespace Android.Media
 {
-    public enum Orientation { Normal = 1, Rotate180 = 3, Rotate90 = 6, Rotate270 = 8 }
+    public enum Orientation { Rotate180 = 3, Rotate90 = 6, Rotate270 = 8 }
 
     public class ExifInterface : Java.Lang.Object
     {
@@ -212,9 +201,9 @@ namespace Android.Media
 
 namespace Android.Speech.Tts
 {
-    public enum OperationResult { Error = -1, Success = 0, Stopped = -2 }
+    public enum OperationResult { Success = 0 }
 
-    public enum QueueMode { Flush = 0, Add = 1 }
+    public enum QueueMode { Add = 1 }
 
     /// <summary>Speech is printed as "speech: TEXT"; initialisation succeeds.</summary>
     public class TextToSpeech : Java.Lang.Object
@@ -253,13 +242,12 @@ namespace Android.Text
         public int Max { get; }
     }
 
-    public enum SpanTypes { ExclusiveExclusive = 33, InclusiveExclusive = 17, InclusiveInclusive = 18 }
+    public enum SpanTypes { ExclusiveExclusive = 33 }
 
     public class SpannableString : Java.Lang.Object, Java.Lang.ICharSequence
     {
         private readonly string _text;
         public SpannableString(string text) { _text = text ?? ""; }
-        public SpannableString(Java.Lang.ICharSequence text) { _text = text?.ToString() ?? ""; }
         public int Length() => _text.Length;
         public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags) { }
         public override string ToString() => _text;
@@ -282,7 +270,6 @@ namespace Android.Text
 
     public interface IEditable : Java.Lang.ICharSequence
     {
-        int Length();
     }
 
     /// <summary>The text's lines: a line breaks at a newline or after CharsPerLine characters.</summary>
@@ -315,7 +302,6 @@ namespace Android.Text
             _lengths = lengths.ToArray();
         }
 
-        internal int TotalLines => _starts.Length;
         public int LineCount => Math.Min(_starts.Length, _maxLines);
         public int GetLineStart(int line) => line < _starts.Length ? _starts[line] : 0;
         public int GetEllipsisCount(int line) =>
@@ -373,7 +359,6 @@ namespace Android.Webkit
     public class WebSettings : Java.Lang.Object
     {
         public int DefaultFontSize { get; set; } = 16;
-        public bool JavaScriptEnabled { get; set; }
     }
 
     public class WebViewClient : Java.Lang.Object
@@ -386,7 +371,6 @@ namespace Android.Webkit
     {
         private WebViewClient _client;
 
-        public WebView(Android.Content.Context context) : base(context) { }
         public WebView(Android.Content.Context context, Android.Util.IAttributeSet attrs) : base(context, attrs) { }
 
         public WebSettings Settings { get; } = new WebSettings();
@@ -404,14 +388,6 @@ namespace Android.Webkit
         {
             Html = encoding == "base64" ? System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(data)) : data;
             MainLoop.Post(() => _client?.OnPageFinished(this, "data:"));
-        }
-
-        public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl) => LoadData(data, mimeType, encoding);
-
-        public void LoadUrl(string url)
-        {
-            Html = url;
-            MainLoop.Post(() => _client?.OnPageFinished(this, url));
         }
     }
 }

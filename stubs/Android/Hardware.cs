@@ -132,7 +132,7 @@ namespace Java.Util
 
 namespace Android.Locations
 {
-    public enum Availability { OutOfService = 0, TemporarilyUnavailable = 1, Available = 2 }
+    public enum Availability { }
 
     public interface ILocationListener
     {
@@ -162,11 +162,7 @@ namespace Android.Locations
         private LocationManager() { }
 
         public IList<string> GetProviders(bool enabledOnly) => new List<string> { GpsProvider, NetworkProvider };
-        public bool IsProviderEnabled(string provider) => true;
         public Location GetLastKnownLocation(string provider) => Fix(provider);
-
-        public void RequestLocationUpdates(string provider, long minTimeMs, float minDistanceM, ILocationListener listener) =>
-            RequestLocationUpdates(provider, minTimeMs, minDistanceM, listener, Looper.MainLooper);
 
         /// <summary>The listener gets the current fix (if any) on the main queue.</summary>
         public void RequestLocationUpdates(string provider, long minTimeMs, float minDistanceM, ILocationListener listener, Looper looper)

@@ -10,9 +10,6 @@ namespace Java.Lang
     public class Object : IDisposable
     {
         public Object() { }
-        public Object(IntPtr handle, JniHandleOwnership transfer) { }
-
-        public IntPtr Handle => IntPtr.Zero;
 
         public void Dispose()
         {
@@ -85,7 +82,7 @@ namespace Java.Util.Regex
 
 namespace Android.Runtime
 {
-    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+    public enum JniHandleOwnership { DoNotTransfer = 0 }
 
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
     public sealed class GeneratedEnumAttribute : Attribute { }
@@ -94,7 +91,6 @@ namespace Android.Runtime
     {
         public RaiseThrowableEventArgs(Exception e) { Exception = e; }
         public Exception Exception { get; }
-        public bool Handled { get; set; }
     }
 
     public static class AndroidEnvironment

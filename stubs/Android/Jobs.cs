@@ -17,7 +17,7 @@ using Android.Runtime;
 
 namespace Android.App.Job
 {
-    public enum NetworkType { None = 0, Any = 1, Unmetered = 2 }
+    public enum NetworkType { Any = 1 }
 
     public class JobInfo : Java.Lang.Object
     {
@@ -37,7 +37,6 @@ namespace Android.App.Job
 
             public Builder SetPersisted(bool isPersisted) { _info.IsPersisted = isPersisted; return this; }
             public Builder SetOverrideDeadline(long maxExecutionDelayMillis) => this;
-            public Builder SetMinimumLatency(long minLatencyMillis) => this;
             public Builder SetPeriodic(long intervalMillis) { _info.IntervalMillis = intervalMillis; return this; }
             public Builder SetRequiredNetworkType(NetworkType networkType) => this;
             public Builder SetExtras(PersistableBundle extras) { _info.Extras = extras ?? new PersistableBundle(); return this; }
@@ -164,7 +163,7 @@ namespace Android.App
 
     public enum PausedReason { WaitingToRetry = 1, WaitingForNetwork = 2, QueuedForWifi = 3, Unknown = 4 }
 
-    public enum DownloadVisibility { Visible = 0, VisibleNotifyCompleted = 1, Hidden = 2 }
+    public enum DownloadVisibility { Hidden = 2 }
 
     public class DownloadManager : Java.Lang.Object
     {
@@ -202,18 +201,17 @@ namespace Android.App
         {
             var d = new Download { Url = request.Uri.ToString(), File = request.Destination ?? Path.Combine(Device.Folder("downloads"), Guid.NewGuid().ToString("N")) };
             lock (_gate) { d.Id = ++_nextId; _downloads.Add(d); }
-            Task.Run(() => Fetch(d, request.Headers));
+            Task.Run(() => Fetch(d));
             return d.Id;
         }
 
-        private async Task Fetch(Download d, List<KeyValuePair<string, string>> headers)
+        private async Task Fetch(Download d)
         {
             try
             {
                 d.Status = DownloadStatus.Running;
                 using (var msg = new HttpRequestMessage(HttpMethod.Get, d.Url))
                 {
-                    foreach (var h in headers) msg.Headers.TryAddWithoutValidation(h.Key, h.Value);
                     using (var resp = await Http.SendAsync(msg, HttpCompletionOption.ResponseHeadersRead, d.Cancel.Token))
                     {
                         if (!resp.IsSuccessStatusCode)
@@ -286,7 +284,6 @@ namespace Android.App
 
         public class Request : Java.Lang.Object
         {
-            internal readonly List<KeyValuePair<string, string>> Headers = new List<KeyValuePair<string, string>>();
 
             public Request(Android.Net.Uri uri) { Uri = uri; }
 
@@ -296,7 +293,6 @@ namespace Android.App
             public Request SetNotificationVisibility(DownloadVisibility visibility) => this;
             public Request SetAllowedOverMetered(bool allow) => this;
             public Request SetVisibleInDownloadsUi(bool isVisible) => this;
-            public Request AddRequestHeader(string header, string value) { Headers.Add(new KeyValuePair<string, string>(header, value)); return this; }
 
             /// <summary>The file goes to the app's external files folder (of dirType) under subPath.</summary>
             public Request SetDestinationInExternalFilesDir(Context context, string dirType, string subPath)
