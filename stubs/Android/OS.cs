@@ -15,28 +15,17 @@ namespace Android.OS
         internal void Put(string key, object value) => _values[key] = value;
         internal object Get(string key) => key != null && _values.TryGetValue(key, out var v) ? v : null;
         internal void PutAll(BaseBundle other) { foreach (var kv in other._values) _values[kv.Key] = kv.Value; }
-        internal IEnumerable<KeyValuePair<string, object>> Entries => _values;
 
-        public bool ContainsKey(string key) => _values.ContainsKey(key);
         public int Size() => _values.Count;
-        public void Remove(string key) => _values.Remove(key);
-        public ICollection<string> KeySet() => _values.Keys.ToList();
 
         public void PutString(string key, string value) => Put(key, value);
         public string GetString(string key) => Get(key) as string;
         public string GetString(string key, string defaultValue) => Get(key) as string ?? defaultValue;
-        public void PutInt(string key, int value) => Put(key, value);
-        public int GetInt(string key, int defaultValue = 0) => Get(key) is int i ? i : defaultValue;
-        public void PutLong(string key, long value) => Put(key, value);
-        public long GetLong(string key, long defaultValue = 0) => Get(key) is long l ? l : defaultValue;
-        public void PutBoolean(string key, bool value) => Put(key, value);
-        public bool GetBoolean(string key, bool defaultValue = false) => Get(key) is bool b ? b : defaultValue;
     }
 
     public sealed class Bundle : BaseBundle
     {
         public Bundle() { }
-        public Bundle(Bundle other) { if (other != null) PutAll(other); }
     }
 
     public sealed class PersistableBundle : BaseBundle
@@ -44,17 +33,13 @@ namespace Android.OS
         public PersistableBundle() { }
     }
 
-    public enum BuildVersionCodes { M = 23, N = 24, NMr1 = 25, O = 26, OMr1 = 27, P = 28, Q = 29, R = 30 }
+    public enum BuildVersionCodes { N = 24, O = 26, R = 30 }
 
     public static class Build
     {
-        public static string Manufacturer => "Stand-in";
-        public static string Model => "Android stand-in";
-
         public static class VERSION
         {
             public static BuildVersionCodes SdkInt => BuildVersionCodes.R;
-            public static string Release => "11";
         }
     }
 
@@ -95,17 +80,13 @@ namespace Android.OS
     public sealed class Looper : Java.Lang.Object
     {
         public static Looper MainLooper { get; } = new Looper();
-        public static Looper MyLooper() => MainLoop.IsMainThread ? MainLooper : null;
     }
 
     /// <summary>Every handler posts to the one main-thread queue.</summary>
     public class Handler : Java.Lang.Object
     {
-        public Handler() { }
         public Handler(Looper looper) { }
         public bool Post(Action action) { MainLoop.Post(action); return true; }
-        public bool PostDelayed(Action action, long delayMillis) { MainLoop.Post(action, delayMillis); return true; }
-        public void RemoveCallbacks(Action action) => MainLoop.RemoveAll(action);
     }
 }
 
@@ -122,7 +103,6 @@ namespace Android.Net
 
         private System.Uri Parsed => System.Uri.TryCreate(_text, UriKind.Absolute, out var u) ? u : null;
         public string Scheme => _text.Contains(':') ? _text.Substring(0, _text.IndexOf(':')) : null;
-        public string Host => Parsed?.Host;
         /// <summary>The decoded path; for a file: URI the file's path.</summary>
         public string Path => Parsed is System.Uri u ? (u.IsFile ? u.LocalPath : System.Uri.UnescapeDataString(u.AbsolutePath)) : _text;
         public override string ToString() => _text;
@@ -134,20 +114,13 @@ namespace Android.Util
     public class DisplayMetrics : Java.Lang.Object
     {
         public float Density => 1f;
-        public int DensityDpi => 160;
-        public int WidthPixels => 1080;
-        public int HeightPixels => 1920;
     }
 
     public interface IAttributeSet
     {
-        int AttributeCount { get; }
-        string GetAttributeName(int index);
-        string GetAttributeValue(int index);
-        string GetAttributeValue(string namespaceUri, string name);
     }
 
-    public enum LogPriority { Verbose = 2, Debug = 3, Info = 4, Warn = 5, Error = 6, Assert = 7 }
+    public enum LogPriority { Debug = 3, Info = 4, Warn = 5, Error = 6 }
 
     public static class Log
     {
@@ -187,7 +160,7 @@ namespace Android.Provider
         public const string ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS";
     }
 
-    public enum ThumbnailKind { MiniKind = 1, FullScreenKind = 2, MicroKind = 3 }
+    public enum ThumbnailKind { MiniKind = 1 }
 }
 
 namespace Android.Database
@@ -241,7 +214,6 @@ namespace Android
             public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
             public const string Camera = "android.permission.CAMERA";
             public const string BindJobService = "android.permission.BIND_JOB_SERVICE";
-            public const string RecordAudio = "android.permission.RECORD_AUDIO";
         }
     }
 

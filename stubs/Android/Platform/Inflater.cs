@@ -81,7 +81,7 @@ namespace Android.Runtime
             if (tag == "view") tag = (string)e.Attribute("class") ?? "View";
 
             var type = ViewType(tag, e);
-            var attrs = new XmlAttributeSet(e);
+            var attrs = new XmlAttributeSet();
             View view;
             try
             {
@@ -212,13 +212,6 @@ namespace Android.Runtime
 
         private sealed class XmlAttributeSet : Java.Lang.Object, IAttributeSet
         {
-            private readonly List<XAttribute> _attrs;
-            public XmlAttributeSet(XElement e) { _attrs = e.Attributes().Where(a => !a.IsNamespaceDeclaration).ToList(); }
-            public int AttributeCount => _attrs.Count;
-            public string GetAttributeName(int index) => _attrs[index].Name.LocalName;
-            public string GetAttributeValue(int index) => _attrs[index].Value;
-            public string GetAttributeValue(string namespaceUri, string name) =>
-                _attrs.FirstOrDefault(a => a.Name.LocalName == name && (namespaceUri == null || a.Name.NamespaceName == namespaceUri))?.Value;
         }
     }
 

@@ -67,11 +67,6 @@ namespace Android.Runtime
             else Post(work);
         }
 
-        public static void RemoveAll(Action work)
-        {
-            lock (Gate) Queue.RemoveAll(x => x.Work == work);
-        }
-
         /// <summary>Runs one due item, waiting up to waitMs for one; false when none ran.</summary>
         public static bool RunOne(int waitMs)
         {
