@@ -17,7 +17,7 @@ namespace Android.Views
 {
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
-    public enum OverScrollMode { Always = 0, IfContentScrolls = 1, Never = 2 }
+    public enum OverScrollMode { Always = 0, Never = 2 }
 
     public enum MotionEventActions { Down = 0, Up = 1, Move = 2, Cancel = 3 }
 
@@ -49,7 +49,6 @@ namespace Android.Views
         public int Id { get; set; } = -1;
         public ViewGroup Parent { get; internal set; }
         public Resources Resources => Context?.Resources ?? Resources.Instance;
-        public Java.Lang.Object Tag { get; set; }
 
         public ViewStates Visibility
         {
@@ -58,11 +57,8 @@ namespace Android.Views
         }
 
         public virtual bool Enabled { get => _enabled; set => _enabled = value; }
-        public bool Clickable { get; set; } = true;
-        public bool Selected { get; set; }
         public float Alpha { get; set; } = 1f;
         public string ContentDescription { get; set; }
-        public bool IsFocused => Device.Focused == this;
         public bool HorizontalScrollBarEnabled { get; set; }
         public bool VerticalScrollBarEnabled { get; set; }
         public OverScrollMode OverScrollMode { get; set; }
@@ -96,8 +92,6 @@ namespace Android.Views
             if (DefaultClick != null) { DefaultClick(); return true; }
             return false;
         }
-
-        public bool CallOnClick() => PerformClick();
 
         public View FindViewById(int id) => FindViewTraversal(id);
 
@@ -145,11 +139,9 @@ namespace Android.Views
         public void GetWindowVisibleDisplayFrame(Android.Graphics.Rect outRect) { }
 
         public bool Post(Action action) { MainLoop.Post(action); return true; }
-        public bool PostDelayed(Action action, long delayMillis) { MainLoop.Post(action, delayMillis); return true; }
 
         public void Invalidate() { }
         protected virtual void OnDraw(Android.Graphics.Canvas canvas) { }
-        public void RequestLayout() => Device.RequestLayout();
 
         public class ScrollChangeEventArgs : EventArgs
         {
@@ -176,7 +168,6 @@ namespace Android.Views
         public override int MeasuredHeight => _children.Where(c => c.Visibility != ViewStates.Gone).Sum(c => c.MeasuredHeight);
 
         public virtual void AddView(View child) => AddView(child, -1);
-        public void AddView(View child, LayoutParams layoutParams) { child.LayoutParameters = layoutParams; AddView(child, -1); }
 
         public void AddView(View child, int index)
         {
@@ -213,7 +204,6 @@ namespace Android.Views
 
         public class LayoutParams : Java.Lang.Object
         {
-            public const int MatchParent = -1;
             public const int WrapContent = -2;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
             public int Width { get; set; }
@@ -244,7 +234,6 @@ namespace Android.Views
         }
 
         public void RemoveOnGlobalLayoutListener(IOnGlobalLayoutListener listener) => _listeners.Remove(listener);
-        public void RemoveGlobalOnLayoutListener(IOnGlobalLayoutListener listener) => _listeners.Remove(listener);
 
         internal void DispatchGlobalLayout()
         {
@@ -273,7 +262,6 @@ namespace Android.Views
     public interface IMenuItem
     {
         int ItemId { get; }
-        string TitleFormatted { get; }
         bool IsVisible { get; }
         bool IsEnabled { get; }
         IMenuItem SetEnabled(bool enabled);
@@ -283,8 +271,6 @@ namespace Android.Views
 
     public interface IMenu
     {
-        int Size();
-        IMenuItem GetItem(int index);
         IMenuItem FindItem(int id);
         IMenuItem Add(int groupId, int itemId, int order, string title);
     }
@@ -292,8 +278,6 @@ namespace Android.Views
     internal sealed class Menu : Java.Lang.Object, IMenu
     {
         internal readonly List<MenuItem> Items = new List<MenuItem>();
-        public int Size() => Items.Count;
-        public IMenuItem GetItem(int index) => Items[index];
         public IMenuItem FindItem(int id) => Items.FirstOrDefault(i => ResTable.SameId(i.ItemId, id));
         public IMenuItem Add(int groupId, int itemId, int order, string title)
         {
@@ -308,7 +292,6 @@ namespace Android.Views
         public MenuItem(int id) { ItemId = id; }
         public int ItemId { get; }
         public string Title { get; set; }
-        public string TitleFormatted => Title;
         public bool IsVisible { get; private set; } = true;
         public bool IsEnabled { get; private set; } = true;
         public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
@@ -394,13 +377,13 @@ namespace Android.Views.Animations
 
 namespace Android.Views.InputMethods
 {
-    public enum ImeAction { Unspecified = 0, None = 1, Go = 2, Search = 3, Send = 4, Next = 5, Done = 6 }
+    public enum ImeAction { Go = 2, Search = 3, Send = 4, Next = 5, Done = 6 }
 
     [Flags]
     public enum ShowFlags { Implicit = 1, Forced = 2 }
 
     [Flags]
-    public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
+    public enum HideSoftInputFlags { None = 0 }
 
     /// <summary>No keyboard: showing and hiding only succeed.</summary>
     public class InputMethodManager : Java.Lang.Object

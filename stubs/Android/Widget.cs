@@ -23,7 +23,6 @@ namespace Android.Widget
 
         public TextView(Context context) : base(context) { }
         public TextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public TextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
         public interface IOnEditorActionListener
         {
@@ -102,16 +101,13 @@ namespace Android.Widget
         {
             private readonly string _s;
             public Editable(string s) { _s = s; }
-            public int Length() => _s.Length;
             public override string ToString() => _s;
         }
     }
 
     public class EditText : TextView
     {
-        public EditText(Context context) : base(context) { }
         public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
         public int SelectionStart { get; private set; }
         public void SetSelection(int index) => SelectionStart = Math.Max(0, Math.Min(index, Length()));
@@ -121,14 +117,12 @@ namespace Android.Widget
     {
         public Button(Context context) : base(context) { }
         public Button(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public Button(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
     }
 
     public class CompoundButton : Button
     {
         private bool _checked;
 
-        public CompoundButton(Context context) : base(context) { }
         public CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public class CheckedChangeEventArgs : EventArgs
@@ -155,15 +149,12 @@ namespace Android.Widget
 
     public class Switch : CompoundButton
     {
-        public Switch(Context context) : base(context) { }
         public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class ImageView : View
     {
-        public ImageView(Context context) : base(context) { }
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ImageView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
         public Drawable Drawable { get; private set; }
 
@@ -173,32 +164,25 @@ namespace Android.Widget
         public void SetAdjustViewBounds(bool adjustViewBounds) { }
         public void SetScaleType(ScaleType scaleType) { }
         public void SetColorFilter(Android.Graphics.Color color) { if (Drawable != null) Drawable.ColorFilter = color.ToArgb(); }
-        public void SetColorFilter(int color) { if (Drawable != null) Drawable.ColorFilter = color; }
 
         public sealed class ScaleType : Java.Lang.Object
         {
             private ScaleType() { }
             public static ScaleType CenterInside { get; } = new ScaleType();
             public static ScaleType FitCenter { get; } = new ScaleType();
-            public static ScaleType CenterCrop { get; } = new ScaleType();
         }
     }
 
     public class ImageButton : ImageView
     {
-        public ImageButton(Context context) : base(context) { }
         public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class ProgressBar : View
     {
-        public ProgressBar(Context context) : base(context) { }
         public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public Drawable IndeterminateDrawable { get; set; } = new Drawable { Name = "progress" };
-        public int Progress { get; set; }
-        public int Max { get; set; } = 100;
-        public bool Indeterminate { get; set; } = true;
     }
 
     public class FrameLayout : ViewGroup
@@ -209,7 +193,7 @@ namespace Android.Widget
     }
 
     [Flags]
-    public enum ShowDividers { None = 0, Beginning = 1, Middle = 2, End = 4 }
+    public enum ShowDividers { None = 0, Middle = 2 }
 
     public enum Orientation { Horizontal = 0, Vertical = 1 }
 
@@ -217,41 +201,30 @@ namespace Android.Widget
     {
         public LinearLayout(Context context) : base(context) { }
         public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public LinearLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
         public ShowDividers ShowDividers { get; set; }
         public Orientation Orientation { get; set; }
         public void SetDividerDrawable(Drawable divider) { }
-
-        public new class LayoutParams : MarginLayoutParams
-        {
-            public LayoutParams(int width, int height) : base(width, height) { }
-        }
     }
 
     public enum LayoutRules
     {
-        AlignParentLeft = 9, AlignParentTop = 10, AlignParentRight = 11, AlignParentBottom = 12,
-        CenterInParent = 13, CenterHorizontal = 14, CenterVertical = 15
+        CenterVertical = 15
     }
 
     public class RelativeLayout : ViewGroup
     {
-        public RelativeLayout(Context context) : base(context) { }
         public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public RelativeLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
             public void AddRule(LayoutRules verb) { }
-            public void AddRule(LayoutRules verb, int subject) { }
         }
     }
 
     public class ScrollView : FrameLayout
     {
-        public ScrollView(Context context) : base(context) { }
         public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public ScrollView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
 
@@ -299,7 +272,6 @@ namespace Android.Widget
     {
         private IListAdapter _adapter;
 
-        public ListView(Context context) : base(context) { }
         public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public int CheckedItemPosition { get; private set; } = -1;
