@@ -1,8 +1,8 @@
 // Stand-in for the Android-only third-party libraries: ZXing.Net.Mobile's MobileBarcodeScanner
 // (reads the next `scan TEXT` of the host), Supercharge and Facebook shimmer layouts (plain frames),
-// Plugin.BreachDetector (the device is not rooted), Auth0.OidcClient (the id token comes from the
-// server stand-in, Platform/SignIn.cs) and MSAL (Microsoft.Identity.Client: the members the app calls;
-// the served package's desktop build cannot sign in here, and no Microsoft server can be reached).
+// Auth0.OidcClient and MSAL (Microsoft.Identity.Client: the members the app calls; the served
+// package's desktop build cannot sign in here, and no Microsoft server can be reached): both get
+// their id token from the server stand-in (Platform/SignIn.cs).
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -34,10 +34,8 @@ namespace Supercharge
 {
     public class ShimmerLayout : Android.Widget.FrameLayout
     {
-        public ShimmerLayout(Context context) : base(context) { }
         public ShimmerLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public void StartShimmerAnimation() { }
-        public void StopShimmerAnimation() { }
     }
 }
 
@@ -45,33 +43,7 @@ namespace Facebook.Shimmer
 {
     public class ShimmerLayout : Android.Widget.FrameLayout
     {
-        public ShimmerLayout(Context context) : base(context) { }
         public ShimmerLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-}
-
-namespace Plugin.BreachDetector
-{
-    public interface IBreachDetector
-    {
-        bool? IsRooted();
-        bool? IsRunningOnVirtualDevice();
-        bool? IsInDebugMode();
-        bool? InstalledFromStore();
-    }
-
-    /// <summary>The stand-in device: not rooted, not virtual, not debugging, installed from the store.</summary>
-    public static class CrossBreachDetector
-    {
-        public static IBreachDetector Current { get; } = new Detector();
-
-        private sealed class Detector : IBreachDetector
-        {
-            public bool? IsRooted() => false;
-            public bool? IsRunningOnVirtualDevice() => false;
-            public bool? IsInDebugMode() => false;
-            public bool? InstalledFromStore() => true;
-        }
     }
 }
 
@@ -85,7 +57,6 @@ namespace Auth0.OidcClient
         public string ClientId { get; set; }
         public string RedirectUri { get; set; }
         public string PostLogoutRedirectUri { get; set; }
-        public string Scope { get; set; } = "openid profile email";
         public bool EnableTelemetry { get; set; } = true;
     }
 
