@@ -173,7 +173,6 @@ namespace AndroidX.RecyclerView.Widget
             if (_adapter != null) _adapter.Changed -= MarkDirty;
             _adapter = adapter;
             if (_adapter != null) _adapter.Changed += MarkDirty;
-            foreach (var h in _holders) h.Position = -1;
             _holders.Clear();
             RemoveAllViews();
             MarkDirty();
@@ -202,21 +201,19 @@ namespace AndroidX.RecyclerView.Widget
                 var h = i < _holders.Count ? _holders[i] : null;
                 if (h == null || h.ItemViewType != type)
                 {
-                    if (h != null) { RemoveView(h.ItemView); h.Position = -1; }
+                    if (h != null) RemoveView(h.ItemView);
                     h = _adapter.OnCreateViewHolder(this, type);
                     h.ItemViewType = type;
                     h.ItemView.Parent?.RemoveView(h.ItemView);
                     if (i < _holders.Count) _holders[i] = h; else _holders.Add(h);
                     AddView(h.ItemView, Math.Min(i, ChildCount));
                 }
-                h.Position = i;
                 _adapter.OnBindViewHolder(h, i);
             }
             while (_holders.Count > count)
             {
                 var h = _holders[_holders.Count - 1];
                 _holders.RemoveAt(_holders.Count - 1);
-                h.Position = -1;
                 RemoveView(h.ItemView);
             }
         }
@@ -239,7 +236,6 @@ namespace AndroidX.RecyclerView.Widget
 
             public View ItemView { get; }
             public int ItemViewType { get; internal set; }
-            internal int Position { get; set; } = -1;
         }
 
         public abstract class LayoutManager : Java.Lang.Object { }

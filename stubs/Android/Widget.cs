@@ -235,14 +235,12 @@ namespace Android.Widget
     public class DatePicker : FrameLayout
     {
         public DatePicker(Context context) : base(context) { }
-        public DatePicker(Context context, IAttributeSet attrs) : base(context, attrs) { }
         internal string Value { get; set; } = "";
     }
 
     public class TimePicker : FrameLayout
     {
         public TimePicker(Context context) : base(context) { }
-        public TimePicker(Context context, IAttributeSet attrs) : base(context, attrs) { }
         internal string Value { get; set; } = "";
     }
 
