@@ -1,9 +1,10 @@
 // Stand-in machinery (no Android type): the device's activity manager. It keeps the back stack,
 // drives activity and fragment lifecycles, resolves intents (the app's activities by class or by
 // [IntentFilter]; anything else opens an "external" screen such as a browser, settings, camera,
-// barcode reader or Google sign-in), delivers results and permissions (always granted), sends
-// broadcasts to the app's [BroadcastReceiver]s, runs layout passes (lists, global-layout
-// listeners) and prints what a person would notice (screen changes, toasts, notifications, speech).
+// barcode reader or Google sign-in), delivers results and permissions (granted unless named in
+// ANDROID_DENIED_PERMISSIONS), sends broadcasts to the app's [BroadcastReceiver]s, runs layout
+// passes (lists, global-layout listeners) and prints what a person would notice (screen changes,
+// toasts, notifications, speech).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,7 +1,7 @@
-// Stand-in machinery (no Android type): where the Google and Auth0 stand-ins get an identity
-// provider's id token. The server stand-in (stubs/Server) plays the identity provider:
+// Stand-in machinery (no Android type): where the Google, Auth0 and MSAL (Microsoft) stand-ins get
+// an identity provider's id token. The server stand-in (stubs/Server) plays the identity provider:
 //   POST {WORKFLOPLUS_SERVER}/idp/token
-//   form: provider=Google|Auth0, email=<WORKFLOPLUS_SIGNIN_ACCOUNT, default erin@acme.example>,
+//   form: provider=Google|Auth0|Microsoft, email=<WORKFLOPLUS_SIGNIN_ACCOUNT, default erin@acme.example>,
 //         client_id=<the app's client id for that provider>, plus the provider's extra parameters
 //   answer: JSON {"id_token": "<jwt>"} (HTTP 200); anything else is a failed sign-in.
 // The app then exchanges the id token at /connect/token (grant_type=external) as its code does.
