@@ -27,7 +27,7 @@ namespace WorkfloPlus.Tests.Phone
         private const string ToPhoto = ToChecklist + ChecklistToBarcode + "tap buttonStepScanBarcode\nscan TAG-001\ntap buttonInJobNext\n";
         private const string PhotoToSignature = "tap layout_tap_to_add_photo\ntap button_capture_photo_video\ntap buttonInJobNext\ntap buttonInJobNext\ntap buttonInJobNext\ntap buttonInJobNext\n";
         private const string SignatureToLoopForm = "tap fragment_procedure_step_signature_content_signature_view\ntap buttonInJobNext\n"
-            + "tap buttonStepAnnotate\ntap annotationCanvas\ntap buttonAnnotationSave\ntap buttonInJobNext\ntap buttonInJobNext\n";
+            + "tap buttonInJobNext\ntap buttonInJobNext\n";
         // "Quick check" from its first step: the gauge is in the green, then the last step.
         private const string FinishQuickCheck = "tap buttonInJobNext\nitem decisionList 0\ntap buttonInJobNext\nwait 10 is complete.\n";
 
@@ -151,14 +151,14 @@ namespace WorkfloPlus.Tests.Phone
         }
 
         [Fact]
-        public void A_captured_photo_and_an_annotation_step_asset_are_annotated_and_the_drawing_kept_as_the_step_image()
+        public void A_captured_photo_is_annotated_and_the_drawing_kept_as_the_step_image_and_an_annotation_step_shows_the_unsupported_notice()
         {
             using var server = new StandInServer();
             using var data = new TempFolder();
             var screen = Run(server, StartAllSteps + ToPhoto + "tap layout_tap_to_add_photo\ntap button_capture_photo_video\nitem media_list_photo 0\nshow\n"
                 + "tap annotationCanvas\nshow\ntap buttonAnnotationSave\nshow\ntap buttonInJobNext\ntap buttonInJobNext\ntap buttonInJobNext\ntap buttonInJobNext\n"
-                + "tap fragment_procedure_step_signature_content_signature_view\ntap buttonInJobNext\ntap buttonInJobNext\nshow\ntap button1\n"
-                + "tap buttonStepAnnotate\nshow\ntap annotationCanvas\ntap buttonAnnotationSave\ntap buttonInJobNext\nshow\nwait 3", null, data);
+                + "tap fragment_procedure_step_signature_content_signature_view\ntap buttonInJobNext\nshow\n"
+                + "tap buttonInJobNext\nshow\nwait 3", null, data);
 
             var shows = Shows(screen);
             Assert.Contains("screen: AnnotationActivity title=\"Annotate\"", shows[0]);
@@ -169,10 +169,8 @@ namespace WorkfloPlus.Tests.Phone
             Assert.Single(Directory.GetFiles(data.Path, annotated + "_original.jpg", SearchOption.AllDirectories));
             Assert.NotNull(ServerResource(server, Step(server, "Photo of the gauge")));
             Assert.Contains("LabelStepTitle TextView \"Mark the fault\"", shows[3]);
-            Assert.Contains("message=\"A value is required.\"", shows[3]);
-            Assert.Contains("screen: AnnotationActivity title=\"Annotate\"", shows[4]);
-            Assert.Contains("LabelStepTitle TextView \"Supervisor approval\"", shows[5]);
-            Assert.NotNull(ServerResource(server, Step(server, "Mark the fault")));
+            Assert.Contains("labelStepNotImplemented TextView \"Annotation steps are not supported on this device.\"", shows[3]);
+            Assert.Contains("LabelStepTitle TextView \"Supervisor approval\"", shows[4]);
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using AndroidX.Fragment.App;
-using Cyriro.Mobile.Externals.ProcedureProProxy.Steps.Annotation;
 using WorkfloPlus.Core.ViewModels.ProcedureSteps;
 using WorkfloPlus.Core.ViewUtilities;
 using WorkfloPlus.Droid.Fragments.ProcedureSteps;
@@ -46,8 +45,6 @@ namespace WorkfloPlus.Droid.Factories
                     return new MediaStepFragment(stepViewModelMediaStepViewModel);
                 case ChecklistStepViewModel checklistStepViewModel:
                     return new  ChecklistStepFragment(checklistStepViewModel);
-                case NotImplementedStepViewModel annotationStepViewModel when annotationStepViewModel.Step is IAnnotationInputStep:
-                    return new AnnotationStepFragment(annotationStepViewModel);
                 // Unlisted step types get a placeholder fragment. A view model that is not a
                 // BaseStepViewModel arrives there as null.
                 default:
