@@ -31,9 +31,9 @@ using WorkfloPlus.Core;
 using WorkfloPlus.Core.Controllers;
 using WorkfloPlus.Core.ExternalApplication;
 using WorkfloPlus.Core.Services;
+using WorkfloPlus.Droid.ExternalApplication;
 using WorkfloPlus.Realwear.Activities;
 using WorkfloPlus.Realwear.Controllers;
-using WorkfloPlus.Realwear.ExternalApplication;
 
 namespace WorkfloPlus.Droid.Application
 {
