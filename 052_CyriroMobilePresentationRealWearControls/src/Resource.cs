@@ -1,4 +1,5 @@
-// The ids the RealWear controls give the views they build (apps that name them use the same values).
+// The ids the RealWear controls give the views they build, and list_recyclerview, the list that the layouts
+// holding a ListWithBottomNavigationBarControl place above it (apps that name them use the same values).
 namespace Cyriro.Mobile.Presentation.RealWear.Controls
 {
     public partial class Resource

@@ -3,14 +3,14 @@ using System.Collections.Generic;
 using Android.Content;
 using Android.Util;
 using Android.Widget;
-using AndroidX.RecyclerView.Widget;
 using Cyriro.Mobile.Presentation.RealWear.Controls.NavigationBar;
 
 namespace Cyriro.Mobile.Presentation.RealWear.Controls.ListWithBottomNavigationBar
 {
     /// <summary>
-    /// A list (a RecyclerView with the id list_recyclerview; the owner gives it its adapter and
-    /// shows one page at a time) above a NavigationBarControl, whose members it passes on.
+    /// The page bar below a list (the owner's layout holds the RecyclerView list_recyclerview,
+    /// gives it its adapter and shows one page at a time): a NavigationBarControl, whose members
+    /// it passes on.
     /// </summary>
     public class ListWithBottomNavigationBarControl : LinearLayout
     {
@@ -53,7 +53,6 @@ namespace Cyriro.Mobile.Presentation.RealWear.Controls.ListWithBottomNavigationB
         private void Build(Context context)
         {
             Orientation = Orientation.Vertical;
-            AddView(new RecyclerView(context) { Id = Resource.Id.list_recyclerview });
             _navigationBar = new NavigationBarControl(context) { Id = Resource.Id.navigation_bar };
             AddView(_navigationBar);
         }
