@@ -36,12 +36,17 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Droid.Connection
             $"Data Source={PathOf(configuration, configuration.CollectionsDatabaseFileName)};Version=3";
     }
 
+    /// <summary>
+    /// Without full mutex: with it sqlite-net skips the lock of the pooled connection that every
+    /// async call shares, so one thread's write (in a savepoint of its own) and another's
+    /// transaction would meet on that connection.
+    /// </summary>
     public class DroidNativeSqliteAsyncConnectionFactory : NativeSqliteAsyncConnectionFactory
     {
         public DroidNativeSqliteAsyncConnectionFactory(DatabaseConfiguration databaseConfiguration) : base(databaseConfiguration) { }
 
         public override SQLiteAsyncConnection CreateNativeSqliteConnection() =>
-            new SQLiteAsyncConnection(GetDefaultConnectionString(), DroidNativeSqliteConnectionFactory.OpenFlags, DatabaseConfiguration.StoreTimeAsTicks);
+            new SQLiteAsyncConnection(GetDefaultConnectionString(), SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, DatabaseConfiguration.StoreTimeAsTicks);
 
         public override SqliteConnection CreateCollectionsSqliteConnection() => new SqliteConnection(GetCollectionsConnectionString());
 

@@ -1,14 +1,20 @@
 // The Droid support parts on the stand-in device: storage paths under the app's folders, the log
-// file, and the rounded thumbnails of step assets.
+// file, the rounded thumbnails of step assets, and the shared database connection.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Android.App;
 using AndroidX.Core.Graphics.Drawable;
 using Cyriro.Mobile.Application.Support.Extensions.Droid;
 using Cyriro.Mobile.Application.Support.Logging.Droid;
+using Cyriro.Mobile.Components.Data.Sqlite.Connection;
+using Cyriro.Mobile.Components.Data.Sqlite.Droid.Connection;
 using Cyriro.Mobile.Components.StorageProvider.Droid;
 using Presentation.Droid.Bitmap;
+using SQLite;
 using WorkfloPlus.Tests.Doubles;
 using Xunit;
 using LogLevel = Cyriro.Mobile.Application.Support.Logging.LogLevel;
@@ -76,6 +82,52 @@ namespace WorkfloPlus.Tests.Droid
             Assert.Equal((160, 120), (bitmap.Width, bitmap.Height));
             Assert.Equal((100, 100), (thumbnail.Bitmap.Width, thumbnail.Bitmap.Height));
             Assert.Equal(8f, thumbnail.CornerRadius);
+        }
+
+        [Fact]
+        public async Task A_transaction_waits_for_a_write_of_another_thread_on_the_shared_async_connection()
+        {
+            // The app's database: every async call of the data store goes to one pooled connection.
+            // The list insert (in a savepoint of its own) is held until the transaction is asked for.
+            using var folder = new TempFolder();
+            var provider = new DroidConnectionFactoryProvider();
+            provider.SetStoragePath(folder.Path);
+            var store = new SqliteDataStoreAsync(provider, new TestLogger());
+            await store.CreateConnectionAsync();
+            await store.CreateTableAsync<HeldRow>();
+
+            var insert = store.InsertAllAsync(new List<HeldRow> { new HeldRow { Id = Guid.NewGuid() } });
+            var transaction = Task.Run(() =>
+            {
+                HeldRow.TransactionAskedFor.Set();
+                return store.RunInTransactionAsync(c => c.Insert(new HeldRow { Id = Guid.NewGuid() }));
+            });
+            await Task.WhenAll(insert, transaction);
+
+            Assert.Equal(2, (await store.ReadAsync<HeldRow>()).Count);
+            await store.CloseConnectionAsync();
+        }
+
+        public class HeldRow
+        {
+            public static readonly ManualResetEventSlim TransactionAskedFor = new ManualResetEventSlim();
+
+            [PrimaryKey]
+            public Guid Id { get; set; }
+
+            /// <summary>Read while the row is written: the first write waits here.</summary>
+            public string Value
+            {
+                get
+                {
+                    if (TransactionAskedFor.Wait(5000) && Interlocked.Increment(ref _reads) == 1)
+                        Thread.Sleep(300);
+                    return "held";
+                }
+                set { }
+            }
+
+            private static int _reads;
         }
     }
 }
