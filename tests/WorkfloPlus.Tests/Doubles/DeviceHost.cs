@@ -40,19 +40,36 @@ namespace WorkfloPlus.Tests.Doubles
         /// stopped or started, say) before the next part's actions; the result is all that was printed.
         /// environment: variables for the host (e.g. ANDROID_BLUETOOTH_DEVICES), or null.
         /// </summary>
-        public static string RunInParts(string app, string data, string serverUrl, IDictionary<string, string> environment, params (string Script, Action Then)[] parts)
+        public static string RunInParts(string app, string data, string serverUrl, IDictionary<string, string> environment, params (string Script, Action Then)[] parts) =>
+            RunInParts(app, data, serverUrl, environment, null, parts);
+
+        /// <summary>
+        /// As RunInParts; the last part's actions are done again, a second apart and for at most a
+        /// minute, until what they printed meets lastPartShows (a person looking until it shows).
+        /// </summary>
+        public static string RunInParts(string app, string data, string serverUrl, IDictionary<string, string> environment, Func<string, bool> lastPartShows,
+            params (string Script, Action Then)[] parts)
         {
             using var host = Start(app, data, serverUrl, null, environment);
             using var deadline = new System.Threading.Timer(_ => host.Kill(true), null, 300000, System.Threading.Timeout.Infinite);
             var screen = new StringBuilder();
-            foreach (var (script, then) in parts)
+            for (var part = 0; part < parts.Length; part++)
             {
-                // The echo of the closing "wait 0" tells that the part's actions are done.
-                host.StandardInput.Write(script.Trim() + "\nwait 0\n");
-                host.StandardInput.Flush();
-                for (var line = ""; line != "> wait 0"; screen.AppendLine(line))
+                var (script, then) = parts[part];
+                for (var watch = Stopwatch.StartNew(); ; System.Threading.Thread.Sleep(1000))
                 {
-                    line = host.StandardOutput.ReadLine() ?? throw new TimeoutException("The host ended early:\n" + screen);
+                    // The echo of the closing "wait 0" tells that the part's actions are done.
+                    var printed = new StringBuilder();
+                    host.StandardInput.Write(script.Trim() + "\nwait 0\n");
+                    host.StandardInput.Flush();
+                    for (var line = ""; line != "> wait 0"; printed.AppendLine(line))
+                    {
+                        line = host.StandardOutput.ReadLine() ?? throw new TimeoutException("The host ended early:\n" + screen + printed);
+                    }
+
+                    screen.Append(printed);
+                    if (lastPartShows == null || part < parts.Length - 1 || lastPartShows(printed.ToString()) || watch.Elapsed > TimeSpan.FromMinutes(1))
+                        break;
                 }
 
                 then?.Invoke();

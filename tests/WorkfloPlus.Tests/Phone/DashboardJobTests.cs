@@ -22,13 +22,13 @@ namespace WorkfloPlus.Tests.Phone
             using var server = new StandInServer();
             using var data = new TempFolder();
 
-            var signedIn = DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice") + "show", server.BaseUrl);
+            var signedIn = DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice", "Monthly valve check") + "show", server.BaseUrl);
             PhoneRun.PostJob(server, "alice", "Pump 3 check", PhoneRun.Active);
-            var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path, "show\ntap srlSchedule\nwait 2\nshow", server.BaseUrl));
+            var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path, "show\ntap srlSchedule\nwait 30 \"Pump 3 check\"\nshow", server.BaseUrl));
 
             Assert.Contains("screen: LandingActivity", signedIn);
             Assert.Equal(new[] { "Suggested Jobs", "Quick check", "All steps", "Scheduled Jobs", "Weekly pump inspection", "Monthly valve check" }, PhoneRun.Names(signedIn, "rvSchedule"));
-            Assert.DoesNotContain("Pump 3 check", screens[0]);
+            Assert.DoesNotContain("label_name TextView \"Pump 3 check\"", screens[0]);
             Assert.Equal(new[] { "Suggested Jobs", "Quick check", "Scheduled Jobs", "Weekly pump inspection", "Monthly valve check", "Existing Jobs", "Pump 3 check" },
                 PhoneRun.Names(screens[1], "rvSchedule"));
             Assert.Contains("label_name TextView \"Pump 3 check\" | label_status TextView \"Active ", screens[1]);
@@ -41,7 +41,8 @@ namespace WorkfloPlus.Tests.Phone
             var server = new StandInServer();
             try
             {
-                DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("bob"), server.BaseUrl);
+                DeviceHost.RunInParts(DeviceHost.Phone, data.Path, server.BaseUrl, null,
+                    (PhoneRun.SignIn("bob", "You have no jobs yet"), () => PhoneRun.Until(() => PhoneRun.WorkflowsDownloaded(data.Path), "the workflow zips")));
             }
             finally
             {
@@ -49,7 +50,7 @@ namespace WorkfloPlus.Tests.Phone
             }
 
             var screen = DeviceHost.Run(DeviceHost.Phone, data.Path,
-                "tap button_no_jobs\nitem listNewJobs 2\nwait 1\ntap buttonStartJob\ntap button1\nwait 1\nback\nwait 2\nshow");
+                "tap button_no_jobs\nwait 30 \"Quick check\"\nitem listNewJobs 2\nwait 10 buttonStartJob\ntap buttonStartJob\ntap button1\nwait 10 InJobActivity\nback\nwait 30 \"B pending\"\nshow");
 
             Assert.Matches("label_sync_title TextView \"Sync\" \\| label_sync_text TextView \"[0-9.]+K?B pending\"", screen);
             Assert.Contains("label_name TextView \"Quick check\" | label_status TextView \"Paused ", screen);
@@ -62,10 +63,8 @@ namespace WorkfloPlus.Tests.Phone
             using var server = new StandInServer();
             using var data = new TempFolder();
 
-            // The sign-in's sync downloads the three workflow zips (named after their version ids).
-            var files = Path.Combine(data.Path, "external", "Android", "data", "workfloplus.droid", "files");
             var screens = PhoneRun.Screens(DeviceHost.RunInParts(DeviceHost.Phone, data.Path, server.BaseUrl, null,
-                (PhoneRun.SignIn("bob") + "show", () => PhoneRun.Until(() => Directory.GetFiles(files, "21000000-*").Length == 3, "the workflow zips")),
+                (PhoneRun.SignIn("bob", "You have no jobs yet") + "show", () => PhoneRun.Until(() => PhoneRun.WorkflowsDownloaded(data.Path), "the workflow zips")),
                 ("tap button_no_jobs\nshow\nitem listNewJobs 2\nwait 10 buttonStartJob\nshow", null)));
 
             Assert.Contains("label_no_jobs TextView \"You have no jobs yet.", screens[0]);
@@ -87,9 +86,30 @@ namespace WorkfloPlus.Tests.Phone
         public const string QuickCheck = "20000000-0000-4000-8000-000000000002";
         public const string QuickCheckLatest = "21000000-0000-4000-8000-000000000003";
 
-        /// <summary>A person signing in to team acme (password NAME-pw), then waiting for the first sync.</summary>
-        public static string SignIn(string user) =>
-            $"tap Button_SignIn\ntype Input_TeamName acme\ntap Button_SignIn\ntype Input_Username {user}\ntype Input_Password {user}-pw\ntap Button_SignIn\nwait 3\n";
+        /// <summary>A person signing in to team acme (password NAME-pw), then waiting for the dashboard to show the text.</summary>
+        public static string SignIn(string user, string shows) =>
+            $"tap Button_SignIn\ntype Input_TeamName acme\ntap Button_SignIn\nwait 10 Input_Username\ntype Input_Username {user}\ntype Input_Password {user}-pw\ntap Button_SignIn\nwait 30 \"{shows}\"\n";
+
+        /// <summary>Whether the sign-in's sync has put the team's three workflow zips (named after their version ids) on the device.</summary>
+        public static bool WorkflowsDownloaded(string data)
+        {
+            var files = Path.Combine(data, "external", "Android", "data", "workfloplus.droid", "files");
+            return Directory.Exists(files) && Directory.GetFiles(files, "21000000-*").Length == 3;
+        }
+
+        /// <summary>Whether the server holds a job under the title that meets the condition (its state folder's jobs.json).</summary>
+        public static bool Holds(StandInServer server, string title, Func<JObject, bool> condition)
+        {
+            try
+            {
+                return JArray.Parse(File.ReadAllText(Path.Combine(server.State.Path, "jobs.json"))).OfType<JObject>()
+                    .Any(j => (string)j["Job"]["Metadata"]["JobTitle"] == title && condition(j));
+            }
+            catch (Exception e) when (e is IOException || e is Newtonsoft.Json.JsonException)
+            {
+                return false;
+            }
+        }
 
         /// <summary>A job the server got from another device of the user (POST /jobs/v1/basicSync with the user's token).</summary>
         public static void PostJob(StandInServer server, string user, string title, int status, string workflowId = QuickCheck, string versionId = QuickCheckLatest)

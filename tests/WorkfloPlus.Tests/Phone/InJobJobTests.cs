@@ -15,7 +15,7 @@ namespace WorkfloPlus.Tests.Phone
 {
     public class InJobJobTests
     {
-        private const string SignIn = "tap Button_SignIn\ntype Input_TeamName acme\ntap Button_SignIn\ntype Input_Username alice\ntype Input_Password alice-pw\ntap Button_SignIn\nwait 30 \"All steps\"\n";
+        private const string SignIn = "tap Button_SignIn\ntype Input_TeamName acme\ntap Button_SignIn\nwait 10 Input_Username\ntype Input_Username alice\ntype Input_Password alice-pw\ntap Button_SignIn\nwait 30 \"All steps\"\n";
         private const string StartAllSteps = SignIn + "item rvSchedule 2\nwait 10 buttonStartJob\ntap buttonStartJob\ntype editTextJobName Pump A\ntap button1\nwait 10 Wear gloves\n";
         private const string StartQuickCheck = SignIn + "item rvSchedule 1\nwait 10 buttonStartJob\ntap buttonStartJob\ntype editTextJobName Gauge A\ntap button1\nwait 10 \"Check the gauge\"\n";
         // "All steps" from its first step (its warning dismissed first), a good answer each, up to the step named.
@@ -39,7 +39,8 @@ namespace WorkfloPlus.Tests.Phone
                 + "tap button1\ntap buttonInJobNext\nshow\ntap buttonInJobPrevious\nshow\n" + ToDecision + "item decisionList 1\nshow\ntap buttonInJobNext\n"
                 + DateToChecklist + ChecklistToBarcode + "tap buttonStepScanBarcode\nscan TAG-001\ntap buttonInJobNext\n" + PhotoToSignature + SignatureToLoopForm
                 + "type inputStepText Inlet\ntype input_value abc\ntap buttonInJobNext\nshow\ntap button1\ntype input_value 7\ntap button_add\ntap buttonInJobNextLoop\nshow\n"
-                + "type inputStepText Outlet\ntap button_add\ntap button_add\ntap buttonInJobNextLoop\ntap buttonInJobDeleteLoop\ntap button1\nshow\ntap buttonInJobNext\nshow\nwait 3");
+                + "type inputStepText Outlet\ntap button_add\ntap button_add\ntap buttonInJobNextLoop\ntap buttonInJobDeleteLoop\ntap button1\nshow\ntap buttonInJobNext\nshow",
+                held: () => ServerSteps(server).Count(s => (string)s["StepTitle"] == "Readings") == 2);
 
             var shows = Shows(screen);
             Assert.Contains("title=\"Warning\"\n    message=\"Wear gloves.\"", shows[0]);
@@ -66,7 +67,8 @@ namespace WorkfloPlus.Tests.Phone
         {
             using var server = new StandInServer();
             var screen = Run(server, StartAllSteps + ToChecklist + "show\nitem list_checklist_items 0\nshow\ntap buttonInJobNext\nshow\n"
-                + "item list_checklist_items 0\nshow\ntap button3\nitem list_checklist_items 1\ntap buttonInJobNext\nshow\ntap button_checklist_complete\nshow\nwait 3");
+                + "item list_checklist_items 0\nshow\ntap button3\nitem list_checklist_items 1\ntap buttonInJobNext\nshow\ntap button_checklist_complete\nshow",
+                held: () => ServerSteps(server).Where(s => (string)s["StepTitle"] == "Pre-checks").SelectMany(Values).Count() == 2);
 
             var shows = Shows(screen);
             Assert.Contains("\"0 of 2 completed\"", shows[0]);
@@ -89,7 +91,8 @@ namespace WorkfloPlus.Tests.Phone
                 + "tap buttonInJobPrevious\ntype inputStepNumber 20\ntap buttonInJobNext\ntap buttonInJobNext\nshow\ntap button1\nitem decisionList 0\n"
                 + "tap buttonStepDate\ntype datePicker 2019-05-01\ntap button1\ntap buttonInJobNext\nshow\ntap button1\ntap buttonStepDate\ntype datePicker 2024-05-01\ntap button1\ntap buttonInJobNext\n"
                 + "tap buttonInJobNext\nshow\ntap button1\nitem selectionList 1\ntap buttonInJobNext\n"
-                + "item selectionList 0\nitem selectionList 1\nitem selectionList 2\ntap buttonInJobNext\nshow\ntap button1\nitem selectionList 2\ntap buttonInJobNext\nshow\nwait 3");
+                + "item selectionList 0\nitem selectionList 1\nitem selectionList 2\ntap buttonInJobNext\nshow\ntap button1\nitem selectionList 2\ntap buttonInJobNext\nshow",
+                held: () => ServerSteps(server).Any(s => (string)s["StepTitle"] == "Defects"));
 
             var shows = Shows(screen);
             Assert.Contains("message=\"Enter at least 2 characters.\"", shows[0]);
@@ -116,8 +119,9 @@ namespace WorkfloPlus.Tests.Phone
             var screen = Run(server, SignIn + "item tabLayoutLanding 2\ncheck fragment_settings_switch_bluetooth\ntap fragment_settings_button_bluetooth_value\n"
                 + "item dialog_potential_companies_listview_companies 0\ntap button1\nitem tabLayoutLanding 0\n"
                 + "item rvSchedule 2\nwait 10 buttonStartJob\ntap buttonStartJob\ntap button1\nwait 10 Wear gloves\n" + ToChecklist + ChecklistToBarcode
-                + "scan BT-777\nshow\ntap buttonStepScanBarcode\nscan TAG-001\nshow\ntap buttonInJobNext\nwait 3",
-                new Dictionary<string, string> { ["ANDROID_BLUETOOTH_DEVICES"] = "Zebra DS2278=AA:BB:CC:DD:EE:FF" });
+                + "scan BT-777\nshow\ntap buttonStepScanBarcode\nscan TAG-001\nshow\ntap buttonInJobNext",
+                new Dictionary<string, string> { ["ANDROID_BLUETOOTH_DEVICES"] = "Zebra DS2278=AA:BB:CC:DD:EE:FF" },
+                held: () => ServerSteps(server).Any(s => (string)s["StepTitle"] == "Scan the asset tag"));
 
             var shows = Shows(screen);
             Assert.Contains("toast: Bluetooth scanner connected", screen);
@@ -137,7 +141,8 @@ namespace WorkfloPlus.Tests.Phone
             File.WriteAllText(Path.Combine(data.Path, "external", "DCIM", "pump.mp4"), "video");
             var screen = Run(server, StartAllSteps + ToPhoto + "tap layout_tap_to_add_photo\ntap button_choose_from_gallery\nshow\ntap gauge.png\n"
                 + "tap layout_tap_to_add_photo\ntap button_capture_photo_video\nshow\nitem media_list_photo 1 buttonDeleteResource\ntap button1\nshow\ntap buttonInJobNext\n"
-                + "tap layout_tap_to_add_video\ntap button_choose_from_gallery\ntap pump.mp4\nitem media_list_video 0\nback\nshow\ntap buttonInJobNext\nwait 3", null, data);
+                + "tap layout_tap_to_add_video\ntap button_choose_from_gallery\ntap pump.mp4\nitem media_list_video 0\nback\nshow\ntap buttonInJobNext", null, data,
+                () => ServerResource(server, Step(server, "Photo of the gauge")) != null && ServerResource(server, Step(server, "Video of the pump")) != null);
 
             var shows = Shows(screen);
             Assert.Contains("screen: external: gallery image/*\n  (another app's screen: `back` returns)\n  - Button \"gauge.png\"", shows[0]);
@@ -160,7 +165,7 @@ namespace WorkfloPlus.Tests.Phone
             var screen = Run(server, StartAllSteps + ToPhoto + "tap layout_tap_to_add_photo\ntap button_capture_photo_video\nitem media_list_photo 0\nshow\n"
                 + "tap annotationCanvas\nshow\ntap buttonAnnotationSave\nshow\ntap buttonInJobNext\ntap buttonInJobNext\ntap buttonInJobNext\ntap buttonInJobNext\n"
                 + "tap fragment_procedure_step_signature_content_signature_view\ntap buttonInJobNext\nshow\n"
-                + "tap buttonInJobNext\nshow\nwait 3", null, data);
+                + "tap buttonInJobNext\nshow", null, data, () => ServerResource(server, Step(server, "Photo of the gauge")) != null);
 
             var shows = Shows(screen);
             Assert.Contains("screen: AnnotationActivity title=\"Annotate\"", shows[0]);
@@ -181,7 +186,8 @@ namespace WorkfloPlus.Tests.Phone
             using var server = new StandInServer();
             var screen = Run(server, StartAllSteps + ToPhoto + PhotoToSignature + "tap fragment_procedure_step_signature_content_signature_view\n"
                 + "tap fragment_procedure_step_signature_content_button_clear\ntap buttonInJobNext\nshow\ntap button1\n"
-                + "tap fragment_procedure_step_signature_content_signature_view\ntap buttonInJobNext\nshow\nwait 3");
+                + "tap fragment_procedure_step_signature_content_signature_view\ntap buttonInJobNext\nshow",
+                held: () => ServerResource(server, Step(server, "Sign off")) != null);
 
             var shows = Shows(screen);
             Assert.Contains("LabelStepTitle TextView \"Sign off\"", shows[0]);
@@ -210,7 +216,8 @@ namespace WorkfloPlus.Tests.Phone
         {
             using var server = new StandInServer();
             var screen = Run(server, StartQuickCheck + "tap buttonInJobNotes\nshow\ntype inputNotes Gauge glass cracked\ntap btnSaveNote\n"
-                + "tap buttonInJobNotes\nshow\nback\ntap buttonInJobNext\nwait 3");
+                + "tap buttonInJobNotes\nshow\nback\ntap buttonInJobNext",
+                held: () => (string)Step(server, "Check the gauge")["Note"] == "Gauge glass cracked");
 
             var shows = Shows(screen);
             Assert.Contains("inputNotes EditText \"\" hint=\"Add notes for this step\"", shows[0]);
@@ -225,7 +232,8 @@ namespace WorkfloPlus.Tests.Phone
             using var data = new TempFolder();
             var screen = Run(server, StartQuickCheck + FinishQuickCheck + "show\ntap buttonJobCompleteViewReport\nback\n"
                 + "tap buttonJobCompleteRestartJob\nwait 10 buttonStartJob\nshow\ntap buttonStartJob\ntype editTextJobName Gauge B\ntap button1\nwait 10 \"Check the gauge\"\n" + FinishQuickCheck
-                + "tap buttonJobCompleteStartNewJob\nshow\ntap button1\nwait 10 \"Check the gauge\"\n" + FinishQuickCheck + "tap buttonJobCompleteDashboard\nshow\nwait 3", null, data);
+                + "tap buttonJobCompleteStartNewJob\nshow\ntap button1\nwait 10 \"Check the gauge\"\n" + FinishQuickCheck + "tap buttonJobCompleteDashboard\nshow", null, data,
+                () => Jobs(server).Count(j => (int)j["Job"]["Metadata"]["Status"] == 3) == 3);
 
             var shows = Shows(screen);
             Assert.Contains("labelJobCompleteName TextView \"Gauge A is complete.\"", shows[0]);
@@ -260,10 +268,27 @@ namespace WorkfloPlus.Tests.Phone
             Assert.Contains("(   Answer: Yes)", report);
         }
 
-        private static string Run(StandInServer server, string script, IDictionary<string, string> environment = null, TempFolder data = null)
+        /// <summary>The person's actions; the app then keeps running until the server holds what the test reads of it (held).</summary>
+        private static string Run(StandInServer server, string script, IDictionary<string, string> environment = null, TempFolder data = null, Func<bool> held = null)
         {
             using var own = data == null ? new TempFolder() : null;
-            return DeviceHost.Run(DeviceHost.Phone, (data ?? own).Path, script, server.BaseUrl, environment: environment);
+            return held == null
+                ? DeviceHost.Run(DeviceHost.Phone, (data ?? own).Path, script, server.BaseUrl, environment: environment)
+                : DeviceHost.RunInParts(DeviceHost.Phone, (data ?? own).Path, server.BaseUrl, environment,
+                    (script, () => PhoneRun.Until(() => Holds(held), "the server to hold the job")));
+        }
+
+        /// <summary>The server's state read while it may still be written or lack the job: not held yet.</summary>
+        private static bool Holds(Func<bool> held)
+        {
+            try
+            {
+                return held();
+            }
+            catch (Exception e) when (e is IOException || e is InvalidOperationException || e is NullReferenceException || e is JsonException)
+            {
+                return false;
+            }
         }
 
         /// <summary>What each `show` printed, in order.</summary>

@@ -22,8 +22,8 @@ namespace WorkfloPlus.Tests.Phone
             using var data = new TempFolder();
             PhoneRun.PostJob(server, "alice", "Pump 3 check", PhoneRun.Active);
 
-            var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice") +
-                "item rvSchedule 1\nwait 1\nshow\nmenu home\nitem rvSchedule 3\nwait 1\nshow\nmenu home\nitem rvSchedule 6\nwait 1\nshow", server.BaseUrl));
+            var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice", "Pump 3 check") +
+                "item rvSchedule 1\nwait 10 buttonStartJob\nshow\nmenu home\nitem rvSchedule 3\nwait 10 buttonStartJob\nshow\nmenu home\nitem rvSchedule 6\nwait 10 buttonResumeJob\nshow", server.BaseUrl));
 
             Assert.All(new[] { "labelTitle TextView \"Quick check\"", "labelAuthorValue TextView \"Bob Baker\"",
                 "labelDescriptionValue TextView \"Instruction, decision, text, finish\"", "buttonStartJob Button \"Start Job\"" }, s => Assert.Contains(s, screens[0]));
@@ -54,8 +54,8 @@ namespace WorkfloPlus.Tests.Phone
             string output;
             try
             {
-                output = DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("bob") + "tap button_no_jobs\nitem listNewJobs 2\nwait 1\nshow\n" +
-                    "tap buttonStartDownload\nwait 1\nshow\ntap buttonCancelDownload\nwait 1\nshow\ntap buttonStartDownload\nwait 6\nshow", server.BaseUrl);
+                output = DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("bob", "You have no jobs yet") + "tap button_no_jobs\nwait 30 \"Quick check\"\nitem listNewJobs 2\nwait 10 buttonStartDownload\nshow\n" +
+                    "tap buttonStartDownload\nwait 10 buttonCancelDownload\nshow\ntap buttonCancelDownload\nwait 10 buttonStartDownload\nshow\ntap buttonStartDownload\nwait 30 buttonStartJob\nshow", server.BaseUrl);
             }
             finally
             {
@@ -77,9 +77,10 @@ namespace WorkfloPlus.Tests.Phone
             using var server = new StandInServer();
             using var data = new TempFolder();
 
-            var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice") +
+            var screens = PhoneRun.Screens(DeviceHost.RunInParts(DeviceHost.Phone, data.Path, server.BaseUrl, null, (PhoneRun.SignIn("alice", "Monthly valve check") +
                 "item rvSchedule 4\nwait 10 buttonStartJob\ntap buttonStartJob\nshow\nback\nmenu home\n" +
-                "item rvSchedule 1\nwait 10 buttonStartJob\ntap buttonStartJob\nshow\ntype editTextJobName Pump 7\ntap button1\nwait 10 \"Check the gauge\"\nshow", server.BaseUrl));
+                "item rvSchedule 1\nwait 10 buttonStartJob\ntap buttonStartJob\nshow\ntype editTextJobName Pump 7\ntap button1\nwait 10 \"Check the gauge\"\nshow",
+                () => PhoneRun.Until(() => PhoneRun.Holds(server, "Pump 7", j => j["Job"]["Metadata"]["CurrentStep"].HasValues), "the started job on the server"))));
 
             Assert.Contains("dialog: AlertDialog title=\"New Job Name\"", screens[0]);
             Assert.Contains("editTextJobName EditText \"Weekly pump inspection\"", screens[0]);
@@ -98,17 +99,20 @@ namespace WorkfloPlus.Tests.Phone
             using var server = new StandInServer();
             using var data = new TempFolder();
 
-            var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("bob") +
-                "tap button_no_jobs\nitem listNewJobs 2\nwait 1\ntap buttonStartJob\ntap button1\nwait 1\ntap buttonInJobNext\nwait 1\nback\nwait 2\n" +
-                "item rvSchedule 1\nwait 1\nshow\ntap buttonResumeJob\nwait 2\nshow", server.BaseUrl));
+            const string Green = "Is the gauge in the green?";
+            var screens = PhoneRun.Screens(DeviceHost.RunInParts(DeviceHost.Phone, data.Path, server.BaseUrl, null,
+                (PhoneRun.SignIn("bob", "You have no jobs yet") + "tap button_no_jobs\nwait 30 \"Quick check\"\nitem listNewJobs 2\nwait 10 buttonStartJob\n" +
+                 $"tap buttonStartJob\ntap button1\nwait 10 \"Check the gauge\"\ntap buttonInJobNext\nwait 10 \"{Green}\"\nback",
+                 () => PhoneRun.Until(() => PhoneRun.Holds(server, "Quick check", j => (string)j["Job"]["Metadata"]["CurrentStep"]["SingleStep"]["StepTitle"] == Green), "the paused job on the server")),
+                ("wait 30 Paused\nitem rvSchedule 1\nwait 10 buttonResumeJob\nshow\ntap buttonResumeJob\nwait 10 InJobActivity\nshow", null)));
 
             Assert.Contains("labelStatus TextView \"Paused ", screens[0]);
             Assert.Contains("buttonResumeJob Button \"Resume Job\"", screens[0]);
             Assert.Contains("screen: InJobActivity title=\"Quick check\"", screens[1]);
-            Assert.Contains("LabelStepTitle TextView \"Is the gauge in the green?\"", screens[1]);
+            Assert.Contains($"LabelStepTitle TextView \"{Green}\"", screens[1]);
             var job = PhoneRun.ServerJob(server, "Quick check")["Job"]["Metadata"];
             Assert.Equal(PhoneRun.Active, (int)job["Status"]);
-            Assert.Equal("Is the gauge in the green?", (string)job["CurrentStep"]["SingleStep"]["StepTitle"]);
+            Assert.Equal(Green, (string)job["CurrentStep"]["SingleStep"]["StepTitle"]);
         }
 
         [Fact]
@@ -118,8 +122,11 @@ namespace WorkfloPlus.Tests.Phone
             using var data = new TempFolder();
             PhoneRun.PostJob(server, "alice", "Pump 4 check", PhoneRun.Active);
 
-            var output = DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice") + "item rvSchedule 6\nwait 1\nmenu menuItemAbandonJob\n" +
-                "tap button1\ntype editText Sei\ntap button1\ntype editText Seized\ntap button1\nwait 2\nshow", server.BaseUrl);
+            var output = DeviceHost.RunInParts(DeviceHost.Phone, data.Path, server.BaseUrl, null,
+                (PhoneRun.SignIn("alice", "Pump 4 check") + "item rvSchedule 6\nwait 10 buttonResumeJob\nmenu menuItemAbandonJob\n" +
+                 "tap button1\ntype editText Sei\ntap button1\ntype editText Seized\ntap button1\nwait 10 LandingActivity",
+                 () => PhoneRun.Until(() => PhoneRun.Holds(server, "Pump 4 check", j => (int)j["Job"]["Metadata"]["Status"] == 2), "the abandoned job on the server")),
+                ("show", null));
 
             Assert.Contains("dialog: Abandon Job", output);
             Assert.Equal(2, output.Split("error: 'button1' is disabled").Length - 1);
@@ -138,8 +145,8 @@ namespace WorkfloPlus.Tests.Phone
             using var data = new TempFolder();
             PhoneRun.PostJob(server, "alice", "Pump 3 check", PhoneRun.Completed, AllSteps, AllStepsLatest);
 
-            var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice") +
-                "item tabLayoutLanding 1\nwait 1\nitem RecyclerView 0\nwait 1\nshow\nmenu menuItemRestartJob\nwait 1\nshow", server.BaseUrl));
+            var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice", "Monthly valve check") +
+                "item tabLayoutLanding 1\nwait 30 \"Pump 3 check\"\nitem RecyclerView 0\nwait 10 menuItemRestartJob\nshow\nmenu menuItemRestartJob\nwait 10 buttonStartJob\nshow", server.BaseUrl));
 
             Assert.Contains("menu: menuItemRestartJob \"Restart Job\"", screens[0]);
             Assert.Contains("screen: JobDetailsActivity", screens[1]);
@@ -155,8 +162,11 @@ namespace WorkfloPlus.Tests.Phone
             using var data = new TempFolder();
             PhoneRun.PostJob(server, "alice", "Pump 4 check", PhoneRun.Active);
 
-            var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice") +
-                "item rvSchedule 6\nwait 1\nmenu menuItemTransferJob\nwait 1\nshow\nitem users_recyclerview 1\nshow\ntap button1\nwait 2\nshow", server.BaseUrl));
+            var screens = PhoneRun.Screens(DeviceHost.RunInParts(DeviceHost.Phone, data.Path, server.BaseUrl, null,
+                (PhoneRun.SignIn("alice", "Pump 4 check") + "item rvSchedule 6\nwait 10 buttonResumeJob\nmenu menuItemTransferJob\nwait 30 erin\nshow\n" +
+                 "item users_recyclerview 1\nshow\ntap button1\nwait 10 LandingActivity",
+                 () => PhoneRun.Until(() => PhoneRun.Holds(server, "Pump 4 check", j => (string)j["OwnerId"] == Bob), "the job handed to bob on the server")),
+                ("show", null)));
 
             Assert.Equal(new[] { "b", "bob", "d", "demo", "e", "erin" }, screens[0].Split('\n').Where(l => l.Contains("label_")).Select(l => l.Split('"')[1]));
             Assert.Contains("message=\"Are you sure you want to assign this job to bob?\"", screens[1]);
@@ -175,8 +185,8 @@ namespace WorkfloPlus.Tests.Phone
             PhoneRun.PostJob(server, "alice", "Pump 3 check", PhoneRun.Completed, AllSteps, AllStepsLatest);
             PhoneRun.PostJob(server, "alice", "Pump 4 check", PhoneRun.Active);
 
-            var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice") +
-                "item tabLayoutLanding 1\nwait 1\nshow\nitem RecyclerView 0\nwait 1\nshow", server.BaseUrl));
+            var screens = PhoneRun.Screens(DeviceHost.Run(DeviceHost.Phone, data.Path, PhoneRun.SignIn("alice", "Pump 4 check") +
+                "item tabLayoutLanding 1\nwait 30 \"Pump 3 check\"\nshow\nitem RecyclerView 0\nwait 10 buttonStartDownloadReport\nshow", server.BaseUrl));
 
             Assert.Equal(new[] { "Pump 3 check" }, PhoneRun.Names(screens[0], "RecyclerView", "LabelJobName"));
             Assert.Contains("image=check | LabelJobName TextView \"Pump 3 check\" | LabelJobStatus TextView \"Completed ", screens[0]);

@@ -16,12 +16,13 @@ namespace WorkfloPlus.Tests.Phone
             var devices = new Dictionary<string, string> { ["ANDROID_BLUETOOTH_DEVICES"] = "Scanner A=AA:BB:CC:DD:EE:01;Ring scanner=AA:BB:CC:DD:EE:02" };
 
             var screen = DeviceHost.RunInParts(DeviceHost.Phone, app.Path, server.BaseUrl, devices,
-                ("tap Button_SignIn\ntype Input_TeamName acme\ntap Button_SignIn\nwait 2\ntype Input_Username alice\n" +
-                 "type Input_Password alice-pw\ntap Button_SignIn\nwait 4\nitem tabLayoutLanding 2\n" +
+                ("tap Button_SignIn\ntype Input_TeamName acme\ntap Button_SignIn\nwait 10 Input_Username\ntype Input_Username alice\n" +
+                 "type Input_Password alice-pw\ntap Button_SignIn\nwait 30 \"Alice Archer\"\nitem tabLayoutLanding 2\n" +
                  "check fragment_settings_switch_bluetooth\ntap fragment_settings_button_bluetooth_value\n" +
                  "item dialog_potential_companies_listview_companies 1\ntap button1\n" +
                  "check fragment_settings_switch_optimise_media_upload\nshow\ntap button1\n" +
-                 "tap fragment_settings_layout_build_version\ntap fragment_settings_layout_build_version\ntap fragment_settings_layout_build_version\ntap fragment_settings_layout_build_version\ntap fragment_settings_layout_build_version", null));
+                 "tap fragment_settings_layout_build_version\ntap fragment_settings_layout_build_version\ntap fragment_settings_layout_build_version\ntap fragment_settings_layout_build_version\ntap fragment_settings_layout_build_version\n" +
+                 "wait 10 android.intent.action.SEND", null));
             var again = DeviceHost.RunInParts(DeviceHost.Phone, app.Path, server.BaseUrl, devices, ("item tabLayoutLanding 2\nshow", null));
 
             Assert.Contains("dialog: Select Bluetooth Device", screen);

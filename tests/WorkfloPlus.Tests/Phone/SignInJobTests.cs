@@ -11,7 +11,8 @@ namespace WorkfloPlus.Tests.Phone
     public class SignInJobTests : IClassFixture<StandInServer>
     {
         private const string Alice = "10000000-0000-4000-8000-000000000001";
-        private const string SignInAsAlice = "tap Button_SignIn\ntype Input_TeamName acme\nenter Input_TeamName\ntype Input_Username alice\ntype Input_Password alice-pw\nenter Input_Password";
+        private const string SignInAsAlice = "tap Button_SignIn\ntype Input_TeamName acme\nenter Input_TeamName\nwait 10 Input_Username\n" +
+            "type Input_Username alice\ntype Input_Password alice-pw\nenter Input_Password\nwait 30 \"Alice Archer\"";
         private readonly StandInServer _server;
 
         public SignInJobTests(StandInServer server)
@@ -42,7 +43,7 @@ namespace WorkfloPlus.Tests.Phone
             using var data = new TempFolder();
             Run(data, SignInAsAlice);
 
-            var link = DeviceHost.Run(DeviceHost.Phone, data.Path, "show", _server.BaseUrl, "workfloplus://workflow/20000000-0000-4000-8000-000000000002?title=Quick%20check");
+            var link = DeviceHost.Run(DeviceHost.Phone, data.Path, "wait 10 labelVersionValue\nshow", _server.BaseUrl, "workfloplus://workflow/20000000-0000-4000-8000-000000000002?title=Quick%20check");
             var invalid = DeviceHost.Run(DeviceHost.Phone, data.Path, "show\ntap button1", _server.BaseUrl, "workfloplus://workflow/not-a-job");
 
             Assert.Contains("screen: JobDetailsActivity", link);
@@ -60,23 +61,28 @@ namespace WorkfloPlus.Tests.Phone
             var screen = Run(data, @"tap Button_SignIn
 type Input_TeamName nope
 enter Input_TeamName
+wait 10 incorrect
 show
 tap button1
 type Input_TeamName acme
 enter Input_TeamName
+wait 10 Input_Username
 type Input_Username alice
 type Input_Password wrong
 enter Input_Password
+wait 10 incorrect
 show
 tap button1
 type Input_Username carol
 type Input_Password carol-pw
 enter Input_Password
+wait 10 permission
 show
 tap button1
 type Input_Username alice
 type Input_Password alice-pw
 enter Input_Password
+wait 30 ""Alice Archer""
 show");
 
             Assert.Contains("message=\"The team name is incorrect.\"", screen);
@@ -93,7 +99,7 @@ show");
         {
             using var data = new TempFolder();
 
-            var screen = Run(data, $"tap Button_SignIn\ntype Input_TeamName acme\nenter Input_TeamName\ntap {button}\nshow");
+            var screen = Run(data, $"tap Button_SignIn\ntype Input_TeamName acme\nenter Input_TeamName\nwait 10 {button}\ntap {button}\nwait 30 \"Erin External\"\nshow");
 
             Assert.Contains("labelUserName TextView \"Erin External\"", After(screen, "screen: LandingActivity"));
         }
@@ -122,7 +128,7 @@ show");
         {
             using var data = new TempFolder();
 
-            var screen = Run(data, SignInAsAlice + "\nitem tabLayoutLanding 2\ntap fragment_settings_button_logout\nshow\nback");
+            var screen = Run(data, SignInAsAlice + "\nitem tabLayoutLanding 2\ntap fragment_settings_button_logout\nwait 10 Button_SignIn\nshow\nback");
             var restart = Run(data, "show");
 
             Assert.Contains("Button_SignIn Button \"Sign In\"", After(screen, "> tap fragment_settings_button_logout"));
@@ -152,7 +158,7 @@ show");
             using var server = StandInServer.WithData(team.Path);
             using var data = new TempFolder();
 
-            var screen = DeviceHost.Run(DeviceHost.Phone, data.Path, SignInAsAlice + "\nwait 11\ntap srlSchedule\nshow\n" + SignInAsAlice + "\nshow", server.BaseUrl);
+            var screen = DeviceHost.Run(DeviceHost.Phone, data.Path, SignInAsAlice + "\nwait 11\ntap srlSchedule\nwait 30 Button_SignIn\nshow\n" + SignInAsAlice + "\nshow", server.BaseUrl);
 
             Assert.Contains("Button_SignIn Button \"Sign In\"", After(screen, "> tap srlSchedule"));
             Assert.Contains("labelUserName TextView \"Alice Archer\"", After(After(screen, "> tap srlSchedule"), "screen: LandingActivity"));

@@ -1,6 +1,7 @@
 // The phone app's background sync as a person meets it, in the device host against the server
 // stand-in: finished work uploaded (and retried after the server was away), new scheduled jobs
 // notified, and the user data refreshed every 15 minutes by the JobScheduler's periodic job.
+using System;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -12,8 +13,8 @@ namespace WorkfloPlus.Tests.Phone
 {
     public class SyncJobTests
     {
-        private const string SignIn = "tap Button_SignIn\ntype Input_TeamName acme\ntap Button_SignIn\nwait 2\n" +
-                                      "type Input_Username alice\ntype Input_Password alice-pw\ntap Button_SignIn\nwait 5\n";
+        private const string SignIn = "tap Button_SignIn\ntype Input_TeamName acme\ntap Button_SignIn\nwait 10 Input_Username\n" +
+                                      "type Input_Username alice\ntype Input_Password alice-pw\ntap Button_SignIn\nwait 30 \"Monthly valve check\"\n";
 
         [Fact]
         public void A_job_finished_while_the_server_is_stopped_is_uploaded_with_its_photo_and_task_state_once_it_is_back()
@@ -34,24 +35,37 @@ namespace WorkfloPlus.Tests.Phone
             using var server = StandInServer.WithData(data.Path);
             using var app = new TempFolder();
 
-            var screen = DeviceHost.RunInParts(DeviceHost.Phone, app.Path, server.BaseUrl, null,
-                (SignIn + "item rvSchedule 4\ntap buttonStartJob\ntap button1\ntap layout_tap_to_add_photo\ntap button_capture_photo_video", server.Stop),
-                ("tap buttonInJobNext\ntap buttonInJobNext\ntap buttonJobCompleteDashboard\nwait 5\nshow", server.Start),
-                ("wait 900\nshow", null));
+            var screen = DeviceHost.RunInParts(DeviceHost.Phone, app.Path, server.BaseUrl, null, shown => !shown.Contains("label_sync_text"),
+                (SignIn + "item rvSchedule 4\nwait 10 buttonStartJob\ntap buttonStartJob\ntap button1\nwait 10 layout_tap_to_add_photo\n" +
+                 "tap layout_tap_to_add_photo\ntap button_capture_photo_video", server.Stop),
+                ("tap buttonInJobNext\ntap buttonInJobNext\ntap buttonJobCompleteDashboard\nwait 30 \"B pending\"\nshow", server.Start),
+                ("wait 900", () => PhoneRun.Until(() => Uploaded(server), "the job, its photo and its task state on the server")),
+                ("show", null));
 
             var parts = screen.Split("> wait 900");
             Assert.Contains("screen: JobCompleteActivity", parts[0]);
             Assert.Matches("label_sync_text TextView \"[0-9.]+KB pending\"", parts[0]);
-            Assert.DoesNotContain("label_sync_text", parts[1]);
+            Assert.DoesNotContain("label_sync_text", PhoneRun.Screens(parts[1]).Last());
+            Assert.True(Uploaded(server));
+        }
 
-            var job = JArray.Parse(File.ReadAllText(server.State.File("jobs.json"))).Select(j => j["Job"])
-                .Single(j => (string)j["Metadata"]["JobTitle"] == "Weekly pump inspection");
-            Assert.Equal(3, (int)job["Metadata"]["Status"]);
-            var photo = (string)job["CompletedSteps"].Single(s => (string)s["SingleStep"]["StepTitle"] == "Photo of the gauge")["SingleStep"]["ValueResourceIds"][0];
-            Assert.True((bool)JObject.Parse(File.ReadAllText(Path.Combine(server.State.Path, "resources", photo, "resource.json")))["Complete"]);
-            var task = JArray.Parse(File.ReadAllText(server.State.File("scheduledjobs.json")))[0]["Tasks"][0];
-            Assert.Equal("Complete", (string)task["State"]);
-            Assert.Equal((string)job["Metadata"]["ClientJobId"], (string)task["ClientJobId"]);
+        /// <summary>The server holds the finished job, its photo whole, and the scheduled task it completed.</summary>
+        private static bool Uploaded(StandInServer server)
+        {
+            try
+            {
+                var job = JArray.Parse(File.ReadAllText(server.State.File("jobs.json"))).Select(j => j["Job"])
+                    .Single(j => (string)j["Metadata"]["JobTitle"] == "Weekly pump inspection");
+                var photo = (string)job["CompletedSteps"].Single(s => (string)s["SingleStep"]["StepTitle"] == "Photo of the gauge")["SingleStep"]["ValueResourceIds"][0];
+                var task = JArray.Parse(File.ReadAllText(server.State.File("scheduledjobs.json")))[0]["Tasks"][0];
+                return (int)job["Metadata"]["Status"] == 3
+                    && (bool)JObject.Parse(File.ReadAllText(Path.Combine(server.State.Path, "resources", photo, "resource.json")))["Complete"]
+                    && (string)task["State"] == "Complete" && (string)task["ClientJobId"] == (string)job["Metadata"]["ClientJobId"];
+            }
+            catch (Exception e) when (e is IOException || e is InvalidOperationException || e is NullReferenceException || e is ArgumentException || e is Newtonsoft.Json.JsonException)
+            {
+                return false;
+            }
         }
 
         [Fact]
@@ -62,7 +76,7 @@ namespace WorkfloPlus.Tests.Phone
 
             var screen = DeviceHost.RunInParts(DeviceHost.Phone, app.Path, server.BaseUrl, null,
                 (SignIn, () => Schedule(server, "Boiler service")),
-                ("tap srlSchedule\nwait 3\nshow", null));
+                ("tap srlSchedule\nwait 30 \"Boiler service\"\nshow", null));
 
             var parts = screen.Split("> tap srlSchedule");
             Assert.Contains("notification: New Scheduled Work: New job: Weekly pump inspection", parts[0]);
@@ -76,9 +90,10 @@ namespace WorkfloPlus.Tests.Phone
             using var server = new StandInServer();
             using var app = new TempFolder();
 
-            var screen = DeviceHost.RunInParts(DeviceHost.Phone, app.Path, server.BaseUrl, null,
+            var screen = DeviceHost.RunInParts(DeviceHost.Phone, app.Path, server.BaseUrl, null, shown => shown.Contains("Boiler service"),
                 (SignIn + "show", () => Schedule(server, "Boiler service")),
-                ("wait 900\nshow", null));
+                ("wait 900", null),
+                ("show", null));
 
             var parts = screen.Split("> wait 900");
             Assert.DoesNotContain("Boiler service", parts[0]);
