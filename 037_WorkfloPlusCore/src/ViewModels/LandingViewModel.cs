@@ -102,9 +102,13 @@ namespace WorkfloPlus.Core.ViewModels
 
         public async Task UpdateSyncStatusAsync()
         {
-            FileSizeRemaining = await _uploadController.GetOutstandingSyncTasksFileSizeAsync();
-            // The host shows the size, so a queue without bytes left counts as nothing awaiting.
-            HasFilesAwaitingSync = FileSizeRemaining > 0 && await _uploadController.HasOutstandingSyncTasksAsync();
+            var size = await _uploadController.GetOutstandingSyncTasksFileSizeAsync();
+            // The host shows the size, so a queue without bytes left counts as nothing awaiting. As on
+            // the phone's dashboard, a size is stored only above zero and before the flag.
+            var awaiting = size > 0 && await _uploadController.HasOutstandingSyncTasksAsync();
+            if (awaiting)
+                FileSizeRemaining = size;
+            HasFilesAwaitingSync = awaiting;
         }
 
         /// <summary>
