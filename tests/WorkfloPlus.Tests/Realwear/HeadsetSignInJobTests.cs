@@ -37,17 +37,17 @@ namespace WorkfloPlus.Tests.Realwear
             string first, signedIn, link;
             using (var headset = new Headset(data, _server))
             {
-                first = headset.Do("show\ntap Start Demo");
+                first = headset.Do("wait 30 ButtonStartDemo\nshow\ntap Start Demo\nwait 30 LandingActivity");
             }
 
             using (var headset = new Headset(data, _server))
             {
-                signedIn = headset.Do("show");
+                signedIn = headset.Do("wait 30 LandingActivity\nshow");
             }
 
             using (var headset = new Headset(data, _server, link: QuickCheckLink))
             {
-                link = headset.Do("wait 1\nshow");
+                link = headset.Do("wait 30 \"Version: 1.1\"\nshow");
             }
 
             Assert.Contains("ButtonSignIn Button \"Sign In\"", After(first, "screen: LoginActivity"));
@@ -113,7 +113,7 @@ namespace WorkfloPlus.Tests.Realwear
             using var data = new TempFolder();
             using var headset = new Headset(data, _server);
 
-            var screen = headset.Do("tap Start Demo\nshow");
+            var screen = headset.Do("wait 30 ButtonStartDemo\ntap Start Demo\nwait 30 LandingActivity\nshow");
 
             Assert.Contains("text_view_username TextView \"Demo User\"", After(screen, "screen: LandingActivity"));
             Assert.Contains(Demo, File.ReadAllText(_server.State.File("refresh-tokens.json")));
@@ -126,10 +126,10 @@ namespace WorkfloPlus.Tests.Realwear
             using var data = new TempFolder();
             using var headset = new Headset(data, server);
 
-            var dashboard = headset.SignIn(server, "alice", "alice-pw") + headset.Do("wait 1\nshow");
-            headset.Do("tap New Job\ntap Quick check\ntap Start Job\nwait 1\ntap Next Step");
+            var dashboard = headset.SignIn(server, "alice", "alice-pw") + headset.Do("wait 30 text_view_unseen_scheduled_jobs TextView \"1\"\nshow");
+            headset.Do("tap New Job\nwait 30 \"Quick check\"\ntap Quick check\nwait 30 \"Start Job\"\ntap Start Job\nwait 30 Check the gauge\ntap Next Step");
             server.Stop();
-            var pending = After(headset.Do("tap Select Item 1\ntap Next Step\nwait 4\nshow"), "> show");
+            var pending = After(headset.Do("tap Select Item 1\ntap Next Step\nwait 30 KB pending\nshow"), "> show");
 
             Assert.Contains("text_view_username TextView \"Alice Archer\"", dashboard);
             Assert.Contains($"label_date TextView \"{DateTime.Now.ToString("d", CultureInfo.CurrentCulture)}\"", dashboard);
@@ -147,16 +147,16 @@ namespace WorkfloPlus.Tests.Realwear
             using (var headset = new Headset(data, _server))
             {
                 headset.SignIn(_server, "alice", "alice-pw");
-                headset.Do("tap New Job\ntap Quick check\ntap Start Job");
+                headset.Do("tap New Job\nwait 30 \"Quick check\"\ntap Quick check\nwait 30 \"Start Job\"\ntap Start Job");
                 headset.WaitFor("Check the gauge");
                 headset.Do("back\ntap Dashboard");
                 settings = headset.Do("tap Show Settings\ntap Optimise Media Upload\nshow\ntap button1\nback\ntap Show Settings\nshow");
-                loggedOut = headset.Do("tap Log Out\nshow\nback");
+                loggedOut = headset.Do("tap Log Out\nwait 30 ButtonSignIn\nshow\nback");
             }
 
             using (var headset = new Headset(data, _server))
             {
-                restart = headset.Do("show\ntap Start Demo") + headset.WaitFor("text_view_username TextView \"Demo User\"") + headset.Do("show all");
+                restart = headset.Do("wait 30 ButtonStartDemo\nshow\ntap Start Demo") + headset.WaitFor("text_view_username TextView \"Demo User\"") + headset.Do("show all");
                 jobs = headset.Do("tap Show Jobs") + headset.WaitFor("screen: JobListActivity");
             }
 
@@ -180,12 +180,12 @@ namespace WorkfloPlus.Tests.Realwear
             string missing, installed;
             using (var headset = new Headset(data, server))
             {
-                missing = headset.Do("tap Start Demo\ntap Request Help\nshow");
+                missing = headset.Do("wait 30 ButtonStartDemo\ntap Start Demo\nwait 30 \"Request Help\"\ntap Request Help\nshow");
             }
 
             using (var headset = new Headset(data, server, ("ANDROID_INSTALLED_PACKAGES", "com.acme.expertcall")))
             {
-                installed = headset.Do("tap Request Help\nback");
+                installed = headset.Do("wait 30 \"Request Help\"\ntap Request Help\nback");
             }
 
             Assert.Contains("message=\"Expert Call is not installed on this device.\"", After(missing, "dialog: AlertDialog title=\"Error\""));
@@ -201,7 +201,8 @@ namespace WorkfloPlus.Tests.Realwear
             using var data = new TempFolder();
             using var headset = new Headset(data, server);
 
-            var screen = headset.Do("tap Start Demo\ntap Show Settings\nwait 36\nshow\nwait 30\nshow\nback");
+            var screen = headset.Do("wait 30 ButtonStartDemo\ntap Start Demo\nwait 30 LandingActivity\ntap Show Settings\nwait 36\nwait 30 You have been inactive\nshow\n" +
+                                     "wait 30\nwait 30 ButtonSignIn\nshow\nback");
 
             Assert.Contains("message=\"You have been inactive for a while and will be signed out soon.\"", After(After(screen, "> wait 36"), "screen: SettingsActivity"));
             Assert.Contains("ButtonSignIn Button \"Sign In\"", After(After(screen, "> wait 30"), "screen: LoginActivity"));
@@ -216,7 +217,8 @@ namespace WorkfloPlus.Tests.Realwear
             using var data = new TempFolder();
             using var headset = new Headset(data, server);
 
-            var screen = headset.Do("tap Start Demo\ntap Show Schedule\nwait 11\ntap Sync\nwait 2\nshow\ntap Start Demo\nshow\ntap button1\nback\nshow");
+            var screen = headset.Do("wait 30 ButtonStartDemo\ntap Start Demo\nwait 30 LandingActivity\ntap Show Schedule\nwait 11\ntap Sync\nwait 30 ButtonStartDemo\nshow\n" +
+                                     "tap Start Demo\nwait 30 ScheduleActivity\nshow\ntap button1\nback\nshow");
 
             Assert.Contains("ButtonStartDemo Button \"Start Demo\"", After(After(screen, "> tap Sync"), "screen: ReauthenticationActivity"));
             Assert.Contains("textViewTitle TextView \"Scheduled Jobs\"", After(After(screen, "> tap Start Demo"), "screen: ScheduleActivity"));
@@ -229,7 +231,7 @@ namespace WorkfloPlus.Tests.Realwear
             using var data = new TempFolder();
             using var headset = new Headset(data, _server);
 
-            var screen = headset.Do("tap Start Demo\ntap New Job\ntap Quick check\nshow\ntap Dashboard\nshow\nback");
+            var screen = headset.Do("wait 30 ButtonStartDemo\ntap Start Demo\nwait 30 LandingActivity\ntap New Job\nwait 30 \"Quick check\"\ntap Quick check\nshow\ntap Dashboard\nshow\nback");
 
             Assert.Contains("button_dashboard Button \"Dashboard\"", After(screen, "screen: JobDetailsActivity"));
             Assert.Contains("text_view_username TextView \"Demo User\"", After(screen, "> tap Dashboard"));
@@ -352,7 +354,7 @@ namespace WorkfloPlus.Tests.Realwear
             /// <summary>Sign In: the shown code and its address (the code is group 1).</summary>
             public Match ShowDeviceCode()
             {
-                var screen = Do("tap ButtonSignIn");
+                var screen = Do("wait 30 ButtonSignIn\ntap ButtonSignIn");
                 Match code;
                 while (!(code = Regex.Match(screen, "LabelSignInUrl TextView .*\\n.*\\n.*LabelDeviceCode TextView \"([A-Z0-9]{4}-[A-Z0-9]{4})\"\\n.*")).Success)
                 {
