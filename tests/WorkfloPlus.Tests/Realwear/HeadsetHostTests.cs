@@ -36,7 +36,7 @@ namespace WorkfloPlus.Tests.Realwear
                 host = Run(Built("stubs/AndroidHost", "AndroidHost.dll"),
                     $"--app \"{Built("WorkfloPlus.Realwear", "WorkfloPlus.Realwear.dll")}\" --data \"{folder.File("data")}\"", output);
 
-                host.StandardInput.WriteLine("tap ButtonSignIn");
+                host.StandardInput.WriteLine("wait 30 ButtonSignIn\ntap ButtonSignIn");
                 Match code = null;
                 WaitFor(() =>
                 {

@@ -206,6 +206,7 @@ namespace WorkfloPlus.Tests.Realwear
                 _host.BeginOutputReadLine();
                 _host.BeginErrorReadLine();
 
+                See("ButtonSignIn");
                 Send("tap ButtonSignIn");
                 var code = Regex.Match(See("LabelDeviceCode"), "LabelDeviceCode TextView \"([A-Z0-9-]+)\"").Groups[1].Value;
                 using var http = new HttpClient();
