@@ -62,9 +62,10 @@ namespace WorkfloPlus.Tests.Realwear
                 see Download Job
                 show
                 tap Download Job
+                see Cancel Download
                 show
                 tap Cancel Download
-                wait 4
+                see Download Job
                 show
                 tap Download Job
                 see Start Job");
@@ -134,10 +135,12 @@ namespace WorkfloPlus.Tests.Realwear
                 back
                 see Check the gauge
                 back
+                see JobListActivity
                 tap Quick check
                 tap Abandon Job
                 type EditText_AbandonReason gauge broken
                 tap Confirm
+                see JobListActivity
                 tap Dashboard
                 tap Job History
                 tap Quick check
