@@ -19,9 +19,9 @@ namespace WorkfloPlus.Tests.Realwear
     public class HeadsetInJobJobTests
     {
         // "?TEXT": the person waits until the screen shows TEXT. The demo account signs in at once.
-        private const string Demo = "tap Start Demo\n?screen: LandingActivity\n";
-        // OK closes the Welcome step's warning.
-        private const string StartAllSteps = Demo + "tap New Job\ntap All steps\ntap Start Job\n?dialog: Warning\ntap OK\n";
+        private const string Demo = "?Start Demo\ntap Start Demo\n?screen: LandingActivity\n";
+        // Start Job shows once the workflow is downloaded; OK closes the Welcome step's warning.
+        private const string StartAllSteps = Demo + "tap New Job\n?All steps\ntap All steps\n?Start Job\ntap Start Job\n?dialog: Warning\ntap OK\n";
         private const string ToDecision = StartAllSteps + "tap Next Step\ntype InputTextInput Ann Operator\ntap Next Step\ntype InputTextInput 25\ntap Next Step\n";
         private const string ToBarcode = ToDecision + "tap Yes\ntap Skip Step\ntap Show Options\ntap Fair\ntap Confirm\ntap Show Options\ntap Rust\ntap Confirm\ntap Skip Step\n";
         private const string ToPhoto = ToBarcode + "tap Scan Code\nscan TAG-0042\ntap Next Step\n";
@@ -34,7 +34,7 @@ namespace WorkfloPlus.Tests.Realwear
             using var data = new TempFolder();
             using var headset = new Headset(server, data);
 
-            headset.Do(Demo + "tap New Job\ntap Quick check\ntap Start Job\n?Check the gauge\ntap Show Help\ntap Next Step\ntap Show Help\n" +
+            headset.Do(Demo + "tap New Job\n?Quick check\ntap Quick check\n?Start Job\ntap Start Job\n?Check the gauge\ntap Show Help\ntap Next Step\ntap Show Help\n" +
                        "tap Select Item 1\ntap Show Help\ntap Next Step");
             var screen = headset.Quit();
 
@@ -71,11 +71,11 @@ namespace WorkfloPlus.Tests.Realwear
             using var headset = new Headset(server, data);
 
             // Alice signs in with the device code (she may run "Parts request").
-            headset.Do("tap ButtonSignIn\n?LabelDeviceCode");
+            headset.Do("?ButtonSignIn\ntap ButtonSignIn\n?LabelDeviceCode");
             var code = Regex.Match(headset.Screen, "LabelDeviceCode TextView \"([A-Z0-9-]+)\"").Groups[1].Value;
             Post(server.BaseUrl + "device", null, new Dictionary<string, string> { ["code"] = code, ["username"] = "alice", ["password"] = "alice-pw" });
-            headset.Do("?screen: LandingActivity\ntap New Job\ntap Parts request\ntap Start Job\n?Skip Step\ntap Skip Step\ntap Next Step\nshow\ntap OK\ntype InputTextInput 3\ntap Next Step\ntap Next Step\n" +
-                       "tap New Job\ntap All steps\ntap Start Job\n?dialog: Warning\ntap OK\ntap Next Step\ntype InputTextInput A\ntap Next Step\nshow\ntap OK\n" +
+            headset.Do("?screen: LandingActivity\ntap New Job\n?Parts request\ntap Parts request\n?Start Job\ntap Start Job\n?Skip Step\ntap Skip Step\ntap Next Step\nshow\ntap OK\ntype InputTextInput 3\ntap Next Step\ntap Next Step\n" +
+                       "?screen: LandingActivity\ntap New Job\n?All steps\ntap All steps\n?Start Job\ntap Start Job\n?dialog: Warning\ntap OK\ntap Next Step\ntype InputTextInput A\ntap Next Step\nshow\ntap OK\n" +
                        "type InputTextInput Ann Operator\nenter InputTextInput\ntap Next Step\nshow\ntap OK\ntype InputTextInput 25\ntap Next Step\nshow");
             var parts = ServerJob(server, "Parts request", j => (int)j["Job"]["Metadata"]["Status"] == 3);
             var allSteps = ServerJob(server, "All steps", j => Step(j, "Pressure") != null);
@@ -229,7 +229,7 @@ namespace WorkfloPlus.Tests.Realwear
             using var data = new TempFolder();
             using var headset = new Headset(server, data);
 
-            headset.Do(Demo + "tap New Job\ntap Quick check\ntap Start Job\n?Check the gauge\ntap Next Step\ntap No\ntype InputTextInput 12 bar\nenter InputTextInput\ntap Next Step");
+            headset.Do(Demo + "tap New Job\n?Quick check\ntap Quick check\n?Start Job\ntap Start Job\n?Check the gauge\ntap Next Step\ntap No\ntype InputTextInput 12 bar\nenter InputTextInput\ntap Next Step");
             var job = ServerJob(server, "Quick check", j => (int)j["Job"]["Metadata"]["Status"] == 3);
             var screen = headset.Quit();
 
