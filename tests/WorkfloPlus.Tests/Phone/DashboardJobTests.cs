@@ -98,18 +98,9 @@ namespace WorkfloPlus.Tests.Phone
         }
 
         /// <summary>Whether the server holds a job under the title that meets the condition (its state folder's jobs.json).</summary>
-        public static bool Holds(StandInServer server, string title, Func<JObject, bool> condition)
-        {
-            try
-            {
-                return JArray.Parse(File.ReadAllText(Path.Combine(server.State.Path, "jobs.json"))).OfType<JObject>()
-                    .Any(j => (string)j["Job"]["Metadata"]["JobTitle"] == title && condition(j));
-            }
-            catch (Exception e) when (e is IOException || e is Newtonsoft.Json.JsonException)
-            {
-                return false;
-            }
-        }
+        public static bool Holds(StandInServer server, string title, Func<JObject, bool> condition) =>
+            JArray.Parse(File.ReadAllText(Path.Combine(server.State.Path, "jobs.json"))).OfType<JObject>()
+                .Any(j => (string)j["Job"]["Metadata"]["JobTitle"] == title && condition(j));
 
         /// <summary>A job the server got from another device of the user (POST /jobs/v1/basicSync with the user's token).</summary>
         public static void PostJob(StandInServer server, string user, string title, int status, string workflowId = QuickCheck, string versionId = QuickCheckLatest)
@@ -137,12 +128,29 @@ namespace WorkfloPlus.Tests.Phone
             JArray.Parse(File.ReadAllText(Path.Combine(server.State.Path, "jobs.json"))).OfType<JObject>()
                 .Single(j => (string)j["Job"]["Metadata"]["JobTitle"] == title);
 
-        /// <summary>Waits (at most a minute) until the condition holds, as a person would look again.</summary>
+        /// <summary>
+        /// Waits (at most a minute) until the condition holds, as a person would look again. A
+        /// condition that cannot be read yet (the server's file missing, half written or without
+        /// the job) does not hold yet.
+        /// </summary>
         public static void Until(Func<bool> condition, string what)
         {
-            for (var watch = System.Diagnostics.Stopwatch.StartNew(); !condition(); System.Threading.Thread.Sleep(200))
+            for (var watch = System.Diagnostics.Stopwatch.StartNew(); !ConditionHolds(condition); System.Threading.Thread.Sleep(200))
             {
                 Assert.True(watch.Elapsed < TimeSpan.FromMinutes(1), "Waited in vain for " + what);
+            }
+        }
+
+        private static bool ConditionHolds(Func<bool> condition)
+        {
+            try
+            {
+                return condition();
+            }
+            catch (Exception e) when (e is IOException || e is InvalidOperationException || e is NullReferenceException
+                || e is ArgumentException || e is Newtonsoft.Json.JsonException)
+            {
+                return false;
             }
         }
 

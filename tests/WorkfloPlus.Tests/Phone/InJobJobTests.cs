@@ -275,20 +275,7 @@ namespace WorkfloPlus.Tests.Phone
             return held == null
                 ? DeviceHost.Run(DeviceHost.Phone, (data ?? own).Path, script, server.BaseUrl, environment: environment)
                 : DeviceHost.RunInParts(DeviceHost.Phone, (data ?? own).Path, server.BaseUrl, environment,
-                    (script, () => PhoneRun.Until(() => Holds(held), "the server to hold the job")));
-        }
-
-        /// <summary>The server's state read while it may still be written or lack the job: not held yet.</summary>
-        private static bool Holds(Func<bool> held)
-        {
-            try
-            {
-                return held();
-            }
-            catch (Exception e) when (e is IOException || e is InvalidOperationException || e is NullReferenceException || e is JsonException)
-            {
-                return false;
-            }
+                    (script, () => PhoneRun.Until(held, "the server to hold the job")));
         }
 
         /// <summary>What each `show` printed, in order.</summary>

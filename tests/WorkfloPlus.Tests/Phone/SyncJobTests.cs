@@ -1,7 +1,6 @@
 // The phone app's background sync as a person meets it, in the device host against the server
 // stand-in: finished work uploaded (and retried after the server was away), new scheduled jobs
 // notified, and the user data refreshed every 15 minutes by the JobScheduler's periodic job.
-using System;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
@@ -52,20 +51,13 @@ namespace WorkfloPlus.Tests.Phone
         /// <summary>The server holds the finished job, its photo whole, and the scheduled task it completed.</summary>
         private static bool Uploaded(StandInServer server)
         {
-            try
-            {
-                var job = JArray.Parse(File.ReadAllText(server.State.File("jobs.json"))).Select(j => j["Job"])
-                    .Single(j => (string)j["Metadata"]["JobTitle"] == "Weekly pump inspection");
-                var photo = (string)job["CompletedSteps"].Single(s => (string)s["SingleStep"]["StepTitle"] == "Photo of the gauge")["SingleStep"]["ValueResourceIds"][0];
-                var task = JArray.Parse(File.ReadAllText(server.State.File("scheduledjobs.json")))[0]["Tasks"][0];
-                return (int)job["Metadata"]["Status"] == 3
-                    && (bool)JObject.Parse(File.ReadAllText(Path.Combine(server.State.Path, "resources", photo, "resource.json")))["Complete"]
-                    && (string)task["State"] == "Complete" && (string)task["ClientJobId"] == (string)job["Metadata"]["ClientJobId"];
-            }
-            catch (Exception e) when (e is IOException || e is InvalidOperationException || e is NullReferenceException || e is ArgumentException || e is Newtonsoft.Json.JsonException)
-            {
-                return false;
-            }
+            var job = JArray.Parse(File.ReadAllText(server.State.File("jobs.json"))).Select(j => j["Job"])
+                .Single(j => (string)j["Metadata"]["JobTitle"] == "Weekly pump inspection");
+            var photo = (string)job["CompletedSteps"].Single(s => (string)s["SingleStep"]["StepTitle"] == "Photo of the gauge")["SingleStep"]["ValueResourceIds"][0];
+            var task = JArray.Parse(File.ReadAllText(server.State.File("scheduledjobs.json")))[0]["Tasks"][0];
+            return (int)job["Metadata"]["Status"] == 3
+                && (bool)JObject.Parse(File.ReadAllText(Path.Combine(server.State.Path, "resources", photo, "resource.json")))["Complete"]
+                && (string)task["State"] == "Complete" && (string)task["ClientJobId"] == (string)job["Metadata"]["ClientJobId"];
         }
 
         [Fact]

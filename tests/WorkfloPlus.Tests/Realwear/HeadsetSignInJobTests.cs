@@ -23,6 +23,8 @@ namespace WorkfloPlus.Tests.Realwear
         private const string Alice = "10000000-0000-4000-8000-000000000001";
         private const string Demo = "10000000-0000-4000-8000-000000000006";
         private const string QuickCheckLink = "workfloplus://workflow/20000000-0000-4000-8000-000000000002?title=Quick%20check";
+        // Start Demo once the login screen offers it, then the dashboard it signs in to.
+        private const string StartDemo = "wait 30 ButtonStartDemo\ntap Start Demo\nwait 30 LandingActivity\n";
         private readonly StandInServer _server;
 
         public HeadsetSignInJobTests(StandInServer server)
@@ -113,7 +115,7 @@ namespace WorkfloPlus.Tests.Realwear
             using var data = new TempFolder();
             using var headset = new Headset(data, _server);
 
-            var screen = headset.Do("wait 30 ButtonStartDemo\ntap Start Demo\nwait 30 LandingActivity\nshow");
+            var screen = headset.Do(StartDemo + "show");
 
             Assert.Contains("text_view_username TextView \"Demo User\"", After(screen, "screen: LandingActivity"));
             Assert.Contains(Demo, File.ReadAllText(_server.State.File("refresh-tokens.json")));
@@ -201,7 +203,7 @@ namespace WorkfloPlus.Tests.Realwear
             using var data = new TempFolder();
             using var headset = new Headset(data, server);
 
-            var screen = headset.Do("wait 30 ButtonStartDemo\ntap Start Demo\nwait 30 LandingActivity\ntap Show Settings\nwait 36\nwait 30 You have been inactive\nshow\n" +
+            var screen = headset.Do(StartDemo + "tap Show Settings\nwait 36\nwait 30 You have been inactive\nshow\n" +
                                      "wait 30\nwait 30 ButtonSignIn\nshow\nback");
 
             Assert.Contains("message=\"You have been inactive for a while and will be signed out soon.\"", After(After(screen, "> wait 36"), "screen: SettingsActivity"));
@@ -217,7 +219,7 @@ namespace WorkfloPlus.Tests.Realwear
             using var data = new TempFolder();
             using var headset = new Headset(data, server);
 
-            var screen = headset.Do("wait 30 ButtonStartDemo\ntap Start Demo\nwait 30 LandingActivity\ntap Show Schedule\nwait 11\ntap Sync\nwait 30 ButtonStartDemo\nshow\n" +
+            var screen = headset.Do(StartDemo + "tap Show Schedule\nwait 11\ntap Sync\nwait 30 ButtonStartDemo\nshow\n" +
                                      "tap Start Demo\nwait 30 ScheduleActivity\nshow\ntap button1\nback\nshow");
 
             Assert.Contains("ButtonStartDemo Button \"Start Demo\"", After(After(screen, "> tap Sync"), "screen: ReauthenticationActivity"));
@@ -231,7 +233,7 @@ namespace WorkfloPlus.Tests.Realwear
             using var data = new TempFolder();
             using var headset = new Headset(data, _server);
 
-            var screen = headset.Do("wait 30 ButtonStartDemo\ntap Start Demo\nwait 30 LandingActivity\ntap New Job\nwait 30 \"Quick check\"\ntap Quick check\nshow\ntap Dashboard\nshow\nback");
+            var screen = headset.Do(StartDemo + "tap New Job\nwait 30 \"Quick check\"\ntap Quick check\nshow\ntap Dashboard\nshow\nback");
 
             Assert.Contains("button_dashboard Button \"Dashboard\"", After(screen, "screen: JobDetailsActivity"));
             Assert.Contains("text_view_username TextView \"Demo User\"", After(screen, "> tap Dashboard"));
