@@ -59,7 +59,6 @@ namespace WorkfloPlus.Core.ViewModels
         private readonly List<IDisposable> _subscriptions = new List<IDisposable>();
         private readonly HashSet<Guid> _versionDownloadsTried = new HashSet<Guid>();
         private JobDetailsNavigation _navigation;
-        private bool _jobNameAsked;
         private ScheduledJobModel _scheduledJob;
         private Guid? _controllerJobInstanceId;
         private CancellationTokenSource _versionDownloadCancellation;
@@ -537,11 +536,10 @@ namespace WorkfloPlus.Core.ViewModels
         #region Job actions
 
         /// <summary>
-        /// Starts a new job instance of the job's current version and opens it. A null name or the
-        /// navigation's title means none was chosen yet: with job naming on, the name is asked for
-        /// (JobNameAlert) and this is called again with it; a blank name takes the job's name. A
-        /// scheduled job's instance is linked to its next open task. Metadata defaults to the
-        /// navigation's.
+        /// Starts a new job instance of the job's current version and opens it. A null name means
+        /// none was chosen yet: with job naming on, the name is asked for (JobNameAlert) and this is
+        /// called again with it; a blank name takes the job's name. A scheduled job's instance is
+        /// linked to its next open task. Metadata defaults to the navigation's.
         /// </summary>
         public async Task CreateNewJobInstanceAsync(string name = null, Dictionary<string, string> metadata = null)
         {
@@ -554,14 +552,11 @@ namespace WorkfloPlus.Core.ViewModels
                 return;
             }
 
-            if (_jobInstanceController.EnableJobNaming && !_jobNameAsked && (name == null || name == _navigation.Title))
+            if (name == null && _jobInstanceController.EnableJobNaming)
             {
-                _jobNameAsked = true;
                 InvokeShowAlert((int)AlertType.JobNameAlert);
                 return;
             }
-
-            _jobNameAsked = false;
 
             IsBusy = true;
             try

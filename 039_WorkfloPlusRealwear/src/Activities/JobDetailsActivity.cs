@@ -298,10 +298,6 @@ namespace WorkfloPlus.Realwear.Activities
                     case AlertsConstants.AbandonJobStarted:
                         ShowAbandonDialog();
                         break;
-                    // No name can be typed on the headset, so the job takes its title.
-                    case (int)AlertType.JobNameAlert:
-                        _ = StartJob();
-                        break;
                     case AlertsConstants.AbandonJobInvalidReason:
                         // Shows the abandon dialog with the invalid-input text and the warning
                         // tint on the field.

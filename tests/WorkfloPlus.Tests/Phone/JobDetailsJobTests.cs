@@ -14,6 +14,7 @@ namespace WorkfloPlus.Tests.Phone
         private const string AllSteps = "20000000-0000-4000-8000-000000000001";
         private const string AllStepsLatest = "21000000-0000-4000-8000-000000000001";
         private const string Bob = "10000000-0000-4000-8000-000000000002";
+        private const string PartsRequest = "20000000-0000-4000-8000-000000000003";
 
         [Fact]
         public void Details_show_a_suggested_a_scheduled_and_an_in_progress_job()
@@ -72,25 +73,25 @@ namespace WorkfloPlus.Tests.Phone
         }
 
         [Fact]
-        public void Starting_a_job_asks_for_its_name_and_the_server_gets_the_named_job()
+        public void A_new_job_asks_for_its_name_until_one_is_given_and_a_scheduled_job_starts_under_its_title()
         {
             using var server = new StandInServer();
-            using var data = new TempFolder();
+            using var bob = new TempFolder();
+            using var alice = new TempFolder();
 
-            var screens = PhoneRun.Screens(DeviceHost.RunInParts(DeviceHost.Phone, data.Path, server.BaseUrl, null, (PhoneRun.SignIn("alice", "Monthly valve check") +
-                "item rvSchedule 4\nwait 10 buttonStartJob\ntap buttonStartJob\nshow\nback\nmenu home\n" +
-                "item rvSchedule 1\nwait 10 buttonStartJob\ntap buttonStartJob\nshow\ntype editTextJobName Pump 7\ntap button1\nwait 10 \"Check the gauge\"\nshow",
-                () => PhoneRun.Until(() => PhoneRun.Holds(server, "Pump 7", j => j["Job"]["Metadata"]["CurrentStep"].HasValues), "the started job on the server"))));
+            var screens = PhoneRun.Screens(DeviceHost.RunInParts(DeviceHost.Phone, bob.Path, server.BaseUrl, null, (PhoneRun.SignIn("bob", "You have no jobs yet") +
+                "tap button_no_jobs\nwait 30 \"Parts request\"\nitem listNewJobs 1\nwait 10 buttonStartJob\ntap buttonStartJob\nshow\ntap button2\ntap buttonStartJob\nshow\n" +
+                "type editTextJobName Pump 7 parts\ntap button1\nwait 10 \"Which part?\"\nshow",
+                () => PhoneRun.Until(() => PhoneRun.Holds(server, "Pump 7 parts", j => j["Job"]["Metadata"]["CurrentStep"].HasValues), "the named job on the server"))));
+            var scheduled = PhoneRun.Screens(DeviceHost.RunInParts(DeviceHost.Phone, alice.Path, server.BaseUrl, null, (PhoneRun.SignIn("alice", "Monthly valve check") +
+                "item rvSchedule 4\nwait 10 buttonStartJob\ntap buttonStartJob\nwait 10 \"Check the gauge\"\nshow",
+                () => PhoneRun.Until(() => PhoneRun.Holds(server, "Weekly pump inspection", j => j["Job"]["Metadata"]["CurrentStep"].HasValues), "the scheduled job on the server"))));
 
-            Assert.Contains("dialog: AlertDialog title=\"New Job Name\"", screens[0]);
-            Assert.Contains("editTextJobName EditText \"Weekly pump inspection\"", screens[0]);
-            Assert.Contains("dialog: AlertDialog title=\"New Job Name\"", screens[1]);
-            Assert.Contains("editTextJobName EditText \"\" hint=\"Quick check\"", screens[1]);
-            Assert.Contains("screen: InJobActivity title=\"Pump 7\"", screens[2]);
-            Assert.Contains("LabelStepTitle TextView \"Check the gauge\"", screens[2]);
-            var job = PhoneRun.ServerJob(server, "Pump 7");
-            Assert.Equal(PhoneRun.QuickCheck, (string)job["Job"]["Metadata"]["WorkflowId"]);
-            Assert.Equal("Check the gauge", (string)job["Job"]["Metadata"]["CurrentStep"]["SingleStep"]["StepTitle"]);
+            Assert.All(screens.Take(2), s => Assert.Contains("dialog: AlertDialog title=\"New Job Name\"", s));
+            Assert.All(screens.Take(2), s => Assert.Contains("editTextJobName EditText \"\" hint=\"Parts request\"", s));
+            Assert.Contains("screen: InJobActivity title=\"Pump 7 parts\"", screens[2]);
+            Assert.Equal(PartsRequest, (string)PhoneRun.ServerJob(server, "Pump 7 parts")["Job"]["Metadata"]["WorkflowId"]);
+            Assert.Contains("screen: InJobActivity title=\"Weekly pump inspection\"", scheduled[0]);
         }
 
         [Fact]

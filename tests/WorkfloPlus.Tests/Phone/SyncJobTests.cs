@@ -35,7 +35,7 @@ namespace WorkfloPlus.Tests.Phone
             using var app = new TempFolder();
 
             var screen = DeviceHost.RunInParts(DeviceHost.Phone, app.Path, server.BaseUrl, null, shown => !shown.Contains("label_sync_text"),
-                (SignIn + "item rvSchedule 4\nwait 10 buttonStartJob\ntap buttonStartJob\ntap button1\nwait 10 layout_tap_to_add_photo\n" +
+                (SignIn + "item rvSchedule 4\nwait 10 buttonStartJob\ntap buttonStartJob\nwait 10 layout_tap_to_add_photo\n" +
                  "tap layout_tap_to_add_photo\ntap button_capture_photo_video", server.Stop),
                 ("tap buttonInJobNext\ntap buttonInJobNext\ntap buttonJobCompleteDashboard\nwait 30 \"B pending\"\nshow", server.Start),
                 ("wait 900", () => PhoneRun.Until(() => Uploaded(server), "the job, its photo and its task state on the server")),
