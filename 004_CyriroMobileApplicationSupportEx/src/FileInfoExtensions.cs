@@ -28,8 +28,8 @@ namespace Cyriro.Mobile.Application.Support.Extensions
 
         public static void WaitToBeUnlocked(this FileInfo fileInfo)
         {
-            // No timeout: this spins while the file stays locked or missing.
-            SpinWait.SpinUntil(() => !fileInfo.IsLocked());
+            // No timeout: this spins while the file exists and stays locked.
+            SpinWait.SpinUntil(() => !File.Exists(fileInfo.FullName) || !fileInfo.IsLocked());
         }
     }
 }
