@@ -15,6 +15,10 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Connection
         private readonly IConnectionFactoryProvider _connectionFactoryProvider;
         private readonly ILogger _logger;
 
+        internal sealed class MigrationNotCompletedException : Exception
+        {
+        }
+
         public SqliteDataStore(IConnectionFactoryProvider connectionFactoryProvider, ILogger logger)
         {
             _connectionFactoryProvider = connectionFactoryProvider;
@@ -186,7 +190,7 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Connection
             try
             {
                 var result = (transaction?.SQLiteConnection ?? _connection).DropTable<T>();
-                var success = result > 0;
+                var success = result >= 0;
                 if (!success)
                 {
                     _logger.Error($"DropTable<{typeof(T).Name}> returned {result}");
@@ -306,10 +310,21 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Connection
                 var currentVersion = _connection.ExecuteScalar<int>("PRAGMA user_version");
                 if (requiredVersion != currentVersion)
                 {
-                    _connection.RunInTransaction(() =>
+                    try
                     {
-                        success = migration(_connection, currentVersion);
-                    });
+                        _connection.RunInTransaction(() =>
+                        {
+                            success = migration(_connection, currentVersion);
+                            if (!success)
+                            {
+                                throw new MigrationNotCompletedException();
+                            }
+                        });
+                    }
+                    catch (MigrationNotCompletedException)
+                    {
+                        success = false;
+                    }
 
                     if (success)
                     {

@@ -460,13 +460,24 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Connection
                 currentVersion = userVersionResult;
                 if (requiredVersion != currentVersion)
                 {
-                    // The migration runs inside one transaction, so a throw rolls every change
-                    // back. Returning false commits whatever it did but leaves the version
-                    // unchanged, so the migration runs again on the next inspection.
-                    await this._connection.RunInTransactionAsync(connForTransaction =>
+                    // The migration runs inside one transaction, so a throw or a false result rolls
+                    // every change back and leaves the version unchanged, so the migration runs
+                    // again on the next inspection.
+                    try
                     {
-                        success = migration(connForTransaction, currentVersion);
-                    });
+                        await this._connection.RunInTransactionAsync(connForTransaction =>
+                        {
+                            success = migration(connForTransaction, currentVersion);
+                            if (!success)
+                            {
+                                throw new SqliteDataStore.MigrationNotCompletedException();
+                            }
+                        });
+                    }
+                    catch (SqliteDataStore.MigrationNotCompletedException)
+                    {
+                        success = false;
+                    }
 
                     if (success)
                     {
