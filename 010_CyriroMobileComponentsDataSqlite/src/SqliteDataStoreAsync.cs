@@ -307,8 +307,9 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Connection
             try
             {
                 var dropResult = await this._connection.DropTableAsync<T>();
-                // Success is judged by the returned count being positive, as for the other writes.
-                var success = dropResult > 0;
+                // A drop reports no affected rows, so the count is zero or stale and only a negative
+                // value is treated as failure.
+                var success = dropResult >= 0;
                 if (!success)
                 {
                     _logger.Error($"DropTableAsync<{typeof(T).Name}> returned {dropResult}");
