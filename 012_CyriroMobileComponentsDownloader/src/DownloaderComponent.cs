@@ -113,7 +113,15 @@ namespace Cyriro.Mobile.Components.Downloader.Droid
 
         public long QueueDownload(string url, string destinationPath = "")
         {
-            var request = new DownloadManager.Request(Android.Net.Uri.Parse(url));
+            var sourceUri = Android.Net.Uri.Parse(url);
+            var request = new DownloadManager.Request(sourceUri);
+
+            if (string.IsNullOrEmpty(destinationPath))
+            {
+                destinationPath = string.IsNullOrEmpty(sourceUri.LastPathSegment)
+                    ? Guid.NewGuid().ToString("N")
+                    : sourceUri.LastPathSegment;
+            }
 
             // https://developer.android.com/reference/android/app/DownloadManager.Request#setNotificationVisibility(int)
             request.SetNotificationVisibility(DownloadVisibility.Hidden);

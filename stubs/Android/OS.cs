@@ -105,6 +105,8 @@ namespace Android.Net
         public string Scheme => _text.Contains(':') ? _text.Substring(0, _text.IndexOf(':')) : null;
         /// <summary>The decoded path; for a file: URI the file's path.</summary>
         public string Path => Parsed is System.Uri u ? (u.IsFile ? u.LocalPath : System.Uri.UnescapeDataString(u.AbsolutePath)) : _text;
+        /// <summary>The decoded last segment of the path, or null when the path has none.</summary>
+        public string LastPathSegment => Path?.Split('/', StringSplitOptions.RemoveEmptyEntries).LastOrDefault();
         public override string ToString() => _text;
     }
 }
