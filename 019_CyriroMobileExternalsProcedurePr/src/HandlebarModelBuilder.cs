@@ -208,8 +208,7 @@ namespace Cyriro.Mobile.Externals.ProcedureProProxy.Steps
         }
 
         /// <summary>
-        /// Unlike the top-level step, Values is joined without a null check, so a child with null
-        /// Values throws here.
+        /// As for the top-level step, a child with null Values gets an empty Value.
         /// </summary>
         private static ReportChildStep ConvertChildStepToProcedurePro(ChildStepModel childStep)
         {
@@ -219,7 +218,7 @@ namespace Cyriro.Mobile.Externals.ProcedureProProxy.Steps
                 UniqueStepId = default,
                 ValueResourceIds = childStep.ValueResourceIds,
                 Values = childStep.Values,
-                Value = string.Join(",", childStep.Values),
+                Value = childStep.Values != null ? string.Join(",", childStep.Values) : "",
                 StepTitle = childStep.StepTitle,
                 StepDescription = childStep.StepDescription,
                 StepType = childStep.StepType,
