@@ -29,14 +29,14 @@ namespace Cyriro.Mobile.Application.Support.PathProvider.Droid
                 // and falls back to ExternalStorageDirectory below.
                 if (installPaths.Any()) {
                     //try one approach of android documentation
-                    var sdPath = installPaths.FirstOrDefault(x => !Environment.InvokeIsExternalStorageEmulated(x)
+                    var sdPath = installPaths.FirstOrDefault(x => x != null && !Environment.InvokeIsExternalStorageEmulated(x)
                            && Environment.InvokeIsExternalStorageRemovable(x));
                     if (sdPath != null) {
                         _externalPath = sdPath.Path;
                     }
                     else {
                         //worst case : retrieve first sd card
-                        _externalPath = installPaths.First().Path;
+                        _externalPath = installPaths.FirstOrDefault(x => x != null)?.Path;
                     }
                 }
                 if(string.IsNullOrEmpty(_externalPath)){
