@@ -53,6 +53,10 @@ namespace Presentation.Droid.Bitmap
         public static Android.Graphics.Bitmap GetBitmapForVideoPath(string path, int? requiredWidth = null, int? requiredHeight = null)
         {
             var image = ThumbnailUtils.CreateVideoThumbnail(path, ThumbnailKind.MiniKind);
+            if (image == null)
+            {
+                return null;
+            }
             // A missing bound falls back to the thumbnail's own size, so that side imposes no
             // limit.
             var (scaledWidth, scaledHeight) = CalculateScaledDimensions(requiredWidth ?? image.Width, requiredHeight ?? image.Height, image.Width, image.Height);

@@ -396,7 +396,7 @@ namespace WorkfloPlus.Realwear.Fragments.ProcedureSteps
                             .CreateVideoThumbnail(
                                 ViewModel.MediaItems.First(m => _assetFileType.GetAssetType(m.Path) == AssetType.Video)
                                     .Path, ThumbnailKind.MiniKind)
-                            .GetRoundedThumbnail(ImageSize, ImageSize,
+                            ?.GetRoundedThumbnail(ImageSize, ImageSize,
                                 global::Android.App.Application.Context.Resources.GetDimension(Resource
                                     .Dimension.ViewResourceRounderCornerSize));
                         var imagePadding = (int)(ThumbnailPadding * (float)Resources.DisplayMetrics.Density);
