@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 
 namespace Cyriro.TextRenderer
 {
@@ -16,6 +17,7 @@ namespace Cyriro.TextRenderer
         private const int _maxRows = 50;
         private const string _maxRowsMessage = "<br/> Showing max of first 50 rows";
         private static readonly TimeSpan _regexMatchTimeout = TimeSpan.FromSeconds(1);
+        private static readonly object _renderLock = new object();
 
         public string RenderHandlebarsAsHtml(string stringToRender, HandlebarJobModel state = null, ICollectionDataQuery collectionDataQuery = null)
         {
@@ -39,16 +41,16 @@ namespace Cyriro.TextRenderer
             }
             else
             {
-                RegisterDefaultHandlers();
-
-                if (collectionDataQuery != null)
+                lock (_renderLock)
                 {
+                    RegisterDefaultHandlers();
+
                     RegisterCollectionQueryHandlers(collectionDataQuery);
+
+                    var template = Handlebars.Compile(stringToRender);
+
+                    return template(state);
                 }
-
-                var template = Handlebars.Compile(stringToRender);
-
-                return template(state);
             }
 
         }
@@ -249,11 +251,11 @@ namespace Cyriro.TextRenderer
 
             RegisterHandlebarBlockHelper("ifNullOrEmpty", (writer, options, context, arguments) =>
             {
-                if (arguments.Length == 2 && (string)arguments[1] == "!" && !string.IsNullOrEmpty((string)arguments[0]))
+                if (arguments.Length == 2 && (arguments[1] as string) == "!" && !string.IsNullOrEmpty(arguments[0] as string))
                 {
                     options.Template(writer, context);
                 }
-                else if (arguments.Length == 1 && string.IsNullOrEmpty((string)arguments[0]))
+                else if (arguments.Length == 1 && string.IsNullOrEmpty(arguments[0] as string))
                 {
                     options.Template(writer, context);
                 }
@@ -328,7 +330,7 @@ namespace Cyriro.TextRenderer
                         }
                     }
 
-                    if (arguments.Length == 2 && (string)arguments[1] == "!" && !found)
+                    if (arguments.Length == 2 && (arguments[1] as string) == "!" && !found)
                     {
                         options.Template(writer, context);
                     }
@@ -342,7 +344,7 @@ namespace Cyriro.TextRenderer
 
         private void RegisterCollectionQueryHandlers(ICollectionDataQuery collectionDataQuery)
         {
-            RegisterHandlebarHelper("CollectionQuery", async (writer, context, args) =>
+            RegisterHandlebarHelper("CollectionQuery", (writer, context, args) =>
             {
                 if (args.Length != 1 && args.Length != 3)
                 {
@@ -372,7 +374,7 @@ namespace Cyriro.TextRenderer
                 {
                     string collectionId = args[0].ToString();
 
-                    var results = await collectionDataQuery.GetCollectionDataAsync(collectionId);
+                    var results = Task.Run(() => collectionDataQuery.GetCollectionDataAsync(collectionId)).GetAwaiter().GetResult();
 
                     if (results == null || !results.Any())
                     {
@@ -398,7 +400,7 @@ namespace Cyriro.TextRenderer
                     string columnName = args[1].ToString();
                     string searchValue = args[2].ToString();
 
-                    var results = await collectionDataQuery.GetCollectionDataRowsAsync(collectionId, columnName, searchValue);
+                    var results = Task.Run(() => collectionDataQuery.GetCollectionDataRowsAsync(collectionId, columnName, searchValue)).GetAwaiter().GetResult();
 
                     if (results == null || !results.Any())
                     {
@@ -419,7 +421,7 @@ namespace Cyriro.TextRenderer
                 }
             });
 
-            RegisterHandlebarBlockHelper("CollectionQueryRaw", async (writer, options, context, args) =>
+            RegisterHandlebarBlockHelper("CollectionQueryRaw", (writer, options, context, args) =>
             {
                 if (args.Length != 1 && args.Length != 3)
                 {
@@ -449,7 +451,7 @@ namespace Cyriro.TextRenderer
                 {
                     string collectionId = args[0].ToString();
 
-                    var results = await collectionDataQuery.GetCollectionDataAsync(collectionId);
+                    var results = Task.Run(() => collectionDataQuery.GetCollectionDataAsync(collectionId)).GetAwaiter().GetResult();
 
                     if (results == null || !results.Any())
                     {
@@ -466,7 +468,7 @@ namespace Cyriro.TextRenderer
                     string columnName = args[1].ToString();
                     string searchValue = args[2].ToString();
 
-                    var results = await collectionDataQuery.GetCollectionDataRowsAsync(collectionId, columnName, searchValue);
+                    var results = Task.Run(() => collectionDataQuery.GetCollectionDataRowsAsync(collectionId, columnName, searchValue)).GetAwaiter().GetResult();
 
                     if (results == null || !results.Any())
                     {
@@ -478,7 +480,7 @@ namespace Cyriro.TextRenderer
                 }
             });
 
-            RegisterHandlebarHelper("CollectionQuerySingle", async (writer, context, args) =>
+            RegisterHandlebarHelper("CollectionQuerySingle", (writer, context, args) =>
             {
                 if (args.Length != 3)
                 {
@@ -510,7 +512,7 @@ namespace Cyriro.TextRenderer
                     string columnName = args[1].ToString();
                     string searchValue = args[2].ToString();
 
-                    var result = await collectionDataQuery.GetCollectionDataRowAsync(collectionId, columnName, searchValue);
+                    var result = Task.Run(() => collectionDataQuery.GetCollectionDataRowAsync(collectionId, columnName, searchValue)).GetAwaiter().GetResult();
 
                     if (result == null)
                     {
@@ -524,7 +526,7 @@ namespace Cyriro.TextRenderer
                 }
             });
 
-            RegisterHandlebarHelper("CollectionQueryCount", async (writer, context, args) =>
+            RegisterHandlebarHelper("CollectionQueryCount", (writer, context, args) =>
             {
                 if (args.Length != 3)
                 {
@@ -556,7 +558,7 @@ namespace Cyriro.TextRenderer
                     string columnName = args[1].ToString();
                     string searchValue = args[2].ToString();
 
-                    var count = await collectionDataQuery.GetCollectionDataCountAsync(collectionId, columnName, searchValue);
+                    var count = Task.Run(() => collectionDataQuery.GetCollectionDataCountAsync(collectionId, columnName, searchValue)).GetAwaiter().GetResult();
 
                     if (count == 0)
                     {
