@@ -90,7 +90,6 @@ app.MapGet("/.well-known/openid-configuration", (HttpRequest r) => Results.Json(
 
 app.MapGet("/api/team/public/{team}", (string team) =>
 {
-    team = team.Replace('+', ' '); // the app form-encodes the name (HttpUtility.UrlEncode)
     if (!store.IsTeam(team)) return Error(404, "missing_team", $"No team named {team}");
     var config = JsonNode.Parse(store.Team.Public?.ToJsonString() ?? "{}").AsObject();
     config["Name"] = store.Team.Name;

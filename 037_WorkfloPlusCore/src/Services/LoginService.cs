@@ -5,7 +5,6 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Web;
 using Cyriro.Mobile.Application.Support.InternalExceptions;
 using Cyriro.Mobile.Application.Support.Configuration.AppConfig;
 using Cyriro.Mobile.Application.Support.Error;
@@ -181,8 +180,8 @@ namespace WorkfloPlus.Core.Services
             PublicTeamConfig publicTeamConfig = null;
 
             // The team name is URL-encoded because it becomes a single path segment. For example,
-            // "my team" becomes my+team.
-            var url = string.Format(TeamSignInConfigPathFormat, HttpUtility.UrlEncode(teamName));
+            // "my team" becomes my%20team.
+            var url = string.Format(TeamSignInConfigPathFormat, Uri.EscapeDataString(teamName));
 
             Uri teamConfigUri = new Uri(authServiceBaseUri, url);
 
@@ -375,7 +374,7 @@ namespace WorkfloPlus.Core.Services
                     // Inside the try so that a missing or malformed entry URL is caught below as
                     // UriFormatException; an empty or null value still fails the whole device code
                     // result.
-                    Uri signInDisplayUrl = new Uri(authContext.OpenIdConfiguration.HMTRealwearDeviceCodeEntryUrl);
+                    Uri signInDisplayUrl = new Uri(authContext.OpenIdConfiguration.HMTRealwearDeviceCodeEntryUrl ?? string.Empty);
                     var deviceCodeEntryUrl = $"{signInDisplayUrl.Authority}{signInDisplayUrl.PathAndQuery}{signInDisplayUrl.Fragment}";
                     result.SignInDisplayUrl = deviceCodeEntryUrl;
 
