@@ -555,7 +555,7 @@ namespace WorkfloPlus.Core.Services
         private IList<string> GetValuesFromAllSteps(IList<JobInstanceStepModel> jobInstanceStepModels)
         {
             var values = new List<string>();
-            jobInstanceStepModels.ToList().ForEach(x => { values.AddRange(x.Values); });
+            jobInstanceStepModels.ToList().ForEach(x => { if (x.Values != null) values.AddRange(x.Values); });
             return values;
         }
 
