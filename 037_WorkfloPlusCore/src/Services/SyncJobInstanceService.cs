@@ -295,11 +295,11 @@ namespace WorkfloPlus.Core.Services
             }
 
             // Any local job instance whose id is not among the downloaded jobs' ClientJobId values
-            // is a deletion candidate. Guid.Parse throws on a null or malformed ClientJobId, which
-            // aborts the whole method after the update loop has already run. Because jobModels is
+            // is a deletion candidate. A downloaded job with a null or malformed ClientJobId matches
+            // no local job instance and does not stop the pass. Because jobModels is
             // re-enumerated for every local row, the cost is local count times server count.
             var localJobInstancesToDelete = (await _jobInstanceRepository.GetAllJobInstancesAsync())
-                .Where(x => !jobModels.Select(y => Guid.Parse(y.Metadata.ClientJobId)).Contains(x.JobInstanceId))
+                .Where(x => !jobModels.Any(y => Guid.TryParse(y?.Metadata?.ClientJobId, out var clientJobId) && clientJobId == x.JobInstanceId))
                 .ToList();
 
             foreach (var localJobInstanceToDelete in localJobInstancesToDelete)
