@@ -42,7 +42,7 @@ namespace WorkfloPlus.Core.ViewModels
         public override string AnalyticsScreenName => "JobComplete";
 
         public string JobInstanceName => _jobInstanceModel.Name;
-        public string JobName => _jobModel.Name;
+        public string JobName => _jobModel?.Name;
 
         private ReportDownloadStatus _downloadStatus;
         public ReportDownloadStatus DownloadStatus {
@@ -94,19 +94,18 @@ namespace WorkfloPlus.Core.ViewModels
                 if (initSuccess)
                 {
                     _jobInstanceModel = _jobInstanceController.JobInstanceModel;
-                    // _jobModel stays null if initialisation fails, and HandleRestartJob and
-                    // JobName read it without a check.
+                    // _jobModel stays null if initialisation fails or the job is no longer
+                    // available, so JobName and HandleRestartJob check it.
                     _jobModel = await _jobController.GetJobByJobIdAsync(_jobInstanceModel.JobId, _jobInstanceModel.JobVersionId);
+
+                    // Tracked only when controller initialisation succeeds, since _jobInstanceModel
+                    // is not set otherwise; the finally block still clears IsBusy.
+                    TrackEvent(AnalyticsJobCompleted, new Dictionary<string, string>
+                    {
+                        {AnalyticsJobId, _jobInstanceModel.JobId.ToString()},
+                        {AnalyticsJobInstanceId, _jobInstanceModel.JobInstanceId.ToString()}
+                    });
                 }
-                
-                // This runs even when controller initialisation fails, so _jobInstanceModel must
-                // already be set in that case or this throws; the finally block still clears
-                // IsBusy.
-                TrackEvent(AnalyticsJobCompleted, new Dictionary<string, string>
-                {
-                    {AnalyticsJobId, _jobInstanceModel.JobId.ToString()},
-                    {AnalyticsJobInstanceId, _jobInstanceModel.JobInstanceId.ToString()}
-                });
             }
             finally
             {
@@ -118,6 +117,12 @@ namespace WorkfloPlus.Core.ViewModels
         {
             if (IsBusy)
             {
+                return;
+            }
+
+            if (_jobModel == null)
+            {
+                InvokeShowAlert(WorkflowNotAvailableAlertId);
                 return;
             }
 
