@@ -173,9 +173,20 @@ namespace WorkfloPlus.Core.ViewModels
             }
 
             // initialize the auth context from the stored URL, or if there is none the default url
-            AuthenticationContext = await CreateAuthenticationContextAsync(serverUrlFromDeviceStorage, _currentRequestCancellationTokenSource.Token);
-
-            CancellationTokenCleardown();
+            try
+            {
+                AuthenticationContext = await CreateAuthenticationContextAsync(serverUrlFromDeviceStorage, _currentRequestCancellationTokenSource.Token);
+            }
+            catch
+            {
+                IsInitializing = false;
+                IsBusy = false;
+                throw;
+            }
+            finally
+            {
+                CancellationTokenCleardown();
+            }
 
             // A null context turns off every sign-in option. PublicTeamConfig itself is not
             // checked for null, so a context without it throws here.
@@ -225,9 +236,20 @@ namespace WorkfloPlus.Core.ViewModels
 
             // The argument true matches the device code flow below. The demo account flow passes
             // false.
-            AuthenticationContext = await _loginController.CreateAuthenticationContextForRealwear(true, _currentRequestCancellationTokenSource.Token);
-
-            CancellationTokenCleardown();
+            try
+            {
+                AuthenticationContext = await _loginController.CreateAuthenticationContextForRealwear(true, _currentRequestCancellationTokenSource.Token);
+            }
+            catch
+            {
+                IsInitializing = false;
+                IsBusy = false;
+                throw;
+            }
+            finally
+            {
+                CancellationTokenCleardown();
+            }
 
             IsInitializing = false;
             IsBusy = false;
