@@ -91,7 +91,7 @@ namespace WorkfloPlus.Core.ViewModels.ProcedureSteps
             // getters never fail on an unset step.
             return !HasValue()
                 ? DateTime.Now
-                : DateTime.Parse(Values[0], Thread.CurrentThread.CurrentUICulture, DateTimeStyles.None);
+                : DateTime.Parse(Values[0], CultureInfo.InvariantCulture, DateTimeStyles.None);
         }
 
         private void SetValue(DateTime dateTime)
