@@ -1,3 +1,5 @@
+using System.Globalization;
+
 namespace WorkfloPlus.Core.WebApi.Jobs.DataContracts.Builders
 {
     /// <summary>
@@ -10,22 +12,22 @@ namespace WorkfloPlus.Core.WebApi.Jobs.DataContracts.Builders
         {
             return new Coordinates
             {
-                Lat = coordinates.Lat.ToString(),
-                Long = coordinates.Long.ToString(),
+                Lat = coordinates.Lat.ToString(CultureInfo.InvariantCulture),
+                Long = coordinates.Long.ToString(CultureInfo.InvariantCulture),
                 Captured = coordinates.Captured
             };
         }
 
         /// <summary>
-        /// double.Parse uses the current culture, so the string must match the format ToString
+        /// double.Parse uses the invariant culture, so the string must match the format ToString
         /// produced; a null or non-numeric value throws.
         /// </summary>
         public Cyriro.Mobile.Models.Steps.Coordinates BuildCoordinates(Coordinates coordinates)
         {
             return new Cyriro.Mobile.Models.Steps.Coordinates
             {
-                Lat = double.Parse(coordinates.Lat),
-                Long = double.Parse(coordinates.Long),
+                Lat = double.Parse(coordinates.Lat, CultureInfo.InvariantCulture),
+                Long = double.Parse(coordinates.Long, CultureInfo.InvariantCulture),
                 Captured = coordinates.Captured
             };
         }
