@@ -135,7 +135,9 @@ namespace WorkfloPlus.AndroidSyncQueue
                         // Hashing the whole file may have moved the stream position, so the
                         // position is always set explicitly before the block is read.
                         resourceFileStream.Position = syncTask.BlockOffset;
-                        resourceFileStream.Read(fileBlock, 0, syncTask.BlockSize);
+                        int totalRead = 0, bytesRead;
+                        while (totalRead < syncTask.BlockSize && (bytesRead = resourceFileStream.Read(fileBlock, totalRead, syncTask.BlockSize - totalRead)) > 0)
+                            totalRead += bytesRead;
 
                         fileBlockHash = _hashProvider.GenerateSha256Hash(fileBlock);
                     }
