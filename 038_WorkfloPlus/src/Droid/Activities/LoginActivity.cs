@@ -205,6 +205,7 @@ namespace WorkfloPlus.Droid.Activities
                 _googleApiClient.StopAutoManage(this);
                 _googleApiClient.Disconnect();
                 _googleApiClient.Dispose();
+                _googleApiClient = null;
             }
 
             this.HideSoftKeyboard();
@@ -527,8 +528,8 @@ namespace WorkfloPlus.Droid.Activities
             }
             else
             {
-                // Unlike the success branch, this assumes the client still exists.
-                _googleApiClient.StopAutoManage(this);
+                // As in the success branch, the client may already have been released.
+                _googleApiClient?.StopAutoManage(this);
                 UpdateViewForSigningInState(false);
             }
 
