@@ -48,7 +48,7 @@ namespace WorkfloPlus.Droid.Fragments.ProcedureSteps.ChecklistStep
             }
             else
             {
-                SetCheckState();
+                UpdateViewToDeselectState();
             }
         }
 
@@ -67,6 +67,7 @@ namespace WorkfloPlus.Droid.Fragments.ProcedureSteps.ChecklistStep
         /// </summary>
         private void SetCheckState()
         {
+            _layoutChecklistBadge.Visibility = ViewStates.Gone;
             if (_checklistItem.IsChecked)
             {
                 // When complete, the green tick always shows; selection changes only the badge
@@ -96,8 +97,8 @@ namespace WorkfloPlus.Droid.Fragments.ProcedureSteps.ChecklistStep
                     _labelChecklistBadge.SetBackgroundResource(ControlsDrawable.badge_on_checked);
                 }
 
-                // The badge is shown only for counts above 1. Nothing here hides it again, so a
-                // recycled holder keeps whatever visibility it had before.
+                // The badge is shown only for counts above 1. It is hidden at the start of this
+                // method, so a recycled holder does not keep a previous item's badge.
                 if (_checklistItem.CheckCounter > 1)
                 {
                     _layoutChecklistBadge.Visibility = ViewStates.Visible;
