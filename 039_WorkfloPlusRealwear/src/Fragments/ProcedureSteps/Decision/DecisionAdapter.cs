@@ -123,9 +123,10 @@ namespace WorkfloPlus.Realwear.Fragments.ProcedureSteps.Decision
         public void SetSelectedFromValues()
         {
             // The match uses ordinal comparison on the first stored value.
-            var decisionButton = _decisionButtonList.SingleOrDefault(x => x.Text.Equals(_viewModel.Values[0], System.StringComparison.Ordinal));
+            if (_viewModel.Values == null || _viewModel.Values.Length == 0) return;
+            var decisionButton = _decisionButtonList.FirstOrDefault(x => x.Text.Equals(_viewModel.Values[0], System.StringComparison.Ordinal));
             var buttonIndex = _decisionButtonList.IndexOf(decisionButton);
-            ToggleSelection(_indexImageViewList[buttonIndex], decisionButton, buttonIndex, true);
+            if (buttonIndex >= 0) ToggleSelection(_indexImageViewList[buttonIndex], decisionButton, buttonIndex, true);
         }
 
         private void ToggleSelection(ImageView imageIndex, Button selectedButton, int index, bool isSelected)

@@ -48,10 +48,7 @@ namespace WorkfloPlus.Droid.Fragments.ProcedureSteps.DecisionSteps
                 // text.
                 if (_viewModel.Values != null && _viewModel.Values.Length > 0)
                 {
-                    if (decisionViewHolder.ButtonDecisionOption.Text.Equals(_viewModel.Values[0]))
-                    {
-                        ToggleSelection(decisionViewHolder.ButtonDecisionOption, true);
-                    }
+                    ToggleSelection(decisionViewHolder.ButtonDecisionOption, decisionViewHolder.ButtonDecisionOption.Text.Equals(_viewModel.Values[0]));
                 }
             }
         }
@@ -82,9 +79,16 @@ namespace WorkfloPlus.Droid.Fragments.ProcedureSteps.DecisionSteps
         public void SetSelectedFromValues()
         {
             // Matches text exactly. If no button has the saved text, selected is null.
-            var selected = _decisionButtonList.SingleOrDefault(x => x.Text.Equals(_viewModel.Values[0], System.StringComparison.Ordinal));
+            if (_viewModel.Values == null || _viewModel.Values.Length == 0)
+            {
+                return;
+            }
+            var selected = _decisionButtonList.FirstOrDefault(x => x.Text.Equals(_viewModel.Values[0], System.StringComparison.Ordinal));
 
-            ToggleSelection(selected, true);
+            if (selected != null)
+            {
+                ToggleSelection(selected, true);
+            }
         }
 
         private void ToggleSelection(Button selectedButton, bool isSelected)
