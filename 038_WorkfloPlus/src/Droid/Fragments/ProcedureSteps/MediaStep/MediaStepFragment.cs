@@ -232,6 +232,7 @@ namespace WorkfloPlus.Droid.Fragments.ProcedureSteps.MediaStep
                                 catch (IOException ex)
                                 {
                                     System.Console.WriteLine("NOT saved as " + destinationImageFilePathForMainImage + " because"+ ex.Message);
+                                    return;
                                 }
 
                                 File.Delete(destinationImageFilePathOriginal);
