@@ -187,7 +187,10 @@ namespace WorkfloPlus.Realwear.Activities
         {
             if (requestCode == FineLocationPermissionStartJobRequestCode || requestCode == CoarseLocationPermissionStartJobRequestCode)
             {
-                await ViewModel.CreateNewJobInstanceAsync(string.Empty, null);
+                var parameters = _jobDetailsNavigation.Metadata != null
+                    ? new Dictionary<string, string>(_jobDetailsNavigation.Metadata)
+                    : new Dictionary<string, string>();
+                await ViewModel.CreateNewJobInstanceAsync(_jobDetailsNavigation.Title ?? string.Empty, parameters);
             }
             else if (requestCode == FineLocationPermissionResumeJobRequestCode || requestCode == CoarseLocationPermissionResumeJobRequestCode)
             {

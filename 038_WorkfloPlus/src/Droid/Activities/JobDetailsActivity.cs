@@ -255,7 +255,7 @@ namespace WorkfloPlus.Droid.Activities
             if (requestCode == FineLocationPermissionStartJobRequestCode || 
                 requestCode == CoarseLocationPermissionStartJobRequestCode)
             {
-                await ViewModel.CreateNewJobInstanceAsync();
+                await ViewModel.CreateNewJobInstanceAsync(_jobDetailsNavigation.Title, new Dictionary<string, string>(_jobDetailsNavigation.Metadata));
             }
             else if (requestCode == FineLocationPermissionResumeJobRequestCode ||
                      requestCode == CoarseLocationPermissionResumeJobRequestCode)
