@@ -288,8 +288,15 @@ namespace WorkfloPlus.Realwear.Activities
                             // Cut back to just after the last space so no word is split across
                             // pages. For example, with ellipsisPos 40 and the last space at 35,
                             // the page is the first 36 characters plus "...", and the next page
-                            // resumes at index 36.
-                            pageTextToAdd = pageTextToAdd.Substring(0, pageTextToAdd.LastIndexOf(" ", System.StringComparison.InvariantCulture) + 1) + Ellipsis;
+                            // resumes at index 36. When no space lies past the leading "... ",
+                            // the long token is split at the ellipsis position instead.
+                            int cutLength = pageTextToAdd.LastIndexOf(" ", System.StringComparison.InvariantCulture) + 1;
+                            int prefixLength = _numPages > 1 ? Ellipsis.Length + 1 : 0;
+                            if (cutLength <= prefixLength)
+                            {
+                                cutLength = ellipsisPos;
+                            }
+                            pageTextToAdd = pageTextToAdd.Substring(0, cutLength) + Ellipsis;
 
                             //add the page as a string to the page container
                             _pageText.Add(pageTextToAdd);
