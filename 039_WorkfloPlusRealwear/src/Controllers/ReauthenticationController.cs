@@ -31,7 +31,7 @@ namespace WorkfloPlus.Realwear.Controllers
             var context = Application.Context;
 
             var intent = new Intent(context, typeof(ReauthenticationActivity));
-            intent.SetFlags(ActivityFlags.SingleTop);
+            intent.SetFlags(ActivityFlags.NewTask | ActivityFlags.SingleTop);
 
             context.StartActivity(intent);
         }
