@@ -58,7 +58,6 @@ namespace Android.OS
         {
             public sealed class Builder : Java.Lang.Object
             {
-                public Builder PenaltyDeathOnFileUriExposure() => this;
                 public VmPolicy Build() => new VmPolicy();
             }
         }

@@ -96,7 +96,7 @@ namespace WorkfloPlus.Realwear.Fragments.ProcedureSteps
             {
                 if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
                 {
-                    StrictMode.SetVmPolicy(new StrictMode.VmPolicy.Builder().PenaltyDeathOnFileUriExposure().Build());
+                    StrictMode.SetVmPolicy(new StrictMode.VmPolicy.Builder().Build());
                 }
             }
             catch (Exception ex)
