@@ -60,5 +60,26 @@ namespace WorkfloPlus.Tests.Core
 
             Assert.Equal(2, await core.Resolve<IJobInstanceStartController>().GetCountOfScheduledWorkSummaryScheduledJobModels());
         }
+
+        [Fact]
+        public async Task A_task_added_on_the_server_to_a_stored_scheduled_job_is_stored_at_the_next_sync()
+        {
+            using var core = new CoreFixture();
+            await core.SignInAsync();
+            var updated = DateTime.UtcNow;
+            var tasks = new List<ScheduledTask> { new ScheduledTask { TaskId = "task-1", ArtifactId = "pump", State = ScheduledTaskState.Pause, Updated = updated } };
+            core.Server.On("GET", "/scheduledjobs/v1/my", (r, b) => FakeServer.Json(new[]
+            {
+                new ScheduledJobModel { JobId = "site-1", Name = "Site 1", State = ScheduledJobState.Scheduled, Created = updated, Updated = updated, Tasks = tasks }
+            }));
+            var sync = core.Resolve<ISyncScheduledJobsService>();
+            await sync.SyncScheduledJobsAsync(CancellationToken.None);
+
+            tasks.Add(new ScheduledTask { TaskId = "task-2", ArtifactId = "valve", State = ScheduledTaskState.Pause, Updated = updated });
+            await sync.SyncScheduledJobsAsync(CancellationToken.None);
+
+            var stored = await core.Resolve<IScheduledTaskRepository>().GetAllScheduledTasksForScheduledJobIdAsync("site-1");
+            Assert.Equal(new[] { "task-1", "task-2" }, stored.Select(t => t.TaskId).OrderBy(id => id));
+        }
     }
 }

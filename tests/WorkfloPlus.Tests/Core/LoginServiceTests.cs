@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -35,6 +36,17 @@ namespace WorkfloPlus.Tests.Core
             Assert.Contains("grant_type=refresh_token", calls[1].Body);
             Assert.Contains("refresh_token=" + signedIn.RefreshToken, calls[1].Body);
             Assert.Equal(refreshed.AccessToken, calls[2].Bearer);
+        }
+
+        [Fact]
+        public async Task A_team_whose_name_has_a_space_is_looked_up_under_that_name()
+        {
+            using var core = new CoreFixture();
+            core.Server.On("GET", "/api/team/public/acme%20north", (r, b) => FakeServer.Json(new { Name = "acme north", LocalOptions = new { } }));
+
+            var team = await core.Resolve<ILoginService>().LoadPublicTeamConfig("acme north", new Uri(FakeServer.BaseUrl), CancellationToken.None);
+
+            Assert.Equal("acme north", team?.Name);
         }
 
         [Fact]

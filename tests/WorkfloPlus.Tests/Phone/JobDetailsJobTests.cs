@@ -1,6 +1,7 @@
 // The phone app's job details screen (jobs 8-11 and 24-27 of issue 10), run as a person runs it: the
 // app in the device host against the server stand-in, by the host's typed actions.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using WorkfloPlus.Tests.Doubles;
@@ -91,6 +92,20 @@ namespace WorkfloPlus.Tests.Phone
             Assert.All(screens.Take(2), s => Assert.Contains("editTextJobName EditText \"\" hint=\"Parts request\"", s));
             Assert.Contains("screen: InJobActivity title=\"Pump 7 parts\"", screens[2]);
             Assert.Equal(PartsRequest, (string)PhoneRun.ServerJob(server, "Pump 7 parts")["Job"]["Metadata"]["WorkflowId"]);
+            Assert.Contains("screen: InJobActivity title=\"Weekly pump inspection\"", scheduled[0]);
+        }
+
+        [Fact]
+        public void A_scheduled_job_started_after_the_location_prompt_starts_under_its_title()
+        {
+            using var server = new StandInServer();
+            using var data = new TempFolder();
+
+            var scheduled = PhoneRun.Screens(DeviceHost.RunInParts(DeviceHost.Phone, data.Path, server.BaseUrl,
+                new Dictionary<string, string> { ["ANDROID_DENIED_PERMISSIONS"] = "android.permission.ACCESS_FINE_LOCATION" }, (PhoneRun.SignIn("alice", "Monthly valve check") +
+                "item rvSchedule 4\nwait 10 buttonStartJob\ntap buttonStartJob\nwait 10 \"Check the gauge\"\nshow",
+                () => PhoneRun.Until(() => PhoneRun.Holds(server, "Weekly pump inspection", j => j["Job"]["Metadata"]["CurrentStep"].HasValues), "the scheduled job on the server"))));
+
             Assert.Contains("screen: InJobActivity title=\"Weekly pump inspection\"", scheduled[0]);
         }
 

@@ -40,21 +40,30 @@ namespace WorkfloPlus.Tests.Realwear
         }
 
         [Fact]
+        public void A_full_text_with_a_word_longer_than_a_page_is_cut_inside_the_word()
+        {
+            using var serverData = new TempFolder();
+            using var server = StandInServer.WithDataChanged(serverData, "scheduledjobs.json", "Valve room, south site (new: not yet seen by the assignee)",
+                "https://manuals.example.com/valves/south-site/isolation-valve-v310.pdf");
+            using var headset = new Person(server);
+
+            var shows = headset.Do(@"tap Show Schedule
+                tap Monthly valve check
+                see Details
+                item JobDetailsActivity_TabLayout 1
+                tap Scheduled Job Description
+                see Page 1 of 3
+                show");
+
+            Assert.Contains("labelPageText TextView \"https://manuals.example.com/va...\"", shows[0]);
+        }
+
+        [Fact]
         public void A_workflow_downloads_on_request_and_a_download_in_progress_cancels()
         {
             // A team whose workflows are downloaded by hand, on a network slow enough to cancel a download.
             using var serverData = new TempFolder();
-            var shipped = Path.Combine(Path.GetDirectoryName(Repo.Built(Path.Combine("stubs", "Server"), "Server.dll")), "Data");
-            foreach (var file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
-            {
-                var copy = Path.Combine(serverData.Path, Path.GetRelativePath(shipped, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
-
-            var team = serverData.File("team.json");
-            File.WriteAllText(team, File.ReadAllText(team).Replace("\"WorkflowUpdateMode\": \"Optional\"", "\"WorkflowUpdateMode\": \"None\""));
-            using var server = StandInServer.WithData(serverData.Path);
+            using var server = StandInServer.WithDataChanged(serverData, "team.json", "\"WorkflowUpdateMode\": \"Optional\"", "\"WorkflowUpdateMode\": \"None\"");
             using var headset = new Person(server, new Dictionary<string, string> { ["ANDROID_DOWNLOAD_BPS"] = "500" });
 
             var shows = headset.Do(@"tap New Job

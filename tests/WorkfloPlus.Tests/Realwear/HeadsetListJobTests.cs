@@ -93,6 +93,21 @@ namespace WorkfloPlus.Tests.Realwear
         }
 
         [Fact]
+        public void A_scheduled_job_started_after_the_location_prompt_keeps_its_title()
+        {
+            using var server = new StandInServer();
+            using var headset = new Person(server, new Dictionary<string, string> { ["ANDROID_DENIED_PERMISSIONS"] = "android.permission.ACCESS_FINE_LOCATION" });
+
+            headset.Do(@"tap Show Schedule
+                tap Weekly pump inspection
+                see Start Job
+                tap Start Job
+                see Check the gauge");
+
+            Assert.Equal("Weekly pump inspection", (string)Assert.Single(headset.ServerJobs(jobs => jobs.Count > 0))["Job"]["Metadata"]["JobTitle"]);
+        }
+
+        [Fact]
         public void My_jobs_list_shows_a_paused_job_that_opens_to_resume()
         {
             using var server = new StandInServer();

@@ -43,6 +43,21 @@ namespace WorkfloPlus.Tests.Server
         /// <summary>A server over the given data folder (--data) instead of the shipped data.</summary>
         public static StandInServer WithData(string data) => new StandInServer(data);
 
+        /// <summary>A server over a copy (in the given folder) of the shipped data, with one text of one file replaced.</summary>
+        public static StandInServer WithDataChanged(TempFolder copy, string file, string text, string replacement)
+        {
+            var shipped = Path.Combine(Path.GetDirectoryName(ServerDll()), "Data");
+            foreach (var shippedFile in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+            {
+                var copied = Path.Combine(copy.Path, Path.GetRelativePath(shipped, shippedFile));
+                Directory.CreateDirectory(Path.GetDirectoryName(copied));
+                File.Copy(shippedFile, copied);
+            }
+
+            File.WriteAllText(copy.File(file), File.ReadAllText(copy.File(file)).Replace(text, replacement));
+            return WithData(copy.Path);
+        }
+
         public void Start() => Start(false);
 
         private void Start(bool reset)
