@@ -307,8 +307,9 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Connection
             try
             {
                 var dropResult = await this._connection.DropTableAsync<T>();
-                // Success is judged by the returned count being positive, as for the other writes.
-                var success = dropResult > 0;
+                // A drop reports no affected rows, so the count is zero or stale and only a negative
+                // value is treated as failure.
+                var success = dropResult >= 0;
                 if (!success)
                 {
                     _logger.Error($"DropTableAsync<{typeof(T).Name}> returned {dropResult}");
@@ -460,13 +461,24 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Connection
                 currentVersion = userVersionResult;
                 if (requiredVersion != currentVersion)
                 {
-                    // The migration runs inside one transaction, so a throw rolls every change
-                    // back. Returning false commits whatever it did but leaves the version
-                    // unchanged, so the migration runs again on the next inspection.
-                    await this._connection.RunInTransactionAsync(connForTransaction =>
+                    // The migration runs inside one transaction, so a throw or a false result rolls
+                    // every change back and leaves the version unchanged, so the migration runs
+                    // again on the next inspection.
+                    try
                     {
-                        success = migration(connForTransaction, currentVersion);
-                    });
+                        await this._connection.RunInTransactionAsync(connForTransaction =>
+                        {
+                            success = migration(connForTransaction, currentVersion);
+                            if (!success)
+                            {
+                                throw new SqliteDataStore.MigrationNotCompletedException();
+                            }
+                        });
+                    }
+                    catch (SqliteDataStore.MigrationNotCompletedException)
+                    {
+                        success = false;
+                    }
 
                     if (success)
                     {

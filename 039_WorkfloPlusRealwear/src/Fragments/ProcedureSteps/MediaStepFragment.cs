@@ -96,7 +96,7 @@ namespace WorkfloPlus.Realwear.Fragments.ProcedureSteps
             {
                 if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
                 {
-                    StrictMode.SetVmPolicy(new StrictMode.VmPolicy.Builder().PenaltyDeathOnFileUriExposure().Build());
+                    StrictMode.SetVmPolicy(new StrictMode.VmPolicy.Builder().Build());
                 }
             }
             catch (Exception ex)
@@ -396,7 +396,7 @@ namespace WorkfloPlus.Realwear.Fragments.ProcedureSteps
                             .CreateVideoThumbnail(
                                 ViewModel.MediaItems.First(m => _assetFileType.GetAssetType(m.Path) == AssetType.Video)
                                     .Path, ThumbnailKind.MiniKind)
-                            .GetRoundedThumbnail(ImageSize, ImageSize,
+                            ?.GetRoundedThumbnail(ImageSize, ImageSize,
                                 global::Android.App.Application.Context.Resources.GetDimension(Resource
                                     .Dimension.ViewResourceRounderCornerSize));
                         var imagePadding = (int)(ThumbnailPadding * (float)Resources.DisplayMetrics.Density);
