@@ -457,8 +457,7 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Connection
             try
             {
                 success = false;
-                int userVersionResult = await this._connection.ExecuteScalarAsync<int>("PRAGMA user_version");
-                currentVersion = userVersionResult;
+                currentVersion = await this._connection.ExecuteScalarAsync<int>("PRAGMA user_version");
                 if (requiredVersion != currentVersion)
                 {
                     // The migration runs inside one transaction, so a throw or a false result rolls
@@ -579,8 +578,7 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Connection
             try
             {
                 // The query text runs exactly as given, with no parameters.
-                var result = await this._connection.QueryAsync<T>(queryString);
-                return result;
+                return await this._connection.QueryAsync<T>(queryString);
             }
             catch (SQLiteException sqliteEx)
             {

@@ -38,8 +38,7 @@ namespace Cyriro.Mobile.Components.Hashing
             {
                 // "x2" pads each byte to two lowercase hex digits, so a 32-byte SHA-256 digest
                 // always yields 64 characters.
-                string current = b.ToString("x2");
-                build.Append(current);
+                build.Append(b.ToString("x2"));
             }
 
             return build.ToString();

@@ -14,9 +14,7 @@ namespace Cyriro.TextRenderer
             {
                 var pipeline = new MarkdownPipelineBuilder().UseAdvancedExtensions().Build();
 
-                var asHtml = Markdown.ToHtml(stringToRender, pipeline);
-
-                return asHtml;
+                return Markdown.ToHtml(stringToRender, pipeline);
             }
         }
 

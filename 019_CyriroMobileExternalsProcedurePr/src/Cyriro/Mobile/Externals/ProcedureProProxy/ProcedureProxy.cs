@@ -101,9 +101,7 @@ namespace Cyriro.Mobile.Externals.ProcedureProProxy
         {
             IProcedureStep internalCurrentStep = ((StepBase)currentStep).InternalProcedureStep;
 
-            bool result = StepUtilities.IsEndOfProcedure(internalCurrentStep);
-
-            return result;
+            return StepUtilities.IsEndOfProcedure(internalCurrentStep);
         }
 
         public ProcedureValidationResult ValidateStepValues(IStepBase currentStep, string[] values, string[] valueResourceIds)
@@ -127,8 +125,8 @@ namespace Cyriro.Mobile.Externals.ProcedureProProxy
         {
             // SingleOrDefault throws if two steps share the id, so ids must be unique across all
             // steps.
-            var internaStep = _internalProcedure.AllSteps.Where(x => x.ID == stepId).SingleOrDefault();
-            if (internaStep == null)
+            var internalStep = _internalProcedure.AllSteps.Where(x => x.ID == stepId).SingleOrDefault();
+            if (internalStep == null)
             {
                 // An unknown id is an error rather than an end condition, unlike a null next step.
                 throw new WorkfloPlusException($"Step was not found: {stepId}");
@@ -136,7 +134,7 @@ namespace Cyriro.Mobile.Externals.ProcedureProProxy
 
             // Jumping to a structural step such as the start step yields null from the creation
             // switch.
-            return CreateStepProxyForInternalStepType(internaStep, currentJobModel, collectionDataQuery);
+            return CreateStepProxyForInternalStepType(internalStep, currentJobModel, collectionDataQuery);
         }
 
         public bool ContainsBarcodeSteps()
@@ -188,9 +186,7 @@ namespace Cyriro.Mobile.Externals.ProcedureProProxy
 
         private IProcedureStep FollowSingleConnection(IProcedureStep procedureStep, string connectionType)
         {
-            var nextStep = StepUtilities.FollowConnection(procedureStep, connectionType);
-
-            return nextStep;
+            return StepUtilities.FollowConnection(procedureStep, connectionType);
         }
 
         private IStepBase CreateStepProxyForInternalStepType(IProcedureStep procedureStep, HandlebarJobModel currentJobModel, ICollectionDataQuery collectionDataQuery)
