@@ -219,8 +219,8 @@ namespace Cyriro.Mobile.Application.Support.Logging
             {
                 // A path containing "/" is split on the last "/", otherwise on the last "\". If
                 // neither is present the index is -1, and Substring(0) keeps the whole string.
-                int projectNameStringLastIndexOfSlash = callerFilePath.Contains("/") ? callerFilePath.LastIndexOf("/") : callerFilePath.LastIndexOf("\\"); /* // for iOS/Android : for Windows */
-                String fileNameOnlyWithoutPath = callerFilePath.Substring(projectNameStringLastIndexOfSlash + 1) ?? "";
+                int lastSlashIndex = callerFilePath.Contains("/") ? callerFilePath.LastIndexOf("/") : callerFilePath.LastIndexOf("\\"); /* // for iOS/Android : for Windows */
+                String fileNameOnlyWithoutPath = callerFilePath.Substring(lastSlashIndex + 1) ?? "";
 
                 // Assigns full Caller Details
                 callerDetails = " [" + fileNameOnlyWithoutPath + "::" + callerMemberName + "]";

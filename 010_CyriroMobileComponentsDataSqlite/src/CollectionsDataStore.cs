@@ -51,8 +51,8 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Connection
             catch (Exception)
             {
                 transaction.Rollback();
-                var connectionString = connection == null ? "Connection is null" : "Connection is not null";
-                var message = $"Exception during transaction. {connectionString}";
+                var connectionStatus = connection == null ? "Connection is null" : "Connection is not null";
+                var message = $"Exception during transaction. {connectionStatus}";
                 _logger.Error(message);
                 throw;
             }
@@ -67,7 +67,7 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Connection
             var connection = await CreateConnectionAsync();
             try
             {
-                using (var c = connection.CreateCommand())
+                using (var command = connection.CreateCommand())
                 {
                     var results = new List<object>();
                     var whereString = whereArguments.Any()
@@ -76,9 +76,9 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Connection
 
                     var query = $"SELECT * FROM \"{tableName?.Replace("\"", "\"\"")}\" {whereString}";
 
-                    c.CommandText = query;
+                    command.CommandText = query;
 
-                    var reader = c.ExecuteReader();
+                    var reader = command.ExecuteReader();
                     while (await reader.ReadAsync())
                     {
                         var dynamicModel = new DynamicDataModel();
@@ -100,8 +100,8 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Connection
             }
             catch (Exception)
             {
-                var connectionString = connection == null ? "Connection is null" : "Connection is not null";
-                var message = $"Exception executing query on: \"{tableName}\". {connectionString}";
+                var connectionStatus = connection == null ? "Connection is null" : "Connection is not null";
+                var message = $"Exception executing query on: \"{tableName}\". {connectionStatus}";
                 _logger.Error(message);
                 throw;
             }
@@ -116,7 +116,7 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Connection
             var connection = await CreateConnectionAsync();
             try
             {
-                using (var c = connection.CreateCommand())
+                using (var command = connection.CreateCommand())
                 {
                     var whereString = whereArguments.Any()
                                           ? $"WHERE {whereArguments.Aggregate((current, next) => { return $"{current} AND {next}"; })}"
@@ -124,9 +124,9 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Connection
 
                     var query = $"SELECT COUNT(*) FROM \"{tableName?.Replace("\"", "\"\"")}\" {whereString}";
 
-                    c.CommandText = query;
+                    command.CommandText = query;
 
-                    return Convert.ToInt32(c.ExecuteScalar());
+                    return Convert.ToInt32(command.ExecuteScalar());
                 }
             }
             catch (SqliteException e)
@@ -135,8 +135,8 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Connection
             }
             catch (Exception)
             {
-                var connectionString = connection == null ? "Connection is null" : "Connection is not null";
-                var message = $"Exception executing query on: \"{tableName}\". {connectionString}";
+                var connectionStatus = connection == null ? "Connection is null" : "Connection is not null";
+                var message = $"Exception executing query on: \"{tableName}\". {connectionStatus}";
                 _logger.Error(message);
                 throw;
             }
@@ -188,8 +188,8 @@ namespace Cyriro.Mobile.Components.Data.Sqlite.Connection
             }
             catch (Exception)
             {
-                var connectionString = connection == null ? "Connection is null" : "Connection is not null";
-                var message = $"Exception dropping table. {connectionString}";
+                var connectionStatus = connection == null ? "Connection is null" : "Connection is not null";
+                var message = $"Exception dropping table. {connectionStatus}";
                 _logger.Error(message);
                 throw;
             }

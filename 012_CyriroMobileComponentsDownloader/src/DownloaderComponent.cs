@@ -190,7 +190,7 @@ namespace Cyriro.Mobile.Components.Downloader.Droid
                     // https://developer.android.com/reference/android/app/DownloadManager#STATUS_PAUSED
 
                     downloadResult.Status = DownloadResultStatus.Paused;
-                    downloadResult.ErrorDescription = SetPausedReason(reason);
+                    downloadResult.ErrorDescription = GetPausedReasonDescription(reason);
                     break;
 
                 case (int) DownloadStatus.Pending:
@@ -219,14 +219,14 @@ namespace Cyriro.Mobile.Components.Downloader.Droid
                     // https://developer.android.com/reference/android/app/DownloadManager#STATUS_FAILED
 
                     downloadResult.Status = DownloadResultStatus.Failed;
-                    downloadResult.ErrorDescription = SetErrorDescription(reason);
+                    downloadResult.ErrorDescription = GetErrorDescription(reason);
                     break;
             }
 
             return downloadResult;
         }
 
-        private string SetErrorDescription(int reason)
+        private string GetErrorDescription(int reason)
         {
             var output = string.Empty;
 
@@ -287,7 +287,7 @@ namespace Cyriro.Mobile.Components.Downloader.Droid
             return output;
         }
 
-        private string SetPausedReason(int reason)
+        private string GetPausedReasonDescription(int reason)
         {
             var output = string.Empty;
 

@@ -157,16 +157,16 @@ namespace Cyriro.Mobile.Components.KeyValueStorage
         {
             // Snapshot the map first, because RemoveObject removes entries from _persistedDataMap
             // while the loop runs, and enumerating the live dictionary would throw.
-            var keysToBeRemoved =
+            var mapSnapshot =
                 _persistedDataMap.ToDictionary(entry => entry.Key, entry => entry.Value);
 
-            foreach (var persistedKeysToDelete in keysToBeRemoved)
+            foreach (var persistedEntry in mapSnapshot)
             {
                 // Only entries saved with persisted = false are dropped; the ContainsKey check
                 // keeps a key already gone from preferences from making RemoveObject throw.
-                if (!persistedKeysToDelete.Value && ContainsKey(persistedKeysToDelete.Key))
+                if (!persistedEntry.Value && ContainsKey(persistedEntry.Key))
                 {
-                    RemoveObject(persistedKeysToDelete.Key);
+                    RemoveObject(persistedEntry.Key);
                 }
             }
         }

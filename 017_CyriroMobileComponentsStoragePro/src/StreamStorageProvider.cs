@@ -401,22 +401,22 @@ namespace Cyriro.Mobile.Components.StorageProvider
                     // rejected below. Only the last segment of each name is kept, so every entry
                     // is flattened into extractFolderPath. For example, "a/b.txt" is written to
                     // "b.txt".
-                    var directoryName = Path.GetFileName(zipEntry.Name.EndsWith("/") ? zipEntry.Name.Remove(zipEntry.Name.Length - 1, 1) + Path.DirectorySeparatorChar : zipEntry.Name) ?? string.Empty;
+                    var entryFileName = Path.GetFileName(zipEntry.Name.EndsWith("/") ? zipEntry.Name.Remove(zipEntry.Name.Length - 1, 1) + Path.DirectorySeparatorChar : zipEntry.Name) ?? string.Empty;
 
-                    if (string.IsNullOrEmpty(directoryName))
+                    if (string.IsNullOrEmpty(entryFileName))
                     {
                         // A name with no file segment, such as a directory entry, aborts the whole
                         // extraction. DecompressFileToFolder then logs it and returns false.
                         throw new FileNotFoundException(zipEntry.Name);
                     }
 
-                    var fileOrDirectoryPath = Path.Combine(extractFolderPath, directoryName);
+                    var fileOrDirectoryPath = Path.Combine(extractFolderPath, entryFileName);
 
-                    var fileName = Path.GetDirectoryName(fileOrDirectoryPath);
+                    var targetDirectory = Path.GetDirectoryName(fileOrDirectoryPath);
 
-                    if (fileName?.Length > 0)
+                    if (targetDirectory?.Length > 0)
                     {
-                        Directory.CreateDirectory(fileName);
+                        Directory.CreateDirectory(targetDirectory);
                     }
 
                     // An existing file with the same name is overwritten, so two entries that
