@@ -67,9 +67,7 @@ namespace WorkfloPlus.Core.Controllers
             // State 0 (New) is the only state asked for; the count is of whatever list the service
             // returns for it.
             var scheduledJobModels = await _scheduledJobService.GetAllScheduledJobsAsync(new[] { 0 });
-            int scheduledJobsCount = scheduledJobModels.Count;
-
-            return scheduledJobsCount;
+            return scheduledJobModels.Count;
         }
     }
 }

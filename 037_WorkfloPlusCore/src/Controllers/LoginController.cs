@@ -186,9 +186,7 @@ namespace WorkfloPlus.Core.Controllers
             Throw.IfNull(authContext, nameof(authContext));
             Throw.IfNullOrEmpty(username, nameof(username));
             Throw.IfNullOrEmpty(password, nameof(password));
-            LoginResponse response =
-                await _loginService.LoginWithUsernamePasswordAsync(authContext, username, password, cancellationToken);
-            return response;
+            return await _loginService.LoginWithUsernamePasswordAsync(authContext, username, password, cancellationToken);
         }
 
         public async Task<LoginResponse> LoginWithExternalOAuthTokenAsync(AuthenticationContext authContext,
@@ -196,9 +194,7 @@ namespace WorkfloPlus.Core.Controllers
         {
             Throw.IfNull(authContext, nameof(authContext));
             Throw.IfNullOrEmpty(token, nameof(token));
-            LoginResponse response =
-                await _loginService.LoginWithExternalOAuthTokenAsync(authContext, provider, token, cancellationToken);
-            return response;
+            return await _loginService.LoginWithExternalOAuthTokenAsync(authContext, provider, token, cancellationToken);
         }
 
         public async Task<LoginResponse> LoginWithDemoAccountForRealwearAsync(AuthenticationContext authContext,

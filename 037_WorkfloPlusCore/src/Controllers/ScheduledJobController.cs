@@ -31,26 +31,20 @@ namespace WorkfloPlus.Core.Controllers
         public async Task<bool> StartScheduledTaskModelAsync(string instanceId)
         {
             var scheduledTaskModel = await _scheduledJobService.StartScheduledTaskModelAsync(instanceId);
-            bool started = scheduledTaskModel.State == ScheduledTaskState.Running;
-
-            return started;
+            return scheduledTaskModel.State == ScheduledTaskState.Running;
         }
 
         public async Task<bool> PauseScheduledTaskModelByClientIdAsync(string instanceId)
         {
             var scheduledTask = await _scheduledJobService.PauseScheduledTaskModelByClientIdAsync(instanceId);
-            bool paused = scheduledTask.State == ScheduledTaskState.Paused;
-
-            return paused;
+            return scheduledTask.State == ScheduledTaskState.Paused;
         }
 
         public async Task<bool> CompleteScheduledTaskModelByClientIdAsync(string id)
         {
             var scheduledTask = await _scheduledJobService.CompleteScheduledTaskModelByClientIdAsync(id);
             // The flag is true only when the returned task is Complete.
-            bool paused = scheduledTask.State == ScheduledTaskState.Complete;
-
-            return paused;
+            return scheduledTask.State == ScheduledTaskState.Complete;
         }
 
         public async Task<bool> AbandonScheduledTaskModelAsync(string jobId, string id)
@@ -58,9 +52,7 @@ namespace WorkfloPlus.Core.Controllers
             var scheduledTask = await _scheduledJobService.AbandonScheduledTaskModelAsync(jobId, id);
             // The flag is true only when the returned task is Abandoned; a task already in another
             // state gives false.
-            bool paused = scheduledTask.State == ScheduledTaskState.Abandoned;
-
-            return paused;
+            return scheduledTask.State == ScheduledTaskState.Abandoned;
         }
     }
 }

@@ -48,8 +48,7 @@ namespace WorkfloPlus.Core.Repositories
         public async Task<IEnumerable<CollectionModel>> GetAllCollectionModelsAsync()
         {
             var collectionTables = await _dataStoreAsync.ReadAsync<CollectionTableModel>();
-            var collections = _mapper.Map<IEnumerable<CollectionModel>>(collectionTables);
-            return collections;
+            return _mapper.Map<IEnumerable<CollectionModel>>(collectionTables);
         }
 
         public async Task<CollectionModel> GetCollectionModelAsync(string collectionId)
@@ -57,8 +56,7 @@ namespace WorkfloPlus.Core.Repositories
             var collectionTables = await _dataStoreAsync.ReadAsync<CollectionTableModel>(x => x.CollectionId == collectionId);
             // Id filter; an unknown id gives a null row, which is handed to the mapper as it is.
             var collection = collectionTables.FirstOrDefault();
-            var collectionModel = _mapper.Map<CollectionModel>(collection);
-            return collectionModel;
+            return _mapper.Map<CollectionModel>(collection);
         }
 
         public async Task<bool> DeleteAsync(CollectionModel collectionModel)

@@ -48,9 +48,7 @@ namespace WorkfloPlus.Core.Repositories {
 		public async Task<IEnumerable<JobSuggestionModel>> GetAllJobSuggestionsAsync() {
 			var jobSuggestions = await _dataStoreAsync.ReadAsync<JobSuggestionTableModel>();
 
-			var modelSuggestions = _mapper.Map<IEnumerable<JobSuggestionModel>>(jobSuggestions);
-
-			return modelSuggestions;
+			return _mapper.Map<IEnumerable<JobSuggestionModel>>(jobSuggestions);
 		}
 
 		private void CheckDataIntegrity(IEnumerable<WebApi.Jobs.DataContracts.JobSuggestionModel> jobSuggestionModels) {

@@ -85,9 +85,7 @@ namespace WorkfloPlus.Core.Repositories {
 
 			var resourceTableModels = await _dataStoreAsync.ReadAsync<ResourceTableModel>(x => x.JobInstanceId == jobInstanceId);
 			
-			var resourceModel = _mapper.Map<IList<ResourceModel>>(resourceTableModels);
-
-			return resourceModel;
+			return _mapper.Map<IList<ResourceModel>>(resourceTableModels);
 		}
 	}
 }

@@ -31,7 +31,7 @@ namespace WorkfloPlus.Core.Repositories
         public async Task Delete(Guid syncTaskId)
         {
             // The sync task is looked up by its primary key before it is deleted.
-            var workflowFileSyncTaskTableModel = await _dataStoreAsync.FindAsync<WorkflowFileSyncTaskTableModel>(syncTaskId) as WorkflowFileSyncTaskTableModel;
+            var workflowFileSyncTaskTableModel = await _dataStoreAsync.FindAsync<WorkflowFileSyncTaskTableModel>(syncTaskId);
             await _dataStoreAsync.DeleteAsync(workflowFileSyncTaskTableModel);
         }
 
@@ -39,7 +39,7 @@ namespace WorkfloPlus.Core.Repositories
         {
             // The row is read, changed and written back, so every other column keeps the value it
             // had in storage.
-            var tableModel = await _dataStoreAsync.FindAsync<WorkflowFileSyncTaskTableModel>(syncTaskId) as WorkflowFileSyncTaskTableModel;
+            var tableModel = await _dataStoreAsync.FindAsync<WorkflowFileSyncTaskTableModel>(syncTaskId);
             tableModel.PlatformSyncQueueRequestId = platformSyncQueueRequestId;
             await _dataStoreAsync.UpdateAsync(tableModel);
         }

@@ -134,8 +134,7 @@ namespace WorkfloPlus.Core.Services
                 await _collectionsRepository.StoreAsync(model);
             }
 
-            var updatedModelsToDownload = await GetCollectionsToUpdate(currentCollectionModels, collectionModels);
-            return updatedModelsToDownload;
+            return await GetCollectionsToUpdate(currentCollectionModels, collectionModels);
         }
 
         private async Task<IList<CollectionModel>> RemoveRedundantCollections(IList<CollectionModel> collectionModels)

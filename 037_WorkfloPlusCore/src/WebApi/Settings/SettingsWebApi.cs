@@ -31,9 +31,7 @@ namespace WorkfloPlus.Core.WebApi.Settings
         public async Task<GetApiResult<ServerSettingsModel>> GetSettingsFromServerAsync(CancellationToken cancellationToken)
         {
             // Settings come from the bare prefix "/teamsettings/v1/" with no further segment.
-            var webGetResult = await ReadWebDataAsync<ServerSettingsModel>(cancellationToken, ApiEndpointSettingsModel, false);
-
-            return webGetResult;
+            return await ReadWebDataAsync<ServerSettingsModel>(cancellationToken, ApiEndpointSettingsModel, false);
         }
     }
 }

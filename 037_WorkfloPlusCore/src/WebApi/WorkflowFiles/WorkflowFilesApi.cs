@@ -42,8 +42,7 @@ namespace WorkfloPlus.Core.WebApi.WorkflowFiles
 
             var apiEndpoint = string.Format(ApiEndpointMyWorkflowFiles, jobId, versionId);
 
-            var webGetResult = await ReadWebFileAsync(cancellationToken, apiEndpoint, jobId, versionId);            
-            return webGetResult;
+            return await ReadWebFileAsync(cancellationToken, apiEndpoint, jobId, versionId);
         }
 
         public async Task<GetApiResult<string>> GetDownloadUrlFromApiAsync(Guid jobId, Guid versionId, CancellationToken cancellationToken)
@@ -54,9 +53,7 @@ namespace WorkfloPlus.Core.WebApi.WorkflowFiles
             // Uses the same endpoint with Geturlonly=true, so the server returns a URL string
             // instead of the file body.
             var apiEndpoint = string.Format(ApiEndpointMyWorkflowFiles, jobId, versionId) + "?Geturlonly=true";
-            var webGetResult = await ReadWebDataAsync<string>(cancellationToken, apiEndpoint, false);
-
-            return webGetResult;
+            return await ReadWebDataAsync<string>(cancellationToken, apiEndpoint, false);
         }
     }
 }

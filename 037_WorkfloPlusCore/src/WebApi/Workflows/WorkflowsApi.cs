@@ -40,9 +40,7 @@ namespace WorkfloPlus.Core.WebApi.Workflows
             // Builds "/workflows/v1/my".
             var apiEndpoint = $"{ApiEndpointMyWorkflowsModel}my";
 
-            var webGetResult = await ReadWebDataAsync<IEnumerable<MyWorkflow>>(cancellationToken, apiEndpoint, false);
-
-            return webGetResult;
+            return await ReadWebDataAsync<IEnumerable<MyWorkflow>>(cancellationToken, apiEndpoint, false);
         }
 
         /// <summary>
@@ -54,9 +52,7 @@ namespace WorkfloPlus.Core.WebApi.Workflows
             // Guid interpolation uses the default hyphenated format, so the path takes the form
             // "/workflows/v1/xxxxxxxx-xxxx-xxxx-xxxx-xxxxxxxxxxxx/...".
             var apiEndpoint = $"{ApiEndpointMyWorkflowsModel}{jobId}/{versionId}";
-            var webGetResult = await ReadWebDataAsync<MyWorkflow>(cancellationToken, apiEndpoint, false);
-
-            return webGetResult;
+            return await ReadWebDataAsync<MyWorkflow>(cancellationToken, apiEndpoint, false);
         }
 
         /// <summary>
@@ -69,11 +65,10 @@ namespace WorkfloPlus.Core.WebApi.Workflows
             // Builds "/workflows/v1/{jobId}/users/all"; unlike the download calls, an empty jobId
             // is not rejected here.
             var apiEndpoint = ApiEndpointMyWorkflowsModel + jobId + "/users/all";
-            var webGetResult = await this.ReadWebDataAsync<IList<User>>(
+            return await this.ReadWebDataAsync<IList<User>>(
                                        cancellationToken,
                                        apiEndpoint,
                                        false);
-            return webGetResult;
         }
     }
 }
