@@ -359,9 +359,9 @@ namespace WorkfloPlus.Core.Controllers
                 {
                     // Set ChildStepId to empty for the ChildStepModels of the cancelled step
                     var childStepModels = await _stepService.GetChildStepsAsync(nextJobInstanceStepModel.JobInstanceStepId);
-                    foreach (var compactStepModel in childStepModels)
+                    foreach (var childStepModel in childStepModels)
                     {
-                        compactStepModel.ChildStepId = Guid.Empty;
+                        childStepModel.ChildStepId = Guid.Empty;
                     }
 
                     nextJobInstanceStepModel.ChildStepModels = childStepModels;
@@ -845,13 +845,12 @@ namespace WorkfloPlus.Core.Controllers
                 // the list.
                 if (CurrentStepModel.Created != DateTime.MinValue)
                 {
-                    var tempStep = CurrentStepModel;
                     if (values != null)
                     {
-                        tempStep.Values = values;
+                        CurrentStepModel.Values = values;
                     }
 
-                    expandedSteps.Add(tempStep);
+                    expandedSteps.Add(CurrentStepModel);
                 }
             }
 

@@ -441,14 +441,14 @@ namespace WorkfloPlus.Core.Controllers
 					{
 						// Collections whose CSV already exists are skipped. Only missing ones are
 						// checked against in-flight downloads.
-						var queueJob = !_syncCollectionsService.CollectionCsvFileExists(collectionModel.CollectionId.ToString());
+						var queueCollection = !_syncCollectionsService.CollectionCsvFileExists(collectionModel.CollectionId.ToString());
 
-						if (queueJob)
+						if (queueCollection)
 						{
-							queueJob = !await _downloadService.IsCollectionDownloadingAsync(collectionModel.CollectionId);
+							queueCollection = !await _downloadService.IsCollectionDownloadingAsync(collectionModel.CollectionId);
 						}
 
-						if (queueJob)
+						if (queueCollection)
 						{
 							await _downloadService.QueueCollectionDownloadAsync(collectionModel, cancellationTokenSource.Token);
 							collectionDownloadsQueued++;

@@ -49,9 +49,9 @@ namespace WorkfloPlus.Core.Repositories
         public void StoreAll(IList<ChildStepModel> childSteps, IDataStoreTransaction transaction = null)
         {
             Exception.Throw.IfNull(childSteps, nameof(childSteps));
-            var childStepModels = _mapper.Map<IList<ChildStepTableModel>>(childSteps);
-            CheckDataIntegrity(childStepModels);
-            var insertResult = _dataStore.Insert(childStepModels, transaction);
+            var childStepTableModels = _mapper.Map<IList<ChildStepTableModel>>(childSteps);
+            CheckDataIntegrity(childStepTableModels);
+            var insertResult = _dataStore.Insert(childStepTableModels, transaction);
             
             if (!insertResult)
             {
@@ -75,9 +75,9 @@ namespace WorkfloPlus.Core.Repositories
         public void UpdateAll(IList<ChildStepModel> childSteps, IDataStoreTransaction transaction = null)
         {
             Exception.Throw.IfNull(childSteps, nameof(childSteps));
-            var childStepModels = _mapper.Map<IList<ChildStepTableModel>>(childSteps);
-            CheckDataIntegrity(childStepModels);
-            var result = _dataStore.UpdateAll(childStepModels, transaction);
+            var childStepTableModels = _mapper.Map<IList<ChildStepTableModel>>(childSteps);
+            CheckDataIntegrity(childStepTableModels);
+            var result = _dataStore.UpdateAll(childStepTableModels, transaction);
             
             if (!result)
             {

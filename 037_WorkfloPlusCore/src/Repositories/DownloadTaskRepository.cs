@@ -73,17 +73,17 @@ namespace WorkfloPlus.Core.Repositories
 
         public DownloadTaskModel GetDownloadByDownloadId(long downloadId)
         {
-            var downloadTasks =
+            var downloadTask =
                 _dataStore.Find<DownloadTaskTableModel>(x => x.PlatformDownloadId == downloadId);
             // Find gives null when nothing matches, and that null goes straight to the mapper.
-            return _mapper.Map<DownloadTaskModel>(downloadTasks);
+            return _mapper.Map<DownloadTaskModel>(downloadTask);
         }
 
         public async Task<DownloadTaskModel> GetDownloadByDownloadIdAsync(long downloadId)
         {
-            var downloadTasks =
+            var downloadTask =
                 await _dataStoreAsync.FindAsync<DownloadTaskTableModel>(x => x.PlatformDownloadId == downloadId);
-            return _mapper.Map<DownloadTaskModel>(downloadTasks);
+            return _mapper.Map<DownloadTaskModel>(downloadTask);
         }
 
         public async Task<IList<DownloadTaskModel>> GetDownloadTaskByVersionIdAsync(Guid jobId, Guid versionId)

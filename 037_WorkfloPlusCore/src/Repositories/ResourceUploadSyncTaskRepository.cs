@@ -72,14 +72,14 @@ namespace WorkfloPlus.Core.Repositories
             var blockSizes = results.Select(t => t.BlockSize);
             
             // The sum is kept in a long. With no rows for the job instance it stays 0.
-            long count = 0;
+            long totalSize = 0;
 
             foreach (var blocksize in blockSizes)
             {
-                count += blocksize;
+                totalSize += blocksize;
             }
 
-            return count;
+            return totalSize;
         }
 
         public async Task<long> GetOutstandingSyncTasksFileSizeAsync()
@@ -88,14 +88,14 @@ namespace WorkfloPlus.Core.Repositories
             var blockSizes = results.Select(t => t.BlockSize);
 
             // Every queued block counts, whatever its status. With no rows the result is 0.
-            long count = 0;
+            long totalSize = 0;
 
             foreach (var blocksize in blockSizes)
             {
-                count += blocksize;
+                totalSize += blocksize;
             }
 
-            return count;
+            return totalSize;
         }
 
         public async Task<bool> HasOutstandingSyncTasksAsync()

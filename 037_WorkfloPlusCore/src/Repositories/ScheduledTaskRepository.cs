@@ -124,9 +124,9 @@ namespace WorkfloPlus.Core.Repositories
 
             // All task rows for the job are read first and then deleted together; a job with no
             // tasks passes an empty set.
-            var task = await _dataStoreAsync.ReadAsync<ScheduledTaskTableModel>(x => x.ParentScheduledJobId == jobId);
+            var taskTableModels = await _dataStoreAsync.ReadAsync<ScheduledTaskTableModel>(x => x.ParentScheduledJobId == jobId);
 
-            await _dataStoreAsync.DeleteAsync(task);
+            await _dataStoreAsync.DeleteAsync(taskTableModels);
         }
 
 

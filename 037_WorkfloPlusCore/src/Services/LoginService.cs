@@ -349,7 +349,7 @@ namespace WorkfloPlus.Core.Services
 
             Uri loginUri = new Uri(teamUri, path);
             
-            HttpRequestMessage installationCreationRequest = _httpRequestBuilder.BuildRequest(loginUri.ToString(), HttpMethod.Post, includeAcceptJsonHeader: false);
+            HttpRequestMessage deviceCodeRequest = _httpRequestBuilder.BuildRequest(loginUri.ToString(), HttpMethod.Post, includeAcceptJsonHeader: false);
             
             cancellationToken.ThrowIfCancellationRequested();
 
@@ -358,7 +358,7 @@ namespace WorkfloPlus.Core.Services
             try
             {
                 _logger.Info($"Creating device code for login with sessionId=[{sessionId}]");
-                httpResponseMessage = await _httpRequestDispatcher.ExecuteRequestAsync(installationCreationRequest, cancellationToken);
+                httpResponseMessage = await _httpRequestDispatcher.ExecuteRequestAsync(deviceCodeRequest, cancellationToken);
                 
                 cancellationToken.ThrowIfCancellationRequested();
 
@@ -434,7 +434,7 @@ namespace WorkfloPlus.Core.Services
             // token grant prefer TeamUrl when set.
             Uri loginUri = new Uri(authContext.AuthenticationServiceBaseUri, path);
             
-            HttpRequestMessage installationCreationRequest = _httpRequestBuilder.BuildRequest(loginUri.ToString(), HttpMethod.Get, includeAcceptJsonHeader: false);
+            HttpRequestMessage deviceCodeRequest = _httpRequestBuilder.BuildRequest(loginUri.ToString(), HttpMethod.Get, includeAcceptJsonHeader: false);
             
             cancellationToken.ThrowIfCancellationRequested();
             
@@ -443,7 +443,7 @@ namespace WorkfloPlus.Core.Services
             try
             {
                 _logger.Info($"Polling for device code status: sessionId=[{deviceCodeSessionId}]");
-                httpResponseMessage = await _httpRequestDispatcher.ExecuteRequestAsync(installationCreationRequest, cancellationToken);
+                httpResponseMessage = await _httpRequestDispatcher.ExecuteRequestAsync(deviceCodeRequest, cancellationToken);
                 
                 cancellationToken.ThrowIfCancellationRequested();
 
@@ -639,13 +639,13 @@ namespace WorkfloPlus.Core.Services
                     // Called before the branch below so the previous user ID can be compared with
                     // the user in the new token; the result decides between refreshing the session
                     // and refusing a different user.
-                    var sameSessionLoggedInUserId = _appState.ValidateNewSessionToken(tokenModel);
+                    var isSameUser = _appState.ValidateNewSessionToken(tokenModel);
 
                     // A fresh session (no previous user) always proceeds, whatever
                     // ValidateNewSessionToken returned; otherwise the token must belong to the
                     // same user, or the result is DifferentUserLoggedIn and app state is left
                     // untouched.
-                    if (previousUserId == null || sameSessionLoggedInUserId)
+                    if (previousUserId == null || isSameUser)
                     {
                         // Update app state with new tokens but during reset clear cached data to remove the possibility of logging in user seeing stale data from previous session
                         await _appState.InitializeAppState(authContext, tokenModel);
@@ -676,7 +676,7 @@ namespace WorkfloPlus.Core.Services
                             _appState.ClearAppState();
                         }
                     }
-                    else if (!sameSessionLoggedInUserId)
+                    else if (!isSameUser)
                     {
                         loginResult = LoginResponse.DifferentUserLoggedIn;
                     }

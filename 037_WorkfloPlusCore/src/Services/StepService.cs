@@ -113,16 +113,16 @@ namespace WorkfloPlus.Core.Services
         {
             Exception.Throw.IfNullOrEmptyGuid(jobInstanceId, nameof(jobInstanceId));
 
-            var step = await _jobInstanceStepRepository.GetAllJobInstanceStepsAsync(jobInstanceId);
-            return step.Where(x => x.StepStatus == JobInstanceStepStatus.Complete).ToList();
+            var steps = await _jobInstanceStepRepository.GetAllJobInstanceStepsAsync(jobInstanceId);
+            return steps.Where(x => x.StepStatus == JobInstanceStepStatus.Complete).ToList();
         }
 
         public async Task<IList<JobInstanceStepModel>> GetCancelledStepsAsync(Guid jobInstanceId)
         {
             Exception.Throw.IfNullOrEmptyGuid(jobInstanceId, nameof(jobInstanceId));
 
-            var step = await _jobInstanceStepRepository.GetAllJobInstanceStepsAsync(jobInstanceId);
-            return step.Where(x => x.StepStatus == JobInstanceStepStatus.Cancelled).ToList();
+            var steps = await _jobInstanceStepRepository.GetAllJobInstanceStepsAsync(jobInstanceId);
+            return steps.Where(x => x.StepStatus == JobInstanceStepStatus.Cancelled).ToList();
         }
 
         public async Task<JobInstanceStepModel> GetStepAsync(Guid jobInstanceStepId)

@@ -107,19 +107,19 @@ namespace WorkfloPlus.Core.Services
             var deletedJobs = localScheduledJobs.Where(x => !scheduledJobs.Select(y => y.JobId).Contains(x.JobId)).ToList();
 
             // Remove any deleted jobs from the device
-            ScheduledJobModel jobToDelete;
+            ScheduledJobModel localJob;
             foreach(var job in deletedJobs)
             {
                 // This variable is reused in the loop below to hold the local copy of each server
                 // job.
-                jobToDelete = job;
+                localJob = job;
 
                 cancellationToken.ThrowIfCancellationRequested();
 
-                _logger.Info("Deleting the removed scheduled job [" + jobToDelete.JobId + "] - [" + jobToDelete.Name + "]");
-                await this._scheduledJobRepository.DeleteAsync(jobToDelete);
+                _logger.Info("Deleting the removed scheduled job [" + localJob.JobId + "] - [" + localJob.Name + "]");
+                await this._scheduledJobRepository.DeleteAsync(localJob);
 
-                await _scheduledTaskRepository.DeleteByJobIdAsync(jobToDelete.JobId);
+                await _scheduledTaskRepository.DeleteByJobIdAsync(localJob.JobId);
             }
 
             // Get or update all of the jobs
@@ -128,14 +128,14 @@ namespace WorkfloPlus.Core.Services
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
-                jobToDelete = localScheduledJobs.FirstOrDefault(x => x.JobId == job.JobId);
+                localJob = localScheduledJobs.FirstOrDefault(x => x.JobId == job.JobId);
 
                 // Local tasks are loaded only for jobs already stored, so the task check below can
                 // compare timestamps.
-                if (jobToDelete != null) jobToDelete.Tasks = (await _scheduledTaskRepository.GetAllScheduledTasksForScheduledJobIdAsync(jobToDelete.JobId)).ToList();
+                if (localJob != null) localJob.Tasks = (await _scheduledTaskRepository.GetAllScheduledTasksForScheduledJobIdAsync(localJob.JobId)).ToList();
 
                 // If the job hasn't changed, don't store it
-                if (jobToDelete == null || job.Updated > jobToDelete.Updated)
+                if (localJob == null || job.Updated > localJob.Updated)
                 {
                     _logger.Info("Adding/Updating the scheduled job [" + job.JobId + "] - [" + job.Name + "]");
 
@@ -151,7 +151,7 @@ namespace WorkfloPlus.Core.Services
                 {
                     // A task is stored when the job is new, when the job has no local tasks, when
                     // no local task has the same id, or when a local task with the same id is older.
-                    if (jobToDelete == null || !jobToDelete.Tasks.Any() || !jobToDelete.Tasks.Any(x => x.TaskId == task.TaskId) || jobToDelete.Tasks.Any(x => x.TaskId == task.TaskId && x.Updated < task.Updated))
+                    if (localJob == null || !localJob.Tasks.Any() || !localJob.Tasks.Any(x => x.TaskId == task.TaskId) || localJob.Tasks.Any(x => x.TaskId == task.TaskId && x.Updated < task.Updated))
                     {
                         _logger.Info("Adding/Updating the scheduled task [" + task.TaskId + "] for job [" + job.JobId + "] - [" + job.Name + "]");
 

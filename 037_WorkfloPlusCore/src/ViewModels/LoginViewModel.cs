@@ -143,7 +143,7 @@ namespace WorkfloPlus.Core.ViewModels
             // override URL, otherwise the stored URL, otherwise the stored team name. The
             // controller's team name is used last, when the chosen value is null or empty.
             var urlFromDevice = GetServerUrlOverride();
-            string serverUrlFromDeviceStorage;
+            string teamNameOrUrl;
 
             // if the appState has a stored URL, use it
             if (_appState.GetTeamUrl() != null)
@@ -153,29 +153,29 @@ namespace WorkfloPlus.Core.ViewModels
                 if (urlFromDevice == _appState.GetTeamUrl())
                 {
 
-                    serverUrlFromDeviceStorage = _appState.GetTeamName();
+                    teamNameOrUrl = _appState.GetTeamName();
                 }
                 else
                 {
-                    serverUrlFromDeviceStorage = _appState.GetTeamUrl();
+                    teamNameOrUrl = _appState.GetTeamUrl();
                 }
                 // otherwise use the team name
             }
             else
             {
-                serverUrlFromDeviceStorage = _appState.GetTeamName();
+                teamNameOrUrl = _appState.GetTeamName();
             }
 
             // if we have no new or stored URL, use the default url
-            if (string.IsNullOrEmpty(serverUrlFromDeviceStorage))
+            if (string.IsNullOrEmpty(teamNameOrUrl))
             {
-                serverUrlFromDeviceStorage = GetTeamName();
+                teamNameOrUrl = GetTeamName();
             }
 
             // initialize the auth context from the stored URL, or if there is none the default url
             try
             {
-                AuthenticationContext = await CreateAuthenticationContextAsync(serverUrlFromDeviceStorage, _currentRequestCancellationTokenSource.Token);
+                AuthenticationContext = await CreateAuthenticationContextAsync(teamNameOrUrl, _currentRequestCancellationTokenSource.Token);
             }
             catch
             {

@@ -225,25 +225,25 @@ namespace WorkfloPlus.Core.ViewModels.ProcedureSteps
         {
             try
             {
-                var p = string.IsNullOrEmpty(path) ? _resourceController.GetResourcePathIfExists(resourceId) : path;
-                var extension = System.IO.Path.GetExtension(p);
-                string a;
+                var resourcePath = string.IsNullOrEmpty(path) ? _resourceController.GetResourcePathIfExists(resourceId) : path;
+                var extension = System.IO.Path.GetExtension(resourcePath);
+                string alias;
 
                 switch (extension)
                 {
                     case ExtensionJpeg:
-                        a = InJob.Photo + extension;
+                        alias = InJob.Photo + extension;
                         break;
                     case ExtensionMov:
                     case ExtensionMp4:
-                        a = InJob.Video + extension;
+                        alias = InJob.Video + extension;
                         break;
                     default:
-                        a = InJob.Photo + extension;
+                        alias = InJob.Photo + extension;
                         break;
                 }
 
-                return new MediaItemModel { ResourceId = resourceId, Path = p, Alias = a, Extension = extension };
+                return new MediaItemModel { ResourceId = resourceId, Path = resourcePath, Alias = alias, Extension = extension };
             }
             catch (WorkfloPlusException x)
             {
