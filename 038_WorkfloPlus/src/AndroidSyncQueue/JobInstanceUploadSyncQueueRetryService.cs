@@ -202,9 +202,7 @@ namespace WorkfloPlus.AndroidSyncQueue
                     // The reset of stalled tasks must come first so they are included when failed
                     // tasks are activated here. Both steps sit inside _lockAsync so concurrent
                     // jobs cannot activate the same tasks twice.
-                    var activatedTasks = await _jobInstanceSyncTaskRepository.ActivateFailedSyncTasksForProcessingAsync();
-
-                    jobsQueue = activatedTasks;
+                    jobsQueue = await _jobInstanceSyncTaskRepository.ActivateFailedSyncTasksForProcessingAsync();
                 }
                 finally
                 {

@@ -145,7 +145,7 @@ namespace WorkfloPlus.Droid.Activities
                         builder.SetTitle(GenericStrings.Error);
                         // The app's own label is inserted into the message, so the text follows
                         // the installed app name.
-                        builder.SetMessage(string.Format(GenericStrings.RootDetectedDroid, (string)ApplicationInfo.LoadLabel(PackageManager)));
+                        builder.SetMessage(string.Format(GenericStrings.RootDetectedDroid, ApplicationInfo.LoadLabel(PackageManager)));
                         builder.SetCancelable(false);
                         builder.SetPositiveButton(GenericStrings.Ok, (EventHandler<DialogClickEventArgs>)null);
 

@@ -350,16 +350,16 @@ namespace WorkfloPlus.Realwear.Fragments.ProcedureSteps
                     // show a generic icon with a count instead.
                     if (photoCount == 1)
                     {
-                        imagePlaceholder = (Drawable)BitmapFactory.DecodeFile(ViewModel.MediaItems.First(m => _assetFileType.GetAssetType(m.Path) == AssetType.Image).Path).GetRoundedThumbnail(ImageSize, ImageSize, global::Android.App.Application.Context.Resources.GetDimension(Resource.Dimension.ViewResourceRounderCornerSize));
+                        imagePlaceholder = BitmapFactory.DecodeFile(ViewModel.MediaItems.First(m => _assetFileType.GetAssetType(m.Path) == AssetType.Image).Path).GetRoundedThumbnail(ImageSize, ImageSize, global::Android.App.Application.Context.Resources.GetDimension(Resource.Dimension.ViewResourceRounderCornerSize));
                         // The padding is in dp converted to pixels. For example, at a density of
                         // 2.0 a padding of 5 becomes 10 px.
-                        var imagePadding = (int)(ThumbnailPadding * (float)Resources.DisplayMetrics.Density);
+                        var imagePadding = (int)(ThumbnailPadding * Resources.DisplayMetrics.Density);
                         photoImageLayoutParameters.SetMargins(imagePadding, imagePadding, imagePadding, imagePadding);
                         _labelPhotoCount.Text = string.Format(InJob.ViewItem, 1);
                     }
                     else
                     {
-                        var imageLeftMargin = (int)(Resources.GetDimension(Resource.Dimension.MediaStepLeftButtonItemRightMargin) * (float)Resources.DisplayMetrics.Density);
+                        var imageLeftMargin = (int)(Resources.GetDimension(Resource.Dimension.MediaStepLeftButtonItemRightMargin) * Resources.DisplayMetrics.Density);
 
                         photoImageLayoutParameters.SetMargins(imageLeftMargin, 0, 0, 0);
                         
@@ -392,21 +392,21 @@ namespace WorkfloPlus.Realwear.Fragments.ProcedureSteps
                     {
                         // A single video is shown as a rounded frame thumbnail taken from its
                         // file.
-                        imagePlaceholder = (Drawable) ThumbnailUtils
+                        imagePlaceholder = ThumbnailUtils
                             .CreateVideoThumbnail(
                                 ViewModel.MediaItems.First(m => _assetFileType.GetAssetType(m.Path) == AssetType.Video)
                                     .Path, ThumbnailKind.MiniKind)
                             ?.GetRoundedThumbnail(ImageSize, ImageSize,
                                 global::Android.App.Application.Context.Resources.GetDimension(Resource
                                     .Dimension.ViewResourceRounderCornerSize));
-                        var imagePadding = (int)(ThumbnailPadding * (float)Resources.DisplayMetrics.Density);
+                        var imagePadding = (int)(ThumbnailPadding * Resources.DisplayMetrics.Density);
 
                         videoImageLayoutParameters.SetMargins(imagePadding, imagePadding, imagePadding, imagePadding);
                         _labelVideoCount.Text = string.Format(InJob.ViewItem, 1);
                     }
                     else
                     {
-                        var imageLeftMargin = (int)(Resources.GetDimension(Resource.Dimension.MediaStepLeftButtonItemRightMargin) * (float)Resources.DisplayMetrics.Density);
+                        var imageLeftMargin = (int)(Resources.GetDimension(Resource.Dimension.MediaStepLeftButtonItemRightMargin) * Resources.DisplayMetrics.Density);
 
                         videoImageLayoutParameters.SetMargins(imageLeftMargin, 0, 0, 0);
                         
