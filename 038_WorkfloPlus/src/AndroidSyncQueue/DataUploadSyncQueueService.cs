@@ -232,9 +232,9 @@ namespace WorkfloPlus.AndroidSyncQueue
 
                 // The check runs after reverting, so reverted tasks and those marked Pending by
                 // FailedShouldRetryNow trigger a requeue, while Failed tasks alone do not.
-                var remainingTasks = await _postDataSyncTaskRepository.HasPendingSyncTasksAsync();
+                var hasRemainingTasks = await _postDataSyncTaskRepository.HasPendingSyncTasksAsync();
 
-                if (remainingTasks)
+                if (hasRemainingTasks)
                 {
                     var platformJobId = await _platformSyncQueue.QueueDataUploadSyncQueueServiceAsync();
                     _logger.Info($"JobId=[{jobParameters.JobId}] - Finished, requeued PlatformJobId=[{platformJobId}] to proccess additional pending sync tasks");

@@ -123,16 +123,16 @@ namespace WorkfloPlus.AndroidSyncQueue
 
                 // The body is read only for the log lines below; it does not affect which result
                 // is returned.
-                var blah = await response.Content.ReadAsStringAsync();
+                var responseBody = await response.Content.ReadAsStringAsync();
 
                 // The retry decision rests on the status code alone.
                 if (SyncQueueServiceRetryCriteria.ShouldRetry(response.StatusCode))
                 {
-                    _logger.Warn($"JobId=[{jobParameters.JobId}] SyncTaskId=[{syncTask.SyncTaskId}] - ProcessJsonSyncTask - Failed with non-success status code but will retry: {response.StatusCode} {blah}");
+                    _logger.Warn($"JobId=[{jobParameters.JobId}] SyncTaskId=[{syncTask.SyncTaskId}] - ProcessJsonSyncTask - Failed with non-success status code but will retry: {response.StatusCode} {responseBody}");
                     return SyncQueueServiceResult.FailedShouldRetry;
                 }
 
-                _logger.Error($"JobId=[{jobParameters.JobId}] SyncTaskId=[{syncTask.SyncTaskId}] - ProcessJsonSyncTask - Failed with non-success status code but WILL NOT be retried: {response.StatusCode} {blah}");
+                _logger.Error($"JobId=[{jobParameters.JobId}] SyncTaskId=[{syncTask.SyncTaskId}] - ProcessJsonSyncTask - Failed with non-success status code but WILL NOT be retried: {response.StatusCode} {responseBody}");
                 return SyncQueueServiceResult.FailedNoRetry;
             }
             catch (OperationCanceledException)

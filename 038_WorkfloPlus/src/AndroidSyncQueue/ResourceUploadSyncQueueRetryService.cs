@@ -55,21 +55,21 @@ namespace WorkfloPlus.AndroidSyncQueue
             bool result = true;
             try
             {
-                var cancellationToken = new CancellationTokenSource();
+                var cancellationTokenSource = new CancellationTokenSource();
 
                 lock(_lockObj)
                 {
                     // Add throws if this job id is already running, which the catch below turns
                     // into a false return so the scheduler treats the job as not started.
-                    _cancellationTokens.Add(jobParameters.JobId, cancellationToken);
+                    _cancellationTokens.Add(jobParameters.JobId, cancellationTokenSource);
                 }
 
                 // Work runs off the main thread and OnStartJob returns true, telling the scheduler
                 // the job stays running until JobFinished is called.
                 Task.Run(async () =>
                 {
-                    await ProcessResourceUploadSyncTasks(jobParameters, cancellationToken.Token);
-                }, cancellationToken.Token);
+                    await ProcessResourceUploadSyncTasks(jobParameters, cancellationTokenSource.Token);
+                }, cancellationTokenSource.Token);
             }
             catch (Exception ex)
             {
@@ -193,7 +193,7 @@ namespace WorkfloPlus.AndroidSyncQueue
                     // Check that we have failed tasks to retry
                     if (failedResourceUploadSyncTasksCount > 0)
                     {
-                        var resourceUploadSyncQueue = new ResourceUploadSyncQueueProcessor(
+                        var resourceUploadSyncQueueProcessor = new ResourceUploadSyncQueueProcessor(
                             _storageProvider,
                             _streamStorageProvider,
                             _logger,
@@ -220,7 +220,7 @@ namespace WorkfloPlus.AndroidSyncQueue
                             // the RemoveAt(0) below drops it, so an immediate retry (i-- with
                             // continue) skips the removal and processes the same task again.
                             var task = failedResourceUploadSyncTasks.First();
-                            var result = await resourceUploadSyncQueue.ProcessResourceUploadSyncTask(jobParameters, task, cancellationToken);
+                            var result = await resourceUploadSyncQueueProcessor.ProcessResourceUploadSyncTask(jobParameters, task, cancellationToken);
 
                             switch (result)
                             {

@@ -584,14 +584,14 @@ namespace WorkfloPlus.Realwear.Activities
         private bool RequestLocationPermissionsIfNotGranted(bool isStartJob)
         {
             var granted = false;
-            var isFirstCheck = _keyValueStorage.ContainsKey(LocationPermissionRequested);
+            var locationPermissionAlreadyRequested = _keyValueStorage.ContainsKey(LocationPermissionRequested);
 
             var fineRequestCode = isStartJob ? FineLocationPermissionStartJobRequestCode : FineLocationPermissionResumeJobRequestCode;
             var coarseRequestCode = isStartJob ? CoarseLocationPermissionStartJobRequestCode : CoarseLocationPermissionResumeJobRequestCode;
 
             var fineLocationPermissionStatus = ContextCompat.CheckSelfPermission(this, Manifest.Permission.AccessFineLocation);
 
-            if (isFirstCheck)
+            if (locationPermissionAlreadyRequested)
             {
                 granted = true;
             }
@@ -608,7 +608,7 @@ namespace WorkfloPlus.Realwear.Activities
                 granted = true;
             }
 
-            // Saved on every call, so every later call takes the isFirstCheck branch.
+            // Saved on every call, so every later call takes the locationPermissionAlreadyRequested branch.
             _keyValueStorage.SaveObject(LocationPermissionRequested, true, true);
             return granted;
         }

@@ -49,7 +49,7 @@ namespace WorkfloPlus.Realwear.Activities
         private Toolbar _toolbar;
         private TextView _labelStatus;
         private TextView _labelDeviceCode;
-        private TextView _labelSingInAt;
+        private TextView _labelSignInAt;
         private TextView _labelSignInUrl;
         private TextView _labelAndEnterAccessCode;
         private TextView _labelDeviceCodeExpiry;
@@ -88,7 +88,7 @@ namespace WorkfloPlus.Realwear.Activities
 
             _labelStatus = FindViewById<TextView>(Resource.Id.LabelStatus);
             _labelDeviceCode = FindViewById<TextView>(Resource.Id.LabelDeviceCode);
-            _labelSingInAt = FindViewById<TextView>(Resource.Id.LabelSignInAt);
+            _labelSignInAt = FindViewById<TextView>(Resource.Id.LabelSignInAt);
             _labelSignInUrl = FindViewById<TextView>(Resource.Id.LabelSignInUrl);
             _labelAndEnterAccessCode = FindViewById<TextView>(Resource.Id.LabelAndEnterAccessCode);
             _labelDeviceCodeExpiry = FindViewById<TextView>(Resource.Id.LabelDeviceCodeExpiry);
@@ -287,7 +287,7 @@ namespace WorkfloPlus.Realwear.Activities
         {
             _buttonStartDemo.Text = LoginStrings.StartDemo;
             _buttonSignIn.Text = LoginStrings.SignIn;
-            _labelSingInAt.Text = LoginStrings.SignInAt;
+            _labelSignInAt.Text = LoginStrings.SignInAt;
             _labelAndEnterAccessCode.Text = LoginStrings.EnterAccessCode;
         }
 
@@ -361,7 +361,7 @@ namespace WorkfloPlus.Realwear.Activities
         {
             _currentState = CurrentState.SigningIn;
             _labelDeviceCode.Visibility = ViewStates.Gone;
-            _labelSingInAt.Visibility = ViewStates.Gone;
+            _labelSignInAt.Visibility = ViewStates.Gone;
             _labelSignInUrl.Visibility = ViewStates.Gone;
             _labelDeviceCodeExpiry.Visibility = ViewStates.Gone;
             _labelAndEnterAccessCode.Visibility = ViewStates.Gone;
@@ -376,7 +376,7 @@ namespace WorkfloPlus.Realwear.Activities
         {
             _currentState = CurrentState.SignIn;
             _labelDeviceCode.Visibility = ViewStates.Gone;
-            _labelSingInAt.Visibility = ViewStates.Gone;
+            _labelSignInAt.Visibility = ViewStates.Gone;
             _labelSignInUrl.Visibility = ViewStates.Gone;
             _labelDeviceCodeExpiry.Visibility = ViewStates.Gone;
             _labelAndEnterAccessCode.Visibility = ViewStates.Gone;
@@ -393,7 +393,7 @@ namespace WorkfloPlus.Realwear.Activities
         {
             _currentState = CurrentState.Initialising;
             _labelDeviceCode.Visibility = ViewStates.Gone;
-            _labelSingInAt.Visibility = ViewStates.Gone;
+            _labelSignInAt.Visibility = ViewStates.Gone;
             _labelSignInUrl.Visibility = ViewStates.Gone;
             _labelDeviceCodeExpiry.Visibility = ViewStates.Gone;
             _labelAndEnterAccessCode.Visibility = ViewStates.Gone;
@@ -409,7 +409,7 @@ namespace WorkfloPlus.Realwear.Activities
             _currentState = CurrentState.DeviceCode;
             _labelDeviceCode.Visibility = ViewStates.Visible;
             _labelDeviceCode.Text = deviceCode;
-            _labelSingInAt.Visibility = ViewStates.Visible;
+            _labelSignInAt.Visibility = ViewStates.Visible;
             _labelSignInUrl.Visibility = ViewStates.Visible;
             _labelSignInUrl.Text = signInUrl;
             _labelDeviceCodeExpiry.Visibility = ViewStates.Visible;

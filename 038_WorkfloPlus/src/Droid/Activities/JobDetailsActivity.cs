@@ -539,7 +539,7 @@ namespace WorkfloPlus.Droid.Activities
             switch (item.ItemId) 
             {
                 // The toolbar back arrow closes the screen.
-                case (int) Android.Resource.Id.Home:
+                case Android.Resource.Id.Home:
                      Finish();
                     break;
                 case Resource.Id.menuItemAbandonJob:
@@ -637,28 +637,28 @@ namespace WorkfloPlus.Droid.Activities
         {
             Android.App.AlertDialog alert;
             
-            using (var dialog = new AlertDialog.Builder(this))
+            using (var builder = new AlertDialog.Builder(this))
             {
-                dialog.SetTitle(JobDetails.NewJobName);
+                builder.SetTitle(JobDetails.NewJobName);
                 var view = LayoutInflater.Inflate(Resource.Layout.alert_edit_dialog_job_name, null);
                 var inputTextNewJobName = view.FindViewById<EditText>(Resource.Id.editTextJobName);
                 inputTextNewJobName.Text = _jobDetailsNavigation.Title;
                 inputTextNewJobName.SetFilters(new IInputFilter[] { new InputFilterLengthFilter(255) });
                 inputTextNewJobName.Hint = ViewModel.JobModel.Name;
-                dialog.SetView(view);
-                dialog.SetOnItemSelectedListener(null);
+                builder.SetView(view);
+                builder.SetOnItemSelectedListener(null);
 
-                dialog.SetPositiveButton(GenericStrings.Ok, async (sender, e) =>
+                builder.SetPositiveButton(GenericStrings.Ok, async (sender, e) =>
                 {
                     // The metadata is copied into a new dictionary, so the view model gets its own
                     // set of entries rather than the navigation object's dictionary.
                     await ViewModel.CreateNewJobInstanceAsync(inputTextNewJobName.Text, new Dictionary<string, string>(_jobDetailsNavigation.Metadata));
                 });
 
-                dialog.SetNegativeButton(GenericStrings.Cancel, (sender, e) => { });
+                builder.SetNegativeButton(GenericStrings.Cancel, (sender, e) => { });
                 // The builder is disposed once the dialog is created; the created dialog is shown
                 // after the using block.
-                alert = dialog.Create();
+                alert = builder.Create();
             }
             
             alert.Show();
@@ -971,26 +971,26 @@ namespace WorkfloPlus.Droid.Activities
         {
             if (_alertAbandonReason == null)
             {
-                using (var dialog = new AlertDialog.Builder(this))
+                using (var builder = new AlertDialog.Builder(this))
                 {
-                    dialog.SetTitle(JobDetails.AbandonJobAlertTitle);
-                    dialog.SetMessage(JobDetails.AbandonJobAlertMessage);
+                    builder.SetTitle(JobDetails.AbandonJobAlertTitle);
+                    builder.SetMessage(JobDetails.AbandonJobAlertMessage);
                     // Not cancelable, so the dialog can only close through Confirm or Cancel; both
                     // run DismissDialog, which detaches the handlers and clears the field so the
                     // next call builds a new dialog.
-                    dialog.SetCancelable(false);
+                    builder.SetCancelable(false);
                     var view = LayoutInflater.Inflate(Resource.Layout.alert_edit_dialog, null);
                     _editTextAbandonReason = view.FindViewById<EditText>(Resource.Id.editText);
                     _editTextAbandonReason.Hint = JobDetails.AbandonJobAlertHint;
                     _editTextAbandonReason.TextChanged += EditTextAbandonReason_TextChanged;
-                    dialog.SetView(view);
-                    dialog.SetOnItemSelectedListener(null);
+                    builder.SetView(view);
+                    builder.SetOnItemSelectedListener(null);
                     // The listeners given to the builder do nothing; the real handling is attached
                     // to the button Click events below, which also replaces the dialog's own
                     // dismiss-on-click.
-                    dialog.SetPositiveButton(GenericStrings.Confirm, (sender, args) => { });
-                    dialog.SetNegativeButton(GenericStrings.Cancel, (sender, e) => { });
-                    _alertAbandonReason = dialog.Create();
+                    builder.SetPositiveButton(GenericStrings.Confirm, (sender, args) => { });
+                    builder.SetNegativeButton(GenericStrings.Cancel, (sender, e) => { });
+                    _alertAbandonReason = builder.Create();
                 }
 
                 _alertAbandonReason.Show();

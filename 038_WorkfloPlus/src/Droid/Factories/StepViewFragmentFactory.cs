@@ -41,8 +41,8 @@ namespace WorkfloPlus.Droid.Factories
                     return new SelectionStepFragment(selectionStepViewModel);
                 case SignatureStepViewModel signatureStepViewModel:
                     return new SignatureStepFragment(signatureStepViewModel);
-                case MediaStepViewModel stepViewModelMediaStepViewModel:
-                    return new MediaStepFragment(stepViewModelMediaStepViewModel);
+                case MediaStepViewModel mediaStepViewModel:
+                    return new MediaStepFragment(mediaStepViewModel);
                 case ChecklistStepViewModel checklistStepViewModel:
                     return new  ChecklistStepFragment(checklistStepViewModel);
                 // Unlisted step types get a placeholder fragment. A view model that is not a

@@ -54,12 +54,12 @@ namespace WorkfloPlus.Realwear.Activities.TransferJob
             _labelAssignJob = FindViewById<TextView>(Resource.Id.label_assign_job);
             _labelAssignJob.Text = TransferJobStrings.AssignJob;
 
-            TransferJobActivityNavigation.ExtractParametersFromNavigationIntent(Intent, out var jobId,
+            TransferJobActivityNavigation.ExtractParametersFromNavigationIntent(Intent, out var jobInstanceId,
                 out var users);
 
             // The view model must hold the users before SetListPages and UpdateList read
             // ViewModel.Users.
-            ViewModel.Initialize(jobId, users);
+            ViewModel.Initialize(jobInstanceId, users);
 
             SetListPages();
 
@@ -189,7 +189,7 @@ namespace WorkfloPlus.Realwear.Activities.TransferJob
             {
                 // The spoken range is fixed at 1 to 5 even when the current page holds fewer
                 // users, matching MaxUsersPerPage rather than the page's real count.
-                helpCommands.Add(string.Format(GenericStrings.SelectItemRange, 1, 5));
+                helpCommands.Add(string.Format(GenericStrings.SelectItemRange, 1, MaxUsersPerPage));
             }
 
             SetHelpCommands(helpCommands);

@@ -52,8 +52,8 @@ namespace WorkfloPlus.Droid.Activities.TransferJob
 
 			// The same user list feeds both the view model and the adapter, so the rows and the
 			// transfer choices match.
-			TransferJobActivityNavigation.ExtractParametersFromNavigationIntent(Intent, out Guid jobId, out IList<User> users);
-			ViewModel.Initialize(jobId, users);
+			TransferJobActivityNavigation.ExtractParametersFromNavigationIntent(Intent, out Guid jobInstanceId, out IList<User> users);
+			ViewModel.Initialize(jobInstanceId, users);
 
 			_adapter.SetUsers(users);
 		}

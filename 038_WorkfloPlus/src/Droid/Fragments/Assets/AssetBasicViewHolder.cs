@@ -36,13 +36,13 @@ namespace WorkfloPlus.Droid.Fragments.Assets
         private readonly ILogger _logger;
         private readonly IAssetClicked _assetClicked;
 
-        public AssetBasicViewHolder(AssetsAdapter assetAdapter, View itemView, Context context, IFileViewerComponent fileViewerComponent, IAssetFileType assetFileType, IAssetAlert assertAlert, IAssetClicked assetClicked) : base(itemView)
+        public AssetBasicViewHolder(AssetsAdapter assetAdapter, View itemView, Context context, IFileViewerComponent fileViewerComponent, IAssetFileType assetFileType, IAssetAlert assetAlert, IAssetClicked assetClicked) : base(itemView)
         {
             _assetAdapter = assetAdapter;
             _context = context;
             _fileViewerComponent = fileViewerComponent;
             _assetFileType = assetFileType;
-            _assetAlert = assertAlert;
+            _assetAlert = assetAlert;
             _logger = App.Container.Resolve<ILogger>();
             _assetClicked = assetClicked;
             _buttonAsset = itemView.FindViewById<ImageButton>(Resource.Id.buttonAsset);

@@ -45,9 +45,9 @@ namespace WorkfloPlus.Droid.Fragments.Assets
         {
             // Other holder types are ignored because this adapter only creates
             // AssetBasicViewHolder.
-            if (holder is AssetBasicViewHolder orderInstallationViewHolder)
+            if (holder is AssetBasicViewHolder assetViewHolder)
             {
-                orderInstallationViewHolder.UpdateAsset(_assets[position]);
+                assetViewHolder.UpdateAsset(_assets[position]);
             }
         }
 

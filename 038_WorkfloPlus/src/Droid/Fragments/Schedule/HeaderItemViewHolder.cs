@@ -9,16 +9,16 @@ namespace WorkfloPlus.Droid.Fragments.Schedule
     /// </summary>
     public class HeaderItemViewHolder : RecyclerView.ViewHolder
     {
-        readonly TextView _jobNameLabel;
+        readonly TextView _headerLabel;
 
         public HeaderItemViewHolder(View itemView) : base(itemView)
         {
-            _jobNameLabel = itemView.FindViewById<TextView>(Resource.Id.label_name);
+            _headerLabel = itemView.FindViewById<TextView>(Resource.Id.label_name);
         }
 
         public void Setup(string title)
         {
-            _jobNameLabel.Text = title;
+            _headerLabel.Text = title;
         }
     }
 }

@@ -252,7 +252,7 @@ namespace WorkfloPlus.Droid.Fragments.Schedule
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
             var syncRowOffset = _shouldShowSyncRow ? 1 : 0;
-            if (holder is ScheduleItemViewHolder h)
+            if (holder is ScheduleItemViewHolder itemHolder)
             {
                 var workflowPosition = position;
 
@@ -288,41 +288,41 @@ namespace WorkfloPlus.Droid.Fragments.Schedule
                     workflowPosition -= syncRowOffset;
                 }
 
-                h.Setup(_workSummaries[workflowPosition], workflowPosition);
+                itemHolder.Setup(_workSummaries[workflowPosition], workflowPosition);
             }
-            else if (holder is HeaderItemViewHolder hi)
+            else if (holder is HeaderItemViewHolder headerHolder)
             {
                 // The first header comes right after the sync row; it names the first section
                 // that has items.
                 if (position == syncRowOffset && _workSuggestions.Any())
                 {
-                    hi.Setup(ScheduleStrings.SuggestedJobs);
+                    headerHolder.Setup(ScheduleStrings.SuggestedJobs);
                 }
                 else if (_workScheduledJobs.Any() &&
                          position == syncRowOffset + _workSuggestions.Count + (_workSuggestions.Any() ? _singleHeaderCount : 0))
                 {
-                    hi.Setup(ScheduleStrings.ScheduledJobs);
+                    headerHolder.Setup(ScheduleStrings.ScheduledJobs);
                 }
                 else
                 {
-                    hi.Setup(ScheduleStrings.ExistingJobs);
+                    headerHolder.Setup(ScheduleStrings.ExistingJobs);
                 }
             }
-            else if (holder is NoJobsItemViewHolder no)
+            else if (holder is NoJobsItemViewHolder noJobsHolder)
             {
-                no.Setup();
+                noJobsHolder.Setup();
             }
-            else if (holder is LoadingItemViewHolder lo)
+            else if (holder is LoadingItemViewHolder loadingHolder)
             {
-                lo.Setup();
+                loadingHolder.Setup();
             }
-            else if (holder is SuggestionItemViewHolder su)
+            else if (holder is SuggestionItemViewHolder suggestionHolder)
             {
                 // Suggestions always come first, after the sync row and one header.
                 var suggestionPosition = position - _singleHeaderCount - syncRowOffset;
-                su.Setup(_workSuggestions[suggestionPosition]);
+                suggestionHolder.Setup(_workSuggestions[suggestionPosition]);
             }
-            else if (holder is ScheduledJobViewHolder sj)
+            else if (holder is ScheduledJobViewHolder scheduledJobHolder)
             {
                 var scheduledJobPosition = position;
 
@@ -338,11 +338,11 @@ namespace WorkfloPlus.Droid.Fragments.Schedule
                     scheduledJobPosition -= syncRowOffset;
                 }
 
-                sj.Setup(_workScheduledJobs[scheduledJobPosition], scheduledJobPosition);
+                scheduledJobHolder.Setup(_workScheduledJobs[scheduledJobPosition], scheduledJobPosition);
             }
-            else if (holder is SyncingItemViewHolder sy)
+            else if (holder is SyncingItemViewHolder syncHolder)
             {
-                sy.Setup(_syncText, _isSyncing);
+                syncHolder.Setup(_syncText, _isSyncing);
             }
         }
 

@@ -134,8 +134,8 @@ namespace WorkfloPlus.Droid.Fragments.ProcedureSteps.ChecklistStep
             }
             else
             {
-                var checklistItem = ViewModel.ChecklistItems.Count;
-                _labelChecklistCompletionCounter.Text = string.Format(InJobStrings.ChecklistCompletedItems, ViewModel.ChecklistCheckCount, checklistItem);
+                var checklistItemCount = ViewModel.ChecklistItems.Count;
+                _labelChecklistCompletionCounter.Text = string.Format(InJobStrings.ChecklistCompletedItems, ViewModel.ChecklistCheckCount, checklistItemCount);
                 _labelChecklistCompletionCounter.SetTextColor(AndroidXColor.GetColorStateList(InJobActivity, ControlsColor.workflow_step_theme_grey));
             }
         }

@@ -35,8 +35,8 @@ namespace WorkfloPlus.Droid.Fragments.ProcedureSteps.DecisionSteps
         private void SetLayout()
         {
             var connectionList = ViewModel.ConnectionTypeList.ToList();
-            var mediaItemListLayoutManager = new LinearLayoutManager(Context, LinearLayoutManager.Vertical, false);
-            _decisionList.SetLayoutManager(mediaItemListLayoutManager);
+            var layoutManager = new LinearLayoutManager(Context, LinearLayoutManager.Vertical, false);
+            _decisionList.SetLayoutManager(layoutManager);
 
             // The list's size does not change with its content, so RecyclerView can skip
             // re-measuring on updates.

@@ -197,9 +197,9 @@ namespace WorkfloPlus.Droid.Fragments.ProcedureSteps.MediaStep
                             var destinationImageFilePathReset = File.Exists(destinationImageFilePath) ? destinationImageFilePath : ViewModel.MediaItems.First(mi => mi.ResourceId == resourceId).Path;
 
                             //Saving three destination file paths
-                            var destinationImageFilePathNew = Guid.NewGuid();
-                            var destinationImageFilePathForMainImage = Path.Combine(_resourceFolder.AbsolutePath, string.Format("{0}{1}", destinationImageFilePathNew, ExtensionJpeg));//Used for the main image
-                            var destinationImageFilePathForOriginalImage = Path.Combine(_resourceFolder.AbsolutePath, string.Format("{0}_original{1}", destinationImageFilePathNew, ExtensionJpeg));//Used for the original image
+                            var replacementResourceId = Guid.NewGuid();
+                            var destinationImageFilePathForMainImage = Path.Combine(_resourceFolder.AbsolutePath, string.Format("{0}{1}", replacementResourceId, ExtensionJpeg));//Used for the main image
+                            var destinationImageFilePathForOriginalImage = Path.Combine(_resourceFolder.AbsolutePath, string.Format("{0}_original{1}", replacementResourceId, ExtensionJpeg));//Used for the original image
 
                             //No original image and the new image has been annotated
                             if (!File.Exists(destinationImageFilePathOriginal) && hasEdits)
@@ -220,12 +220,12 @@ namespace WorkfloPlus.Droid.Fragments.ProcedureSteps.MediaStep
                             //An original image has been annotated and the new image has no annotations 
                             else if (File.Exists(destinationImageFilePathOriginal) && !hasEdits) 
                             {
-                                Bitmap bmOGWithAnn = BitmapFactory.DecodeFile(destinationImageFilePathOriginal);
+                                Bitmap originalBitmap = BitmapFactory.DecodeFile(destinationImageFilePathOriginal);
                                 try
                                 {
 
                                 FileStream outMainWithoutAnn = new FileStream(destinationImageFilePathForMainImage, FileMode.Create);
-                                bmOGWithAnn.Compress(Bitmap.CompressFormat.Jpeg, 100, outMainWithoutAnn);
+                                originalBitmap.Compress(Bitmap.CompressFormat.Jpeg, 100, outMainWithoutAnn);
                                 outMainWithoutAnn.Close();
                                     System.Console.WriteLine("Saved original file as " + destinationImageFilePathForMainImage);
                                 }
@@ -238,7 +238,7 @@ namespace WorkfloPlus.Droid.Fragments.ProcedureSteps.MediaStep
                                 File.Delete(destinationImageFilePathOriginal);
 
                                 ViewModel.DeleteResource(resourceId);
-                                ViewModel.SaveResource(destinationImageFilePathNew);
+                                ViewModel.SaveResource(replacementResourceId);
                                 return;
                             }
                             //An original image has been annotated and the new image has been annotated
@@ -293,7 +293,7 @@ namespace WorkfloPlus.Droid.Fragments.ProcedureSteps.MediaStep
                                 // list never shows the item twice. Clearing ValidationFailed
                                 // removes the red border now that the step holds an image.
                                 ViewModel.DeleteResource(resourceId);
-                                ViewModel.SaveResource(destinationImageFilePathNew);
+                                ViewModel.SaveResource(replacementResourceId);
                                 ViewModel.ValidationFailed = false;
                             }
                             catch (IOException ex)
