@@ -80,17 +80,17 @@ namespace AndroidX.Core.App
     {
         public class Builder : Java.Lang.Object
         {
-            private readonly Notification _n = new Notification();
+            private readonly Notification _notification = new Notification();
 
             public Builder(Context context, string channelId) { }
 
             public Builder SetAutoCancel(bool autoCancel) => this;
-            public Builder SetContentIntent(PendingIntent intent) { _n.ContentIntent = intent; return this; }
-            public Builder SetContentText(string text) { _n.Text = text; return this; }
-            public Builder SetContentTitle(string title) { _n.Title = title; return this; }
+            public Builder SetContentIntent(PendingIntent intent) { _notification.ContentIntent = intent; return this; }
+            public Builder SetContentText(string text) { _notification.Text = text; return this; }
+            public Builder SetContentTitle(string title) { _notification.Title = title; return this; }
             public Builder SetNumber(int number) => this;
             public Builder SetSmallIcon(int icon) => this;
-            public Notification Build() => _n;
+            public Notification Build() => _notification;
         }
     }
 

@@ -149,12 +149,12 @@ namespace Android.Gms.Auth.Api.SignIn
 
         public class Builder : Java.Lang.Object
         {
-            private readonly GoogleSignInOptions _o = new GoogleSignInOptions();
+            private readonly GoogleSignInOptions _options = new GoogleSignInOptions();
             public Builder(GoogleSignInOptions options) { }
-            public Builder RequestIdToken(string serverClientId) { _o.ServerClientId = serverClientId; return this; }
+            public Builder RequestIdToken(string serverClientId) { _options.ServerClientId = serverClientId; return this; }
             public Builder RequestEmail() => this;
-            public Builder SetHostedDomain(string hostedDomain) { _o.HostedDomain = hostedDomain; return this; }
-            public GoogleSignInOptions Build() => _o;
+            public Builder SetHostedDomain(string hostedDomain) { _options.HostedDomain = hostedDomain; return this; }
+            public GoogleSignInOptions Build() => _options;
         }
     }
 

@@ -99,9 +99,9 @@ namespace Android.Widget
 
         private sealed class Editable : Java.Lang.Object, IEditable
         {
-            private readonly string _s;
-            public Editable(string s) { _s = s; }
-            public override string ToString() => _s;
+            private readonly string _text;
+            public Editable(string text) { _text = text; }
+            public override string ToString() => _text;
         }
     }
 

@@ -152,8 +152,7 @@ namespace AndroidHost
 
         private static Intent LauncherIntent(Type launcher)
         {
-            var intent = new Intent(Intent.ActionMain) { TargetType = launcher };
-            return intent;
+            return new Intent(Intent.ActionMain) { TargetType = launcher };
         }
 
         /// <summary>A link opened from outside: to the activity whose [IntentFilter] has its scheme, else the launcher.</summary>
