@@ -1,4 +1,4 @@
-// The phone app's dashboard (jobs 6 and 7 of issue 10), run as a person runs it: the app in the device
+// The phone app's dashboard, run as a person runs it: the app in the device
 // host against the server stand-in, by the host's typed actions.
 using System;
 using System.Collections.Generic;

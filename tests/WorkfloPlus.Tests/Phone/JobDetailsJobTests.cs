@@ -1,4 +1,4 @@
-// The phone app's job details screen (jobs 8-11 and 24-27 of issue 10), run as a person runs it: the
+// The phone app's job details screen, run as a person runs it: the
 // app in the device host against the server stand-in, by the host's typed actions.
 using System;
 using System.Collections.Generic;
