@@ -14,7 +14,7 @@ using Xunit;
 namespace WorkfloPlus.Tests.Core
 {
     /// <summary>
-    /// App.Initialize as 038's MainApplication runs it (CoreFixture: the platform registrations, here
+    /// App.Initialize as the phone app's MainApplication runs it (CoreFixture: the platform registrations, here
     /// doubled, first, then the app's own); every registration must then resolve.
     /// </summary>
     [Collection("App.Container")]

@@ -40,7 +40,7 @@ namespace WorkfloPlus.Tests.Doubles
     }
 
     /// <summary>
-    /// The app's object graph as 038's MainApplication builds it: the platform's registrations (here
+    /// The app's object graph as the phone app's MainApplication builds it: the platform's registrations (here
     /// doubles: sync queue, paths, storage, location, downloads, speech, the logout and sign-in-again
     /// screens), then App.Initialize over a temp folder with real SQLite and a fresh device app-data
     /// folder. App registers its own clock and HTTP transport and builds the container at once, so

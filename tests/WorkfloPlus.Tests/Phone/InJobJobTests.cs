@@ -1,4 +1,4 @@
-// The phone app's (038) in-job jobs as a person does them: the app in the device host against the
+// The phone app's in-job jobs as a person does them: the app in the device host against the
 // server stand-in, signed in as alice, through the steps of the server's "All steps" and "Quick check"
 // workflows; each test checks what the screen showed and what the server then holds.
 using System;

@@ -1,4 +1,4 @@
-// The phone app (038) started as a person starts it: in the device host (stubs/AndroidHost), from a
+// The phone app started as a person starts it: in the device host (stubs/AndroidHost), from a
 // fresh app data folder, with a person's actions on standard input.
 using System;
 using System.Diagnostics;

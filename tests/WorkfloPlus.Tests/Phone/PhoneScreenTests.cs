@@ -1,4 +1,4 @@
-// The phone app's (038) own screen rules, through its real classes on the Android stand-in: the
+// The phone app's own screen rules, through its real classes on the Android stand-in: the
 // dashboard list's rows, the transfer list's letter headers and the fragment made for each step.
 extern alias realwear;
 using System;

@@ -1,4 +1,4 @@
-// The phone app's (038) start, sign-in and sign-out jobs, run as a person runs them: the app in the
+// The phone app's start, sign-in and sign-out jobs, run as a person runs them: the app in the
 // device host, typed actions, against the server stand-in on a free loopback port.
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// The headset app's (039) start, sign-in, dashboard, settings, help and sign-out jobs, run as a person
+// The headset app's start, sign-in, dashboard, settings, help and sign-out jobs, run as a person
 // runs them: the app in the device host on a RealWear device, voice commands typed as taps, against the
 // server stand-in on a free loopback port; a device code is approved on the server's /device page.
 using System;

@@ -147,7 +147,7 @@ namespace WorkfloPlus.Tests.Server
 
                 Assert.True(await controller.CompleteJobInstanceAsync());
 
-                // The upload as 038's JobInstanceUploadSyncQueueProcessor makes it.
+                // The upload as the phone app's JobInstanceUploadSyncQueueProcessor makes it.
                 var steps = await core.Resolve<IJobInstanceStepRepository>().GetAllJobInstanceStepsAsync(id);
                 var job = core.Resolve<IJobModelBuilder>().BuildJobModel(await core.Resolve<IJobInstanceRepository>().GetJobInstanceByJobInstanceIdAsync(id),
                     steps.FirstOrDefault(s => s.StepStatus == JobInstanceStepStatus.Current),

@@ -38,7 +38,7 @@ using WorkfloPlus.Realwear.Controllers;
 namespace WorkfloPlus.Droid.Application
 {
     /// <summary>
-    /// The headset app's Application class. It takes the name of 038's MainApplication because the
+    /// The headset app's Application class. It takes the name of the phone app's MainApplication because the
     /// shared sync queue services (SyncQueueServiceAppInitializer) start the app through
     /// WorkfloPlus.Droid.Application.MainApplication.Initialize when they run without the UI.
     /// </summary>
@@ -63,7 +63,7 @@ namespace WorkfloPlus.Droid.Application
         }
 
         /// <summary>
-        /// Registers the platform classes (as 038's MainApplication does, with the headset's own
+        /// Registers the platform classes (as the phone app's MainApplication does, with the headset's own
         /// logout and reauthentication controllers) and builds the app's container.
         /// </summary>
         public static void Initialize(Context context)
