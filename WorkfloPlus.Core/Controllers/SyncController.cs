@@ -313,7 +313,7 @@ namespace WorkfloPlus.Core.Controllers
 						// 103,809,024 bytes is 99.0 and gets queued, while 104,333,312 bytes is
 						// 99.5, rounds to 100 and is skipped. Larger workflows are never
 						// auto-queued.
-						if (queueJob && (Math.Round((job.JobVersionModel.FileSizeInBytes / 1048576.00))) < 100) {
+						if (queueJob && (Math.Round((job.JobVersionModel.FileSizeInBytes / 1048576.00))) < AppConstants.AutoDownloadSizeLimitInMb) {
 						jobsToQueue.Add(job);
 						}
 					}

@@ -209,19 +209,19 @@ namespace WorkfloPlus.Realwear.Activities
 
             switch (id)
             {
-                case 1:
+                case LandingViewModel.AlertRemoteExpertAppNotInstalled:
                     AlertFactory.GetAlert(this, GenericStrings.Error,
                             string.Format(GenericStrings.RemoteExpertAppNotInstalled, ViewModel.RemoteExpertProductName),
                             GenericStrings.Ok, null, null,
                             SetHelp).Show();
                     break;
-                case 2:
+                case LandingViewModel.AlertRemoteExpertWebCannotOpen:
                     AlertFactory.GetAlert(this, GenericStrings.Error,
                         string.Format(GenericStrings.RemoteExpertWebCannotOpen, ViewModel.RemoteExpertProductName),
                         GenericStrings.Ok, null, null,
                         SetHelp).Show();
                     break;
-                case 3:
+                case LandingViewModel.AlertUnableToLaunchJob:
                     AlertFactory.GetAlert(this, GenericStrings.UnableToLaunchJob, GenericStrings.InvalidBarcodeScanned, GenericStrings.Ok, null, null, SetHelp).Show();
                     break;
 

@@ -230,37 +230,37 @@ namespace WorkfloPlus.Realwear.Activities
 
             switch (id)
             {
-                case 603:
+                case LoginViewModel.AlertIdAccessDenied:
                     ShowAlert(LoginStrings.SignInFailedTitle, LoginStrings.AccessDenied, LoginStrings.Ok);
                     break;
-                case 604:
+                case LoginViewModel.AlertIdAccessDeniedExternal:
                     ShowAlert(LoginStrings.SignInFailedTitle, LoginStrings.AccessDeniedExternal, LoginStrings.Ok);
                     break;
-                case 602:
+                case LoginViewModel.AlertIdNetworkFailure:
                     ShowAlert(LoginStrings.SignInFailedTitle, LoginStrings.NetworkFailure, LoginStrings.Ok);
                     break;
-                case 605:
+                case LoginViewModel.AlertIdTokenExpired:
                     ShowAlert(LoginStrings.SignInFailedTitle, LoginStrings.TokenExpired, LoginStrings.Ok);
                     break;
-                case 607:
+                case LoginViewModel.AlertIdCloudInternetConnectionUnavailable:
                     ShowAlert(LoginStrings.NoConnectionTitle, LoginStrings.NoInternetConnectionMessage, LoginStrings.Ok);
                     break;
-                case 606:
+                case LoginViewModel.AlertIdOnPremissNetworkConnectionUnavailable:
                     ShowAlert(LoginStrings.NoConnectionTitle, LoginStrings.NoNetworkConnectionMessage, LoginStrings.Ok);
                     break;
-                case 610:
+                case LoginViewModel.AlertIdUserAccountLocked:
                     ShowAlert(LoginStrings.AccountLockedTitle, LoginStrings.AccountLockedMessage, LoginStrings.Ok);
                     break;
-                case 608:
+                case LoginViewModel.AlertIdLoginRequestTimeout:
                     ShowAlert(LoginStrings.LoginTimeoutTitle, LoginStrings.LoginTimeoutMessage, LoginStrings.Ok);
                     break;
-                case 612:
+                case LoginViewModel.AlertIdInvalidTeam:
                     ShowAlert(LoginStrings.InvalidTeamTitle, LoginStrings.InvalidTeamMessage, LoginStrings.Ok);
                     break;
-                case 617:
+                case LoginViewModel.AlertIdNoExecutePermission:
                     ShowAlert(LoginStrings.NoExecutePermissionTitle, LoginStrings.NoExecutePermissionMessage, LoginStrings.Ok);
                     break;
-                case 601:
+                case LoginViewModel.AlertIdGenericFailure:
                 default:
                     ShowAlert(LoginStrings.SignInFailedTitle, LoginStrings.SignInFailedMessage, LoginStrings.Ok);
                     break;

@@ -80,14 +80,14 @@ namespace WorkfloPlus.Droid.Activities.TransferJob
 
 			switch (id)
 			{
-				case 1:
+				case TransferJobViewModel.ConfirmTransferAlertId:
 					// SelectedUser is read here, so it must be set before alert 1 is requested.
 					var alert = AlertFactory.GetAlert(this, TransferJobStrings.AssignJob, string.Format(TransferJobStrings.TransferJobDescription, ViewModel.SelectedUser.Username), GenericStrings.Confirm, null, GenericStrings.Cancel,
 						async () => await ViewModel.ConfirmTransferJobAsync(), null, null);
 					alert.Show();
 
 					break;
-				case 2:
+				case TransferJobViewModel.TransferFailedAlertId:
 					var failAlert = AlertFactory.GetAlert(this, TransferJobStrings.UnableToTransferJobTitle, TransferJobStrings.UnableToTransferJobDescription, GenericStrings.Retry, null, GenericStrings.Cancel,
 						async () => await ViewModel.ConfirmTransferJobAsync(), null, null);
 					failAlert.Show();

@@ -140,14 +140,14 @@ namespace WorkfloPlus.Realwear.Fragments.ProcedureSteps
                 {
                     switch (id)
                     {
-                        case 2:
+                        case ApprovalStepViewModel.AlertErrorCancellingRequest:
                             AlertFactory.GetAlert(InJobActivity,
                                 ApprovalStepStrings.RequestApproval,
                                 ApprovalStepStrings.ErrorCancellingRequest,
                                 GenericStrings.Ok).Show();
                             break;
 
-                        case 3:
+                        case ApprovalStepViewModel.AlertErrorCheckingStatus:
                             AlertFactory.GetAlert(InJobActivity,
                                 ApprovalStepStrings.RequestApproval,
                                 ApprovalStepStrings.ErrorCheckingStatus,
@@ -157,7 +157,7 @@ namespace WorkfloPlus.Realwear.Fragments.ProcedureSteps
                                 () => ViewModel.StartApprovalStatusCheckPolling()).Show();
                             break;
 
-                        case 1:
+                        case ApprovalStepViewModel.AlertErrorRequestingApproval:
                             AlertFactory.GetAlert(InJobActivity,
                                 ApprovalStepStrings.RequestApproval,
                                 ApprovalStepStrings.ErrorRequestingApproval,

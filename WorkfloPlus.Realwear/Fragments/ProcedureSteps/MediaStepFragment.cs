@@ -249,10 +249,10 @@ namespace WorkfloPlus.Realwear.Fragments.ProcedureSteps
             // Ids other than 1 and 3 show no alert.
             switch (id)
             {
-                case 1:
+                case MediaStepViewModel.UnableToSaveGalleryImageAlertId:
                     AlertFactory.GetAlert(Activity, InJob.UnableToSaveItemTitle, InJob.UnableToSaveItemMessage, GenericStrings.Ok).Show();
                     break;
-                case 3:
+                case MediaStepViewModel.CannotOpenFileFromGalleryAlertId:
                     AlertFactory.GetAlert(Activity, GenericStrings.Error, GenericStrings.UnableToOpenFile, GenericStrings.Ok).Show();
                     break;
             }

@@ -351,7 +351,7 @@ namespace WorkfloPlus.Droid.Fragments.ProcedureSteps.MediaStep
         {
             switch (id)
             {
-                case 1:
+                case MediaStepViewModel.UnableToSaveGalleryImageAlertId:
                     {
                         var alert = global::Presentation.Droid.Alerts.AlertFactory.GetAlert(Activity as global::Android.Content.Context,
                             Core.LocalizationStrings.InJob.InJob.UnableToSaveItemTitle,
@@ -361,7 +361,7 @@ namespace WorkfloPlus.Droid.Fragments.ProcedureSteps.MediaStep
                         alert.Show();
                     }
                     break;
-                case 3:
+                case MediaStepViewModel.CannotOpenFileFromGalleryAlertId:
                     {
                         var alert = global::Presentation.Droid.Alerts.AlertFactory.GetAlert(Activity as global::Android.Content.Context,
                             Core.LocalizationStrings.Generic.GenericStrings.Error,
