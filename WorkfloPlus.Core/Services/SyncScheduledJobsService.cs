@@ -149,9 +149,9 @@ namespace WorkfloPlus.Core.Services
                 // Get/Update all of the tasks for jobs
                 foreach (var task in job.Tasks)
                 {
-                    // A task is stored when the job is new, when the job has no local tasks, when
-                    // no local task has the same id, or when a local task with the same id is older.
-                    if (localJob == null || !localJob.Tasks.Any() || !localJob.Tasks.Any(x => x.TaskId == task.TaskId) || localJob.Tasks.Any(x => x.TaskId == task.TaskId && x.Updated < task.Updated))
+                    // A task is stored when the job is new, when no local task has the same id, or
+                    // when a local task with the same id is older.
+                    if (localJob == null || !localJob.Tasks.Any(x => x.TaskId == task.TaskId) || localJob.Tasks.Any(x => x.TaskId == task.TaskId && x.Updated < task.Updated))
                     {
                         _logger.Info("Adding/Updating the scheduled task [" + task.TaskId + "] for job [" + job.JobId + "] - [" + job.Name + "]");
 
