@@ -374,7 +374,7 @@ namespace Cyriro.TextRenderer
                 {
                     string collectionId = args[0].ToString();
 
-                    var results = Task.Run(() => collectionDataQuery.GetCollectionDataAsync(collectionId)).GetAwaiter().GetResult();
+                    var results = WaitForQuery(() => collectionDataQuery.GetCollectionDataAsync(collectionId));
 
                     if (results == null || !results.Any())
                     {
@@ -400,7 +400,7 @@ namespace Cyriro.TextRenderer
                     string columnName = args[1].ToString();
                     string searchValue = args[2].ToString();
 
-                    var results = Task.Run(() => collectionDataQuery.GetCollectionDataRowsAsync(collectionId, columnName, searchValue)).GetAwaiter().GetResult();
+                    var results = WaitForQuery(() => collectionDataQuery.GetCollectionDataRowsAsync(collectionId, columnName, searchValue));
 
                     if (results == null || !results.Any())
                     {
@@ -451,7 +451,7 @@ namespace Cyriro.TextRenderer
                 {
                     string collectionId = args[0].ToString();
 
-                    var results = Task.Run(() => collectionDataQuery.GetCollectionDataAsync(collectionId)).GetAwaiter().GetResult();
+                    var results = WaitForQuery(() => collectionDataQuery.GetCollectionDataAsync(collectionId));
 
                     if (results == null || !results.Any())
                     {
@@ -468,7 +468,7 @@ namespace Cyriro.TextRenderer
                     string columnName = args[1].ToString();
                     string searchValue = args[2].ToString();
 
-                    var results = Task.Run(() => collectionDataQuery.GetCollectionDataRowsAsync(collectionId, columnName, searchValue)).GetAwaiter().GetResult();
+                    var results = WaitForQuery(() => collectionDataQuery.GetCollectionDataRowsAsync(collectionId, columnName, searchValue));
 
                     if (results == null || !results.Any())
                     {
@@ -512,7 +512,7 @@ namespace Cyriro.TextRenderer
                     string columnName = args[1].ToString();
                     string searchValue = args[2].ToString();
 
-                    var result = Task.Run(() => collectionDataQuery.GetCollectionDataRowAsync(collectionId, columnName, searchValue)).GetAwaiter().GetResult();
+                    var result = WaitForQuery(() => collectionDataQuery.GetCollectionDataRowAsync(collectionId, columnName, searchValue));
 
                     if (result == null)
                     {
@@ -558,7 +558,7 @@ namespace Cyriro.TextRenderer
                     string columnName = args[1].ToString();
                     string searchValue = args[2].ToString();
 
-                    var count = Task.Run(() => collectionDataQuery.GetCollectionDataCountAsync(collectionId, columnName, searchValue)).GetAwaiter().GetResult();
+                    var count = WaitForQuery(() => collectionDataQuery.GetCollectionDataCountAsync(collectionId, columnName, searchValue));
 
                     if (count == 0)
                     {
@@ -569,6 +569,15 @@ namespace Cyriro.TextRenderer
                     writer.Write(count);
                 }
             });
+        }
+
+        /// <summary>
+        /// Helpers write synchronously, so a collection query is waited for here. It runs on the
+        /// thread pool, so its continuations never need the thread that renders.
+        /// </summary>
+        private static T WaitForQuery<T>(Func<Task<T>> query)
+        {
+            return Task.Run(query).GetAwaiter().GetResult();
         }
 
         private bool StepContainsTag(BaseStep step, string tag)
