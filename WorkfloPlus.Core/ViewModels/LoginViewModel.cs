@@ -173,20 +173,7 @@ namespace WorkfloPlus.Core.ViewModels
             }
 
             // initialize the auth context from the stored URL, or if there is none the default url
-            try
-            {
-                AuthenticationContext = await CreateAuthenticationContextAsync(teamNameOrUrl, _currentRequestCancellationTokenSource.Token);
-            }
-            catch
-            {
-                IsInitializing = false;
-                IsBusy = false;
-                throw;
-            }
-            finally
-            {
-                CancellationTokenCleardown();
-            }
+            AuthenticationContext = await RequestAuthenticationContextAsync(token => CreateAuthenticationContextAsync(teamNameOrUrl, token));
 
             // A null context turns off every sign-in option. PublicTeamConfig itself is not
             // checked for null, so a context without it throws here.
@@ -236,20 +223,7 @@ namespace WorkfloPlus.Core.ViewModels
 
             // The argument true matches the device code flow below. The demo account flow passes
             // false.
-            try
-            {
-                AuthenticationContext = await _loginController.CreateAuthenticationContextForRealwear(true, _currentRequestCancellationTokenSource.Token);
-            }
-            catch
-            {
-                IsInitializing = false;
-                IsBusy = false;
-                throw;
-            }
-            finally
-            {
-                CancellationTokenCleardown();
-            }
+            AuthenticationContext = await RequestAuthenticationContextAsync(token => _loginController.CreateAuthenticationContextForRealwear(true, token));
 
             IsInitializing = false;
             IsBusy = false;
@@ -861,6 +835,29 @@ namespace WorkfloPlus.Core.ViewModels
             _cancellationTokenSourceTimeout = new CancellationTokenSource(TimeSpan.FromSeconds(_loginController.HttpRequestCancellationTimeoutInSeconds));
             _cancellationTokenSourceCancel = new CancellationTokenSource();
             _currentRequestCancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(_cancellationTokenSourceTimeout.Token, _cancellationTokenSourceCancel.Token);
+        }
+
+        /// <summary>
+        /// Runs an initialisation's context request under the current token sources and always
+        /// clears them down; a request that fails or is cancelled also clears the busy flags
+        /// before its exception goes on.
+        /// </summary>
+        private async Task<AuthenticationContext> RequestAuthenticationContextAsync(Func<CancellationToken, Task<AuthenticationContext>> request)
+        {
+            try
+            {
+                return await request(_currentRequestCancellationTokenSource.Token);
+            }
+            catch
+            {
+                IsInitializing = false;
+                IsBusy = false;
+                throw;
+            }
+            finally
+            {
+                CancellationTokenCleardown();
+            }
         }
 
         /// <summary>
