@@ -255,7 +255,7 @@ namespace WorkfloPlus.Droid.Activities
             if (requestCode == FineLocationPermissionStartJobRequestCode || 
                 requestCode == CoarseLocationPermissionStartJobRequestCode)
             {
-                await ViewModel.CreateNewJobInstanceAsync(_jobDetailsNavigation.Title, new Dictionary<string, string>(_jobDetailsNavigation.Metadata));
+                await CreateJobInstanceAsync();
             }
             else if (requestCode == FineLocationPermissionResumeJobRequestCode ||
                      requestCode == CoarseLocationPermissionResumeJobRequestCode)
@@ -798,8 +798,16 @@ namespace WorkfloPlus.Droid.Activities
         {
             if (RequestLocationPermissionsIfNotGranted(isStartJob: true))
             {
-                await ViewModel.CreateNewJobInstanceAsync(_jobDetailsNavigation.Title, new Dictionary<string, string>(_jobDetailsNavigation.Metadata));
+                await CreateJobInstanceAsync();
             }
+        }
+
+        /// <summary>
+        /// Starts the job as Start Job does, also after the location permission prompt.
+        /// </summary>
+        private Task CreateJobInstanceAsync()
+        {
+            return ViewModel.CreateNewJobInstanceAsync(_jobDetailsNavigation.Title, new Dictionary<string, string>(_jobDetailsNavigation.Metadata));
         }
 
         /// <summary>

@@ -187,10 +187,7 @@ namespace WorkfloPlus.Realwear.Activities
         {
             if (requestCode == FineLocationPermissionStartJobRequestCode || requestCode == CoarseLocationPermissionStartJobRequestCode)
             {
-                var parameters = _jobDetailsNavigation.Metadata != null
-                    ? new Dictionary<string, string>(_jobDetailsNavigation.Metadata)
-                    : new Dictionary<string, string>();
-                await ViewModel.CreateNewJobInstanceAsync(_jobDetailsNavigation.Title ?? string.Empty, parameters);
+                await CreateJobInstanceAsync();
             }
             else if (requestCode == FineLocationPermissionResumeJobRequestCode || requestCode == CoarseLocationPermissionResumeJobRequestCode)
             {
@@ -561,13 +558,21 @@ namespace WorkfloPlus.Realwear.Activities
         {
             if (RequestLocationPermissionsIfNotGranted(true))
             {
-                // The metadata is copied, so changes made by the view model do not reach
-                // _jobDetailsNavigation. A null title becomes empty.
-                var parameters = _jobDetailsNavigation.Metadata != null
-                    ? new Dictionary<string, string>(_jobDetailsNavigation.Metadata)
-                    : new Dictionary<string, string>();
-                await ViewModel.CreateNewJobInstanceAsync(_jobDetailsNavigation.Title ?? string.Empty, parameters);
+                await CreateJobInstanceAsync();
             }
+        }
+
+        /// <summary>
+        /// Starts the job as Start Job does, also after the location permission prompt. The
+        /// metadata is copied, so changes made by the view model do not reach
+        /// _jobDetailsNavigation. A null title becomes empty.
+        /// </summary>
+        private Task CreateJobInstanceAsync()
+        {
+            var parameters = _jobDetailsNavigation.Metadata != null
+                ? new Dictionary<string, string>(_jobDetailsNavigation.Metadata)
+                : new Dictionary<string, string>();
+            return ViewModel.CreateNewJobInstanceAsync(_jobDetailsNavigation.Title ?? string.Empty, parameters);
         }
 
         private void RestartJob()
