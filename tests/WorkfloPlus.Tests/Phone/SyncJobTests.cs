@@ -20,13 +20,7 @@ namespace WorkfloPlus.Tests.Phone
         {
             // The scheduled job's first task runs "Quick check", here a photo step then a last step.
             using var data = new TempFolder();
-            foreach (var file in Directory.GetFiles(Path.Combine(Repo.Root(), "stubs", "Server", "Data"), "*", SearchOption.AllDirectories))
-            {
-                var copy = Path.Combine(data.Path, Path.GetRelativePath(Path.Combine(Repo.Root(), "stubs", "Server", "Data"), file));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
-
+            StandInServer.CopyShippedData(data);
             File.WriteAllText(Path.Combine(data.Path, "workflows", "quick-check-2", "quick-check.kpc"),
                 "<Procedure><Start id=\"22000000-0000-4000-8000-000000000001\"><Connection to=\"22000000-0000-4000-8000-000000000002\" /></Start>" +
                 "<Input id=\"22000000-0000-4000-8000-000000000002\" type=\"Photo\" title=\"Photo of the gauge\"><Connection to=\"22000000-0000-4000-8000-000000000005\" /></Input>" +

@@ -46,6 +46,14 @@ namespace WorkfloPlus.Tests.Server
         /// <summary>A server over a copy (in the given folder) of the shipped data, with one text of one file replaced.</summary>
         public static StandInServer WithDataChanged(TempFolder copy, string file, string text, string replacement)
         {
+            CopyShippedData(copy);
+            File.WriteAllText(copy.File(file), File.ReadAllText(copy.File(file)).Replace(text, replacement));
+            return WithData(copy.Path);
+        }
+
+        /// <summary>Copies the shipped data into the folder, for a test to change before WithData.</summary>
+        public static void CopyShippedData(TempFolder copy)
+        {
             var shipped = Path.Combine(Path.GetDirectoryName(ServerDll()), "Data");
             foreach (var shippedFile in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
             {
@@ -53,9 +61,6 @@ namespace WorkfloPlus.Tests.Server
                 Directory.CreateDirectory(Path.GetDirectoryName(copied));
                 File.Copy(shippedFile, copied);
             }
-
-            File.WriteAllText(copy.File(file), File.ReadAllText(copy.File(file)).Replace(text, replacement));
-            return WithData(copy.Path);
         }
 
         public void Start() => Start(false);
