@@ -110,8 +110,8 @@ namespace WorkfloPlus.Droid.Fragments.Schedule
                 itemCount += headerCounter;
 
                 // Empty lists still need rows: loading placeholders, or sync row plus no-jobs row
-                // (2), or the no-jobs row alone (1).
-                if (itemCount == 0)
+                // (2), or the no-jobs row alone (1). No section header means every list is empty.
+                if (headerCounter == 0)
                 {
                     if (_state == State.Loading)
                     {

@@ -58,13 +58,16 @@ namespace WorkfloPlus.Tests.Phone
         }
 
         [Fact]
-        public void Dashboard_list_shows_loading_rows_until_loaded_and_then_the_no_jobs_row()
+        public void Dashboard_list_shows_loading_rows_until_loaded_and_then_the_no_jobs_row_under_any_sync_row()
         {
             var adapter = ScheduleAdapter();
             Assert.Equal(Enumerable.Repeat(ItemType.Loader, 5), Kinds(adapter));
 
             adapter.UpdateWorkSummaries(new List<WorkSummaryModel>());
             Assert.Equal(new[] { ItemType.NoJobs }, Kinds(adapter));
+
+            adapter.UpdateSyncStatus(true, "170.9KB pending", false);
+            Assert.Equal(new[] { ItemType.SyncStatus, ItemType.NoJobs }, Kinds(adapter));
         }
 
         [Fact]
